@@ -1,0 +1,11 @@
+namespace ValteVik.Windows.Integrations;
+
+/// <summary>
+/// Stages a document-service upload reports while it progresses.
+/// </summary>
+public enum GoogleDriveUploadPhase
+{
+    Connecting,
+    Uploading,
+    Confirming,
+}

@@ -1,0 +1,38 @@
+namespace ValteVik.Intelligence;
+
+/// <summary>
+/// Client-side cloud activity diagnostics. Only request outcomes are recorded.
+/// </summary>
+public sealed record CloudDiagnosticEntry(
+    DateTimeOffset CompletedAt,
+    CloudOperation Operation,
+    CloudRequestOutcome Outcome,
+    long Milliseconds,
+    int? HttpStatus = null,
+    int VisualSamples = 0);
+
+/// <summary>
+/// Total is derived. With Succeeded 3 and Failed 1, Total is 4.
+/// </summary>
+public sealed record CloudUsageCount(int Succeeded = 0, int Failed = 0)
+{
+    public int Total => Succeeded + Failed;
+}
+
+/// <summary>Diagnostics shown for plan refinement and an on-demand connection test.</summary>
+public sealed record CloudDiagnosticsSnapshot(
+    CloudUsageCount Planning,
+    CloudUsageCount Connection,
+    DateTimeOffset? LastUsedAt,
+    CloudDiagnosticEntry[] Entries,
+    int VisualSamples = 0)
+{
+    /// <summary>
+    /// Zero counts for both categories, no last-use time, no entries, and zero visual samples.
+    /// </summary>
+    internal static CloudDiagnosticsSnapshot Empty => new(
+        new CloudUsageCount(),
+        new CloudUsageCount(),
+        LastUsedAt: null,
+        []);
+}

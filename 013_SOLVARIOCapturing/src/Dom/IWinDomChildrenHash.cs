@@ -1,0 +1,10 @@
+namespace SOLVARIO.Capturing.Dom
+{
+    /// <summary>
+    /// Exposes a structural signature of an element's direct children.
+    /// </summary>
+    public interface IWinDomChildrenHash
+    {
+        string ChildrenHash { get; }
+    }
+}

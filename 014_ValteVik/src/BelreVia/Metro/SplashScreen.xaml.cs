@@ -1,0 +1,39 @@
+using System;
+using SOLVARIO.Core;
+using System.CodeDom.Compiler;
+using System.Windows;
+using System.Windows.Controls;
+using CyveRa;
+using CyveRa.UI.MVVM;
+using SOLVARIO.Capturing;
+using SOLVARIO.Common;
+using SOLVARIO.Common.AppMessages;
+using CyveRa.UI;
+
+namespace BelreVia.Metro
+{
+	/// <summary>
+	/// SplashScreen
+	/// </summary>
+	public partial class SplashScreen 
+	{
+		/// <summary>
+		/// Ctor
+		/// </summary>
+		public SplashScreen()
+		{
+			InitializeComponent();
+
+			Model = new SplashScreenModel();
+		}
+
+		protected override void OnActivated(EventArgs e)
+		{
+			base.OnActivated(e);
+
+			// Runs on every activation, once the window is shown and has a presentation source to
+			// read DPI from.
+			CaptureHelpers.InitDpi(this);
+		}
+	}
+}

@@ -1,0 +1,30 @@
+using System.Windows;
+using GalaSoft.MvvmLight.Threading;
+using Newtonsoft.Json;
+using BelreVia.ValteVikClient;
+using SOLVARIO.Core.Lang;
+using PD.Crls;
+using PD.Crls.Exceptions;
+using PD.Metro.Dialogs;
+using If = SOLVARIO.Core.Lang.If;
+
+// ReSharper disable once CheckNamespace
+namespace BelreVia.Metro.WorkspacePages
+{
+    /// <summary>
+    ///     Interaction logic for WorkspaceLicensePage.xaml
+    /// </summary>
+    public partial class WorkspaceLicensePage
+    {
+        /// <summary>
+        /// Each page gets its own view model at construction; the license panels in the XAML are
+        /// named so code can address them.
+        /// </summary>
+        public WorkspaceLicensePage()
+        {
+            InitializeComponent();
+
+            Model = new WorkspaceLicensePageViewModel();
+        }
+    }
+}

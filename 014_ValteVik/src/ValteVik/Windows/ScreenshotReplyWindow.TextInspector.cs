@@ -1,0 +1,5 @@
+namespace ValteVik.Windows;
+
+internal sealed partial class ScreenshotReplyWindow
+{
+}

@@ -1,0 +1,6 @@
+namespace SOLVARIO.Common.FileSystem.Data
+{
+    public class PropertiesGraphicsRectangle : PropertiesGraphicsRectangleBase
+    {
+    }
+}
