@@ -32,9 +32,7 @@ public sealed class GuideExportService : IGuideExportService
         ArgumentException.ThrowIfNullOrWhiteSpace(outputPath);
         cancellationToken.ThrowIfCancellationRequested();
 
-        // A bare file name has an empty directory part, not null, so CreateDirectory receives an
-        // empty string there rather than this exception being thrown.
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath) ?? throw new InvalidOperationException("An output folder is required."));
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath)) ?? throw new InvalidOperationException("An output folder is required."));
         QuestPDF.Settings.License = global::QuestPDF.Infrastructure.LicenseType.Community;
 
         // Images are rendered here, on the calling thread, before the background task; the WPF
@@ -58,7 +56,7 @@ public sealed class GuideExportService : IGuideExportService
             {
                 page.Size(PageSizes.A4);
                 page.Margin(36);
-                page.DefaultTextStyle(style => style.FontFamily("Arial").FontSize(10).FontColor("#1B2430"));
+                page.DefaultTextStyle(style => style.FontFamily("Lato").FontSize(10).FontColor("#1B2430"));
                 page.Header().Column(header =>
                 {
                     header.Item().Text(guide.Title).FontSize(24).SemiBold().FontColor("#18233A");
