@@ -17,6 +17,8 @@ public sealed class LicenseManager : IDisposable
     /// </summary>
     private readonly SemaphoreSlim _operation = new(1);
     private bool _loaded;
+    /// <summary>Longest serial accepted, in characters and in UTF-8 bytes.</summary>
+    public const int KeyCharacterLimit = 65536;
 
     public event EventHandler? StatusChanged;
 
@@ -107,8 +109,8 @@ public sealed class LicenseManager : IDisposable
             string encodedSerial = serial.Trim();
             // Both checks are needed because UTF-8 can use up to three bytes per char. The char
             // check first avoids counting very long strings.
-            if (encodedSerial.Length is 0 or > 65536
-                || System.Text.Encoding.UTF8.GetByteCount(encodedSerial) > 65536)
+            if (encodedSerial.Length is 0 or > KeyCharacterLimit
+                || System.Text.Encoding.UTF8.GetByteCount(encodedSerial) > KeyCharacterLimit)
             {
                 return Task.FromResult<LicenseActionError?>(ServiceError(ActivationFailure.InvalidSerial));
             }
