@@ -28,7 +28,7 @@ public sealed class LicensingTests : IDisposable
 
         Assert.Equal(LicenseValidationError.Malformed, verifier.Verify(unsigned).Error);
         Assert.Equal(LicenseValidationError.InvalidSignature, verifier.Verify(altered).Error);
-        Assert.Null(verifier.Verify(Convert.ToBase64String(Encoding.UTF8.GetBytes(altered))).License);
+        Assert.Equal(LicenseValidationError.InvalidSignature, verifier.Verify(Convert.ToBase64String(Encoding.UTF8.GetBytes(altered))).Error);
         Assert.Equal(LicenseValidationError.VerifierUnavailable, new LicenseVerifier("").Verify(altered).Error);
     }
 
