@@ -157,5 +157,5 @@ internal sealed class CameraCutoutPreview : IDisposable
     /// </summary>
     internal static bool IsPreviewError(Exception error) =>
         error is COMException or InvalidOperationException or IOException or ArgumentException or
-            UnauthorizedAccessException or OnnxRuntimeException or DllNotFoundException or TypeInitializationException;
+            UnauthorizedAccessException or OnnxRuntimeException or DllNotFoundException or TypeInitializationException or InvalidDataException;
 }
