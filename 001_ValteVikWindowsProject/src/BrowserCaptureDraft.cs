@@ -316,7 +316,7 @@ public sealed class BrowserCaptureDraft
         : new()
         {
             SchemaVersion = 2,
-            OriginPlatform = CapturePlatform.macOS,
+            OriginPlatform = CapturePlatform.MacOS,
             Id = _id,
             Name = _name,
             CreatedAt = _createdAt,

@@ -48,7 +48,7 @@ public static partial class PdfProjectExporter
         if (layout is null || !layout.IsSupported())
             throw new InvalidDataException("The PDF layout is not supported.");
         // Letter is 612×792 pt; any other paper is A4 at 595.28×841.89 pt.
-        var page = layout.Paper == PdfPaper.Letter
+        var page = layout.Paper == PdfPaper.UsLetter
             ? new SKSize(612, 792)
             : new SKSize(595.28f, 841.89f);
         using var pdf = SKDocument.CreatePdf(stream)

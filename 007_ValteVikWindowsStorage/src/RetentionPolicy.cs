@@ -6,6 +6,8 @@ public enum ProjectRetentionMode { KeepEverything, ByAge, ByCount }
 
 public sealed record ProjectRetentionPolicy(ProjectRetentionMode Mode = ProjectRetentionMode.KeepEverything, int Days = 90, int Count = 50)
 {
+    public static ProjectRetentionPolicy Default { get; } = new();
+
     public const int MinimumDays = 7, MaximumDays = 730, MinimumCount = 5, MaximumCount = 500;
 
     /// <summary>

@@ -109,7 +109,7 @@ public sealed partial class MainWindow : Window
                 false);
             var subtitle = LicenseText(
                 "TutorialPreviewSubtitle",
-                LicenseText(pdfLayout.Paper == PdfPaper.Letter ? "PdfPaperLetter" : "PdfPaperA4"),
+                LicenseText(pdfLayout.Paper == PdfPaper.UsLetter ? "PdfPaperLetter" : "PdfPaperA4"),
                 LicenseText(pdfLayout.Density == PdfPageDensity.Compact
                     ? "PdfDensityCompact"
                     : "PdfDensityOnePerPage"));

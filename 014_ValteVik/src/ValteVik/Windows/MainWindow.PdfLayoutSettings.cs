@@ -22,7 +22,7 @@ public sealed partial class MainWindow
         PdfLayoutPaperPicker.Items.Add(new ComboBoxItem
             { Content = LicenseText("PdfPaperA4"), Tag = PdfPaper.A4 });
         PdfLayoutPaperPicker.Items.Add(new ComboBoxItem
-            { Content = LicenseText("PdfPaperLetter"), Tag = PdfPaper.Letter });
+            { Content = LicenseText("PdfPaperLetter"), Tag = PdfPaper.UsLetter });
         PdfLayoutPaperHint.Text = LicenseText("PdfSettingsPaperHint");
         PdfLayoutDensityPicker.Header = LicenseText("PdfSettingsDensity");
         PdfLayoutDensityPicker.Items.Add(new ComboBoxItem

@@ -1,0 +1,70 @@
+namespace ValteVik.Contracts;
+
+// Stored as camelCase strings through ManifestJson.Options; members are the ones the code names.
+public enum ActionKind
+{
+    Click, RightClick, DoubleClick, LeftClick, Drag, Scroll, Type, Typing, TextEntry, TextInput, Text, Hotkey, KeyboardShortcut,
+    Screenshot, ManualCapture, Note, Chapter, Section, SectionHeading, SectionTitle, Heading, DocumentNote, DocumentSection,
+    ProjectNote, Annotation, Navigation, EnterFrame, Dwell, ElementValueChanged, VisualChange, InputActivity, MouseDown, MouseUp,
+    DirectAction, ScrollReadingAid, TipContinueCapture, RefLeaveCueWithCapture, RegionExtraction, RecordingStart, RecordingStop,
+    WindowDimensionsChanged, CursorPath, CursorHighlight, AutomaticEvent, Done, Fail, Other, StepDuplicate, StepMoveUp, StepMoveDown,
+    StepRemove, StepStatus
+}
+
+public enum ScrollDirection { Up, Down, Left, Right }
+
+public enum TypingIntent { Text, Deletion }
+
+public enum IntelligenceEvidenceSource
+{
+    Author, Accessibility, ActionIntent, ScreenshotCrops, ScreenSummary, VisibleText, TypedContentRedacted, VisualSample,
+    RecordingTimingMetadata, TimingDistribution, ObservedResulting
+}
+
+public enum StepFlowRelationKind
+{
+    StartsSequence, StartsFlow, RepeatsPrevious, FollowsPrevious, ContinuesFrom, Introduces, NavigationFeedback, AppendsTo, Unrecognized
+}
+
+public enum OutcomeEvidenceKind
+{
+    Navigated, ControlChanged, ElementChanged, VisualChange, VisibleChange, NoVisibleChange, NoDirectEvidence, ConfirmedUnchanged, TranscriptText
+}
+
+public enum OutcomeEvidenceSource { Accessibility, VisualDifferencing, Screenshot }
+
+public enum PdfPaper { A4, UsLetter }
+
+public enum PdfPageDensity { OnePerPage, Compact }
+
+public enum PdfLayoutPreset { StandardGuide, QuickReference, StepDeck }
+
+public enum CapturePlatform { Windows, MacOS, Browser }
+
+public enum CaptureMode
+{
+    Steps, Video, Browser, BrowserTutorial, BrowserExtension, ScreenRecording, ExpandingScreenRecording, Recording, Screenshot,
+    RegionScreenshot, Fullscreen, Screen, Desktop, ActionDriven, MomentOfTruth
+}
+
+public enum CaptureTarget { Display, Window, Region, ActiveWindow, Browser, Desktop, Screen, FullScreen }
+
+public enum IntelligenceSource
+{
+    Author, Deterministic, Local, LocalModel, Cloud, CloudAi, ManualOverride, UserEdited, UserReviewed, Browser, OnDeviceModel, MicrosoftRefiner
+}
+
+public enum VisualEvidenceSource { VideoFrame, Recording, Captured }
+
+public enum AnnotationKind
+{
+    Arrow, Line, Rectangle, Ellipse, Text, TextHighlight, Highlight, Highlighter, Redaction, AutomationRedaction, Blur, Spotlight,
+    MousePointer, Badge, NumberedBadge, Number, Counter, StepNumber, Callout, Freehand, Draw, Region, Underline
+}
+
+// The app lists these by name in option pickers and casts the picked index back, so order is UI order.
+public enum DocumentAudience { General }
+
+public enum DocumentDetailLevel { HighLevel, Balanced, Detailed }
+
+public enum DocumentTone { Helpful }
