@@ -5,7 +5,7 @@ using System.Text.Json.Serialization;
 namespace ValteVik.Windows.Storage;
 
 [JsonConverter(typeof(JsonStringEnumConverter))]
-public enum LaunchPhase { Launching, Idle, Capturing, Paused, Finalizing, Terminating, Ready, Recording, RecordingStarted, RecordingStopping, NormalExit }
+public enum LaunchPhase { Launching, Idle, Capturing, Paused, Finalizing, Terminating }
 
 public sealed record CrashDiagnosticReport(DateTimeOffset RecordedAt, string Source, string ExceptionType, int HResult, IReadOnlyList<string> Frames, LaunchMarker? Launch);
 

@@ -5,4 +5,4 @@ public sealed record LaunchMarker(Guid LaunchID, DateTimeOffset StartedAt, DateT
     string BuildNumber, string OperatingSystem, LaunchPhase Phase, Guid? ActiveSessionID = null);
 
 /// <summary>A previous launch found still marked as running when the next one began.</summary>
-public sealed record UnexpectedTerminationReport(DateTimeOffset DetectedAt, LaunchMarker Launch);
+public sealed record UnexpectedTerminationReport(DateTimeOffset DetectedAt, LaunchMarker PreviousLaunch);

@@ -173,7 +173,7 @@ public partial class App : Application
         window.Closed += (_, _) =>
         {
             _window = null;
-            _incidentTracker.Update(LaunchPhase.NormalExit);
+            _incidentTracker.Update(LaunchPhase.Terminating);
             _incidentTracker.FinishLaunch();
             if (instance is not null)
             {

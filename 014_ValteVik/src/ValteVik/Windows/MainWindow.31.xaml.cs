@@ -419,7 +419,7 @@ public sealed partial class MainWindow
             return;
         }
         // The launch is marked Ready only after preferences and the library have loaded.
-        _incidentTracker.Update(LaunchPhase.Ready, null);
+        _incidentTracker.Update(LaunchPhase.Idle, null);
         var previousIncident = _previousIncident;
         if (previousIncident is not null)
         {

@@ -130,7 +130,7 @@ public sealed partial class MainWindow : Window
             _recordingProjectDirectory = recording.ProjectDirectory;
             _currentRecordingSteps = _recorder.ReadDraft(recording.SessionID);
             RefreshNotificationIcon();
-            _incidentTracker.Update(LaunchPhase.RecordingStarted, _activeSessionID);
+            _incidentTracker.Update(LaunchPhase.Capturing, _activeSessionID);
             var estimated = FormatBytes(recording.Storage.EstimatedVideoBytes);
             var statusWarning = LocalizeRecordingIssues(environment.Warnings);
             // Trim drops the leading space when there were no earlier warnings, e.g. "" + " " +
@@ -183,7 +183,7 @@ public sealed partial class MainWindow : Window
             _activeSessionID = null;
             RefreshNotificationIcon();
             _tutorialRerecordOriginal = null;
-            _incidentTracker.Update(LaunchPhase.Ready, null);
+            _incidentTracker.Update(LaunchPhase.Idle, null);
             _recordingHud?.CloseAfterRecording();
             _recordingHud = null;
             CloseLiveDocument();
@@ -354,7 +354,7 @@ public sealed partial class MainWindow : Window
         // Taken and cleared at once so a later session cannot pick up this rerecord target.
         var tutorialOriginal = _tutorialRerecordOriginal;
         _tutorialRerecordOriginal = null;
-        _incidentTracker.Update(LaunchPhase.RecordingStopping, _activeSessionID);
+        _incidentTracker.Update(LaunchPhase.Finalizing, _activeSessionID);
         RecordingStopResult? saved = null;
         // Starts as a completed null task so enrichment always has a redaction task to await.
         var redactions = Task.FromResult<SessionManifest?>(null);
@@ -455,7 +455,7 @@ public sealed partial class MainWindow : Window
             if (!_windowClosed)
             {
                 RefreshNotificationIcon();
-                _incidentTracker.Update(LaunchPhase.Ready, null);
+                _incidentTracker.Update(LaunchPhase.Idle, null);
                 _recordingHud?.CloseAfterRecording();
                 _recordingHud = null;
                 CloseLiveDocument();

@@ -230,7 +230,7 @@ public sealed partial class MainWindow
 
             if (pause) _recordingState.MarkPaused();
             else _recordingState.MarkResumed();
-            _incidentTracker.Update(pause ? LaunchPhase.Paused : LaunchPhase.Recording, sessionID);
+            _incidentTracker.Update(pause ? LaunchPhase.Paused : LaunchPhase.Capturing, sessionID);
             StatusText.Text = LicenseText(pause ? "CapturePausedState" : "CaptureActiveState");
             if (_recorder.CameraInterrupted)
             {
