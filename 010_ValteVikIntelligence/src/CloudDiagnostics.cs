@@ -36,3 +36,25 @@ public sealed record CloudDiagnosticsSnapshot(
         LastUsedAt: null,
         []);
 }
+
+public sealed partial class CloudDiagnostics
+{
+    /// <summary>
+    /// Loads the saved snapshot; a missing, unreadable or damaged file starts empty.
+    /// </summary>
+    private CloudDiagnosticsSnapshot Read()
+    {
+        try
+        {
+            using var file = File.OpenRead(_path);
+            var snapshot = System.Text.Json.JsonSerializer.Deserialize<CloudDiagnosticsSnapshot>(file, ValteVik.Contracts.ManifestJson.Options);
+            return snapshot is { Planning: not null, Connection: not null }
+                ? snapshot with { Entries = snapshot.Entries ?? [] }
+                : CloudDiagnosticsSnapshot.Empty;
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException or System.Text.Json.JsonException)
+        {
+            return CloudDiagnosticsSnapshot.Empty;
+        }
+    }
+}

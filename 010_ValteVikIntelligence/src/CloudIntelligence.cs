@@ -278,7 +278,7 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
                     : new Job(token, configuration.PreferencesLifetime);
             _active = active;
             // Refining is reported at once, before the debounce delay ends.
-            stateChanged = SetState(active is null ? LiveCloudPlanningState.Local : LiveCloudPlanningState.Refining);
+            stateChanged = SetState(active is null ? LiveCloudPlanningState.Local : LiveCloudPlanningState.Planning);
         }
         // Listeners are notified only after the lock is released, so their code never runs while
         // _gate is held.
@@ -304,7 +304,7 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
         {
             await Task.Delay(_debounce, job.Token).ConfigureAwait(false);
             // A job superseded during the delay returns here without touching the state.
-            if (!Transition(job, LiveCloudPlanningState.Refining))
+            if (!Transition(job, LiveCloudPlanningState.Planning))
                 return;
             var result = await _planner.RefineAsync(baseline, configuration, preferences, job.Token).ConfigureAwait(false);
             // Only an Applied result reaches the callback. Any other disposition goes straight
@@ -427,7 +427,7 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
             current,
             baseline,
             refined,
-            suppressFallbackTitle: false,
+            finalized: false,
             staleVisualSources: staleVisualSources);
     }
 

@@ -2,8 +2,12 @@ using ValteVik.Contracts;
 
 namespace ValteVik.Intelligence;
 
-public sealed record CloudPlanningResult(SessionManifest Session, CloudPlanningStatus Status, string? DegradedReason)
+public sealed record CloudPlanningResult(SessionManifest Session, CloudPlanningStatus Status, string? DegradedReason = null)
 {
+    public CloudPlanningDisposition Disposition { init; get; } = Status == CloudPlanningStatus.CloudApplied
+        ? CloudPlanningDisposition.Applied
+        : CloudPlanningDisposition.Fallback;
+
     public IReadOnlyDictionary<Guid, Func<bool>> VisualSourceChecks { init; get; }
         = new Dictionary<Guid, Func<bool>>();
 

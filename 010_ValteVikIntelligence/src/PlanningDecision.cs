@@ -1,4 +1,4 @@
 namespace ValteVik.Intelligence;
 
 /// <summary>Decision taken for one candidate step during capture planning.</summary>
-public enum PlanningDecision { Keep, SkipDuplicate, SkipDisabled, SkipAlreadySelected, SkipConfirmedNoChange, SkipNavigation, SkipUnrecognizedControl }
+public enum PlanningDecision { Keep, SkipDuplicate, SkipDisabled, SkipAlreadySelected, SkipConfirmedNoChange, SkipNavigation, SkipUnrecognizedControl, Repairable }

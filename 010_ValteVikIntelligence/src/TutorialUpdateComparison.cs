@@ -250,7 +250,7 @@ public sealed class TutorialUpdateComparison
             if (left.Caption != right.Caption)
                 Add(TutorialChangeKind.Caption, oldIndex, newIndex, region: region);
             if (left.Step.IsSkipped != right.Step.IsSkipped)
-                Add(TutorialChangeKind.SkipState, oldIndex, newIndex, region: region);
+                Add(TutorialChangeKind.Visibility, oldIndex, newIndex, region: region);
             if (left.Step.ScreenshotFile is not null || right.Step.ScreenshotFile is not null)
             {
                 // A null ratio (missing images or different sizes) does not match this pattern, so

@@ -37,7 +37,7 @@ public static class VisualSampleEvidence
         }
 
         internal static bool AllProposalSourcesMatch(
-            IEnumerable<CaptureStep> proposed,
+            this IEnumerable<CaptureStep> proposed,
             IReadOnlyDictionary<Guid, CaptureStep> baseline,
             IReadOnlyDictionary<Guid, CaptureStep> current)
         {

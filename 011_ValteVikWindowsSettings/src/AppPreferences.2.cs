@@ -15,7 +15,17 @@ public enum SettingsSection
     License,
     Branding,
     Integration,
-    General
+    General,
+    Conversion,
+    About,
+    Advanced,
+    Ai,
+    App,
+    Autostep,
+    Cloud,
+    Output,
+    Shortcut,
+    Updates
 }
 
 public enum LibraryViewMode

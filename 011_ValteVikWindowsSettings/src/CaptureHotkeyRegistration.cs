@@ -49,7 +49,7 @@ public sealed class CaptureHotkeyRegistration(Func<int, ScreenshotShortcut, bool
         HashSet<ScreenshotShortcut> seen = [];
         foreach ((CaptureHotkeyAction action, ScreenshotShortcut key) in requested)
         {
-            if (key.Validate() is not ScreenshotHotkeyStatus.Available || !seen.Add(key))
+            if (key.Validate() is not ScreenshotShortcutIssue.None || !seen.Add(key))
             {
                 rejected = action;
                 return false;

@@ -61,7 +61,7 @@ public sealed record CaptureHotkeys
         // action to the default pass.
         void Offer(CaptureHotkeyAction action, ScreenshotShortcut? value)
         {
-            if (value is { } shortcut && shortcut.Validate() is ScreenshotHotkeyStatus.Available && chosen.Add(shortcut))
+            if (value is { } shortcut && shortcut.Validate() is ScreenshotShortcutIssue.None && chosen.Add(shortcut))
             {
                 bindings.Add(action, shortcut);
             }

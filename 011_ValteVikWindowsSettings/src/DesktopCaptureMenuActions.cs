@@ -25,5 +25,6 @@ public enum DesktopCaptureMenuCommand
     PauseResume,
     Finish,
     OpenWindow,
-    Quit
+    Quit,
+    ScreenshotWithReply
 }
