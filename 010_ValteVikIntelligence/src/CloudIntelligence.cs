@@ -24,7 +24,7 @@ public static class IntelligenceResponseApplier
         // replaced. Any other name is kept.
         if (draft.Name.StartsWith("ValteVik ", StringComparison.Ordinal)
             || draft.Name.StartsWith("Action Capture ", StringComparison.Ordinal)
-            || draft.NameIntelligenceSource == IntelligenceSource.Local)
+            || draft.NameIntelligenceSource == IntelligenceSource.Deterministic)
         {
             var title = IntelligenceRequestBuilder.Limited(response.DocumentTitle, 120);
             if (title is { Length: > 0 })
@@ -277,7 +277,7 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
                     ? null
                     : new Job(token, configuration.PreferencesLifetime);
             _active = active;
-            // Refining is reported at once, before the debounce delay ends.
+            // Planning is reported at once, before the debounce delay ends.
             stateChanged = SetState(active is null ? LiveCloudPlanningState.Local : LiveCloudPlanningState.Planning);
         }
         // Listeners are notified only after the lock is released, so their code never runs while

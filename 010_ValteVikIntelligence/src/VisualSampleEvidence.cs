@@ -33,7 +33,7 @@ public static class VisualSampleEvidence
         internal static bool UsedBy(CaptureStep step)
         {
             // Local or other-sourced intelligence never depends on the sample.
-            return step.Intelligence is { Source: IntelligenceSource.CloudAi } intelligence && intelligence.EvidenceSources.Contains(IntelligenceEvidenceSource.VisualSample);
+            return step.Intelligence is { Source: IntelligenceSource.Cloud } intelligence && intelligence.EvidenceSources.Contains(IntelligenceEvidenceSource.VisibleText);
         }
 
         internal static bool AllProposalSourcesMatch(
