@@ -85,4 +85,12 @@ public sealed record AppPreferences
 
     /// <summary>Default page layout for PDF Export.</summary>
     public PdfPageLayout PdfLayout { get; init; } = PdfPageLayout.Standard;
+
+    // ---- Recording captions ----
+    public bool GenerateTranscriptByDefault { get; init; }
+    /// <summary>Speech language tag last chosen for captions; null means automatic. The recording panel sets it in place.</summary>
+    public string? PreferredSpeechLanguage { get; set; }
+
+    /// <summary>The preferences AppPreferencesStore loaded or saved last.</summary>
+    public static AppPreferences Current { get; internal set; } = new();
 }

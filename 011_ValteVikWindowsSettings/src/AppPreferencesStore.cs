@@ -43,13 +43,13 @@ public sealed class AppPreferencesStore
         try
         {
             await using var file = new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, useAsync: true);
-            return Normalize(await JsonSerializer.DeserializeAsync<AppPreferences>(file, JsonOptions, cancellationToken)
+            return AppPreferences.Current = Normalize(await JsonSerializer.DeserializeAsync<AppPreferences>(file, JsonOptions, cancellationToken)
                 .ConfigureAwait(false) ?? new AppPreferences());
         }
         catch (Exception error) when (error is FileNotFoundException or DirectoryNotFoundException
             or JsonException or NotSupportedException)
         {
-            return new AppPreferences();
+            return AppPreferences.Current = new AppPreferences();
         }
     }
 
@@ -71,7 +71,7 @@ public sealed class AppPreferencesStore
             cancellationToken.ThrowIfCancellationRequested();
             authorizePublish?.Invoke();
             File.Move(temporary, _path, overwrite: true);
-            return normalized;
+            return AppPreferences.Current = normalized;
         }
         finally
         {
