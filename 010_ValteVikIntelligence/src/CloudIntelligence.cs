@@ -24,7 +24,7 @@ public static class IntelligenceResponseApplier
         // replaced. Any other name is kept.
         if (draft.Name.StartsWith("ValteVik ", StringComparison.Ordinal)
             || draft.Name.StartsWith("Action Capture ", StringComparison.Ordinal)
-            || draft.NameIntelligenceSource == IntelligenceSource.Local)
+            || draft.NameIntelligenceSource == IntelligenceSource.Deterministic)
         {
             var title = IntelligenceRequestBuilder.Limited(response.DocumentTitle, 120);
             if (title is { Length: > 0 })
@@ -277,8 +277,8 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
                     ? null
                     : new Job(token, configuration.PreferencesLifetime);
             _active = active;
-            // Refining is reported at once, before the debounce delay ends.
-            stateChanged = SetState(active is null ? LiveCloudPlanningState.Local : LiveCloudPlanningState.Refining);
+            // Planning is reported at once, before the debounce delay ends.
+            stateChanged = SetState(active is null ? LiveCloudPlanningState.Local : LiveCloudPlanningState.Planning);
         }
         // Listeners are notified only after the lock is released, so their code never runs while
         // _gate is held.
@@ -304,7 +304,7 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
         {
             await Task.Delay(_debounce, job.Token).ConfigureAwait(false);
             // A job superseded during the delay returns here without touching the state.
-            if (!Transition(job, LiveCloudPlanningState.Refining))
+            if (!Transition(job, LiveCloudPlanningState.Planning))
                 return;
             var result = await _planner.RefineAsync(baseline, configuration, preferences, job.Token).ConfigureAwait(false);
             // Only an Applied result reaches the callback. Any other disposition goes straight
@@ -427,7 +427,7 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
             current,
             baseline,
             refined,
-            suppressFallbackTitle: false,
+            finalized: false,
             staleVisualSources: staleVisualSources);
     }
 
