@@ -55,7 +55,7 @@ namespace AlroLio.Kernel.Common.Licensing.Legacy
         public LicenseManager()
         {
             // leggiamo le informazioni di licenza dal registry e decriptiamole
-            RegistryKey pKey = Registry.CurrentUser.CreateSubKey(LICENSE_KEY);
+            RegistryKey pKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(LICENSE_KEY);
             if (pKey != null)
             {
                 object oVal = pKey.GetValue(LICENSE_KEY);
@@ -92,7 +92,7 @@ namespace AlroLio.Kernel.Common.Licensing.Legacy
             // trasformiamo la licenza in una stringa xml e la salviamo su registry
             try
             {
-                RegistryKey pKey = Registry.CurrentUser.CreateSubKey(LICENSE_KEY);
+                RegistryKey pKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(LICENSE_KEY);
                 if (pKey != null)
                 {
                     Crypto pCrypto = new Crypto();
