@@ -1,7 +1,6 @@
 using System;
 
 using SOLVARIO.Common.Data;
-using Se7enRedLines.Everest.Core;
 
 namespace SOLVARIO.Common
 {

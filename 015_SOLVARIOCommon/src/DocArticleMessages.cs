@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 
-using ValteVik.Kr;
-using ValteVik.Kr.Messages;
 
 using SOLVARIO.Common.Data;
 

@@ -1,7 +1,5 @@
 using System;
 
-using ValteVik.Kr;
-using ValteVik.Kr.Messages;
 
 using SOLVARIO.Common.Data;
 

@@ -1,6 +1,5 @@
 using System;
 
-using ValteVik.Kr.Messages;
 using ValteVik.Kr.Utilitles;
 
 using SOLVARIO.Common.Data;

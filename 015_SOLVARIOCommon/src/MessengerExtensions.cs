@@ -1,7 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
 using System;
-using Se7enRedLines.Everest.Core;
-using Se7enRedLines.Everest.Core.Logging;
 
 namespace SOLVARIO.Common
 {

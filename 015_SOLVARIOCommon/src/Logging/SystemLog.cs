@@ -1,4 +1,5 @@
 using System;
+using AlroLio.Kernel.Common.Logging;
 
 namespace SOLVARIO.Common.Logging
 {

@@ -1,4 +1,5 @@
 using System;
+using SOLVARIO.Core.UndoManager;
 
 namespace SOLVARIO.Common.UndoManager
 {

@@ -1393,7 +1393,7 @@ namespace SOLVARIO.Common.FileSystem.Data
             return new UIWindowParameters(uiWindow.Location.FromFile(), uiWindow.Size.FromFile(), uiWindow.WindowState);
         }
 
-        public static FileV3HotkeyInfo ToFileV3(this KeyValuePair<PdHotkeyType, CyveRa.UI.HotkeyInfo> pair)
+        public static FileV3HotkeyInfo ToFileV3(this KeyValuePair<PdHotkeyType, Se7enRedLines.UI.HotkeyInfo> pair)
         {
             var hotkeyInfo = pair.Value;
             var gesture = hotkeyInfo.KeyGesture;
@@ -1411,7 +1411,7 @@ namespace SOLVARIO.Common.FileSystem.Data
                 );
         }
 
-        public static KeyValuePair<PdHotkeyType, CyveRa.UI.HotkeyInfo> FromFile(this FileV3HotkeyInfo hotkey)
+        public static KeyValuePair<PdHotkeyType, Se7enRedLines.UI.HotkeyInfo> FromFile(this FileV3HotkeyInfo hotkey)
         {
             // The modifiers are rebuilt from the four stored booleans. A hotkey with none of them
             // set gets ModifierKeys.None.
@@ -1437,8 +1437,8 @@ namespace SOLVARIO.Common.FileSystem.Data
             // while those numeric values are unchanged.
             var keyGesture = new KeyGesture((Key)hotkey.Key, modifiers);
 
-            return new KeyValuePair<PdHotkeyType, CyveRa.UI.HotkeyInfo>(hotkey.Type.FromFile(), 
-                new CyveRa.UI.HotkeyInfo(hotkey.Name, keyGesture));
+            return new KeyValuePair<PdHotkeyType, Se7enRedLines.UI.HotkeyInfo>(hotkey.Type.FromFile(), 
+                new Se7enRedLines.UI.HotkeyInfo(hotkey.Name, keyGesture));
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using SOLVARIO.Common.FileSystem.Data.Presets;
 
 namespace SOLVARIO.Common.FileSystem.Data
 {

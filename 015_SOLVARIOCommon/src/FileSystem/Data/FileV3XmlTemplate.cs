@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using SOLVARIO.Common.FileSystem.Data.Presets;
 
 namespace SOLVARIO.Common.FileSystem.Data
 {

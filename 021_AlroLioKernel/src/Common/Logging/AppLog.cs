@@ -5,7 +5,7 @@ namespace AlroLio.Kernel.Common.Logging
     /// <summary>
     /// Shared logger for this assembly, created once with Debug threshold through LoggingService.
     /// </summary>
-    internal class AppLog
+    public class AppLog
     {
         public static ILog Instance { get; private set; }
 
