@@ -4,7 +4,7 @@ namespace SOLVARIO.Common
 {
   public static class DirectoryExtensions
   {
-    public static string[] GetDirectoryStructure(string path)
+    public static string[] GetDirectoryStructure(this string path)
     {
       return path.Split(new[] {Path.DirectorySeparatorChar}, System.StringSplitOptions.RemoveEmptyEntries);
     }
@@ -38,7 +38,7 @@ namespace SOLVARIO.Common
           }
       }
 
-      public static string CreateDirectoryInUniqWay(string path)
+      public static string CreateDirectoryInUniqWay(this string path)
       {
           path = NextAvailableDirectoryName(path);
 
@@ -51,7 +51,7 @@ namespace SOLVARIO.Common
           return path;
       }
 
-      public static string NextAvailableFileName(string fileName)
+      public static string NextAvailableFileName(this string fileName)
       {
           if (!File.Exists(fileName)) return fileName;
 
@@ -104,7 +104,7 @@ namespace SOLVARIO.Common
       private static string numberPattern = "_{0}";
 
 
-      public static string NextAvailableDirectoryName(string path)
+      public static string NextAvailableDirectoryName(this string path)
       {
           if (!Directory.Exists(path)) return path;
 

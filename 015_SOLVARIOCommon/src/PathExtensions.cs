@@ -8,7 +8,7 @@ namespace SOLVARIO.Common
     {
         private static string _folderCounterPrefix = "-fld-";
 
-        public static string GetRelativePathToFile(string originalPath, string relativeToFile)
+        public static string GetRelativePathToFile(this string originalPath, string relativeToFile)
         {
             var originalUri = new Uri(originalPath);
             var relativeToUri = new Uri(relativeToFile);
@@ -25,7 +25,7 @@ namespace SOLVARIO.Common
         /// <param name="originalPath"></param>
         /// <param name="relativeToDir"></param>
         /// <returns></returns>
-        public static string GetRelativePathToDir(string originalPath, string relativeToDir)
+        public static string GetRelativePathToDir(this string originalPath, string relativeToDir)
         {
             var originalUri = new Uri(originalPath);
             // A Uri without a trailing separator treats its last segment as a file. The result
@@ -47,7 +47,7 @@ namespace SOLVARIO.Common
         /// <param name="backslash"></param>
         /// <returns></returns>
         [Obsolete]
-        public static string GetRelativePathToDir(string originalPath, string relativeToDir, bool backslash)
+        public static string GetRelativePathToDir(this string originalPath, string relativeToDir, bool backslash)
         {
             var ch = backslash ? '\\' : '/';
 

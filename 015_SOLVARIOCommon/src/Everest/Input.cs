@@ -22,7 +22,7 @@ namespace Se7enRedLines.UI {
 
     public static class ImageFormatHelper {
         /// <summary>File extension with its dot for an image format (".png" when unknown).</summary>
-        public static string GetExtension(ImageFormat format) {
+        public static string GetExtension(this ImageFormat format) {
             if (format == null || format.Guid == ImageFormat.Png.Guid) return ".png";
             if (format.Guid == ImageFormat.Jpeg.Guid) return ".jpg";
             if (format.Guid == ImageFormat.Bmp.Guid || format.Guid == ImageFormat.MemoryBmp.Guid) return ".bmp";

@@ -468,7 +468,7 @@ namespace SOLVARIO.Common.FileSystem.Data
                 id: Guid.NewGuid(),
                 rect: drawing.Rect.FromFile(),
                 text: drawing.Text,
-                parameters: new MediaDrawingBlurParams(drawing.Font.FromFile()));
+                @params: new MediaDrawingBlurParams(drawing.Font.FromFile()));
         }
 
         public static FileV3MediaDrawingEllipse ToFileV3(this MediaDrawingEllipse drawing)
@@ -485,7 +485,7 @@ namespace SOLVARIO.Common.FileSystem.Data
                 id: Guid.NewGuid(),
                 rect: drawing.Rect.FromFile(),
                 text: drawing.Text,
-                parameters: new MediaDrawingShapeParams(
+                @params: new MediaDrawingShapeParams(
                     font: drawing.Font.FromFile(),
                     fill: drawing.Fill.FromFile(),
                     stroke: drawing.Stroke.FromFile(),
@@ -508,8 +508,8 @@ namespace SOLVARIO.Common.FileSystem.Data
                 id: Guid.NewGuid(),
                 start: drawing.Start.FromFile(),
                 end: drawing.End.FromFile(),
-                parameters: new MediaDrawingLineParams(
-                    arrowType: drawing.ArrowStyle.FromFile(),
+                @params: new MediaDrawingLineParams(
+                    arrowStyle: drawing.ArrowStyle.FromFile(),
                     stroke: drawing.Stroke.FromFile(),
                     strokeThickness: drawing.StrokeThickness,
                     strokeDash: drawing.StrokeDash.FromFile(),
@@ -535,7 +535,7 @@ namespace SOLVARIO.Common.FileSystem.Data
             return new MediaDrawingPolyline(
                 id: Guid.NewGuid(),
                 points: drawing.Points.Select(p => p.FromFile()).ToArray(),
-                parameters: new MediaDrawingPolylineParams(
+                @params: new MediaDrawingPolylineParams(
                     stroke: drawing.Stroke.FromFile(),
                     strokeThickness: drawing.StrokeThickness,
                     strokeDash: null,
@@ -557,7 +557,7 @@ namespace SOLVARIO.Common.FileSystem.Data
                 id: Guid.NewGuid(),
                 rect: drawing.Rect.FromFile(),
                 text: drawing.Text,
-                parameters: new MediaDrawingRectangleParams(
+                @params: new MediaDrawingRectangleParams(
                    radiusX: drawing.RadiusX,
                    radiusY: drawing.RadiusY,
                    font: drawing.Font.FromFile(),
@@ -583,7 +583,7 @@ namespace SOLVARIO.Common.FileSystem.Data
                 sequenceId: drawing.SequenceId, 
                 start: drawing.Start.FromFile(), 
                 end: drawing.End.FromFile(),
-                parameters: new MediaDrawingSequenceParams(
+                @params: new MediaDrawingSequenceParams(
                     stroke: drawing.Stroke.FromFile(),
                     strokeThickness: drawing.StrokeThickness,
                     strokeDash: null,
@@ -604,7 +604,7 @@ namespace SOLVARIO.Common.FileSystem.Data
                 id: Guid.NewGuid(),
                 rect: drawing.Rect.FromFile(),
                 text: drawing.Text,
-                parameters: new MediaDrawingShapeParams(
+                @params: new MediaDrawingShapeParams(
                     font: drawing.Font.FromFile(),
                     fill: drawing.Fill.FromFile(),
                     stroke: drawing.Stroke.FromFile(),
@@ -624,7 +624,7 @@ namespace SOLVARIO.Common.FileSystem.Data
                 id: Guid.NewGuid(), 
                 imageSource: drawing.ImageSource, 
                 rect: drawing.Rect.FromFile(), 
-                parameters: new MediaDrawingImageParams());
+                @params: new MediaDrawingImageParams());
         }
 
         // Media parameters transformation
