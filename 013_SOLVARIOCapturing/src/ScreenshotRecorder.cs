@@ -3,8 +3,8 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using SOLVARIO.Common;
-using CyveRa.UI;
-using CyveRa.UI.Native;
+using Se7enRedLines.UI;
+using Se7enRedLines.UI.Native;
 using Size = SOLVARIO.Common.Size;
 
 namespace SOLVARIO.Capturing

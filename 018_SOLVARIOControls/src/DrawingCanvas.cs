@@ -12,8 +12,8 @@ using System.Windows.Shapes;
 using Bobasoft;
 using Bobasoft.Presentation;
 using SOLVARIO.Controls.DrawingTools;
-using SOLVARIO.Core.Messages.Document;
-using SOLVARIO.Core.Messages.Drawings;
+using static SOLVARIO.Core.Messages.Document;
+using static SOLVARIO.Core.Messages.Drawings;
 using SOLVARIO.Core.Messaging;
 using SOLVARIO.Core.UndoManager;
 

@@ -2,7 +2,7 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Media;
-using SOLVARIO.Core.Messages.Document;
+using static SOLVARIO.Core.Messages.Document;
 using SOLVARIO.Cmn.Services;
 
 namespace SOLVARIO.Controls

@@ -1,9 +1,9 @@
 using System.Windows.Input;
 using System.Linq;
-using SOLVARIO.Core.Messages.Document;
+using static SOLVARIO.Core.Messages.Document;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
-using SOLVARIO.Core.Messages.Drawings;
+using static SOLVARIO.Core.Messages.Drawings;
 
 namespace SOLVARIO.Controls
 {

@@ -2,7 +2,7 @@ using System.Windows.Input;
 using System.IO;
 using System.Windows;
 using Point = System.Windows.Point;
-using SOLVARIO.Core.Messages.Document;
+using static SOLVARIO.Core.Messages.Document;
 
 namespace SOLVARIO.Controls
 {

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SOLVARIO.Capturing;
 using SOLVARIO.Common;
-using CyveRa.Collections;
+using Se7enRedLines.Collections;
 
 namespace SOLVARIO.UI
 {

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
-using CyveRa.UI;
+using Se7enRedLines.UI;
 
 namespace SOLVARIO.UI
 {

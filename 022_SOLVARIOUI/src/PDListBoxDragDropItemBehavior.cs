@@ -179,7 +179,7 @@ namespace SOLVARIO.UI
                 // the selection to that single item.
                 if ((itemsControl.SelectionMode == SelectionMode.Extended ||
                      itemsControl.SelectionMode == SelectionMode.Multiple) && _itemClicked.IsSelected &&
-                    !CyveRa.UI.KeyboardHelper.IsCtrlKeyDown() && !CyveRa.UI.KeyboardHelper.IsShiftKeyDown())
+                    !Se7enRedLines.UI.KeyboardHelper.IsCtrlKeyDown() && !Se7enRedLines.UI.KeyboardHelper.IsShiftKeyDown())
                 {
                     _isSelectionHandled = true;
                     e.Handled = true;
@@ -215,7 +215,7 @@ namespace SOLVARIO.UI
                 // Finishes the deferred single-item selection from mouse down, but only when no
                 // drag took place.
                 if (!_isDragging && _isSelectionHandled &&
-                    !CyveRa.UI.KeyboardHelper.IsCtrlKeyDown() && !CyveRa.UI.KeyboardHelper.IsShiftKeyDown())
+                    !Se7enRedLines.UI.KeyboardHelper.IsCtrlKeyDown() && !Se7enRedLines.UI.KeyboardHelper.IsShiftKeyDown())
                 {
                     var point = e.GetPosition(itemsControl);
                     var serverManagerListBoxItem = itemsControl.GetItemContainerFromPoint(point) as ListBoxItem;

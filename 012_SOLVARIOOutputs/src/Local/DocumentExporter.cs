@@ -14,7 +14,7 @@ using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Outputs.Data;
 using SOLVARIO.UI;
-using CyveRa.UI;
+using Se7enRedLines.UI;
 using SOLVARIO.Capturing;
 
 namespace SOLVARIO.Outputs.Local

@@ -4,7 +4,7 @@ namespace SOLVARIO.Core.BaseImageOperations
 
   using SOLVARIO.Common.KeyData;
   using SOLVARIO.Core.PDSettings;
-  using SOLVARIO.Core.PDSettings.AppSettings;
+  using static SOLVARIO.Core.PDSettings.AppSettings;
   using SOLVARIO.Common.Logging;
 
   using System.Windows;

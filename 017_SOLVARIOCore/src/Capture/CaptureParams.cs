@@ -3,7 +3,7 @@ namespace SOLVARIO.Core.Capture
   using System.Drawing;
   using System.Windows.Forms;
 
-  using SOLVARIO.Core.PDSettings.AppSettings;
+  using static SOLVARIO.Core.PDSettings.AppSettings;
 
   public class CaptureParams
   {

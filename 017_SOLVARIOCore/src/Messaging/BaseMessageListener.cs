@@ -3,7 +3,7 @@ using System;
 using GalaSoft.MvvmLight.Messaging;
 
 using SOLVARIO.Common;
-using SOLVARIO.Common.Messages;
+using static SOLVARIO.Common.Messages;
 using SOLVARIO.Common.UndoManager;
 
 namespace SOLVARIO.Core.Messaging

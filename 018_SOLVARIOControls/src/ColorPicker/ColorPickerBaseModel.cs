@@ -1,5 +1,5 @@
 using SOLVARIO.Controls.ColorPicker;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Media;

@@ -4,7 +4,7 @@ using System.Windows.Input;
 using Bobasoft;
 using Bobasoft.Presentation;
 using SOLVARIO.Core.Messaging;
-using SOLVARIO.Core.Messages.Drawings;
+using static SOLVARIO.Core.Messages.Drawings;
 using SOLVARIO.Core.UndoManager;
 
 namespace SOLVARIO.Controls.DrawingTools

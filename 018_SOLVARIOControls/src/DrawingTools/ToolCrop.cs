@@ -4,7 +4,7 @@ using System.IO;
 
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
-using SOLVARIO.Core.Messages.Document;
+using static SOLVARIO.Core.Messages.Document;
 using SOLVARIO.Cmn.Services;
 
 namespace SOLVARIO.Controls.DrawingTools

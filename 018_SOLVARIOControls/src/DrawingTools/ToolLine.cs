@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using System.IO;
-using SOLVARIO.Core.Messages.Document;
+using static SOLVARIO.Core.Messages.Document;
 using Point = System.Windows.Point;
 
 namespace SOLVARIO.Controls.DrawingTools

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
-using SOLVARIO.Core.Messages.Drawings;
-using SOLVARIO.Core.Messages.Document;
+using static SOLVARIO.Core.Messages.Drawings;
+using static SOLVARIO.Core.Messages.Document;
 
 namespace SOLVARIO.Controls.DrawingTools
 {

@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight;
 using SOLVARIO.Common.Data;
 using System.Windows.Input;
 using System;
-using CyveRa.UI;
+using Se7enRedLines.UI;
 
 namespace SOLVARIO.UI.Data
 {

@@ -1,6 +1,6 @@
 using SOLVARIO.Common.Data;
-using CyveRa;
-using CyveRa.UI;
+using Se7enRedLines;
+using Se7enRedLines.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using SOLVARIO.Common.Data;
-using CyveRa;
+using Se7enRedLines;
 
 namespace SOLVARIO.UI.Data
 {

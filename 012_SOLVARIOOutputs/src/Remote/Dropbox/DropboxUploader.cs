@@ -3,7 +3,7 @@ using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Outputs.Data;
 using SOLVARIO.Outputs.Remote.Dropbox.DropboxAPI;
 using SOLVARIO.UI;
-using CyveRa.UI;
+using Se7enRedLines.UI;
 using System;
 using System.IO;
 

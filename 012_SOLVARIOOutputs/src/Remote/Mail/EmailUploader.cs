@@ -5,7 +5,7 @@ namespace SOLVARIO.Outputs.Remote.Mail
     using System.IO;
     using SOLVARIO.Common.Logging;
     using SOLVARIO.Core.PDSettings;
-    using SOLVARIO.Core.PDSettings.AppSettings;
+    using static SOLVARIO.Core.PDSettings.AppSettings;
     using SOLVARIO.Outputs.Local;
     using SOLVARIO.Outputs.Properties;
     using Ionic.Zip;

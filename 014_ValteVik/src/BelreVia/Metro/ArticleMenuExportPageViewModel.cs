@@ -11,7 +11,7 @@ using BelreVia.Metro;
 using BelreVia.Metro.Dialogs.Export;
 using BelreVia.Metro.Models;
 using SOLVARIO.Common;
-using SOLVARIO.Common.AppMessages;
+using static SOLVARIO.Common.AppMessages;
 using SOLVARIO.Common.CoreHost;
 using SOLVARIO.Common.Job;
 using SOLVARIO.Common.FileSystem;

@@ -2,7 +2,7 @@ using System;
 using SOLVARIO.Common;
 using SOLVARIO.UI.Data;
 using SOLVARIO.UI.Data.Information;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 
 namespace BelreVia.Metro

@@ -10,7 +10,7 @@ using System.Windows.Media.Imaging;
 using SOLVARIO.UI.Data;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.Messages;
+using static SOLVARIO.Common.Messages;
 using SOLVARIO.Core.Messaging;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common.UndoManager;

@@ -1,7 +1,7 @@
 using SOLVARIO.Common;
 using SOLVARIO.UI;
 using SOLVARIO.UI.Data;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using UserActionMsg;
+using static BelreVia.Metro.UserActionMsg;
 
 namespace BelreVia.Metro
 {

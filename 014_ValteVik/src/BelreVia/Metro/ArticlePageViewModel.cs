@@ -8,7 +8,7 @@ using System.Windows.Media;
 using GalaSoft.MvvmLight.Messaging;
 using BelreVia.Metro.Controls;
 using SOLVARIO.Common;
-using SOLVARIO.Common.DocArticleMessages;
+using static SOLVARIO.Common.DocArticleMessages;
 using SOLVARIO.Common.UndoManager;
 using SOLVARIO.UI;
 using SOLVARIO.UI.Drawing;
@@ -18,7 +18,7 @@ using Se7enRedLines.UI;
 using Se7enRedLines.UI.Command;
 using Se7enRedLines.UI.MVVM;
 using SOLVARIO.UI.Data;
-using BelreVia.Metro.Messages.Notifications;
+using static BelreVia.Metro.Messages.Notifications;
 using BelreVia.Metro.Properties;
 
 namespace BelreVia.Metro

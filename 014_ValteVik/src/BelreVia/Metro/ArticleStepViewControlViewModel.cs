@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Controls.AttachedProperties;
-using SOLVARIO.UI.CapturingMsg;
+using static SOLVARIO.UI.CapturingMsg;
 using SOLVARIO.UI.Data;
 using BelreVia.Metro.Controls;
 using BelreVia.Metro.Models;

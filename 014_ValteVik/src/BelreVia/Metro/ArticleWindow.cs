@@ -5,7 +5,7 @@ using GalaSoft.MvvmLight.Messaging;
 
 using SOLVARIO.Common.App;
 using SOLVARIO.Common.Data;
-using SOLVARIO.UI.CapturingMsg;
+using static SOLVARIO.UI.CapturingMsg;
 using SOLVARIO.UI.Data;
 using SOLVARIO.UI.UserActionMsg;
 using SOLVARIO.UI.Validation;

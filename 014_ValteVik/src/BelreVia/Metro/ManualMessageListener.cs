@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.DocManualMsg;
+using static SOLVARIO.Common.DocManualMsg;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Common.UndoManager;
 using SOLVARIO.Core.Messaging;

@@ -1,7 +1,7 @@
 using System;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
-using SOLVARIO.Common.DocManualMsg;
+using static SOLVARIO.Common.DocManualMsg;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Common.UndoManager;
 using SOLVARIO.Core.Messaging;

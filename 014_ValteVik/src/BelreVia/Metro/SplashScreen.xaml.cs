@@ -3,12 +3,12 @@ using SOLVARIO.Core;
 using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
-using CyveRa;
-using CyveRa.UI.MVVM;
+using Se7enRedLines;
+using Se7enRedLines.UI.MVVM;
 using SOLVARIO.Capturing;
 using SOLVARIO.Common;
-using SOLVARIO.Common.AppMessages;
-using CyveRa.UI;
+using static SOLVARIO.Common.AppMessages;
+using Se7enRedLines.UI;
 
 namespace BelreVia.Metro
 {

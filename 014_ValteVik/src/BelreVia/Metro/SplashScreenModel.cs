@@ -1,7 +1,5 @@
 using Segment;
-using CyveRa.IO;
-using CyveRa.UI.MVVM;
-using CyveRa.UI.Service;
+using Se7enRedLines.UI.MVVM;
 using System;
 using System.Windows;
 using SOLVARIO.Capturing;
@@ -9,7 +7,7 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Common.Helpers;
 using SOLVARIO.Common.Services;
-using UserActionMsg = SOLVARIO.Common.AppMessages.UserActionMessages;
+using UserActionMsg = BelreVia.Metro.UserActionMsg;
 
 namespace BelreVia.Metro
 {

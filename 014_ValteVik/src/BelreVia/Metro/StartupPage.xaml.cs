@@ -1,6 +1,6 @@
 using System.CodeDom.Compiler;
 using System.Windows.Controls;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro
 {

@@ -1,11 +1,10 @@
 using GalaSoft.MvvmLight.Messaging;
-using CyveRa.IO;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using System;
 using System.Windows;
 using SOLVARIO.Common;
 using SOLVARIO.Common.App;
-using SOLVARIO.Common.AppMessages;
+using static SOLVARIO.Common.AppMessages;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Common.Helpers.Web;
@@ -16,15 +15,14 @@ using SOLVARIO.Core.Server;
 using SOLVARIO.Core.Services;
 using SOLVARIO.Core.UI;
 using SOLVARIO.UI.Data;
-using UIMsg = SOLVARIO.Common.AppMessages.UIAppMessage;
+using UIMsg = BelreVia.Metro.UIMsg;
 using UINavigationMessages = SOLVARIO.Common.AppMessages.UINavigationMessages;
-using UINavigationMsg = SOLVARIO.Common.AppMessages.UINavigationMessages;
-using UINavWorkspaceTarget = SOLVARIO.Common.AppMessages.UINavigationMessages.UINavWorkspaceTarget;
-using UserActionMsg = SOLVARIO.Common.AppMessages.UserActionMessages;
+using UINavigationMsg = BelreVia.Metro.UINavigationMsg;
+using UINavWorkspaceTarget = BelreVia.Metro.UINavWorkspaceTarget;
+using UserActionMsg = BelreVia.Metro.UserActionMsg;
 using UIAssets = SOLVARIO.Common.UI.UIAssets;
 using SOLVARIO.UI.Services;
-using CyveRa;
-using CyveRa.Extensions;
+using Se7enRedLines;
 using SOLVARIO.Common.Logging;
 using System.Net.Http.Headers;
 using SOLVARIO.UI.Data.Loader;
@@ -430,18 +428,18 @@ namespace BelreVia.Metro
 
             // Hotkeys are re-registered on every workspace init, including after
             // WorkspaceOpenedMessage.
-            CyveRa.UI.HotkeyManager.ReInitHotkey(pdHotkeys.Hotkeys.Values.ToArray());
+            Se7enRedLines.UI.HotkeyManager.ReInitHotkey(pdHotkeys.Hotkeys.Values.ToArray());
 
             // load workspace
             var wsd = CoreGlobal.Workspace;
             Workspace = WorkspaceMapper.ToViewModel(wsd);
         }
 
-        protected void ShowFailedHotkeys(CyveRa.UI.HotkeyInfo[] hotkeys)
+        protected void ShowFailedHotkeys(Se7enRedLines.UI.HotkeyInfo[] hotkeys)
         {
             bool hotkeyConflict;
             // One failed registration is enough to show a single warning for all of them.
-            hotkeyConflict = hotkeys.Where(x => x.Status == CyveRa.UI.HotkeyStatus.Failed).ToArray().Any();
+            hotkeyConflict = hotkeys.Where(x => x.Status == Se7enRedLines.UI.HotkeyStatus.Failed).ToArray().Any();
 
             if (hotkeyConflict)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.Messages;
+using static SOLVARIO.Common.Messages;
 
 namespace BelreVia.Metro {
     /// <summary>

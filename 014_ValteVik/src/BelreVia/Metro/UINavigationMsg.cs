@@ -1,5 +1,5 @@
 using System.Windows;
-using SOLVARIO.Common.Messages;
+using static SOLVARIO.Common.Messages;
 
 namespace BelreVia.Metro
 {

@@ -1,6 +1,6 @@
 using System;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.Messages;
+using static SOLVARIO.Common.Messages;
 using SOLVARIO.Common.Shared.Data.Media;
 using SOLVARIO.Common.Shared.Data.Properties;
 using BelreVia.Metro.Controls;

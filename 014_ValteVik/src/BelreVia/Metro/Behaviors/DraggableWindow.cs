@@ -3,7 +3,7 @@ namespace BelreVia.Metro.Behaviors
     using System;
     using System.Windows.Input;
     using System.Windows.Interactivity;
-    using CyveRa.UI.MVVM;
+    using Se7enRedLines.UI.MVVM;
 
     /// <summary>
     /// Lets the user move the window by pressing the left mouse button anywhere on it.

@@ -6,7 +6,7 @@ namespace BelreVia.Metro.Behaviors
     using System.Windows.Interactivity;
     using SOLVARIO.Capturing;
     using SOLVARIO.Common;
-    using CyveRa.UI;
+    using Se7enRedLines.UI;
 
     /// <summary>
     /// Pauses the screenshot recorder while the pointer is over the element and resumes it when the

@@ -1,6 +1,6 @@
 namespace BelreVia.Metro.Controls
 {
-    using CyveRa.UI.MVVM;
+    using Se7enRedLines.UI.MVVM;
 
     public class StatusBarViewModel : ViewModel
     {

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using BelreVia.Explorer.Events;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs
 {

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs
 {

@@ -8,7 +8,7 @@ using PD.Events;
 using SOLVARIO.UI.Data;
 using BelreVia.Explorer.Events;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs
 {

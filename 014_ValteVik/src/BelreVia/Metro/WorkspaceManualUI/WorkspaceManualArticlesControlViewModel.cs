@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.DocManualMsg;
+using static SOLVARIO.Common.DocManualMsg;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Core.UI;
 using SOLVARIO.UI;

@@ -1,5 +1,5 @@
 using System.Windows;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.WorkspaceManualUI
 {

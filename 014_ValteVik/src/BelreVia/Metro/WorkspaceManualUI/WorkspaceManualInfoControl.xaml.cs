@@ -1,6 +1,6 @@
 using System.Windows;
 
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.WorkspaceManualUI
 {

@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
 
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using SOLVARIO.UI;
 
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Analytic;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.DocManualMsg;
+using static SOLVARIO.Common.DocManualMsg;
 using SOLVARIO.Common.Logging;
 using SOLVARIO.UI.Data;
 

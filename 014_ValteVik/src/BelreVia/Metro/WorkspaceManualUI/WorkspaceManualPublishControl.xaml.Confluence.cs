@@ -1,15 +1,15 @@
 using System;
 using System.Linq;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using BelreVia.Metro.Dialogs.Confluence;
 using BelreVia.Metro.Models;
-using BelreVia.Metro.Models.FileMenuPublishing;
+using static BelreVia.Metro.Models.FileMenuPublishing;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Outputs.Job;
 using SOLVARIO.Outputs.Remote.Confluence;
-using CyveRa;
+using Se7enRedLines;
 
 namespace BelreVia.Metro.WorkspaceManualUI
 {

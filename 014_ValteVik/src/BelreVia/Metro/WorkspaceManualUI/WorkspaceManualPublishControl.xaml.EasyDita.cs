@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Collections.ObjectModel;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using BelreVia.Metro.Dialogs.EasyDita;
 using BelreVia.Metro.Models;
-using BelreVia.Metro.Models.FileMenuPublishing;
+using static BelreVia.Metro.Models.FileMenuPublishing;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using BelreVia.Metro.Dialogs.SharePoint;
-using BelreVia.Metro.Models.FileMenuPublishing;
+using static BelreVia.Metro.Models.FileMenuPublishing;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;

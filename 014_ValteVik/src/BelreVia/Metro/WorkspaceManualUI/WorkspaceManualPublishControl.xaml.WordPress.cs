@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using BelreVia.Metro.Dialogs.WordPress;
-using BelreVia.Metro.Models.FileMenuPublishing;
+using static BelreVia.Metro.Models.FileMenuPublishing;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;

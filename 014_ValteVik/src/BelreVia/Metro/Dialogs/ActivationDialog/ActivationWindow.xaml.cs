@@ -1,6 +1,6 @@
 using System.Windows;
 using SOLVARIO.Common;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs.ActivationDialog
 {

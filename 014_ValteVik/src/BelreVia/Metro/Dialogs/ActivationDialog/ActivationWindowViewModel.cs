@@ -5,7 +5,7 @@ using Microsoft.SharePoint.Client;
 using SOLVARIO.Common;
 using SOLVARIO.Core.Services;
 using SOLVARIO.Core.UI;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs.ActivationDialog
 {

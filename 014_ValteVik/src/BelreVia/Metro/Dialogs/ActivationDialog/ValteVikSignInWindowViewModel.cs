@@ -4,7 +4,7 @@ using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Core.Services;
 using SOLVARIO.Core.UI;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs.ActivationDialog
 {

@@ -7,7 +7,7 @@ using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs.Remote.Dropbox;
 using SOLVARIO.Outputs.Remote.Dropbox.DropboxAPI;
 using Se7enRedLines.UI.MVVM;
-using UserActionMsg = SOLVARIO.Common.UserActionMessages;
+using UserActionMsg = BelreVia.Metro.UserActionMsg;
 
 namespace BelreVia.Metro.Dialogs.Dropbox
 {

@@ -6,7 +6,7 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using BelreVia.Metro.Models.AccountOptionsModel;
 using Se7enRedLines.UI.MVVM;
-using UserActionMsg;
+using static BelreVia.Metro.UserActionMsg;
 using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs.Remote;
 using SOLVARIO.Outputs.Remote.EasyDita;

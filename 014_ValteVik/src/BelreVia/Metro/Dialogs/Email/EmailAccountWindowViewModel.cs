@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using UserActionMsg;
+using static BelreVia.Metro.UserActionMsg;
 
 namespace BelreVia.Metro.Dialogs.Email
 {

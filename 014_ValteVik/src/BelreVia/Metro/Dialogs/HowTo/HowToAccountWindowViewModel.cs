@@ -7,8 +7,8 @@ using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs.Remote.HowTo;
 using BelreVia.Common.Data;
 using BelreVia.Metro.Models;
-using CyveRa.UI.MVVM;
-using UserActionMsg = BelreVia.Common.UserActionMsg;
+using Se7enRedLines.UI.MVVM;
+using UserActionMsg = BelreVia.Metro.UserActionMsg;
 
 namespace BelreVia.Metro.Dialogs.HowTo
 {

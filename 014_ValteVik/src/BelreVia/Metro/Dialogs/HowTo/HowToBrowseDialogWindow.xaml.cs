@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using SOLVARIO.Common;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs.HowTo
 {

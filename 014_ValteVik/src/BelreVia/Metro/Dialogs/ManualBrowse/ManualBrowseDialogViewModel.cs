@@ -6,7 +6,7 @@ using SOLVARIO.Core.UI;
 using SOLVARIO.UI.Data;
 using BelreVia.Explorer.Events;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs.ManualBrowse
 {

@@ -1,6 +1,6 @@
 using SOLVARIO.Common;
 using SOLVARIO.Common.Job;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs.Publish
 {

@@ -10,7 +10,7 @@ using SOLVARIO.UI.Data;
 using SOLVARIO.UI.Data.JobHistory;
 using BelreVia.Explorer.Core;
 using BelreVia.Metro.Models;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 namespace BelreVia.Metro.Dialogs.Publish
 {

@@ -5,7 +5,7 @@ using System.Threading;
 using GalaSoft.MvvmLight.Messaging;
 using BelreVia.Metro.Models;
 using SOLVARIO.Core.UI;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Outputs.Remote.SharePoint;

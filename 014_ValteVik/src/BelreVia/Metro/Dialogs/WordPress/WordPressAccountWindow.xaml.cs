@@ -4,7 +4,7 @@ namespace BelreVia.Metro.Dialogs.WordPress {
     using System.Windows.Media.Animation;
     using SOLVARIO.Common;
     using SOLVARIO.Common.Data;
-    using CyveRa.UI.MVVM;
+    using Se7enRedLines.UI.MVVM;
 
     /**
      * <remarks>

@@ -7,7 +7,7 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs.Remote.Wordpress;
-using CyveRa.UI.MVVM;
+using Se7enRedLines.UI.MVVM;
 
 #endregion
 
