@@ -29,7 +29,7 @@ public static class BrowserTutorialExporter
             settings?.Extension ?? ".mp4");
         // A target is captured only when the caller did not supply one.
         target ??= await RecordingExportTarget.CaptureAsync(
-            RecordingExportSource.Capture(original), destination, settings?.Extension ?? ".mp4", cancellationToken).ConfigureAwait(false);
+            RecordingExportSource.Capture(original, true, true), destination, settings?.Extension ?? ".mp4", cancellationToken).ConfigureAwait(false);
         await ExportPublisher.PublishRecordingAsync(
             original,
             destination,
@@ -95,7 +95,7 @@ public static class BrowserTutorialExporter
         EditedRecordingFiles.RequirePaidAccess(currentEntitlement);
         var (original, destination) = EditedRecordingFiles.GetPaths(recordingPath, destinationPath, ".srt");
         target ??= await RecordingExportTarget.CaptureAsync(
-            RecordingExportSource.Capture(original), destination, ".srt", cancellationToken).ConfigureAwait(false);
+            RecordingExportSource.Capture(original, true, true), destination, ".srt", cancellationToken).ConfigureAwait(false);
         // The target, whether supplied or just captured, is checked against these paths before
         // loading.
         target.RequireCurrent(original, destination);

@@ -342,4 +342,8 @@ public sealed class MarkdownExportRecoveryException : IOException
 {
     /// <summary>WARNING: this directory can contain the last good Markdown document and companion images.</summary>
     public string BackupDirectory { get; }
+
+    public MarkdownExportRecoveryException(string backupDirectory, Exception commitFailure, Exception rollbackFailure)
+        : base($"The Markdown export failed and could not be rolled back; the previous files are in {backupDirectory}.",
+            new AggregateException(commitFailure, rollbackFailure)) => BackupDirectory = backupDirectory;
 }

@@ -91,7 +91,7 @@ public static class HtmlProjectExporter
             """;
             // UTF-8 without a byte order mark, matching the meta charset declaration.
             await File.WriteAllTextAsync(staging, html, new UTF8Encoding(false), token);
-        }, project.AuthorizeStagedFile, cancellationToken, localDestination: project.LocalDestination, openSources: project.OpenPublicationSourcesAsync);
+        }, project.AuthorizeStagedFile, cancellationToken, tutorialDestination: project.LocalDestination, openPublicationSources: project.OpenPublicationSourcesAsync);
 
     /// <summary>
     /// Self-contained stylesheet. Everything here is static text — nothing is interpolated from

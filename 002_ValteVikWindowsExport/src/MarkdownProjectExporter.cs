@@ -79,7 +79,7 @@ public static class MarkdownProjectExporter
             // Lines are joined with LF only and written without a byte order mark.
             await File.WriteAllTextAsync(documentPath, string.Join('\n', lines), new UTF8Encoding(false), token);
         }, project.AuthorizeStagedFile, cancellationToken,
-            localDestination: project.LocalDestination, openSources: project.OpenPublicationSourcesAsync);
+            tutorialDestination: project.LocalDestination, openPublicationSources: project.OpenPublicationSourcesAsync);
 
     static void EnsureImageDirectory(string path)
     {

@@ -201,7 +201,7 @@ public sealed class NotionTutorialArtifact : IDisposable
                     block.Step.Caption);
                 if (block.Step.ScreenshotFile is not null)
                 {
-                    var png = await document.RenderScreenshotPngAsync(block, token, checkEntitlement: true).ConfigureAwait(false)
+                    var png = await document.RenderScreenshotPngAsync(block, token).ConfigureAwait(false)
                         ?? throw new InvalidDataException($"The screenshot for step {block.Step.Id} is unavailable.");
                     artifact.RequireCurrentAccess();
                     // Screenshots over 20 MiB (20,971,520 bytes) are rejected.

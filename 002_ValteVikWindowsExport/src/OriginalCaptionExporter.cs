@@ -15,7 +15,7 @@ public static class OriginalCaptionExporter
     {
         var (source, destination) = EditedRecordingFiles.GetPaths(recordingPath, destinationPath, ".srt");
         target ??= await RecordingExportTarget.CaptureAsync(
-            Project.RecordingExportSource.Capture(source), destination, ".srt", cancellationToken).ConfigureAwait(false);
+            Project.RecordingExportSource.Capture(source, false, true), destination, ".srt", cancellationToken).ConfigureAwait(false);
         // Only targets confirmed to track speech captions are accepted.
         if (!target.TracksSpeechCaptions)
             throw new ArgumentException("The original speech captions were not confirmed for this export.", nameof(target));

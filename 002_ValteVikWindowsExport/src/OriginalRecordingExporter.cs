@@ -17,7 +17,7 @@ public static class OriginalRecordingExporter
         // converter.
         bool isMp4 = Path.GetExtension(source).Equals(".mp4", StringComparison.OrdinalIgnoreCase);
         RecordingExportTarget target = await RecordingExportTarget.CaptureAsync(
-            RecordingExportSource.Capture(source), destination, ".mp4", cancellationToken).ConfigureAwait(false);
+            RecordingExportSource.Capture(source, false, false), destination, ".mp4", cancellationToken).ConfigureAwait(false);
         await ExportPublisher.PublishRecordingAsync(source, destination, (staging, token) =>
         {
             token.ThrowIfCancellationRequested();
@@ -115,7 +115,7 @@ public static class OriginalRecordingExporter
             // Only encoded or rendered output reaches this check. The copy path has already
             // returned.
             EditedRecordingFiles.ValidateVideo(staging, duration, audio, size, token, settings);
-        }, static () => { }, cancellationToken, target, retainEditViewsOnSuccess: true).ConfigureAwait(false);
+        }, static () => { }, cancellationToken, target).ConfigureAwait(false);
     }
 
     /// <summary>True when the source already matches the export settings, so no transcode is needed.</summary>

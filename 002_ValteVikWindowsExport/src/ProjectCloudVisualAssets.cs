@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using SkiaSharp;
 using ValteVik.Contracts;
 using ValteVik.Intelligence;
-using ValteVik.Windows.Persistence;
 using ValteVik.Windows.Project;
 
 namespace ValteVik.Windows.Export;
@@ -35,10 +34,8 @@ public sealed class ProjectCloudVisualAssets
         // The manifest is checked before the file is opened, so a step that was edited or removed
         // since the caller read it yields null.
         if (!await ManifestMatchesAsync(source, step, token).ConfigureAwait(false)) return null;
-        string path = ProjectStagePaths.FileName(Path.Combine(_directory, "screenshots"), step.Screenshot.File) ?? "";
-        if (path.Length == 0) return null;
-        int width = step.Screenshot.Size.Width;
-        int height = step.Screenshot.Size.Height;
+        if (step.ScreenshotFile is not { } file || !IsScreenshotBasename(file)) return null;
+        string path = Path.Combine(_directory, "images", file);
         try
         {
             await using var input = new FileStream(
@@ -46,38 +43,38 @@ public sealed class ProjectCloudVisualAssets
                 FileMode.Open,
                 FileAccess.Read,
                 FileShare.Read,
-                PrivateJsonFile.MaximumSize,
+                65_536,
                 FileOptions.Asynchronous | FileOptions.SequentialScan);
-            ProjectMediaVersion version = ProjectMediaVersion.Read(input) ??
+            ProjectMediaVersion version = ProjectMediaVersion.Read(path) ??
                 throw new IOException("Could not read the screenshot file status.");
-            if (!CaptureStore.HasValidPng(input, MaximumSourceBytes, step.Screenshot.Size))
-                return null;
-            // The recorded size drives the render buffer, so a file whose header disagrees with
-            // the step is rejected here and again by the codec in Render.
-            if ((step.Screenshot.Size.Width, step.Screenshot.Size.Height) != PngImage.ReadSize(input))
-                return null;
+            // The PNG header size drives the render buffer; the codec in Render must agree with it.
+            byte[] header = new byte[33];
+            if (input.Length is < 33 or > MaximumSourceBytes) return null;
+            await input.ReadExactlyAsync(header, token).ConfigureAwait(false);
+            if (!BrandLogoPng.TryReadDimensions(header, out uint pngWidth, out uint pngHeight) ||
+                (ulong)pngWidth * pngHeight > 33_554_432) return null;
+            int width = (int)pngWidth, height = (int)pngHeight;
             // The fingerprint is tied to the version read from the open stream, and both
             // continuity checks below compare against it.
             ProjectFileFingerprint fingerprint = ProjectFileFingerprint.Capture(path, version);
             // These bytes are read by path, so the fingerprint recheck below must pass before they
             // are rendered.
             byte[] png = File.ReadAllBytes(path);
-            LogicalRect[] redact = (await _scan(path, png, token).ConfigureAwait(false)).ToArray();
+            LogicalRect[] redact = (await _scan(source.SourceLanguage, png, token).ConfigureAwait(false)).ToArray();
             LogicalRect[] obscure = RedactionGeometry(step).Select(NormalizedBounds).ToArray();
             // A zero-sized, non-finite or fully off-image annotation rejects the whole sample
             // rather than leaving that area unmasked.
             if (obscure.Any(region => PixelBounds(region, width, height).IsEmpty)) return null;
             // Both the manifest and the media are checked again after the scan, because the scan
             // awaits and either may change meanwhile.
-            if (!await CloudUploadReader.RunWhilePreservingContinuityAsync(
-                    () => MediaMatches(path, fingerprint),
-                    async cancellation => await ManifestMatchesAsync(source, step, cancellation).ConfigureAwait(false) &&
-                        await MediaMatchesAsync(path, fingerprint, cancellation).ConfigureAwait(false),
-                    token).ConfigureAwait(false))
+            Func<CancellationToken, Task<bool>> isCurrent = async cancellation =>
+                await ManifestMatchesAsync(source, step, cancellation).ConfigureAwait(false) &&
+                await MediaMatchesAsync(path, fingerprint, cancellation).ConfigureAwait(false);
+            if (!MediaMatches(path, fingerprint) || !await isCurrent(token).ConfigureAwait(false))
                 return null;
             byte[]? redacted = Render(png, width, height, redact, obscure, token);
-            // The hash covers the redacted output, not the source screenshot.
-            return redacted is null ? null : new CloudVisualSample(redacted, SHA256.HashData(redacted));
+            // The sample rechecks the manifest and the media before it is sent.
+            return redacted is null ? null : new CloudVisualSample(redacted, isCurrent) { IsMediaCurrent = () => MediaMatches(path, fingerprint) };
         }
         catch (FileNotFoundException) { return null; }
         catch (DirectoryNotFoundException) { return null; }
@@ -115,15 +112,17 @@ public sealed class ProjectCloudVisualAssets
     {
         try
         {
-            string path = ProjectPackageFiles.Manifest(_directory);
+            string path = Path.Combine(_directory, "session.json");
             await using var input = new FileStream(
                 path,
                 FileMode.Open,
                 FileAccess.Read,
                 FileShare.Read,
-                PrivateJsonFile.MaximumSize,
+                65_536,
                 FileOptions.Asynchronous | FileOptions.SequentialScan);
-            SessionManifest? current = await ProjectArchiveReader.DecodeManifestAsync(input).ConfigureAwait(false);
+            if (input.Length > MaximumManifestBytes) return false;
+            using var reader = new StreamReader(input);
+            SessionManifest? current = ManifestJson.Read(await reader.ReadToEndAsync(token).ConfigureAwait(false));
             return current is not null &&
                 current.Id == source.Id &&
                 current.Steps.FirstOrDefault(candidate => candidate.Id == step.Id) == step;
@@ -131,7 +130,7 @@ public sealed class ProjectCloudVisualAssets
         catch (FileNotFoundException) { return false; }
         catch (DirectoryNotFoundException) { return false; }
         catch (PathTooLongException) { return false; }
-        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or InvalidDataException or InvalidTimeZoneException or ArgumentException or ObjectDisposedException) { return false; }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or InvalidDataException or System.Text.Json.JsonException or InvalidTimeZoneException or ArgumentException or ObjectDisposedException) { return false; }
     }
 
     private static IEnumerable<(LogicalPoint, LogicalPoint)> RedactionGeometry(CaptureStep step) =>

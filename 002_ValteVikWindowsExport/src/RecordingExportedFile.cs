@@ -80,6 +80,29 @@ public sealed class RecordingExportedFile : IFileShareAttachment
         }
     }
 
+    /// <summary>
+    /// Opens a copy of this file at another path; it must hold the same length and digest.
+    /// </summary>
+    internal async Task<FileStream> OpenVerifiedCopyAsync(string path, CancellationToken token)
+    {
+        token.ThrowIfCancellationRequested();
+        FileStream input = new(path, FileMode.Open, FileAccess.Read, FileShare.Read, 65_536,
+            FileOptions.Asynchronous | FileOptions.SequentialScan);
+        try
+        {
+            if (input.Length != _version.Length
+                || !(await SHA256.HashDataAsync(input, token).ConfigureAwait(false)).AsSpan().SequenceEqual(_digest))
+                throw new RecordingExportResultChangedException();
+            input.Position = 0;
+            return input;
+        }
+        catch
+        {
+            await input.DisposeAsync().ConfigureAwait(false);
+            throw;
+        }
+    }
+
     private static FileStream OpenRead(string path, ProjectMediaVersion version)
     {
         // The version is checked before and after the open, so a swap between the check and the

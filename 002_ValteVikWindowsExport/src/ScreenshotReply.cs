@@ -24,7 +24,7 @@ public sealed class ScreenshotReplyNotionArtifact
 
     private const int TransferChunkBytes = 64 * 1_024;
     private readonly byte[] _png;
-    private readonly Func<ExportEntitlement?> _currentEntitlement;
+    private readonly Func<ExportEntitlement> _currentEntitlement;
     private readonly CancellationToken _lifetime;
     private readonly Action? _validateSource;
     private readonly Action? _validateTransfer;
@@ -33,7 +33,7 @@ public sealed class ScreenshotReplyNotionArtifact
         Guid projectId,
         string title,
         byte[] png,
-        Func<ExportEntitlement?> currentEntitlement,
+        Func<ExportEntitlement> currentEntitlement,
         CancellationToken lifetime,
         Action? validateSource,
         Action? validateTransfer)
@@ -244,7 +244,7 @@ public sealed class ScreenshotReplyShareAttachment : IFileShareAttachment
     private const int TransferChunkBytes = 64 * 1_024;
     private readonly byte[] _png;
     private readonly int _screenshotCount;
-    private readonly Func<ExportEntitlement?> _currentEntitlement;
+    private readonly Func<ExportEntitlement> _currentEntitlement;
     private readonly CancellationToken _token;
     private readonly Action? _validateSource;
     private readonly Action? _validateContents;
@@ -252,7 +252,7 @@ public sealed class ScreenshotReplyShareAttachment : IFileShareAttachment
     internal ScreenshotReplyShareAttachment(
         byte[] png,
         int screenshotCount,
-        Func<ExportEntitlement?> currentEntitlement,
+        Func<ExportEntitlement> currentEntitlement,
         CancellationToken token,
         Action? validateSource,
         Action? validateContents)

@@ -86,7 +86,7 @@ public static class ScreenshotReplyDocumentExporter
             // The rendered PNG is not capped here. The document's total size is enforced by
             // CheckLength instead.
             using var image = SKBitmap.Decode((await ScreenshotPngExporter.RenderStyledAsync(source, step, project.ScreenshotStyle(step.Id),
-                project.ProjectDirectory, true, token, maximum: int.MaxValue, openSource: openSource).ConfigureAwait(false)).Bytes)
+                project.ProjectDirectory, true, token, maximumSourcePixel: int.MaxValue, openSource: openSource).ConfigureAwait(false)).Bytes)
                 ?? throw new InvalidDataException("Unable to decode the screenshot.");
             // The scale is capped at 1, so narrow screenshots keep their pixel size and only wider
             // ones shrink to the 624-pixel text width. A 1248-pixel-wide image gets a scale of

@@ -183,7 +183,7 @@ public static class ScreenshotReplyExporter
         if (shots.Length == 1 && (!includeCaption || string.IsNullOrWhiteSpace(shots[0].Step.Caption)))
         {
             var single = await ScreenshotPngExporter.RenderStyledAsync(shots[0].Source, shots[0].Step,
-                shots[0].Style, project.ProjectDirectory, token: token, openSource: openSource).ConfigureAwait(false);
+                shots[0].Style, project.ProjectDirectory, true, token: token, openSource: openSource).ConfigureAwait(false);
             // The styled PNG is decoded again so both paths return a bitmap owned by the caller.
             return SKBitmap.Decode(single.Bytes) ?? throw new InvalidDataException("Unable to decode the screenshot.");
         }

@@ -12,7 +12,7 @@ public sealed class ScreenshotReplyFileTransfer : IDisposable
     /// Renders the PNG only after its owning preview is confirmed present.
     public async Task<string> StageAsync(
         ScreenshotReplyDelivery delivery,
-        Func<ExportEntitlement?> currentEntitlement,
+        Func<ExportEntitlement> currentEntitlement,
         CancellationToken token = default)
     {
         token.ThrowIfCancellationRequested();

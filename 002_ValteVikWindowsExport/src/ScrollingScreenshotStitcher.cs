@@ -88,7 +88,7 @@ public sealed class ScrollingScreenshotStitcher : IDisposable
 
         if (Height + height > frameLimit) return ScrollingScreenshotUpdate.Full; // stitched image is full
         var chunkHeight = (int)height;
-        var strip = new SKBitmap(frame.Width, chunkHeight, opaque: frame.AlphaType == SKAlphaType.Opaque);
+        var strip = new SKBitmap(frame.Width, chunkHeight, isOpaque: frame.AlphaType == SKAlphaType.Opaque);
         try
         {
             using var stripCanvas = new SKCanvas(strip);
@@ -126,7 +126,7 @@ public sealed class ScrollingScreenshotStitcher : IDisposable
     {
         var width = Math.Max(1, Round(Width * scale));
         var height = Math.Max(1, Round(sourceHeight * scale));
-        var image = new SKBitmap(width, height, opaque: _strips.All(strip => strip.AlphaType == SKAlphaType.Opaque));
+        var image = new SKBitmap(width, height, isOpaque: _strips.All(strip => strip.AlphaType == SKAlphaType.Opaque));
         try
         {
             using var canvas = new SKCanvas(image);

@@ -105,6 +105,23 @@ internal static partial class StepImageRenderer
             RenderBitmap(block, source, maximumSourcePixel);
     }
 
+    /// <summary>
+    /// Decodes the screenshot from a stream; with requirePng, anything but a PNG is refused.
+    /// </summary>
+    public static SKBitmap RenderBitmap(
+        ExportBlock block,
+        Stream input,
+        int maximumSourcePixel,
+        bool requirePng)
+    {
+        using var codec = SKCodec.Create(input);
+        if (codec is null || requirePng && codec.EncodedFormat != SKEncodedImageFormat.Png)
+            throw new InvalidDataException($"The screenshot for step {block.Step.Id} is not a valid PNG.");
+        using var source = SKBitmap.Decode(codec) ?? throw new InvalidDataException(
+            $"The screenshot for step {block.Step.Id} is not a valid PNG.");
+        return RenderBitmap(block, source, maximumSourcePixel);
+    }
+
     public static SKBitmap? RenderBitmapIfReadable(
         ExportBlock block,
         string screenshotPath,

@@ -142,7 +142,7 @@ public static class TrimmedRecordingExporter
                 return SrtFileWriter.WriteAsync(captions, staging, token);
             },
             () => { EditedRecordingFiles.RequirePaidAccess(currentEntitlement); },
-            cancellationToken, target, publishOriginalFirst: false);
+            cancellationToken, target);
         return true;
     }
 }
