@@ -292,10 +292,10 @@ public sealed class BrowserCaptureDraft
             if (step.Kind == ActionKind.Click && !_formResults.ContainsKey(step.Id))
                 caption = step.ScreenshotFile is null ? "" :
                     caption.Length > 0 && screenshotCaption is not null ? screenshotCaption(step.Title) : caption;
-            var published = step with { IsSkipped = IsRepaired(step.Id), Caption = caption };
             // A recording time is kept only when a recording exists and the time falls within its
             // duration.
-            published.RecordingTime = recording is not null && step.RecordingTime is { } time && time <= recording.Duration ? time : null;
+            var published = step with { IsSkipped = IsRepaired(step.Id), Caption = caption,
+                RecordingTime = recording is not null && step.RecordingTime is { } time && time <= recording.Duration ? time : null };
             return published;
         }).ToList()
         };
@@ -316,7 +316,7 @@ public sealed class BrowserCaptureDraft
         : new()
         {
             SchemaVersion = 2,
-            OriginPlatform = CapturePlatform.macOS,
+            OriginPlatform = CapturePlatform.MacOS,
             Id = _id,
             Name = _name,
             CreatedAt = _createdAt,

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text.Json;
-using ValteVik.Contracts.Browser;
 using ValteVik.Windows.Storage;
 
 namespace ValteVik.Windows.Project;
@@ -50,8 +49,8 @@ public sealed record BrowserNarrationSource(
             file.Path, file.Version, token).ConfigureAwait(false);
         // The saved read receipt is checked here, before any transcode or output exists.
         if (project.BrowserNarrationReceipt is { } receipt &&
-            (receipt.File != Path.GetFileName(path) ||
-             receipt.Sha256 != fingerprint.Sha256))
+            (receipt.Path != Path.GetFileName(path) ||
+             receipt.ContentDigest != fingerprint.Sha256))
         {
             // Reached only on a name or hash mismatch; a project with no saved receipt accepts the
             // current bytes.

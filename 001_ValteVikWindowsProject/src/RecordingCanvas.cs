@@ -276,23 +276,3 @@ public readonly record struct RecordingCanvas(
 		}
 	}
 }
-public readonly record struct RecordingCanvasLayout(
-	LogicalRect Output,
-	LogicalRect Source,
-	LogicalRect SourceCrop,
-	LogicalRect CanvasOutput,
-	double CornerRadius,
-	RecordingCanvasShadow? Shadow = null)
-{
-	public bool RequiresRounding => CornerRadius > .0001;
-	/// <summary>
-	/// This is true when the frame is clipped by the canvas or has rounded corners.
-	/// </summary>
-	public bool RequiresCanvas => Source != CanvasOutput || RequiresRounding;
-}
-public readonly record struct RecordingCanvasShadow(
-	LogicalRect Bounds,
-	LogicalRect Clip,
-	double CornerRadius,
-	double Expansion,
-	double Strength);

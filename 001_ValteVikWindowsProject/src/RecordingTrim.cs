@@ -13,6 +13,9 @@ public readonly record struct RecordingTrim
 
 	public double? End { get; init; }
 
+	/// <summary>True when either boundary is set.</summary>
+	public bool IsActive => Start is not null || End is not null;
+
 	public RecordingTrim(double? Start, double? End)
 	{
 		this.Start = Start;

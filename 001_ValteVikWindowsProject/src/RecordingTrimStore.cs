@@ -581,7 +581,7 @@ public static class RecordingTrimStore
             // retained.
             var placed=placements.RetainIn(visualTimeline,state.Trim.Resolve(duration));
             var items=placements.RenderItems(
-                state.MediaLibrary,original,placed,token,stagedAssets,preview:false);
+                state.MediaLibrary,original,placed,token,stagedAssets,reportUnavailable:false);
             if(items.Count>0)
             {
                 retainedMedia.AddRange(items.Select(item=>item.File).Distinct());

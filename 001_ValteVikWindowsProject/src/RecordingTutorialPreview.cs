@@ -1,7 +1,6 @@
 using System.IO;
 using System.Text;
 using System.Text.Json;
-using ValteVik.Contracts.Browser;
 using ValteVik.Windows.Storage;
 
 namespace ValteVik.Windows.Project;

@@ -72,7 +72,7 @@ public sealed record RecordingVideoExportSettings(
     {
         // An Original canvas with no custom size has nothing to size from without source
         // dimensions.
-        if (canvas.Aspect == RecordingCanvasAspect.Original && canvas.CustomSize is null && source is null)
+        if (canvas.Aspect == RecordingAspect.Original && canvas.CustomSize is null && source is null)
             throw new InvalidDataException("The original recording dimensions are unavailable.");
         return Resolve(canvas.Resolve(source?.Width ?? 0, source?.Height ?? 0));
     }

@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using ValteVik.Project;
 using ValteVik.Windows.Storage;
 
 namespace ValteVik.Windows.Project;
