@@ -416,10 +416,10 @@ public sealed class RecordingExportSource
     public string SuggestedName(string name, bool original)
     {
         if (original) return name + "-original";
-        return Canvas.CustomSize is { } custom
+        return Canvas?.CustomSize is { } custom
             ? FormattableString.Invariant(
                 $"{name}-{custom.Width}x{custom.Height}")
-            : name + Canvas.Aspect switch
+            : name + Canvas?.Aspect switch
             {
                 RecordingAspect.Wide => "-16x9",
                 RecordingAspect.Square => "-1x1",
