@@ -1,0 +1,296 @@
+using ValteVik.Contracts;
+using ValteVik.Windows.Storage;
+
+namespace ValteVik.Windows.Project;
+
+/// <summary>
+/// The saved projects under one library folder: one sub-folder per project holding session.json
+/// and its media. Listing reads every manifest; edits go through ProjectManifestStore after the
+/// item is checked to still name the same project (id and creation time).
+/// </summary>
+public sealed class ProjectLibrary
+{
+    private const string ManifestName = "session.json";
+    private readonly string _root;
+    private readonly string[] _otherRoots;
+
+    public ProjectLibrary() : this(null, Path.Combine(AppStoragePaths.Root, "Sessions"), null) { }
+
+    public ProjectLibrary(CaptureProjectLocation? location, string defaultRoot, IEnumerable<string>? otherRoots)
+    {
+        _root = Path.GetFullPath(location?.EffectiveFolder(defaultRoot) ?? defaultRoot);
+        _otherRoots = (otherRoots ?? []).Select(Path.GetFullPath)
+            .Where(root => !CaptureProjectLocation.FolderComparer.Equals(root, _root)).ToArray();
+    }
+
+    public string Root => _root;
+
+    /// <summary>The separate library that holds screenshot replies.</summary>
+    public static ProjectLibrary CreateScreenshotReplyLibrary() =>
+        new(null, Path.Combine(AppStoragePaths.Root, "Screenshots"), null);
+
+    /// <summary>True when both lists hold the same steps with the same artwork, text and annotations.</summary>
+    public static bool ScreenshotReplyStepsMatch(IEnumerable<CaptureStep> left, IEnumerable<CaptureStep> right)
+    {
+        var first = left.ToArray();
+        var second = right.ToArray();
+        return first.Length == second.Length && first.Zip(second).All(pair =>
+            pair.First.Id == pair.Second.Id && pair.First.ScreenshotFile == pair.Second.ScreenshotFile &&
+            pair.First.Title == pair.Second.Title && pair.First.Caption == pair.Second.Caption &&
+            pair.First.CustomCrop == pair.Second.CustomCrop && pair.First.Annotations.SequenceEqual(pair.Second.Annotations));
+    }
+
+    private ProjectImporter Importer => new(_root, _otherRoots);
+
+    public Task<ProjectLibrarySnapshot> ListAsync(CancellationToken token = default) => Task.Run(() =>
+    {
+        var items = new List<ProjectLibraryItem>();
+        var unreadable = 0;
+        foreach (var root in _otherRoots.Prepend(_root).Where(Directory.Exists))
+        {
+            foreach (var directory in Directory.EnumerateDirectories(root))
+            {
+                token.ThrowIfCancellationRequested();
+                var manifestPath = Path.Combine(directory, ManifestName);
+                if (Path.GetFileName(directory).StartsWith('.') || !File.Exists(manifestPath)) continue;
+                try { items.Add(ReadItem(manifestPath)); }
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidDataException
+                    or System.Text.Json.JsonException or InvalidOperationException) { unreadable++; }
+            }
+        }
+        return new ProjectLibrarySnapshot(items.OrderByDescending(item => item.IsPinned)
+            .ThenByDescending(item => item.UpdatedAt).ToArray(), unreadable);
+    }, token);
+
+    private static ProjectLibraryItem ReadItem(string manifestPath)
+    {
+        var info = new FileInfo(manifestPath);
+        if (info.LinkTarget is not null || info.Length == 0) throw new InvalidDataException("The project manifest is unavailable.");
+        var text = File.ReadAllText(manifestPath);
+        var manifest = LegacyProjectPackageManifest.Read(text, new DateTimeOffset(info.LastWriteTimeUtc), out var legacy);
+        var directory = info.DirectoryName!;
+        var thumbnail = manifest.Steps.FirstOrDefault(step => !step.IsSkipped && step.ScreenshotFile is not null);
+        return new ProjectLibraryItem(manifest.Id, manifest.Name, manifest.CreatedAt, manifest.UpdatedAt,
+            manifest.Steps.Count(RecordingFrameSteps.IsCaptured), manifest.OriginPlatform, manifest.Mode, manifest.Target,
+            manifest.Tags, manifest.Steps.Select(step => step.Title).ToArray(), manifest.IsPinned, manifest.IsFinished,
+            manifestPath, manifest.RecordingFile is not null,
+            thumbnail is null ? string.Empty : Path.Combine(directory, "images", thumbnail.ScreenshotFile!))
+        {
+            StepCaptions = manifest.Steps.Select(step => step.Caption).ToArray(),
+            ThumbnailStep = thumbnail,
+            LastStepId = manifest.Steps.LastOrDefault()?.Id,
+            RequiresSchemaUpgrade = legacy is not null,
+            ManifestDigest = ProjectManifestStore.ComputeManifestDigest(text),
+        };
+    }
+
+    /// <summary>Reads the project as saved, without upgrading it.</summary>
+    public Task<OpenedProject> ReadItemAsync(ProjectLibraryItem item, CancellationToken token = default) =>
+        Importer.OpenLocalAsync(item.ManifestPath, token, item.Id, upgradeLegacy: false, item.CreatedAt);
+
+    /// <summary>Opens the project for editing, upgrading a legacy manifest first.</summary>
+    public Task<OpenedProject> OpenItemAsync(ProjectLibraryItem item, CancellationToken token = default) =>
+        Importer.OpenLocalAsync(item.ManifestPath, token, item.Id, upgradeLegacy: true, item.CreatedAt);
+
+    public Task<OpenedProject> OpenScreenshotReplyAsync(ProjectLibraryItem item, CancellationToken token = default) =>
+        OpenItemAsync(item, token);
+
+    public Task<OpenedProject> OpenPathAsync(string manifestPath, CancellationToken token = default) =>
+        Importer.OpenLocalAsync(Path.GetFullPath(manifestPath), token);
+
+    /// <summary>Opens a capture that was just saved, checking its recording receipt.</summary>
+    public async Task<OpenedProject> OpenSavedCaptureAsync(SavedCaptureProject capture, CancellationToken token = default)
+    {
+        var opened = await Importer.OpenLocalAsync(capture.ManifestPath, token, capture.Id, true, capture.CreatedAt)
+            .ConfigureAwait(false);
+        return await capture.VerifyRecordingAsync(opened, token).ConfigureAwait(false);
+    }
+
+    public Task<OpenedProject> OpenSavedScreenshotReplyAsync(SavedCaptureProject capture, CancellationToken token = default) =>
+        OpenSavedCaptureAsync(capture, token);
+
+    /// <summary>Opens a confirmed package (imported into this library) or session.json.</summary>
+    public Task<OpenedProject> OpenConfirmedFileAsync(ProjectFileOpenSource source, CancellationToken token = default) =>
+        Importer.OpenConfirmedFileAsync(source, token);
+
+    public Task RenameAsync(ProjectLibraryItem item, string name, CancellationToken token = default)
+    {
+        var trimmed = name.Trim();
+        if (trimmed.Length == 0) throw new InvalidDataException("A project name cannot be empty.");
+        return EditItemAsync(item, manifest => manifest.Name != item.Name
+            ? throw new ProjectLibraryNameChangedException()
+            : manifest with { Name = trimmed }, token);
+    }
+
+    public Task SetPinnedAsync(ProjectLibraryItem item, bool pinned, CancellationToken token = default) =>
+        EditItemAsync(item, manifest => manifest with { IsPinned = pinned }, token);
+
+    public Task SetTagAsync(ProjectLibraryItem item, string tag, bool included, CancellationToken token = default) =>
+        EditItemAsync(item, manifest => manifest with { Tags = WithTag(manifest.Tags, tag, included) }, token);
+
+    /// <summary>Finishes an interrupted draft; false when the project changed since it was listed.</summary>
+    public async Task<bool> MarkInterruptedDraftFinishedAsync(ProjectLibraryItem item, CancellationToken token = default)
+    {
+        try
+        {
+            return await EditItemAsync(item, manifest => manifest.IsFinished ? null : manifest with { IsFinished = true }, token)
+                .ConfigureAwait(false) is not null;
+        }
+        catch (ProjectPackageSourceChangedException) { return false; }
+    }
+
+    public async Task<ProjectTagRemovalResult> RemoveTagEverywhereAsync(string tag, IReadOnlySet<Guid>? busy,
+        CancellationToken token = default)
+    {
+        var snapshot = await ListAsync(token).ConfigureAwait(false);
+        int cleared = 0, busyCount = 0, failed = 0;
+        foreach (var item in snapshot.Projects.Where(item => ProjectTags.Contains(item.Tags, tag)))
+        {
+            if (busy?.Contains(item.Id) == true) { busyCount++; continue; }
+            try
+            {
+                await EditItemAsync(item, manifest => manifest with { Tags = WithTag(manifest.Tags, tag, false) }, token).ConfigureAwait(false);
+                cleared++;
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidDataException) { failed++; }
+        }
+        return new ProjectTagRemovalResult(cleared, busyCount, failed, snapshot.UnreadableProjectCount);
+    }
+
+    private static List<string> WithTag(IEnumerable<string> tags, string tag, bool included) =>
+        ProjectTags.Normalize(included ? tags.Append(tag) : tags.Where(value => !ProjectTags.Matches(value, tag)));
+
+    /// <summary>Copies the saved project (or its recoverable guide) as a new project beside it.</summary>
+    public async Task<OpenedProject> DuplicateAsync(ProjectLibraryItem item, OpenedProject source, Func<string, string> name,
+        ProjectPackageExporter.RecoveryReview? review = null, CancellationToken token = default)
+    {
+        if (source.Manifest.Id != item.Id || source.Manifest.CreatedAt != item.CreatedAt) throw new ProjectPackageSourceChangedException();
+        var prepared = await ProjectPackageExporter.PrepareLibraryCopyAsync(source, token, review).ConfigureAwait(false);
+        var now = DateTimeOffset.UtcNow;
+        var manifest = prepared.Manifest with { Id = Guid.NewGuid(), Name = name(prepared.Manifest.Name), CreatedAt = now, UpdatedAt = now, IsPinned = false };
+        var directory = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(item.ManifestPath)!)!, manifest.Id.ToString("D").ToUpperInvariant());
+        var staging = directory + ".tmp";
+        try
+        {
+            Directory.CreateDirectory(staging);
+            var buffer = new byte[81920];
+            foreach (var file in prepared.Media)
+            {
+                var destination = Path.Combine(staging, file.Name.Replace('/', Path.DirectorySeparatorChar));
+                Directory.CreateDirectory(Path.GetDirectoryName(destination)!);
+                await using var output = new FileStream(destination, FileMode.CreateNew, FileAccess.Write, FileShare.None, 81920, true);
+                await file.CopyToAsync(output, buffer, token).ConfigureAwait(false);
+            }
+            await ProjectManifestStore.WriteAsync(Path.Combine(staging, ManifestName), manifest, token).ConfigureAwait(false);
+            prepared.RequireCurrentSources();
+            Directory.Move(staging, directory);
+        }
+        finally { PrivateFileSecurity.DeleteOwnedDirectoryTree(Directory.Exists(staging) ? staging : null); }
+        return await OpenPathAsync(Path.Combine(directory, ManifestName), token).ConfigureAwait(false);
+    }
+
+    /// <summary>Splits a selection into projects that can be deleted now, busy ones and changed ones.</summary>
+    public Task<ProjectLibraryDeletionReview> ReviewDeletionAsync(IEnumerable<ProjectLibraryItem> projects,
+        IReadOnlySet<Guid>? busy = null, CancellationToken token = default) => Task.Run(() =>
+    {
+        var ready = new List<ProjectLibraryItem>();
+        int busyCount = 0, failed = 0;
+        foreach (var item in projects)
+        {
+            token.ThrowIfCancellationRequested();
+            if (busy?.Contains(item.Id) == true) busyCount++;
+            else if (IsSameProject(item)) ready.Add(item);
+            else failed++;
+        }
+        return new ProjectLibraryDeletionReview(ready, busyCount, failed);
+    }, token);
+
+    /// <summary>
+    /// Deletes each project folder that still holds the listed project. The folder is first
+    /// renamed aside so a half-deleted project never lists; leftovers count as cleanup pending.
+    /// </summary>
+    public async Task<ProjectLibraryDeletionResult> DeleteAsync(IEnumerable<ProjectLibraryItem> projects,
+        IReadOnlySet<Guid>? busy = null, CancellationToken token = default, bool measureReclaimedBytes = false,
+        bool moveToTrash = false)
+    {
+        var review = await ReviewDeletionAsync(projects, busy, token).ConfigureAwait(false);
+        int deleted = 0, failed = review.FailedCount, pending = 0;
+        long bytes = 0;
+        foreach (var item in review.Projects)
+        {
+            token.ThrowIfCancellationRequested();
+            var directory = Path.GetDirectoryName(item.ManifestPath)!;
+            long size = measureReclaimedBytes
+                ? new DirectoryInfo(directory).EnumerateFiles("*", SearchOption.AllDirectories).Sum(file => file.Length)
+                : 0;
+            var aside = Path.Combine(moveToTrash ? Path.Combine(_root, ".Trash") : Path.GetDirectoryName(directory)!,
+                $".deleting-{Guid.NewGuid():N}");
+            try
+            {
+                if (moveToTrash) Directory.CreateDirectory(Path.GetDirectoryName(aside)!);
+                Directory.Move(directory, aside);
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { failed++; continue; }
+            deleted++;
+            bytes += size;
+            if (moveToTrash) continue;
+            PrivateFileSecurity.DeleteOwnedDirectoryTree(aside);
+            if (Directory.Exists(aside)) pending++;
+        }
+        return new ProjectLibraryDeletionResult(deleted, review.BusyCount, failed, pending) { ReclaimedBytes = bytes };
+    }
+
+    public Task<ProjectLibraryDeletionResult> MoveToTrashAsync(IEnumerable<ProjectLibraryItem> projects,
+        IReadOnlySet<Guid>? busy = null, CancellationToken token = default) =>
+        DeleteAsync(projects, busy, token, true, true);
+
+    public Task<string> GetManifestPathForRevealAsync(ProjectLibraryItem item, CancellationToken token = default) =>
+        Task.Run(() => IsSameProject(item) ? item.ManifestPath : throw new ProjectPackageSourceChangedException(), token);
+
+    /// <summary>Installs (or reopens) the example project, with its placeholder step artwork.</summary>
+    public async Task<OpenedProject> InstallExampleAsync(ExampleProjectText text, CancellationToken token = default)
+    {
+        var directory = Path.Combine(_root, ExampleProjectCatalog.ProjectId.ToString("D").ToUpperInvariant());
+        var manifestPath = Path.Combine(directory, ManifestName);
+        if (File.Exists(manifestPath)) return await OpenPathAsync(manifestPath, token).ConfigureAwait(false);
+        var manifest = ExampleProjectCatalog.MakeManifest(text);
+        var staging = Path.Combine(_root, $".example-{Guid.NewGuid():N}");
+        try
+        {
+            Directory.CreateDirectory(Path.Combine(staging, "images"));
+            for (var index = 0; index < manifest.Steps.Count; index++)
+            {
+                await using var artwork = ExampleProjectCatalog.OpenArtwork(text.Locale, index + 1);
+                await using var output = File.Create(Path.Combine(staging, "images", manifest.Steps[index].ScreenshotFile!));
+                await artwork.CopyToAsync(output, token).ConfigureAwait(false);
+            }
+            await ProjectManifestStore.WriteAsync(Path.Combine(staging, ManifestName), manifest, token).ConfigureAwait(false);
+            Directory.Move(staging, directory);
+        }
+        finally { PrivateFileSecurity.DeleteOwnedDirectoryTree(Directory.Exists(staging) ? staging : null); }
+        return await OpenPathAsync(manifestPath, token).ConfigureAwait(false);
+    }
+
+    private static bool IsSameProject(ProjectLibraryItem item)
+    {
+        try
+        {
+            var current = ReadItem(item.ManifestPath);
+            return current.Id == item.Id && current.CreatedAt == item.CreatedAt;
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidDataException
+            or System.Text.Json.JsonException or InvalidOperationException) { return false; }
+    }
+
+    private static async Task<SavedProjectStepEdit?> EditItemAsync(ProjectLibraryItem item,
+        Func<SessionManifest, SessionManifest?> edit, CancellationToken token)
+    {
+        var directory = Path.GetDirectoryName(item.ManifestPath)!;
+        var stored = LegacyProjectPackageManifest.Read(await File.ReadAllTextAsync(item.ManifestPath, token).ConfigureAwait(false));
+        if (stored.Id != item.Id || stored.CreatedAt != item.CreatedAt) throw new ProjectPackageSourceChangedException();
+        var project = new OpenedProject(stored, directory, null, new Dictionary<Guid, string>(),
+            new Dictionary<Guid, ResolvedVisualEvidence>(), false);
+        var saved = await ProjectManifestStore.EditAsync(project, edit, token).ConfigureAwait(false);
+        return saved;
+    }
+}
