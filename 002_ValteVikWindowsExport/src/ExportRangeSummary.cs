@@ -24,7 +24,7 @@ public sealed record ExportRangeSummary(
     public static ExportRangeSummary Analyze(
         SessionManifest manifest,
         ExportEntitlement entitlement,
-        Guid? selectedStepId)
+        Guid? selectedStepId = null)
     {
         // Materialized once because the blocks are enumerated several times below.
         var permittedBlocks = ExportEntitlementPolicy

@@ -114,6 +114,30 @@ public static class VideoCanvasBackdrop
     }
 
     /// <summary>
+    /// Renders the canvas backdrop as a PNG: the background and the card's shadow, or with
+    /// cornersOnly only the background outside the card's rounded corners, which is laid over the
+    /// video to round it. A viewport limits all drawing to that area.
+    /// </summary>
+    public static byte[] Render(RecordingCanvas canvas, RecordingCanvasSize size, RecordingCanvasLayout? layout,
+        bool cornersOnly = false, LogicalRect? viewport = null)
+    {
+        if (cornersOnly && layout is null) throw new ArgumentNullException(nameof(layout));
+        return EncodePng(size, !cornersOnly && layout?.Shadow is not null, drawing =>
+        {
+            if (viewport is { } area) drawing.ClipRect(ToSkRect(area));
+            if (cornersOnly)
+            {
+                var card = layout!.Value;
+                drawing.ClipRect(ToSkRect(card.VisibleCard));
+                using var rounded = new SKRoundRect(ToSkRect(card.Card), (float)card.CornerRadius, (float)card.CornerRadius);
+                drawing.ClipRoundRect(rounded, SKClipOperation.Difference, true);
+            }
+            DrawBackground(drawing, canvas, size);
+            if (!cornersOnly && layout?.Shadow is { } shadow) DrawShadow(drawing, shadow);
+        });
+    }
+
+    /// <summary>
     /// Decodes and discards the image, throwing the same errors a later draw would.
     /// </summary>
     public static void ValidateImage(byte[] bytes)
