@@ -1,0 +1,146 @@
+using System.IO.Compression;
+using ValteVik.Contracts;
+using ValteVik.Windows.Project;
+
+namespace ValteVik.Tests.Project;
+
+public sealed class ProjectLibraryTests : IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("valtevik-library-").FullName;
+    private readonly ProjectLibrary _library;
+
+    public ProjectLibraryTests() => _library = new ProjectLibrary(null, Path.Combine(_root, "Sessions"), null);
+
+    public void Dispose() => Directory.Delete(_root, true);
+
+    private static readonly ExampleProjectText Example = new("en-US", "Example guide", "Examples",
+    [
+        new("Start", "Click Start", "Opens the menu."),
+        new("Search", "Type a name", "Finds the app."),
+        new("Open", "Click Open", "Opens the app."),
+    ]);
+
+    [Fact]
+    public async Task SavedProjectIsListedWithItsEdits()
+    {
+        var project = await _library.InstallExampleAsync(Example);
+        var step = project.Manifest.Steps[0];
+        var saved = await ProjectManifestStore.SaveProjectStepTextAsync(project,
+            new Dictionary<Guid, ProjectStepTextDraft> { [step.Id] = new("Press Start") }, "edited", ["Guides"]);
+        Assert.NotNull(saved);
+        // A second save against the stale baseline is a conflict.
+        Assert.Null(await ProjectManifestStore.SaveProjectTagsAsync(project, ["Other"]));
+
+        var item = Assert.Single((await _library.ListAsync()).Projects);
+        Assert.Equal("Press Start", item.StepTitles[0]);
+        Assert.Equal(["Guides"], item.Tags);
+        Assert.Equal(3, item.CaptureStepCount);
+
+        await _library.RenameAsync(item, "Renamed");
+        await _library.SetTagAsync(item, "Pinned", true);
+        var renamed = Assert.Single((await _library.ListAsync()).Projects);
+        Assert.Equal("Renamed", renamed.Name);
+        Assert.Equal(["Guides", "Pinned"], renamed.Tags);
+        // The listed item still has the old name, so renaming from it again is refused.
+        await Assert.ThrowsAsync<ProjectLibraryNameChangedException>(() => _library.RenameAsync(item, "Again"));
+
+        var reopened = await _library.OpenItemAsync(renamed);
+        Assert.Equal(IntelligenceSource.Author, Intelligence(reopened.Manifest.Steps[0]));
+        var copy = await _library.DuplicateAsync(renamed, await _library.ReadItemAsync(renamed), name => name + " copy");
+        Assert.Equal(3, copy.ScreenshotPaths.Count);
+        var result = await _library.DeleteAsync([renamed]);
+        Assert.Equal(1, result.DeletedCount);
+        Assert.Equal("Renamed copy", Assert.Single((await _library.ListAsync()).Projects).Name);
+    }
+
+    private static IntelligenceSource? Intelligence(CaptureStep step) => step.Intelligence?.Source;
+
+    [Fact]
+    public async Task ExportedPackageImportsWithTheSameSteps()
+    {
+        var project = await _library.InstallExampleAsync(Example);
+        var package = Path.Combine(_root, "guide.valtevik");
+        await new ProjectPackageExporter().ExportAsync(project, package);
+
+        var imported = await new ProjectImporter(Path.Combine(_root, "Imported")).OpenAsync(package);
+        Assert.True(imported.WasImported);
+        Assert.Equal(project.Manifest.Steps.Select(step => (step.Id, step.Title)), imported.Manifest.Steps.Select(step => (step.Id, step.Title)));
+        Assert.All(imported.ScreenshotPaths.Values, path => Assert.True(File.Exists(path)));
+        // The same package again gets a fresh id rather than overwriting the first import.
+        var again = await new ProjectImporter(Path.Combine(_root, "Imported")).OpenAsync(package);
+        Assert.NotEqual(imported.Manifest.Id, again.Manifest.Id);
+    }
+
+    [Fact]
+    public async Task DamagedOrUnsafePackagesAreRefused()
+    {
+        var project = await _library.InstallExampleAsync(Example);
+        var package = Path.Combine(_root, "guide.valtevik");
+        await new ProjectPackageExporter().ExportAsync(project, package);
+        var importer = new ProjectImporter(Path.Combine(_root, "Imported"));
+
+        // Flip a byte inside the stored (uncompressed) PNG data of the last entry.
+        var bytes = await File.ReadAllBytesAsync(package);
+        var damaged = Path.Combine(_root, "damaged.valtevik");
+        var offset = bytes.AsSpan().LastIndexOf("IEND"u8) - 20;
+        bytes[offset] ^= 0xFF;
+        await File.WriteAllBytesAsync(damaged, bytes);
+        var error = await Assert.ThrowsAsync<ProjectPackageUnreadableException>(() => importer.OpenAsync(damaged));
+        Assert.IsType<ProjectPackageChecksumException>(error.InnerException);
+
+        var unsafePackage = Path.Combine(_root, "unsafe.valtevik");
+        using (var zip = ZipFile.Open(unsafePackage, ZipArchiveMode.Create))
+        {
+            zip.CreateEntry("session.json");
+            zip.CreateEntry("images/../../escape.png");
+        }
+        error = await Assert.ThrowsAsync<ProjectPackageUnreadableException>(() => importer.OpenAsync(unsafePackage));
+        Assert.IsType<InvalidDataException>(error.InnerException);
+        Assert.False(Directory.Exists(Path.Combine(_root, "Imported")) &&
+            Directory.EnumerateFileSystemEntries(Path.Combine(_root, "Imported")).Any());
+    }
+
+    [Fact]
+    public async Task AnnotationEditsSaveAndUndo()
+    {
+        var project = await _library.InstallExampleAsync(Example);
+        var step = project.Manifest.Steps[1];
+        var arrow = StepAnnotation.CreateDefault(AnnotationKind.Arrow, new LogicalRect(0, 0, 1440, 900), "");
+        var screenshot = project.ScreenshotPaths[step.Id];
+        var fingerprint = await ProjectFileFingerprint.CaptureAsync(screenshot, ProjectMediaVersion.Read(screenshot)!.Value);
+
+        var added = await ProjectManifestStore.AddProjectAnnotationsAsync(project, step.Id, [arrow], fingerprint);
+        Assert.NotNull(added);
+        var current = project with { Manifest = added.Saved };
+        var moved = arrow with { End = new LogicalPoint(10, 10) };
+        // An update made from a stale original is refused.
+        Assert.Null(await ProjectManifestStore.UpdateProjectCanvasAnnotationAsync(current, step, moved, moved));
+        var updated = await ProjectManifestStore.UpdateProjectCanvasAnnotationAsync(current, added.Saved.Steps[1], arrow, moved,
+            default, fingerprint);
+        Assert.Equal(moved, Assert.Single(updated!.Saved.Steps[1].Annotations));
+
+        // Undo saves the manifest from before the edit.
+        current = current with { Manifest = updated.Saved };
+        var undone = await ProjectManifestStore.SaveAsync(current, added.Previous);
+        Assert.Empty(undone.Steps[1].Annotations);
+        Assert.Empty((await _library.OpenPathAsync(Path.Combine(project.ProjectDirectory, "session.json"))).Manifest.Steps[1].Annotations);
+
+        // A changed screenshot makes the stored fingerprint stale.
+        await File.AppendAllTextAsync(screenshot, "x");
+        Assert.Null(await ProjectManifestStore.AddProjectAnnotationsAsync(current with { Manifest = undone }, step.Id, [arrow], fingerprint));
+    }
+
+    [Fact]
+    public void AnnotationLayersMoveAndRejectDuplicates()
+    {
+        var bounds = new LogicalRect(0, 0, 100, 100);
+        var first = StepAnnotation.CreateDefault(AnnotationKind.Rectangle, bounds, "");
+        var second = StepAnnotation.CreateDefault(AnnotationKind.Arrow, bounds, "");
+        var step = ProjectAnnotations.Add(ProjectAnnotations.Add(ProjectScreenshotCapture.CreateStep(Guid.NewGuid(), "a.png",
+            bounds, DateTimeOffset.UtcNow, "Shot"), first), second);
+        Assert.Same(step, ProjectAnnotations.MoveLayerToFront(step, second.Id));
+        Assert.Equal([second.Id, first.Id], ProjectAnnotations.MoveLayer(step, second.Id, -5).Annotations.Select(mark => mark.Id));
+        Assert.Throws<InvalidDataException>(() => ProjectAnnotations.Add(step, first));
+        Assert.Throws<InvalidDataException>(() => ProjectAnnotations.Update(step, first with { LineWidth = 0 }));
+    }
+}
