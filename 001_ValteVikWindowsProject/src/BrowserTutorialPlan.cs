@@ -168,6 +168,8 @@ public readonly record struct BrowserViewport(int Width, int Height)
     public static BrowserViewport Laptop { get; } = new(1280, 800);
     public static BrowserViewport Tablet { get; } = new(768, 1024);
     public static BrowserViewport Phone { get; } = new(390, 844);
+    /// <summary>Bounds for either side of a custom viewport (see Custom for each axis).</summary>
+    public const int MinimumDimension = 240, MaximumDimension = 3840;
 
     public static BrowserViewport? Custom(string width, string height)
     {

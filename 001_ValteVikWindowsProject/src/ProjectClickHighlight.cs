@@ -69,6 +69,8 @@ public static class ProjectClickHighlight
         };
     }
 
+    public static bool CanShow(CaptureStep step) => EffectivePoint(step) is not null;
+
     public static LogicalPoint? EffectivePoint(CaptureStep step) =>
         step.ClickHighlightPoint ?? ActionPointInImage(step);
 

@@ -78,6 +78,8 @@ public sealed class ProjectImporter
             Path.GetDirectoryName(manifestPath)!, false, token, expectedId, upgradeLegacy, expectedCreatedAt);
     }
 
+    public const string ProjectPackageFileType = ".valtevik";
+
     public static bool IsProjectPackagePath(string path)
     {
         var extension = Path.GetExtension(path);

@@ -89,6 +89,10 @@ public readonly record struct RecordingCameraPlacement(
 public readonly record struct RecordingCanvasSize(uint Width, uint Height)
 {
     public const int Minimum = 64, Maximum = 4096;
+    public static bool IsSupported(int width, int height) =>
+        width > 0 && height > 0 && new RecordingCanvasSize((uint)width, (uint)height).IsCustomSize;
+    public static RecordingCanvasSize Make(int width, int height) => IsSupported(width, height)
+        ? new((uint)width, (uint)height) : throw new ArgumentOutOfRangeException(nameof(width));
     /// <summary>
     /// The product can reach 4096 × 4096 = 16,777,216, which still fits in uint, and the limit
     /// 8,847,360 equals 4096 × 2160.

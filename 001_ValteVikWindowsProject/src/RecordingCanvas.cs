@@ -15,6 +15,8 @@ public readonly record struct RecordingCanvas(
 	public const double MaximumCornerRadius = 0.10;
 	public const double MinimumVideoScale = 0.25;
 	public const double MaximumVideoScale = 1.50;
+	/// <summary>The scale an unset VideoScale resolves to.</summary>
+	public const double DefaultVideoScale = 1, AutomaticScale = DefaultVideoScale;
 	public bool FillsCanvas { get; init; }
 	public RecordingCanvasBackground Background { get; init; } = RecordingCanvasBackground.Black;
 	public string? BackgroundImage { get; init; }

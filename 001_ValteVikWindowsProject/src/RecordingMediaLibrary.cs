@@ -100,6 +100,7 @@ public sealed class RecordingMediaLibrary
 {
     /// <summary>A recording holds at most this many assets; further adds are refused.</summary>
     public const int MaximumAssets = 100;
+    public const int MaxAssetsPerRecording = MaximumAssets;
 
     /// <summary>The most one video asset's file may weigh: one gigabyte.</summary>
     public const long MaximumVideoBytes = 1_073_741_824L;
