@@ -12,7 +12,7 @@ namespace ValteVik.Windows.Project;
 /// null (or, for SaveAsync, ProjectPackageSourceChangedException). Writes replace the file
 /// atomically through a temporary file in the same folder.
 /// </summary>
-public static class ProjectManifestStore
+public static partial class ProjectManifestStore
 {
     private const string ManifestName = "session.json";
     private static readonly ConcurrentDictionary<string, SemaphoreSlim> Gates = new(StringComparer.OrdinalIgnoreCase);
@@ -153,7 +153,8 @@ public static class ProjectManifestStore
     /// result returns Previous and Saved as the same instance without writing.
     /// </summary>
     internal static async Task<SavedProjectStepEdit?> EditAsync(OpenedProject project,
-        Func<SessionManifest, SessionManifest?> edit, CancellationToken token, Guid stepId = default)
+        Func<SessionManifest, SessionManifest?> edit, CancellationToken token, Guid stepId = default,
+        Action<SessionManifest>? beforeWrite = null)
     {
         token.ThrowIfCancellationRequested();
         var path = Path.Combine(project.ProjectDirectory, ManifestName);
@@ -169,6 +170,7 @@ public static class ProjectManifestStore
             var now = DateTimeOffset.UtcNow;
             updated = updated with { UpdatedAt = now > stored.UpdatedAt ? now : stored.UpdatedAt.AddMilliseconds(1) };
             Validate(updated);
+            beforeWrite?.Invoke(updated);
             await WriteAsync(path, updated, token).ConfigureAwait(false);
             return new SavedProjectStepEdit(stored, updated, stepId);
         }
