@@ -15,6 +15,8 @@ public readonly record struct RecordingCanvas(
 	public const double MaximumCornerRadius = 0.10;
 	public const double MinimumVideoScale = 0.25;
 	public const double MaximumVideoScale = 1.50;
+	/// <summary>The scale an unset VideoScale resolves to.</summary>
+	public const double DefaultVideoScale = 1, AutomaticScale = DefaultVideoScale;
 	public bool FillsCanvas { get; init; }
 	public RecordingCanvasBackground Background { get; init; } = RecordingCanvasBackground.Black;
 	public string? BackgroundImage { get; init; }
@@ -276,23 +278,3 @@ public readonly record struct RecordingCanvas(
 		}
 	}
 }
-public readonly record struct RecordingCanvasLayout(
-	LogicalRect Output,
-	LogicalRect Source,
-	LogicalRect SourceCrop,
-	LogicalRect CanvasOutput,
-	double CornerRadius,
-	RecordingCanvasShadow? Shadow = null)
-{
-	public bool RequiresRounding => CornerRadius > .0001;
-	/// <summary>
-	/// This is true when the frame is clipped by the canvas or has rounded corners.
-	/// </summary>
-	public bool RequiresCanvas => Source != CanvasOutput || RequiresRounding;
-}
-public readonly record struct RecordingCanvasShadow(
-	LogicalRect Bounds,
-	LogicalRect Clip,
-	double CornerRadius,
-	double Expansion,
-	double Strength);
