@@ -34,7 +34,7 @@ public sealed partial class WindowsSensitiveContentScanner
         if (_engine is null) return null;
         using var source = new MemoryStream(png, writable: false);
         var (width, height, lines) = await ReadLinesAsync(source, token).ConfigureAwait(false);
-        return SensitiveContentDetector.FindRegions(lines, width, height, null, visualScan: true);
+        return SensitiveContentDetector.FindRegions(lines, width, height, null, requireCompleteScan: true);
     }
 
     public async Task<IReadOnlyList<LogicalRect>> RecognizeTextLineBoundsAsync(string pngPath, CancellationToken token = default)
