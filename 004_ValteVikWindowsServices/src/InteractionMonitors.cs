@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using ValteVik.Contracts;
+using Timer = System.Threading.Timer;
 
 namespace ValteVik.Windows.Services;
 

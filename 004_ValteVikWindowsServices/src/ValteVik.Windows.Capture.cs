@@ -133,7 +133,7 @@ public static class WindowsRecordingSpeech
         // the recognizer's event thread while it holds the cues lock.
         var complete = new TaskCompletionSource<RecordingSpeechResult>(TaskCreationOptions.RunContinuationsAsynchronously);
         void Recognized(object? sender, SpeechRecognizedEventArgs args)
-        { lock (cues) { cues.AddRange(SpeechCaptions.Candidates(args.Result, RecordingMusicWave.FullSeconds(wave))); } }
+        { lock (cues) { cues.AddRange(SpeechCaptions.Candidates(args.Result, RecordingMusicWave.Duration(wave))); } }
         void Completed(object? sender, RecognizeCompletedEventArgs args)
         {
             // A reported error takes precedence over cancellation, and cancellation takes
