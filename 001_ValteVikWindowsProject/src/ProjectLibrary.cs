@@ -240,9 +240,104 @@ public sealed class ProjectLibrary
         return new ProjectLibraryDeletionResult(deleted, review.BusyCount, failed, pending) { ReclaimedBytes = bytes };
     }
 
-    public Task<ProjectLibraryDeletionResult> MoveToTrashAsync(IEnumerable<ProjectLibraryItem> projects,
-        IReadOnlySet<Guid>? busy = null, CancellationToken token = default) =>
-        DeleteAsync(projects, busy, token, true, true);
+    /// <summary>Moves one project into the library's .Trash folder; throws when it could not be moved.</summary>
+    public async Task MoveToTrashAsync(ProjectLibraryItem item, CancellationToken token = default)
+    {
+        if ((await DeleteAsync([item], null, token, false, true).ConfigureAwait(false)).DeletedCount != 1)
+            throw new IOException("The screenshot could not be moved to the trash.");
+    }
+
+    public async Task<IReadOnlyList<ScreenshotReplyTrashResult>> MoveScreenshotRepliesToTrashAsync(
+        IEnumerable<ProjectLibraryItem> replies, Func<string, Task>? progress = null, CancellationToken token = default)
+    {
+        var results = new List<ScreenshotReplyTrashResult>();
+        foreach (var reply in replies)
+        {
+            token.ThrowIfCancellationRequested();
+            try
+            {
+                await MoveToTrashAsync(reply, token).ConfigureAwait(false);
+                results.Add(new ScreenshotReplyTrashResult(reply, null));
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { results.Add(new ScreenshotReplyTrashResult(reply, ex)); }
+            if (progress is not null) await progress(reply.Name).ConfigureAwait(false);
+        }
+        return results;
+    }
+
+    /// <summary>Saves one captured screenshot as a new reply project.</summary>
+    public async Task<SavedCaptureProject> SaveScreenshotReplyAsync(byte[] png, LogicalRect region, string title,
+        string language, DateTimeOffset capturedAt, CancellationToken token = default, Action? authorizeScrolling = null)
+    {
+        // Only scrolling captures carry an access check, and only they may be taller than their region.
+        authorizeScrolling?.Invoke();
+        var frame = ProjectScreenshotCapture.Validate(png, region, authorizeScrolling is not null);
+        var id = Guid.NewGuid();
+        var fileName = $"screenshot-{id:N}.png";
+        var manifest = new SessionManifest
+        {
+            SchemaVersion = SessionManifest.CurrentSchemaVersion, OriginPlatform = CapturePlatform.Windows,
+            Id = Guid.NewGuid(), Name = title, CreatedAt = capturedAt, UpdatedAt = capturedAt,
+            Mode = CaptureMode.Screenshot, Target = CaptureTarget.Region, RegionRect = region, SourceLanguage = language,
+            Steps = [ProjectScreenshotCapture.CreateStep(id, fileName, frame, capturedAt, title)], Tags = [], IsFinished = true,
+        };
+        var manifestPath = await PublishAsync(manifest, async staging =>
+        {
+            await using var source = new MemoryStream(png, false);
+            await ProjectPngFiles.WriteNewAsync(Path.Combine(staging, "images", fileName), source, token).ConfigureAwait(false);
+            authorizeScrolling?.Invoke();
+        }, token).ConfigureAwait(false);
+        return new SavedCaptureProject(manifestPath, manifest);
+    }
+
+    /// <summary>Saves a finished browser capture: screenshots, the recording copy and any tutorial narration.</summary>
+    public Task<string> SaveBrowserCaptureAsync(BrowserCapturePublication publication, CancellationToken token = default)
+    {
+        if (publication.Tutorial is { } tutorial && !tutorial.MatchesPublication(publication))
+            throw new BrowserNarrationSourceChangedException();
+        var held = new List<FileStream>();
+        return PublishAsync(publication.Manifest, async staging =>
+        {
+            foreach (var (name, png) in publication.Screenshots)
+            {
+                ProjectImporter.ValidateMediaBasename(name, "screenshotFile");
+                await using var source = new MemoryStream(png.ToArray(), false);
+                await ProjectPngFiles.WriteNewAsync(Path.Combine(staging, "images", name), source, token).ConfigureAwait(false);
+            }
+            if (publication.Recording is { } recording && publication.Manifest.RecordingFile is { } file)
+            {
+                ProjectImporter.ValidateMediaBasename(file, "recordingFile");
+                var target = Path.Combine(staging, file);
+                try { held.Add(await recording.Fingerprint.StageCopyAsync(recording.Path, target, token).ConfigureAwait(false)); }
+                catch (ProjectFileContentChangedException) { throw new ProjectPackageSourceChangedException(); }
+                if (publication.Tutorial is { } assets) held.Add(await assets.StageAsync(target, token).ConfigureAwait(false));
+            }
+        }, token, () => held.ForEach(stream => stream.Dispose()));
+    }
+
+    /// <summary>Fills a staging folder, writes the manifest and renames the folder to the project id.</summary>
+    private async Task<string> PublishAsync(SessionManifest manifest, Func<string, Task> fill, CancellationToken token,
+        Action? release = null)
+    {
+        ProjectManifestStore.Validate(manifest);
+        var directory = Path.Combine(_root, manifest.Id.ToString("D").ToUpperInvariant());
+        var staging = Path.Combine(_root, $".saving-{Guid.NewGuid():N}");
+        try
+        {
+            Directory.CreateDirectory(Path.Combine(staging, "images"));
+            await fill(staging).ConfigureAwait(false);
+            await ProjectManifestStore.WriteAsync(Path.Combine(staging, ManifestName), manifest, token).ConfigureAwait(false);
+            token.ThrowIfCancellationRequested();
+            release?.Invoke();
+            Directory.Move(staging, directory);
+        }
+        finally
+        {
+            release?.Invoke();
+            PrivateFileSecurity.DeleteOwnedDirectoryTree(Directory.Exists(staging) ? staging : null);
+        }
+        return Path.Combine(directory, ManifestName);
+    }
 
     public Task<string> GetManifestPathForRevealAsync(ProjectLibraryItem item, CancellationToken token = default) =>
         Task.Run(() => IsSameProject(item) ? item.ManifestPath : throw new ProjectPackageSourceChangedException(), token);
