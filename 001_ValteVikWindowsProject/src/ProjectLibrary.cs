@@ -8,7 +8,7 @@ namespace ValteVik.Windows.Project;
 /// and its media. Listing reads every manifest; edits go through ProjectManifestStore after the
 /// item is checked to still name the same project (id and creation time).
 /// </summary>
-public sealed class ProjectLibrary
+public sealed partial class ProjectLibrary
 {
     private const string ManifestName = "session.json";
     private readonly string _root;
