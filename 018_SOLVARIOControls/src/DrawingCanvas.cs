@@ -16,6 +16,7 @@ using static SOLVARIO.Core.Messages.Document;
 using static SOLVARIO.Core.Messages.Drawings;
 using SOLVARIO.Core.Messaging;
 using SOLVARIO.Core.UndoManager;
+using DrawingTool = SOLVARIO.UI.Drawing.DrawingTool;
 
 namespace SOLVARIO.Controls
 {

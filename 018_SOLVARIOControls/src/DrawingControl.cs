@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Media;
 using static SOLVARIO.Core.Messages.Document;
-using SOLVARIO.Cmn.Services;
+using DrawingTool = SOLVARIO.UI.Drawing.DrawingTool;
 
 namespace SOLVARIO.Controls
 {

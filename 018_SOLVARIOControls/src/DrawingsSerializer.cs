@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using SOLVARIO.Core.Helpers;
 using SOLVARIO.Controls.Properties;
+using DrawingCanvasException = SOLVARIO.UI.Drawing.DrawingCanvasException;
 
 namespace SOLVARIO.Controls
 {

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 using Bobasoft;
+using SOLVARIO.Common.FileSystem.Data;
 
 namespace SOLVARIO.Controls
 {

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
+using SOLVARIO.Common.FileSystem.Data;
 
 namespace SOLVARIO.Controls
 {

@@ -10,6 +10,7 @@ namespace SOLVARIO.Controls
     using System.Windows.Media;
     using System.Windows.Input;
     using System.Windows.Markup;
+    using SOLVARIO.UI.Data;
 
     #endregion
 
@@ -445,6 +446,23 @@ namespace SOLVARIO.Controls
 
             textRect = new Rect(left, top, width, height);
         }    
+
+        /// <summary>
+        /// Draws the text in the editing area; nothing is drawn on a shape too small to edit.
+        /// </summary>
+        protected virtual void DrawText(DrawingContext drawingContext)
+        {
+            Rect rect;
+            if (string.IsNullOrEmpty(this.Text) || _fontOptions == null || this.GetEditingRect(out rect))
+            {
+                return;
+            }
+
+            FormattedText formattedText;
+            Rect textRect;
+            GetFormattedText(this.Text, rect, out formattedText, out textRect);
+            drawingContext.DrawText(formattedText, textRect.TopLeft);
+        }
 
         public virtual void StartEditing(DrawingCanvas parent)
         {

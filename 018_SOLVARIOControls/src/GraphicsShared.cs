@@ -8,6 +8,8 @@ namespace SOLVARIO.Controls
     using System.Windows;
     using System.Windows.Media;
     using System.Linq;
+    using SOLVARIO.Common.FileSystem.Data;
+    using SOLVARIO.UI;
 
     #endregion
 
@@ -60,10 +62,10 @@ namespace SOLVARIO.Controls
             : this(
                 size,
                 fontFamily,
-                FontConversions.FontStyleFromString(style),
-                FontConversions.FontWeightFromString(weight),
-                FontConversions.FontStretchFromString(stretch),
-                FontConversions.TextDecorationFromString(textDecorations),
+                FontConversions.ToFontStyle(style),
+                FontConversions.ToFontWeight(weight),
+                FontConversions.ToFontStretch(stretch),
+                FontConversions.ToTextDecoration(textDecorations),
                 textAlignment,
                 color,
                 effectShadow)
@@ -98,8 +100,8 @@ namespace SOLVARIO.Controls
         {
             // The value is kept in its string form and parsed on every read, so a get returns what
             // FontConversions makes of the stored string.
-            get { return FontConversions.FontStyleFromString(_style); }
-            protected set { _style = FontConversions.FontStyleToString(value); }
+            get { return FontConversions.ToFontStyle(_style); }
+            protected set { _style = FontConversions.ToString(value); }
         }
 
         [NonSerialized]
@@ -109,8 +111,8 @@ namespace SOLVARIO.Controls
         /// </summary>
         public System.Windows.FontWeight Weight
         {
-            get { return FontConversions.FontWeightFromString(_weight); }
-            protected set { _weight = FontConversions.FontWeightToString(value); }
+            get { return FontConversions.ToFontWeight(_weight); }
+            protected set { _weight = FontConversions.ToString(value); }
         }
 
         [NonSerialized]
@@ -120,8 +122,8 @@ namespace SOLVARIO.Controls
         /// </summary>
         public FontStretch Stretch
         {
-            get { return FontConversions.FontStretchFromString(_stretch); }
-            protected set { _stretch = FontConversions.FontStretchToString(value); }
+            get { return FontConversions.ToFontStretch(_stretch); }
+            protected set { _stretch = FontConversions.ToString(value); }
         }
 
         [NonSerialized]
@@ -131,8 +133,8 @@ namespace SOLVARIO.Controls
         /// </summary>
         public TextDecorationCollection TextDecorations
         {
-            get { return FontConversions.TextDecorationFromString(_textDecorations); }
-            set { _textDecorations = FontConversions.TextDecorationToString(value); }
+            get { return FontConversions.ToTextDecoration(_textDecorations); }
+            set { _textDecorations = FontConversions.ToString(value); }
         }
 
         public TextAlignment TextAlignment { get; protected set; }
@@ -266,14 +268,14 @@ namespace SOLVARIO.Controls
             Color fill,
             Color outline,
             double outlineWeight)
-            : this(fill, outline, outlineWeight, ShadowStyle.None, DashStyles.Solid, Controls.ArrowStyle.None)
+            : this(fill, outline, outlineWeight, ShadowStyle.None, DashStyles.Solid, ArrowStyle.None)
         {
         }
 
         public ShapeOptions(
             Color fill,
             Color outline)
-            : this(fill, outline, 1.0, ShadowStyle.None, DashStyles.Solid, Controls.ArrowStyle.None)
+            : this(fill, outline, 1.0, ShadowStyle.None, DashStyles.Solid, ArrowStyle.None)
         {
         }
         
@@ -345,7 +347,7 @@ namespace SOLVARIO.Controls
                     3,
                     ShadowStyle.None,
                     DashStyles.Solid,
-                    Controls.ArrowStyle.None);
+                    ArrowStyle.None);
             }
         }
 

@@ -2,7 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Bobasoft;
-using Bobasoft.Collections;
+using Se7enRedLines.Collections;
+using Se7enRedLines.UI.Command;
 using Bobasoft.Presentation;
 
 namespace SOLVARIO.Controls
@@ -85,7 +86,7 @@ namespace SOLVARIO.Controls
 					SmartDispatcher.DispatchAsync(() =>
 					{
 						if (enable != null)
-							cmd.IsEnable = enable.Value;
+							cmd.IsEnabled = enable.Value;
 
 						if (visible != null)
 							cmd.IsVisible = visible.Value;

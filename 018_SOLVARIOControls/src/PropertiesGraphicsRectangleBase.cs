@@ -1,5 +1,7 @@
 using System.Windows.Media;
 using System.Linq;
+using SOLVARIO.Common.FileSystem.Data;
+using SOLVARIO.UI;
 
 namespace SOLVARIO.Controls
 {
@@ -34,10 +36,10 @@ namespace SOLVARIO.Controls
             TextFontFamilyName = g.FontOptions.FontFamily;
             // Style, weight, stretch and decorations are kept as strings via FontConversions and
             // passed back as strings in BuildFontOptions.
-            TextFontStyle = FontConversions.FontStyleToString(g.FontOptions.Style);
-            TextFontWeight = FontConversions.FontWeightToString(g.FontOptions.Weight);
-            TextFontStretch = FontConversions.FontStretchToString(g.FontOptions.Stretch);
-            TextDecoration = FontConversions.TextDecorationToString(g.FontOptions.TextDecorations);
+            TextFontStyle = FontConversions.ToString(g.FontOptions.Style);
+            TextFontWeight = FontConversions.ToString(g.FontOptions.Weight);
+            TextFontStretch = FontConversions.ToString(g.FontOptions.Stretch);
+            TextDecoration = FontConversions.ToString(g.FontOptions.TextDecorations);
             TextAlignment = g.FontOptions.TextAlignment;
             // The shape's shadow is the only shadow stored. BuildFontOptions reuses it, so the
             // font's own EffectShadow is not kept.

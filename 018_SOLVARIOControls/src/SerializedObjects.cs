@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Xml.Serialization;
+using SOLVARIO.Common.FileSystem.Data;
 
 namespace SOLVARIO.Controls
 {

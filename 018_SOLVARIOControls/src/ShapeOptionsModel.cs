@@ -1,5 +1,6 @@
 using System.Windows.Media;
 using Bobasoft;
+using SOLVARIO.Common.FileSystem.Data;
 
 namespace SOLVARIO.Controls
 {

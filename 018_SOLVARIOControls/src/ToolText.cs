@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows;
 using Point = System.Windows.Point;
 using static SOLVARIO.Core.Messages.Document;
+using DrawingTool = SOLVARIO.UI.Drawing.DrawingTool;
 
 namespace SOLVARIO.Controls
 {

@@ -64,6 +64,8 @@ namespace SOLVARIO.Controls.ColorPicker
 
         protected internal ColorPickerBase Control { get; set; }
 
+        public new System.Windows.Threading.Dispatcher Dispatcher { get { return base.Dispatcher; } set { base.Dispatcher = value; } }
+
         protected override void Initialize()
         {
             base.Initialize();

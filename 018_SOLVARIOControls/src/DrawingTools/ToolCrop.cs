@@ -5,7 +5,6 @@ using System.IO;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using static SOLVARIO.Core.Messages.Document;
-using SOLVARIO.Cmn.Services;
 
 namespace SOLVARIO.Controls.DrawingTools
 {

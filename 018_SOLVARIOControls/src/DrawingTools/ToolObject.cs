@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using static SOLVARIO.Core.Messages.Drawings;
 using static SOLVARIO.Core.Messages.Document;
+using DrawingTool = SOLVARIO.UI.Drawing.DrawingTool;
 
 namespace SOLVARIO.Controls.DrawingTools
 {

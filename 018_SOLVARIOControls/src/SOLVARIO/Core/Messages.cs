@@ -1,6 +1,7 @@
 using System.Windows;
 using Bobasoft;
 using SOLVARIO.Controls;
+using DrawingTool = SOLVARIO.UI.Drawing.DrawingTool;
 
 namespace SOLVARIO.Core
 {
