@@ -5,7 +5,6 @@ using System.Windows.Input;
 using SOLVARIO.Common;
 using Se7enRedLines.UI;
 using Se7enRedLines.UI.Native;
-using Size = SOLVARIO.Common.Size;
 
 namespace SOLVARIO.Capturing
 {
@@ -183,7 +182,7 @@ namespace SOLVARIO.Capturing
         {
             PDLog.Debug("ScreenshotRecorder::SetupRecording: captureType={0}", _captureType);
 
-            if (_captureType == CaptureType.Rectangle)
+            if (_captureType == CaptureType.Region)
             {
                 var config = new SurfaceConfig
                 {
@@ -301,10 +300,10 @@ namespace SOLVARIO.Capturing
             // down, or must be up, as Item1 says.
             if (_config.CaptureMouseWithKey != null)
             {
-                if (_config.CaptureMouseWithKey.Item1 == CaptureMouseModifierType.CaptureIfKeyDown &&
+                if (_config.CaptureMouseWithKey.Item1 == CaptureMouseModifierType.CaptureWhenKeyPressed &&
                     !Keyboard.IsKeyDown(_config.CaptureMouseWithKey.Item2))
                     return false;
-                if (_config.CaptureMouseWithKey.Item1 == CaptureMouseModifierType.CaptureIfNotKeyDown &&
+                if (_config.CaptureMouseWithKey.Item1 == CaptureMouseModifierType.NotCaptureWhenKeyPressed &&
                     Keyboard.IsKeyDown(_config.CaptureMouseWithKey.Item2))
                     return false;
             }
@@ -477,7 +476,7 @@ namespace SOLVARIO.Capturing
             Screenshot capturedShot = null;
             switch (captureType)
             {
-                case CaptureType.Screen:
+                case CaptureType.Fullscreen:
                     capturedShot = _screenshotProvider.CaptureFullscreen(config);
                     break;
                 case CaptureType.ActiveMonitor:
@@ -512,7 +511,7 @@ namespace SOLVARIO.Capturing
                         PDLog.Error(ex);
                     }
                     break;
-                case CaptureType.Rectangle:
+                case CaptureType.Region:
                     if (_recordingWindow != null)
                     {
                         // The region frame is hidden and pending messages pumped so the frame

@@ -17,6 +17,9 @@ namespace SOLVARIO.Capturing
         public SurfaceDrawingRectangle(Color fill, Color stroke, double strokeThickness, Rectangle rect)
             : this(fill, stroke, strokeThickness, DashStyle.Solid, rect, 0, string.Empty, null, Color.Empty) { }
 
+        public SurfaceDrawingRectangle(Color fill, Color stroke, double strokeThickness, DashStyle strokeDash, Rectangle rect)
+            : this(fill, stroke, strokeThickness, strokeDash, rect, 0, string.Empty, null, Color.Empty) { }
+
         public SurfaceDrawingRectangle(Color fill, Color stroke, double strokeThickness, 
             DashStyle strokeDash, Point location, double radius, string text, Font font, Color fontColor, System.Windows.Forms.Padding padding)
             : base(fill, stroke, strokeThickness, strokeDash, text, font, fontColor)

@@ -74,7 +74,7 @@ namespace SOLVARIO.Capturing
       this.RefreshDrawings();
       this.ChangeLocation(rect);
       this.RefreshPosition();
-      var hotkeyInfo = CoreGlobal.AppData.Options.Hotkeys.Hotkeys[PdHotkeyType.SimpleCaptureSwitchFixedFollow];
+      var hotkeyInfo = CoreGlobal.AppData.Options.Hotkeys.Hotkeys[PdHotkeyType.SwitchRegionMode];
       this._switchHotKeyCombination = hotkeyInfo.KeyGesture.GetDisplayStringForCulture(CultureInfo.CurrentUICulture);
     }
 
@@ -115,7 +115,7 @@ namespace SOLVARIO.Capturing
       this.MouseEnter += this.OnMouseEnterResize;
       this.MouseLeave += this.OnMouseLeaveResize;
       this.MouseMove += this.OnMouseMoveResize;
-      var hotkeyInfo = CoreGlobal.AppData.Options.Hotkeys.Hotkeys[PdHotkeyType.SimpleCaptureSwitchFixedFollow];
+      var hotkeyInfo = CoreGlobal.AppData.Options.Hotkeys.Hotkeys[PdHotkeyType.SwitchRegionMode];
       HotkeyManager.Subscribe(this, hotkeyInfo.KeyGesture, this.OnSwitchMode);
     }
 
