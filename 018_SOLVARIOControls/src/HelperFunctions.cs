@@ -6,7 +6,7 @@ using System.Windows.Media;
 
 namespace SOLVARIO.Controls
 {
-    static class HelperFunctions
+    static partial class HelperFunctions
     {
         /// <summary>
         /// Cursor used where no handle applies.

@@ -107,7 +107,7 @@ namespace SOLVARIO.UI
         /// <summary>
         /// Converts string representation of text decorations to TextDecorationCollection.
         /// </summary>
-        public static TextDecorationCollection ToTextDecoration(string value)
+        public static TextDecorationCollection ToTextDecoration(this string value)
         {
             // A null or empty string gives null, meaning no decorations rather than an empty
             // collection. Only NotSupportedException is caught here.

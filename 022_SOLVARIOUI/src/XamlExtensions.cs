@@ -195,7 +195,7 @@ namespace SOLVARIO.UI
         /// container. An element that spans the whole container with both corners outside counts as
         /// not visible.
         /// </summary>
-        public static bool IsUserVisible(FrameworkElement element, FrameworkElement container)
+        public static bool IsUserVisible(this FrameworkElement element, FrameworkElement container)
         {
             if (!element.IsVisible)
                 return false;

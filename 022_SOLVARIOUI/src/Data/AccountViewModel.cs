@@ -1,6 +1,5 @@
 using System;
 using GalaSoft.MvvmLight;
-using SOLVARIO.Common.Acccount;
 
 namespace SOLVARIO.UI.Data
 {

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using SOLVARIO.Common;
-using SOLVARIO.Common.Services;
 using System;
 
 namespace SOLVARIO.UI.Data

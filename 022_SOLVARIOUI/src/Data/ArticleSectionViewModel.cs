@@ -46,6 +46,11 @@ namespace SOLVARIO.UI.Data
             get { return Id; }
         }
 
+        object IDraggableGroupItem.Id
+        {
+            get { return Id; }
+        }
+
         bool IDraggableItem.SupportGrouping
         {
             get { return false; }

@@ -50,6 +50,11 @@ namespace SOLVARIO.UI.Data
             get { return Id; }
         }
 
+        object IDraggableGroupItem.Id
+        {
+            get { return Id; }
+        }
+
         /// <summary>
         /// Chapters do not take part in grouping, so Group must not be used.
         /// </summary>

@@ -9,6 +9,7 @@ using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Controls;
 using SOLVARIO.UI.Drawing;
+using DrawingCanvas = SOLVARIO.UI.Drawing.DrawingCanvas;
 
 namespace SOLVARIO.UI.Data
 {

@@ -407,7 +407,7 @@ namespace SOLVARIO.UI.Data
         public static Color ToUIMedia(this MediaColor mediaColor)
         {
             // A missing stored color becomes Transparent, so older or partial data still loads.
-            return mediaColor == null
+            return (object)mediaColor == null
                        ? Colors.Transparent
                        : Color.FromArgb(mediaColor.A, mediaColor.R, mediaColor.G, mediaColor.B);
         }
@@ -418,12 +418,12 @@ namespace SOLVARIO.UI.Data
         /// </summary>
         public static MediaShadowType ToMedia(this UIMediaShadowType shadow)
         {
-            return shadow;
+            return (MediaShadowType)shadow;
         }
 
         public static UIMediaShadowType ToUIMedia(this MediaShadowType shadow)
         {
-            return shadow;
+            return (UIMediaShadowType)shadow;
         }
 
 
@@ -543,7 +543,7 @@ namespace SOLVARIO.UI.Data
         /// <returns></returns>
         public static MediaArrowType ToMedia(this UIMediaArrowType arrow)
         {
-            return arrow;
+            return (MediaArrowType)arrow;
         }
         /// <summary>
         /// Converts MediaArrowType to UIMediaArrowType
@@ -552,7 +552,7 @@ namespace SOLVARIO.UI.Data
         /// <returns></returns>
         public static UIMediaArrowType ToUIMedia(this MediaArrowType arrow)
         {
-            return arrow;
+            return (UIMediaArrowType)arrow;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using SOLVARIO.Common.Services;
 using System;
 
 namespace SOLVARIO.UI.Data

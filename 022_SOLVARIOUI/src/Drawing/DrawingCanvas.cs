@@ -155,7 +155,7 @@ namespace SOLVARIO.UI.Drawing
             // there and the handlers that use them would throw.
             if (!UIEnvironment.IsInDesignMode)
             {
-                IoC ioC = PDRuntimeContext.Current.IoC;
+                var ioC = PDRuntimeContext.Current.IoC;
 
                 _messenger = ioC.Resolve<IMessenger>();
                 _undoManager = ioC.Resolve<IUndoManager>();

@@ -24,7 +24,7 @@ namespace SOLVARIO.UI.Drawing
                 // If resolving fails, _messenger stays null and the tool is still created.
                 try
                 {
-                    IoC ioc = PDRuntimeContext.Current.IoC;
+                    var ioc = PDRuntimeContext.Current.IoC;
                     _messenger = ioc.Resolve<IMessenger>();
                 }
                 catch (Exception)
