@@ -19,7 +19,6 @@ using ValteVik.Windows.Services;
 using Microsoft.Web.WebView2.Core;
 using Windows.System;
 using Windows.UI.Text;
-using DIP = ValteVik.Windows.DeviceIndependentPixels;
 
 namespace ValteVik.Windows;
 

@@ -6,7 +6,6 @@ using Microsoft.Web.WebView2.Core;
 using Windows.Data.Json;
 using Windows.Foundation;
 using ValteVik.Windows.Project;
-using Page = ValteVik.Contracts.Page;
 
 namespace ValteVik.Windows;
 

@@ -9,8 +9,6 @@ using ValteVik.Windows.Project;
 using ValteVik.Windows.Sharing;
 using ValteVik.Windows.VideoCompositing;
 using Microsoft.Web.WebView2.Core;
-using Compositor = ValteVik.Windows.VideoCompositing.MediaForgeProcessCompositor;
-using ExportedVideoFormat = ValteVik.Windows.Export.VideoFormat;
 using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.Effects;
 using Microsoft.UI.Dispatching;

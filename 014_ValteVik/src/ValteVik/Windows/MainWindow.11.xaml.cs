@@ -26,7 +26,6 @@ using global::Windows.ApplicationModel.Activation;
 using Windows.Graphics;
 using Windows.UI;
 
-using ThemeMode = ValteVik.Contracts.ThemeMode;
 
 namespace ValteVik.Windows;
 

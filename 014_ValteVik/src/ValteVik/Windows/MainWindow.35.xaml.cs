@@ -32,7 +32,6 @@ using ValteVik.Windows.Storage;
 using ValteVik.Windows.VideoCompositing;
 using global::Windows.Graphics;
 using SkiaSharp;
-using Updater = ValteVik.Windows.Update.WinGetUpdateService;
 using global::Windows.ApplicationModel.DataTransfer;
 
 namespace ValteVik.Windows;

@@ -44,7 +44,6 @@ using ValteVik.Windows.Theme;
 using ValteVik.Windows.Update;
 using ValteVik.Windows.VideoCompositing;
 using ValteVik.Windows.Communication;
-using PreviewBounds = ValteVik.Windows.RegionPicker.ScreenshotPreviewBounds;
 
 namespace ValteVik.Windows;
 

@@ -24,7 +24,6 @@ using ValteVik.Windows.Update;
 using ValteVik.Windows.VideoCompositing;
 using ValteVik.Windows.Services;
 using ValteVik.Windows.Settings;
-using SessionImportService = ValteVik.Windows.Capture.SessionImportService;
 using global::Windows.ApplicationModel.DataTransfer;
 using global::Windows.Foundation;
 using global::Windows.Graphics.Imaging;
@@ -42,7 +41,6 @@ using Windows.Storage.Pickers.Provider;
 using System.Text.Json;
 using System.Net.Mail;
 using WinRT.Interop;
-using AppStrings = ValteVik.Windows.Resources.RuntimeStrings;
 
 namespace ValteVik.Windows;
 

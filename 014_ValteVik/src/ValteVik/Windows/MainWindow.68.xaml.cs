@@ -30,8 +30,6 @@ using ValteVik.Windows.Update;
 using ValteVik.Windows.VideoCompositing;
 using ValteVik.Windows.Settings;
 using SkiaSharp;
-using ProjectZoomCard = ValteVik.Windows.Project.ZoomCard;
-using ProjectZoomBackgroundStyle = ValteVik.Windows.Project.ZoomBackgroundStyle;
 using TranslateTransform = Microsoft.UI.Xaml.Media.TranslateTransform;
 using UiDispatcherPriority = Microsoft.UI.Dispatching.DispatcherQueuePriority;
 using UiKeyRoutedEventArgs = Microsoft.UI.Xaml.Input.KeyRoutedEventArgs;

@@ -26,11 +26,9 @@ using ValteVik.Windows.Export;
 using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.RegionPicker;
-using RegionCaptureException = ValteVik.Windows.RegionPicker.CaptureException;
 using ValteVik.Windows.Services;
 using ValteVik.Windows.Settings;
 using ValteVik.Windows.Update;
-using ProjectCaptureException = ValteVik.Windows.Project.CaptureException;
 
 namespace ValteVik.Windows;
 

@@ -44,8 +44,6 @@ using XamlRect = Windows.Foundation.Rect;
 using DrawingColor = System.Drawing.Color;
 using DrawingPoint = System.Drawing.Point;
 using DrawingRectangle = System.Drawing.Rectangle;
-using ExportOutputFormat = ValteVik.Windows.Export.OutputFormat;
-using PersistedViewportTarget = ValteVik.Windows.Export.ViewportTarget;
 
 namespace ValteVik.Windows;
 

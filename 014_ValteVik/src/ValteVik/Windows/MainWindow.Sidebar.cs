@@ -17,11 +17,9 @@ using ValteVik.Windows.Capture;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.RegionPicker;
-using RegionCaptureException = ValteVik.Windows.RegionPicker.CaptureException;
 using ValteVik.Windows.Services;
 using ValteVik.Windows.Settings;
 using ValteVik.Windows.Update;
-using ProjectCaptureException = ValteVik.Windows.Project.CaptureException;
 
 namespace ValteVik.Windows;
 

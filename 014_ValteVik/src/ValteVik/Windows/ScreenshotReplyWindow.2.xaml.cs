@@ -65,10 +65,4 @@ internal sealed partial class ScreenshotReplyWindow : Window
         Guid? Mark,
         StyleRevision Styling,
         IReadOnlyDictionary<string, ProjectFileFingerprint> Artwork = null);
-
-    private sealed record StyleRevision(
-        Guid Style,
-        ScreenshotReplyStyle Payload,
-        string Presentation,
-        ProjectFileFingerprint Fingerprint);
 }

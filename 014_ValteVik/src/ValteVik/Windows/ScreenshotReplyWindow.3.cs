@@ -39,7 +39,6 @@ internal sealed partial class ScreenshotReplyWindow : Window
 {
 private readonly ProjectLibrary _library;
 private readonly ProjectLibraryItem _item;
-private readonly OpenedProject _project;
 private readonly Func<string, object[], string> _text;
 private readonly Func<Task<ScreenshotSelection?>> _pickRegion;
 private readonly Func<Task> _refreshLibrary;

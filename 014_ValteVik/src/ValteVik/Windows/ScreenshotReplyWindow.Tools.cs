@@ -39,11 +39,6 @@ internal sealed partial class ScreenshotReplyWindow
     private bool IsSelectedAnnotation(StepAnnotation item) => _markId is { } id && item.Id == id;
     private bool IsSelectedMark(StepAnnotation mark) => _markId is { } id && mark.Id == id;
 
-    private sealed partial record ReplyGesturePreview(
-        CaptureStep Step, string Source, ProjectFileFingerprint Fingerprint,
-        ProjectFileFingerprint Background, LogicalRect Composition, ScreenshotReplyStyle Style,
-        string Directory, int Revision);
-
     private async Task<bool> WriteInspectorTextAsync(InspectorTextEdit draft, string text)
     {
         // Yields so the caller receives this task before the write or the finally runs.
