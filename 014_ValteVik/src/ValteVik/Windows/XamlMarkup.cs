@@ -58,7 +58,7 @@ internal static class XamlMarkup
                     continue;
                 }
                 var wired = new ConditionalWeakTable<object, object>();
-                ((ListViewBase)tree.FindName(group.Key)).ContainerContentChanging += (_, args) =>
+                ((ListViewBase)tree.FindName(group.Key)).ContainerContentChanging += (list, args) =>
                 {
                     if (args.InRecycleQueue || args.ItemContainer.ContentTemplateRoot is not FrameworkElement item
                         || wired.TryGetValue(item, out _)) return;
