@@ -47,6 +47,9 @@ public sealed class ProjectPackageDestination
         return new ProjectPackageDestination(full, selected);
     }
 
+    /// <summary>Blocking form of CaptureAsync for callers already off the UI thread.</summary>
+    public static ProjectPackageDestination Capture(string path) => CaptureAsync(path).GetAwaiter().GetResult();
+
     internal async Task RequireSelectedContentAsync(CancellationToken token)
     {
         // No file existed when the path was chosen, so there is nothing to verify.

@@ -21,6 +21,9 @@ public static class RecordingTrimStore
         return ReadState(existing?.RootElement,browserRecording,useStandardCanvasWhenUnsaved);
     }
 
+    /// <summary>Ordinal comparison of two edit summaries.</summary>
+    public static bool SameText(string? left,string? right)=>string.Equals(left,right,StringComparison.Ordinal);
+
     private static RecordingTrimState ReadState(JsonElement? value,bool browserRecording=false,
         bool useStandardCanvasWhenUnsaved=false)
     {

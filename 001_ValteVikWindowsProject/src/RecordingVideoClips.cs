@@ -69,6 +69,30 @@ public sealed class RecordingVideoClips
         return new RecordingVideoClips(list.AsReadOnly());
     }
 
+    /// <summary>Moves a clip to another lane (at most one past the highest used); null for an unknown clip or lane.</summary>
+    public RecordingVideoClips? Move(Guid id, int lane)
+    {
+        var index = Items.ToList().FindIndex(clip => clip.Id == id);
+        if (index < 0 || lane < 0 || lane > Items.Max(clip => clip.Lane) + 1) return null;
+        if (Items[index].Lane == lane) return this;
+        var list = Items.ToList();
+        list[index] = list[index] with { Lane = lane };
+        return new RecordingVideoClips(list.AsReadOnly());
+    }
+
+    /// <summary>
+    /// Removes a clip; null when it is unknown or when nothing would remain to show: no kept
+    /// screen or camera time inside the trim and no placed media.
+    /// </summary>
+    public RecordingVideoClips? Delete(Guid id, double duration, RecordingTrim trim, RecordingCameraScenes? cameraScenes,
+        double cameraTrackEnd, RecordingMediaPlacements? placements = null)
+    {
+        if (Items.All(clip => clip.Id != id)) return null;
+        var updated = new RecordingVideoClips(Items.Where(clip => clip.Id != id).ToList().AsReadOnly());
+        return updated.Timeline(duration, trim, cameraScenes, cameraTrackEnd).Segments.Count > 0 || placements?.HasItems == true
+            ? updated : null;
+    }
+
     public static RecordingVideoClips? Read(JsonElement root)
     {
         if (!root.TryGetProperty("videoClips", out var element) || element.ValueKind == JsonValueKind.Null) return null;
