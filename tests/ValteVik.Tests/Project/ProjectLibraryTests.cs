@@ -131,6 +131,49 @@ public sealed class ProjectLibraryTests : IDisposable
     }
 
     [Fact]
+    public async Task ScreenshotReplyIsSavedAppendedAndEdited()
+    {
+        var replies = new ProjectLibrary(null, Path.Combine(_root, "Screenshots"), null);
+        var region = new LogicalRect(10, 20, 40, 30);
+        var saved = await replies.SaveScreenshotReplyAsync(Png(40, 30), region, "Reply", "en-US", DateTimeOffset.UtcNow);
+        // A screenshot that does not match its region is refused.
+        await Assert.ThrowsAsync<InvalidDataException>(() => replies.SaveScreenshotReplyAsync(Png(40, 31), region, "Bad", "en-US", DateTimeOffset.UtcNow));
+
+        var item = Assert.Single((await replies.ListAsync()).Projects);
+        var opened = await replies.AppendScreenshotReplyAsync(item, Png(40, 30), region, DateTimeOffset.UtcNow);
+        var second = opened.Manifest.Steps[1].Id;
+        var moved = await replies.MoveScreenshotReplyStepAsync(item, second, true);
+        Assert.Equal(second, moved.Manifest.Steps[0].Id);
+        var captions = await replies.SaveScreenshotReplyCaptionsAsync(item,
+            new Dictionary<Guid, ScreenshotReplyCaptionDraft> { [second] = new("", "Look here") });
+        Assert.Equal("Look here", Assert.Single(captions.WrittenSteps!).Caption);
+        // A draft made against other saved text is a conflict.
+        await Assert.ThrowsAsync<ScreenshotReplyCaptionConflictException>(() => replies.SaveScreenshotReplyCaptionsAsync(item,
+            new Dictionary<Guid, ScreenshotReplyCaptionDraft> { [second] = new("", "Again") }));
+        var removed = await replies.RemoveScreenshotReplyStepAsync(item, second);
+        Assert.Equal(saved.Id, removed.Manifest.Id);
+        await Assert.ThrowsAsync<ProjectPackageSourceChangedException>(() =>
+            replies.RemoveScreenshotReplyStepAsync(item, removed.Manifest.Steps[0].Id));
+    }
+
+    private static byte[] Png(int width, int height)
+    {
+        static byte[] Chunk(string type, byte[] data)
+        {
+            var body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+            var crc = System.IO.Hashing.Crc32.HashToUInt32(body);
+            return [.. BigEndian((uint)data.Length), .. body, .. BigEndian(crc)];
+        }
+        static byte[] BigEndian(uint value) => [(byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value];
+        using var pixels = new MemoryStream();
+        using (var zlib = new ZLibStream(pixels, CompressionLevel.Fastest, true))
+            for (var row = 0; row < height; row++) zlib.Write(new byte[1 + width * 3]);
+        return [.. new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 },
+            .. Chunk("IHDR", [.. BigEndian((uint)width), .. BigEndian((uint)height), 8, 2, 0, 0, 0]),
+            .. Chunk("IDAT", pixels.ToArray()), .. Chunk("IEND", [])];
+    }
+
+    [Fact]
     public void AnnotationLayersMoveAndRejectDuplicates()
     {
         var bounds = new LogicalRect(0, 0, 100, 100);
