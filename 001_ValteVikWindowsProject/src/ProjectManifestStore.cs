@@ -80,12 +80,12 @@ public static partial class ProjectManifestStore
     }
 
     /// <summary>Adds annotations on top of a step while its screenshot still has the fingerprint seen by the editor.</summary>
-    public static async Task<SavedProjectStepEdit?> AddProjectAnnotationsAsync(OpenedProject project, Guid stepId,
+    public static async Task<SavedProjectStepEdit?> AddProjectAnnotationsAsync(OpenedProject project, CaptureStep step,
         IReadOnlyList<StepAnnotation> annotations, ProjectFileFingerprint? screenshot, CancellationToken token = default)
     {
-        if (!await HasScreenshotAsync(project, stepId, screenshot, token).ConfigureAwait(false)) return null;
-        return await EditStepAsync(project, stepId,
-            step => annotations.Aggregate(step, ProjectAnnotations.Add), token).ConfigureAwait(false);
+        if (!await HasScreenshotAsync(project, step.Id, screenshot, token).ConfigureAwait(false)) return null;
+        return await EditStepAsync(project, step.Id, current => current.ScreenshotFile != step.ScreenshotFile
+            ? null : annotations.Aggregate(current, ProjectAnnotations.Add), token).ConfigureAwait(false);
     }
 
     /// <summary>Replaces one annotation while the stored one still equals the original.</summary>

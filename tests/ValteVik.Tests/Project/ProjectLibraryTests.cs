@@ -109,7 +109,7 @@ public sealed class ProjectLibraryTests : IDisposable
         var screenshot = project.ScreenshotPaths[step.Id];
         var fingerprint = await ProjectFileFingerprint.CaptureAsync(screenshot, ProjectMediaVersion.Read(screenshot)!.Value);
 
-        var added = await ProjectManifestStore.AddProjectAnnotationsAsync(project, step.Id, [arrow], fingerprint);
+        var added = await ProjectManifestStore.AddProjectAnnotationsAsync(project, step, [arrow], fingerprint);
         Assert.NotNull(added);
         var current = project with { Manifest = added.Saved };
         var moved = arrow with { End = new LogicalPoint(10, 10) };
@@ -127,7 +127,7 @@ public sealed class ProjectLibraryTests : IDisposable
 
         // A changed screenshot makes the stored fingerprint stale.
         await File.AppendAllTextAsync(screenshot, "x");
-        Assert.Null(await ProjectManifestStore.AddProjectAnnotationsAsync(current with { Manifest = undone }, step.Id, [arrow], fingerprint));
+        Assert.Null(await ProjectManifestStore.AddProjectAnnotationsAsync(current with { Manifest = undone }, step, [arrow], fingerprint));
     }
 
     [Fact]
