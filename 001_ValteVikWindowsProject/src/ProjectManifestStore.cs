@@ -114,13 +114,23 @@ public static partial class ProjectManifestStore
             return ReferenceEquals(restored, current) && !expected.SequenceEqual(target) ? null : restored;
         }, token);
 
-    /// <summary>Merges a recording step with the step after it.</summary>
-    public static Task<SavedProjectStepEdit?> MergeRecordingStepWithNextAsync(OpenedProject project, Guid? stepId,
-        CancellationToken token = default) =>
-        stepId is not { } id ? Task.FromResult<SavedProjectStepEdit?>(null) : EditAsync(project, current =>
-            RecordingStepMerge.NextStepId(current.Steps, id) is { } next
-                ? RecordingStepMerge.Apply(current, id, next)
-                : null, token, id);
+    /// <summary>
+    /// Merges a recording step with the step after it. The removed step's screenshot stays on disk;
+    /// its fingerprint comes back for undo.
+    /// </summary>
+    public static async Task<SavedRecordingStepMerge?> MergeRecordingStepWithNextAsync(OpenedProject project, Guid? stepId,
+        CancellationToken token = default)
+    {
+        if (stepId is not { } id || RecordingStepMerge.NextStepId(project.Manifest.Steps, id) is not { } next) return null;
+        var screenshots = new Dictionary<string, ProjectFileFingerprint>();
+        if (project.Manifest.Steps.First(step => step.Id == next).ScreenshotFile is { } file &&
+            project.ScreenshotPaths.TryGetValue(next, out var path) && ProjectMediaVersion.Read(path) is { } version)
+            screenshots[file] = await ProjectFileFingerprint.CaptureAsync(path, version, token).ConfigureAwait(false);
+        var saved = await EditAsync(project, current => RecordingStepMerge.NextStepId(current.Steps, id) == next
+            ? RecordingStepMerge.Apply(current, id, next) : null, token, id).ConfigureAwait(false);
+        return saved is null || ReferenceEquals(saved.Previous, saved.Saved) ? null
+            : new SavedRecordingStepMerge(saved.Previous, saved.Saved, next, screenshots);
+    }
 
     private static Task<SavedProjectStepEdit?> EditStepAsync(OpenedProject project, Guid stepId,
         Func<CaptureStep, CaptureStep?> edit, CancellationToken token) =>
