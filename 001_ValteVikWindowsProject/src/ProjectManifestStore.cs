@@ -80,12 +80,12 @@ public static partial class ProjectManifestStore
     }
 
     /// <summary>Adds annotations on top of a step while its screenshot still has the fingerprint seen by the editor.</summary>
-    public static async Task<SavedProjectStepEdit?> AddProjectAnnotationsAsync(OpenedProject project, Guid stepId,
+    public static async Task<SavedProjectStepEdit?> AddProjectAnnotationsAsync(OpenedProject project, CaptureStep step,
         IReadOnlyList<StepAnnotation> annotations, ProjectFileFingerprint? screenshot, CancellationToken token = default)
     {
-        if (!await HasScreenshotAsync(project, stepId, screenshot, token).ConfigureAwait(false)) return null;
-        return await EditStepAsync(project, stepId,
-            step => annotations.Aggregate(step, ProjectAnnotations.Add), token).ConfigureAwait(false);
+        if (!await HasScreenshotAsync(project, step.Id, screenshot, token).ConfigureAwait(false)) return null;
+        return await EditStepAsync(project, step.Id, current => current.ScreenshotFile != step.ScreenshotFile
+            ? null : annotations.Aggregate(current, ProjectAnnotations.Add), token).ConfigureAwait(false);
     }
 
     /// <summary>Replaces one annotation while the stored one still equals the original.</summary>
@@ -114,13 +114,23 @@ public static partial class ProjectManifestStore
             return ReferenceEquals(restored, current) && !expected.SequenceEqual(target) ? null : restored;
         }, token);
 
-    /// <summary>Merges a recording step with the step after it.</summary>
-    public static Task<SavedProjectStepEdit?> MergeRecordingStepWithNextAsync(OpenedProject project, Guid? stepId,
-        CancellationToken token = default) =>
-        stepId is not { } id ? Task.FromResult<SavedProjectStepEdit?>(null) : EditAsync(project, current =>
-            RecordingStepMerge.NextStepId(current.Steps, id) is { } next
-                ? RecordingStepMerge.Apply(current, id, next)
-                : null, token, id);
+    /// <summary>
+    /// Merges a recording step with the step after it. The removed step's screenshot stays on disk;
+    /// its fingerprint comes back for undo.
+    /// </summary>
+    public static async Task<SavedRecordingStepMerge?> MergeRecordingStepWithNextAsync(OpenedProject project, Guid? stepId,
+        CancellationToken token = default)
+    {
+        if (stepId is not { } id || RecordingStepMerge.NextStepId(project.Manifest.Steps, id) is not { } next) return null;
+        var screenshots = new Dictionary<string, ProjectFileFingerprint>();
+        if (project.Manifest.Steps.First(step => step.Id == next).ScreenshotFile is { } file &&
+            project.ScreenshotPaths.TryGetValue(next, out var path) && ProjectMediaVersion.Read(path) is { } version)
+            screenshots[file] = await ProjectFileFingerprint.CaptureAsync(path, version, token).ConfigureAwait(false);
+        var saved = await EditAsync(project, current => RecordingStepMerge.NextStepId(current.Steps, id) == next
+            ? RecordingStepMerge.Apply(current, id, next) : null, token, id).ConfigureAwait(false);
+        return saved is null || ReferenceEquals(saved.Previous, saved.Saved) ? null
+            : new SavedRecordingStepMerge(saved.Previous, saved.Saved, next, screenshots);
+    }
 
     private static Task<SavedProjectStepEdit?> EditStepAsync(OpenedProject project, Guid stepId,
         Func<CaptureStep, CaptureStep?> edit, CancellationToken token) =>
