@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Bobasoft.Messaging;
 using SOLVARIO.Core.Capture;
 using SOLVARIO.Core.Capture.Screen;
 using SOLVARIO.Core.Input;

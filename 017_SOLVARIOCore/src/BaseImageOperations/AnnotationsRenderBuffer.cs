@@ -2,7 +2,6 @@ namespace SOLVARIO.Core.BaseImageOperations
 {
   using System.Collections.Generic;
 
-  using SOLVARIO.Common.KeyData;
   using SOLVARIO.Core.PDSettings;
   using static SOLVARIO.Core.PDSettings.AppSettings;
   using SOLVARIO.Common.Logging;

@@ -2,6 +2,7 @@ namespace SOLVARIO.Core.Capture
 {
   using System.Drawing;
   using System.Windows.Forms;
+  using SOLVARIO.Common;
 
   using static SOLVARIO.Core.PDSettings.AppSettings;
 

@@ -1,3 +1,5 @@
+using Se7enRedLines.UI.MVVM;
+
 namespace SOLVARIO.Core.DialogService
 {
     /// <summary>

@@ -5,6 +5,7 @@ using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using static SOLVARIO.Common.Messages;
 using SOLVARIO.Common.UndoManager;
+using GenericUndoAction = SOLVARIO.Core.UndoManager.GenericUndoAction;
 
 namespace SOLVARIO.Core.Messaging
 {
@@ -14,7 +15,7 @@ namespace SOLVARIO.Core.Messaging
     /// </summary>
     public abstract class BaseMessageListener : IMessageListener
     {
-        protected readonly IMessenger _messenger;
+        protected readonly GalaSoft.MvvmLight.Messaging.IMessenger _messenger;
 
         protected readonly IUndoManager _undoManager;
 
@@ -24,7 +25,7 @@ namespace SOLVARIO.Core.Messaging
             protected set;
         }
 
-        protected BaseMessageListener(IMessenger messenger, IUndoManager undoManager)
+        protected BaseMessageListener(GalaSoft.MvvmLight.Messaging.IMessenger messenger, IUndoManager undoManager)
         {
             _messenger = messenger;
             _undoManager = undoManager;

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using SOLVARIO.Common;
 
 namespace SOLVARIO.Core.PDSettings
 {

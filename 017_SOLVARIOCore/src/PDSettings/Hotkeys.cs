@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using SOLVARIO.Core.Input;
+using SOLVARIO.Common;
 
 namespace SOLVARIO.Core.PDSettings
 {

@@ -4,7 +4,7 @@ namespace SOLVARIO.Core.UI
 {
     public enum MessageBoxButton
     {
-        Ok,
+        OK,
         OkCancel,
         YesNo,
         YesNoCancel
@@ -13,7 +13,7 @@ namespace SOLVARIO.Core.UI
     public enum MessageBoxResult
     {
         None,
-        Ok,
+        OK,
         Cancel,
         Yes,
         No
