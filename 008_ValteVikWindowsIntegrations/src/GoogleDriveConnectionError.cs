@@ -21,4 +21,15 @@ public enum GoogleDriveConnectionError
     DocumentUnconfirmed,
     DocumentUnavailable,
     FileUnavailable,
+    InvalidResumeOffset,
+    // The names the app's messages use for the errors above.
+    MissingConfiguration = Configuration,
+    CallbackFailed = Callback,
+    ApiFailed = Http,
+    UploadUrlUnavailable = UnsafeUploadUrl,
+    DuplicateName = Duplicate,
+    TutorialUnavailable = FileUnavailable,
+    DocumentNotUploaded = DocumentUnconfirmed,
+    InvalidResponse = Response,
+    Unknown = Unavailable,
 }

@@ -5,6 +5,7 @@ namespace ValteVik.Windows.Integrations;
 /// </summary>
 public enum GoogleDriveUploadPhase
 {
+    Preparing,
     Connecting,
     Uploading,
     Confirming,

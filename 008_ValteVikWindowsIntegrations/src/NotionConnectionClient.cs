@@ -424,8 +424,8 @@ public sealed partial class NotionConnectionClient
             {
                 NotionTutorialBlockKind.Heading => "heading_2",
                 NotionTutorialBlockKind.NumberedStep => "numbered_list_item",
-                NotionTutorialBlockKind.Paragraph => "paragraph",
-                NotionTutorialBlockKind.Note => "callout",
+                NotionTutorialBlockKind.Paragraph or NotionTutorialBlockKind.Error => "paragraph",
+                NotionTutorialBlockKind.Note or NotionTutorialBlockKind.Callout => "callout",
                 _ => throw new InvalidDataException(
                     "The tutorial contains an unsupported Notion block.")
             };

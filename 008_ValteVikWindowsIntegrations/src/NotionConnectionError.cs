@@ -19,4 +19,15 @@ public enum NotionConnectionError
     ReplyUnavailable,
     TutorialUnavailable,
     TutorialDestinationChanged,
+    // The names the app's messages use for the errors above.
+    DestinationMissing = UnsafeUrl,
+    DestinationInaccessible = Http,
+    DestinationChanged = ReplyTargetChanged,
+    InvalidResponse = Response,
+    PublishUncertain = Uncertain,
+    ReplyDraftTooLarge = TooLarge,
+    ReplyTargetDiffers = ReplyTargetChanged,
+    TutorialDestinationDiffers = TutorialDestinationChanged,
+    UnsafeCommentTarget = ReplyUnavailable,
+    UnsafeReplyContent = ReplyUnavailable,
 }
