@@ -148,7 +148,9 @@ internal static class GoogleDriveLoopback
                 callback = new(code is { Length: > 0 and <= 4096 } ? code : null, values.GetValueOrDefault("error") == "access_denied");
             }
         }
-        await stream.WriteAsync(GoogleDriveCallbackPage.Response(text, callback), deadline.Token).ConfigureAwait(false);
+        // A browser that left before the page arrived does not undo the callback it brought.
+        try { await stream.WriteAsync(GoogleDriveCallbackPage.Response(text, callback), deadline.Token).ConfigureAwait(false); }
+        catch (IOException) when (callback is not null) { }
         return callback;
     }
 }
