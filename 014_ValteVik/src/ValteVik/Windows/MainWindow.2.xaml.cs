@@ -324,7 +324,7 @@ public sealed partial class MainWindow : Window
             string? handoffStatus = null;
             await update.OpenAsync(async (path, cancellation) =>
             {
-                handoffStatus = await OpenInstallerFileAsync(path, cancellation);
+                handoffStatus = await OpenMediaForUpdateInstallAsync(path, cancellation);
                 return handoffStatus is not null;
             }, token);
             if (!_windowClosed)
@@ -386,7 +386,7 @@ public sealed partial class MainWindow : Window
                 token.ThrowIfCancellationRequested();
                 var options = new LauncherOptions
                 {
-                    TargetApplicationPackageFamilyName = ValteVikInstaller.PackageIdentity.FamilyName
+                    TargetApplicationPackageFamilyName = AppInstallerPackageFamily
                 };
                 // When the installer's package family is this app's own family, nothing is
                 // launched and the "already running" key is returned.
