@@ -98,7 +98,7 @@ public sealed partial class MainWindow
                 return;
             }
             // A store failure is treated the same as having no key.
-            try { apiKey = WindowsCredentialStore.ReadApiKey() ?? string.Empty; }
+            try { apiKey = _secretStore.Read() ?? string.Empty; }
             catch (Win32Exception) { apiKey = string.Empty; }
         }
         // With no key from either source, the stored key is marked absent and unavailable so the

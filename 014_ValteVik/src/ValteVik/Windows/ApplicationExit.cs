@@ -1,0 +1,20 @@
+using System.Runtime.InteropServices;
+
+namespace ValteVik.Windows;
+
+internal enum ApplicationExitDecision { Proceed, Busy, Unavailable }
+
+internal static class COMHelper
+{
+    /// <summary>
+    /// Waits for the exit work that was started to settle, then lets the runtime release the COM
+    /// wrappers it left behind, so a refused exit holds no stale WinRT objects.
+    /// </summary>
+    internal static async Task CleanupWinRTObjectsAsync(Task completed)
+    {
+        try { await completed.ConfigureAwait(true); }
+        catch (Exception error) when (error is OperationCanceledException or COMException or InvalidOperationException) { }
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+    }
+}
