@@ -228,7 +228,6 @@ public sealed partial class MainWindow
         var picker = new FileOpenPicker(AppWindow.Id)
         {
             SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
-            SettingsIdentifier = "OpenValteVikProject",
             CommitButtonText = LicenseText("OpenProject")
         };
         picker.FileTypeFilter.Add(".valtevik");
