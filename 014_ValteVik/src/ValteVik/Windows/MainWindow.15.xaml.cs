@@ -111,7 +111,7 @@ public sealed partial class MainWindow
         {
             return rejection.Reason switch
             {
-                ActivationFailure.Offline => LicenseText("LicenseOffline"),
+                ActivationFailure.Unreachable => LicenseText("LicenseOffline"),
                 ActivationFailure.Signature => LicenseText("LicenseSignature"),
                 ActivationFailure.DeviceUnavailable =>
                     LicenseText("LicenseDeviceUnavailable"),
@@ -121,7 +121,7 @@ public sealed partial class MainWindow
                                   date.ToString("d",
                                                 CultureInfo.CurrentCulture))
                     : LicenseText("LicenseExpired"),
-                ActivationFailure.WrongEmail =>
+                ActivationFailure.EmailMismatch =>
                     LicenseText("LicenseWrongEmail"),
                 ActivationFailure.NotActivated =>
                     LicenseText("LicenseNotActivated"),
@@ -146,12 +146,12 @@ public sealed partial class MainWindow
             {
                 LicenseValidationError.VerifierUnavailable =>
                     "LicenseVerifierUnavailable",
-                LicenseValidationError.Signature => "LicenseSignature",
+                LicenseValidationError.InvalidSignature => "LicenseSignature",
                 LicenseValidationError.UnsupportedVersion =>
                     "LicenseVersionUnsupported",
-                LicenseValidationError.InvalidLicense =>
+                LicenseValidationError.InvalidFields =>
                     "LicenseInvalidFields",
-                LicenseValidationError.WrongEmail => "LicenseWrongEmail",
+                LicenseValidationError.EmailMismatch => "LicenseWrongEmail",
                 LicenseValidationError.Revoked => "LicenseRevoked",
                 _ => null
             };
