@@ -36,6 +36,31 @@ public sealed record BrowserPageAction(
         id[..32].All(char.IsAsciiHexDigitLower) &&
         id[33..].All(char.IsAsciiDigit);
 
+    /// <summary>Reads one Runtime.bindingCalled notification of the bridge for this context and token, or null.</summary>
+    public static BrowserPageAction? ReadBinding(string notification, int context, string token)
+    {
+        try
+        {
+            using var message = JsonDocument.Parse(notification);
+            var root = message.RootElement;
+            if (ReadString(root, "name") != BindingName ||
+                !root.TryGetProperty("executionContextId", out var id) || !id.TryGetInt32(out var sent) || sent != context ||
+                ReadString(root, "payload") is not { } text) return null;
+            using var payload = JsonDocument.Parse(text);
+            var body = payload.RootElement;
+            if (ReadString(body, "token") != token ||
+                !Enum.TryParse<BrowserPageActionKind>(ReadString(body, "kind"), true, out var kind) ||
+                !Enum.IsDefined(kind)) return null;
+            var key = ReadString(body, "snapshotKey");
+            return new BrowserPageAction(kind, ReadString(body, "label")?.Trim() ?? "", ReadString(body, "control"),
+                ReadString(body, "form"), key is not null && IsOpaquePageId(key) ? key : null)
+            {
+                Viewport = body.TryGetProperty("viewport", out var viewport) ? ReadViewport(viewport) : null
+            };
+        }
+        catch (JsonException) { return null; }
+    }
+
     /// <summary>
     /// Both sides must be JSON integers that fit Int32 and lie in 1..32768. A fractional number
     /// fails TryGetInt32, so 800.5 yields null.

@@ -171,6 +171,11 @@ public readonly record struct BrowserViewport(int Width, int Height)
     /// <summary>Bounds for either side of a custom viewport (see Custom for each axis).</summary>
     public const int MinimumDimension = 240, MaximumDimension = 3840;
 
+    /// <summary>A custom size inside the supported range, or null.</summary>
+    public static BrowserViewport? normalized(int width, int height) =>
+        width is >= MinimumDimension and <= MaximumDimension && height is >= MinimumDimension and <= MaximumDimension
+            ? new BrowserViewport(width, height) : null;
+
     public static BrowserViewport? Custom(string width, string height)
     {
         if (!int.TryParse(width.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var columns) ||

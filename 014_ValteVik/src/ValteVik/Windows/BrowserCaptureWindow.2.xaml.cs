@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Shapes;
 using Microsoft.UI.Text;
 using Microsoft.Win32;
 using ValteVik.Contracts;
-using ValteVik.Intelligence.InteractiveCapture;
 using ValteVik.Windows.Capture;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.Storage;
@@ -357,7 +356,7 @@ public sealed partial class BrowserCaptureWindow
                 _canSaveGuideWithoutRecording = _draft.Count > 0;
                 // GetDirectoryName returns null for a root path, and the path itself is shown
                 // instead.
-                var folder = Path.GetDirectoryName(published.Path) ?? published.Path;
+                var folder = System.IO.Path.GetDirectoryName(published.Path) ?? published.Path;
                 var recovery = Text("BrowserVideoRetryUnchanged", folder);
                 if (_canSaveGuideWithoutRecording)
                     RecordingStatus("BrowserVideoSaveFailedStepsRetained",

@@ -134,9 +134,9 @@ public sealed partial class BrowserCaptureWindow
             }
             var isolatedIdentity = BrowserTabIdentityPolicy.ShouldUseIsolatedIdentity(
                 tab.HasActiveNavigations,
-                tab.View.CoreProfile != null,
-                tab.View.CoreProfile?.Id,
-                environment.DefaultProfile?.Id,
+                tab.View.CoreWebView2?.Profile != null,
+                tab.View.CoreWebView2?.Profile?.ProfileName,
+                DefaultProfileName,
                 tab.OpenerIdentity);
             Microsoft.Web.WebView2.Core.CoreWebView2ControllerOptions? options = null;
             if (isolatedIdentity)
@@ -145,7 +145,7 @@ public sealed partial class BrowserCaptureWindow
                 {
                     // A new GUID per tab gives each isolated tab its own profile name, so no two
                     // tabs share one.
-                    options = environment.CreateProfile(Guid.NewGuid().ToString("D")).CreateCoreWebView2ControllerOptions();
+                    options = CreateIsolatedControllerOptions(environment, Guid.NewGuid().ToString("D"));
                 }
                 catch (Exception ex) when (ex is COMException or ArgumentException or InvalidOperationException)
                 {
@@ -174,7 +174,7 @@ public sealed partial class BrowserCaptureWindow
                 }
                 else
                 {
-                    await tab.View.EnsureCoreWebView2Async(options);
+                    await tab.View.EnsureCoreWebView2Async(environment, options);
                 }
             }
             if (tab.Closed)
@@ -197,10 +197,9 @@ public sealed partial class BrowserCaptureWindow
                 : BrowserCaptureOriginWildcardPolicy.NarrowedExportOrigins(
                     null,
                     recursive: false);
-            await core.AddHostObjectToScriptWithOriginsAsync(
-                "valteVikBrowserCapture",
-                tab,
-                exportOrigins);
+            // The WinRT projection has no host objects; the admitted origins are handed to the page instead.
+            await core.AddScriptToExecuteOnDocumentCreatedAsync(
+                "window.valteVikBrowserCaptureExportOrigins = " + JsonSerializer.Serialize(exportOrigins) + ";");
             if (tab.Closed)
             {
                 throw new ObjectDisposedException(nameof(BrowserTab));
@@ -209,7 +208,7 @@ public sealed partial class BrowserCaptureWindow
             // version string, so a customized agent is kept.
             if (string.IsNullOrWhiteSpace(core.Settings.UserAgent) ||
                 core.Settings.UserAgent.Contains(
-                    tab.View.CoreWebView2Environment.BrowserVersionString,
+                    core.Environment.BrowserVersionString,
                     StringComparison.OrdinalIgnoreCase))
             {
                 core.Settings.UserAgent = BrowserProductIdentity.VisibleUserAgent(
@@ -223,7 +222,7 @@ public sealed partial class BrowserCaptureWindow
             _ = core.AddScriptToExecuteOnDocumentCreatedAsync(PageBridgeScript.Value);
             // A context-menu request stops the page and opens the viewer instead of showing the
             // browser menu.
-            core.ContextMenuRequested += (_, menu) =>
+            core.ContextMenuRequested += (sender, menu) =>
             {
                 menu.Handled = true;
                 core.Stop();
@@ -246,7 +245,7 @@ public sealed partial class BrowserCaptureWindow
                     RefreshActivePage();
                 }
             };
-            core.NavigationStarting += (_, args) =>
+            core.NavigationStarting += (sender, args) =>
             {
                 // The pending capture is used once. Any navigation that starts clears it, so only
                 // the first start after queueing can record a step.
@@ -568,11 +567,4 @@ public sealed partial class BrowserCaptureWindow
         BrowserCaptureOutput Output,
         int StepCount,
         string RecoveryFolder);
-
-    private sealed partial record PageSnapshotTarget(
-        BrowserTab Tab,
-        int Revision,
-        ulong? Navigation,
-        ValteVik.Contracts.CaptureStep Step,
-        string DocumentId);
 }

@@ -19,7 +19,7 @@ public sealed partial class BrowserCaptureWindow : Window
         CoreWebView2NavigationKind Kind, string? ExpectedAddress = null);
     private sealed record NavigationImage(ulong NavigationId, Contracts.CaptureStep Step, int? Revision);
 
-    private sealed class BrowserTab
+    private sealed partial class BrowserTab
     {
         public BrowserTab(TabViewItem item, WebView2 view)
         {

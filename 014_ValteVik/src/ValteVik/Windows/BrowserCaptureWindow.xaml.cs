@@ -117,8 +117,8 @@ public sealed partial class BrowserCaptureWindow : Window
             AdjustViewportPadding(true);
             // If the layout no longer matches the viewport's, the cached video geometry is dropped
             // so it is measured again.
-            if (_viewport is not null &&
-                !LayoutEquals(RefreshLayout(), _viewport.Layout))
+            if (_browserVideoGeometry is { } geometry &&
+                !LayoutEquals(RefreshLayout(), geometry.Layout))
                 _browserVideoGeometry = null;
         };
     }
