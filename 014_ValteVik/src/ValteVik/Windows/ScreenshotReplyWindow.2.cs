@@ -84,7 +84,7 @@ internal sealed partial class ScreenshotReplyWindow : Window
         var has = !string.IsNullOrWhiteSpace(text);
         row.Text.Text = text;
         row.Text.Visibility = has ? Visibility.Visible : Visibility.Collapsed;
-        AutomationProperties.SetName(row.Container,
+        AutomationProperties.SetName(row.Item,
             has ? $"{row.AccessibleName}. {text}" : row.AccessibleName);
     }
     private async Task<bool> SaveCaptionAsync(bool resolving = false)

@@ -115,7 +115,7 @@ private readonly ContentControl _replyStyleSwatches = new() { VerticalAlignment 
 private readonly Button _replyCustomColor = new() { VerticalAlignment = VerticalAlignment.Center, Padding = new(6, 2, 6, 2) };
 private ScreenshotToolSection _replyStyleSection;
 private ScreenshotReplyCaptionDrafts _captionDrafts = new();
-private readonly Dictionary<Guid, (ListViewItem Row, TextBlock Preview, string Kind)> _captionRows = [];
+private readonly Dictionary<Guid, (ListViewItem Item, TextBlock Text, string AccessibleName)> _captionRows = [];
 private readonly TextBlock _captionStatus = new() { FontSize = 11, VerticalAlignment = VerticalAlignment.Center };
 private readonly CancellationTokenSource _lifetime = new();
 private readonly Button _add;
