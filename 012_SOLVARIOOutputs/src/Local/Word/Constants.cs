@@ -3,7 +3,7 @@ namespace SOLVARIO.Outputs.Local.Word
     /// <summary>
     /// Statuses for templates parser
     /// </summary>
-    internal enum TemplaParserStatus
+    internal enum TemplaParserStatusV1
     {
         None,
 
@@ -12,6 +12,21 @@ namespace SOLVARIO.Outputs.Local.Word
         SectionEnd,
 
         Slide
+    }
+
+    /// <summary>
+    /// Statuses for the V3 templates parser (manual, chapter and article blocks)
+    /// </summary>
+    internal enum TemplaParserStatusV3
+    {
+        None,
+        ChapterStart,
+        ArticleStart,
+        SectionStart,
+        Slide,
+        SectionEnd,
+        ArticleEnd,
+        ChapterEnd
     }
 
     /// <summary>

@@ -1,0 +1,9 @@
+using SOLVARIO.Common.Data;
+
+namespace SOLVARIO.Outputs.Remote.Wordpress
+{
+    public interface IWordPressProviderFactory
+    {
+        WordPressClient GetProvider(WordPressAccount account);
+    }
+}
