@@ -67,7 +67,7 @@ namespace SOLVARIO.Outputs.Local
         {
             // The model is built on a pool thread under the shared cancellation token. A token
             // cancelled before start means the delegate never runs.
-            return Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew<ExportDocumentBase>(() =>
                 {
                     switch (Mode)
                     {

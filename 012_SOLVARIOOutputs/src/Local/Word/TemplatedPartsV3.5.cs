@@ -5,7 +5,6 @@ using DocumentFormat.OpenXml.Wordprocessing;
 using HtmlToOpenXml;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.Html;
 using SOLVARIO.Outputs.Data;
 
 namespace SOLVARIO.Outputs.Local.Word

@@ -1,4 +1,3 @@
-using SOLVARIO.Common.Config;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;
 

@@ -1,7 +1,6 @@
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Common.Job;
-using SOLVARIO.Outputs.Exporting;
 using SOLVARIO.Outputs.Job;
 
 namespace SOLVARIO.Outputs.Local.Word

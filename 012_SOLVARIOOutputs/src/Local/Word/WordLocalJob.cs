@@ -1,6 +1,5 @@
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Job;
-using SOLVARIO.Common.Log;
 using SOLVARIO.Outputs.Local.Word;
 using System;
 

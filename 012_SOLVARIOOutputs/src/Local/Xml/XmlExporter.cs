@@ -7,12 +7,10 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.Data.Templates;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Outputs.Data;
 using SOLVARIO.Outputs.Engines;
 using RazorEngine;
-using SOLVARIO.Outputs.Interfaces;
 
 namespace SOLVARIO.Outputs.Local.Xml
 {

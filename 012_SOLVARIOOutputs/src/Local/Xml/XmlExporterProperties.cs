@@ -2,7 +2,6 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Outputs.Data;
-using SOLVARIO.Common.Data.Templates;
 
 namespace SOLVARIO.Outputs.Local.Xml
 {

@@ -3,7 +3,6 @@ using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Common.Job;
 using SOLVARIO.Outputs.Local.Xml;
-using SOLVARIO.Outputs.Remote.Job;
 using System;
 using System.IO;
 

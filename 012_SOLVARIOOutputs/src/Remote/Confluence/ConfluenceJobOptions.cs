@@ -1,6 +1,5 @@
 using SOLVARIO.Core.Models;
 using SOLVARIO.Outputs.Job;
-using SOLVARIO.Outputs.References;
 
 namespace SOLVARIO.Outputs.Remote.Confluence
 {

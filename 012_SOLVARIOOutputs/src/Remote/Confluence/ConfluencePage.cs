@@ -14,6 +14,11 @@ namespace SOLVARIO.Outputs.Remote.Confluence
         {
         }
 
+        public ConfluencePage(long id, string name, System.Uri uri, ConfluenceItem parent)
+            : this(id, name, uri, parent, null)
+        {
+        }
+
         public ConfluencePage(long id, string name, System.Uri uri, ConfluenceItem parent, ConfluenceItem[] children)
             : base(id, name, uri, parent, children)
         {

@@ -1,9 +1,8 @@
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;
-using SOLVARIO.ExportEngine;
+using SOLVARIO.Outputs.Engines;
 using SOLVARIO.Outputs.Data;
 using SOLVARIO.Outputs.Local.Xml;
-using SOLVARIO.Outputs.Remote.Confluence.Entities;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using SOLVARIO.Outputs.References;
 
 namespace SOLVARIO.Outputs.Remote.EasyDita
 {

@@ -7,6 +7,7 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Outputs.Data;
 using SOLVARIO.Outputs.Local.Xml;
+using SOLVARIO.Outputs.Engines;
 
 namespace SOLVARIO.Outputs.Remote.EasyDita
 {

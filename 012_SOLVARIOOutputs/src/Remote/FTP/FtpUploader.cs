@@ -1,7 +1,6 @@
 namespace SOLVARIO.Outputs.Remote.FTP
 {
     using System.IO;
-    using SOLVARIO.Core.Extensions;
     using Starksoft.Net.Ftp;
 
     /// <summary>
