@@ -1,5 +1,6 @@
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Job;
+using SOLVARIO.Common.Data.Template;
 
 namespace SOLVARIO.Outputs.Local.Xml
 {

@@ -1,5 +1,6 @@
 using SOLVARIO.Core.Models;
 using SOLVARIO.Outputs.Job;
+using SOLVARIO.Common.Data;
 
 namespace SOLVARIO.Outputs.Remote.Confluence
 {
