@@ -1,6 +1,7 @@
 using System.Linq;
 using SOLVARIO.Common.Logging;
 using SOLVARIO.Core;
+using SOLVARIO.Common;
 using SOLVARIO.Outputs.Local.Html;
 using SOLVARIO.Outputs.Local.Pdf;
 using SOLVARIO.Outputs.Local.Word;

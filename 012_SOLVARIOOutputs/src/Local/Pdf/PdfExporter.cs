@@ -3,6 +3,7 @@ using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Outputs.Data;
 using SOLVARIO.Outputs.Html2Pdf;
 using SOLVARIO.Outputs.Local.Xml;
+using SOLVARIO.Outputs.Engines;
 using Se7enRedLines;
 using System;
 using System.Collections.Generic;
