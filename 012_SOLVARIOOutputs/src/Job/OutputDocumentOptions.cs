@@ -11,7 +11,7 @@ namespace SOLVARIO.Outputs.Job
 
 		public OutputDocumentOptions()
 		{
-			ImageQuality = ImageQuality.HighQuality;
+			ImageQuality = ImageQuality.High;
 			ImageScale = 1.0;
 		}
 

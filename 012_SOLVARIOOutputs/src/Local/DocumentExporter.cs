@@ -169,8 +169,8 @@ namespace SOLVARIO.Outputs.Local
                             var newRect = new MediaRect((int)(imageSize.Width - (formattedText.Width * 1.2)) / 2, (int)(imageSize.Height - formattedText.Height) / 2, (int)(formattedText.Width * 1.2), (int)formattedText.Height);
                             var color = new MediaColor(0, 0, 0, 19);
                             var color2 = new MediaColor(0, 0, 0, 40);
-                            var item = new MediaDrawingText(Guid.NewGuid(), newRect, title, new MediaDrawingShapeParams(new MediaFont(fontSizeH, "Arial", FontStyles.Normal.ToString(), FontWeights.Bold.ToString(), FontStretches.Normal.ToString(), "None", TextAlignment.Center.ToString(), color, MediaShadowType.Glow), new MediaColor(255, 255, 255, 1), new MediaColor(255, 255, 255, 1), 2.0, new MediaDashStyle(new double[] { 0 }, 0), MediaShadowType.None));
-                            var mediaDrawingLineParams = new MediaDrawingLineParams(MediaArrowType.None, color2, 2.0, new MediaDashStyle(new double[] { 0 }, 0), MediaShadowType.Glow);
+                            var item = new MediaDrawingText(Guid.NewGuid(), newRect, title, new MediaDrawingShapeParams(new MediaFont(fontSizeH, "Arial", FontStyles.Normal.ToString(), FontWeights.Bold.ToString(), FontStretches.Normal.ToString(), "None", TextAlignment.Center.ToString(), color, MediaShadowType.OuterCenter), new MediaColor(255, 255, 255, 1), new MediaColor(255, 255, 255, 1), 2.0, new MediaDashStyle(new double[] { 0 }, 0), MediaShadowType.None));
+                            var mediaDrawingLineParams = new MediaDrawingLineParams(MediaArrowType.FlatFlat, color2, 2.0, new MediaDashStyle(new double[] { 0 }, 0), MediaShadowType.OuterCenter);
                             // Four faint lines run from the corners toward the text box. The other
                             // three mirror the first line's end point across the image centre
                             // lines.

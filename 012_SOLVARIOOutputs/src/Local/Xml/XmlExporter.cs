@@ -387,7 +387,7 @@ namespace SOLVARIO.Outputs.Local.Xml
                     return;
                 }
 
-                source1.Copy(destination1, true);
+                DirectoryExtensions.Copy(source1, destination1, true);
             });
 
             var copyAssets = new Action<string[], string>((source, destination1) =>
