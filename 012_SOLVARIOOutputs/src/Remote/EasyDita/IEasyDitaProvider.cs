@@ -3,7 +3,6 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
     using System.Collections.Generic;
     using System.Net.Http;
     using System.Threading.Tasks;
-    using Spring.Rest;
 
     public interface IEasyDitaProvider : IRemoteProvider
     {
