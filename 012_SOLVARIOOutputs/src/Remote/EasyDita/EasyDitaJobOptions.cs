@@ -1,6 +1,6 @@
 using SOLVARIO.Core.Models;
 using SOLVARIO.Outputs.Job;
-using SOLVARIO.Outputs.References;
+using SOLVARIO.Common.Data;
 
 namespace SOLVARIO.Outputs.Remote.EasyDita
 {
