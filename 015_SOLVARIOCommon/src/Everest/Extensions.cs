@@ -13,6 +13,13 @@ namespace Se7enRedLines {
         Transient
     }
 
+    public static class UriHelper {
+        /// <summary>URL query string (without '?') of the given name/value pairs.</summary>
+        public static string BuildQuery(IDictionary<string, string> values) {
+            return string.Join("&", values.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? "")));
+        }
+    }
+
     public static class StringExtensions {
         /// <summary>string.Format with the string as the format.</summary>
         public static string With(this string format, params object[] args) {

@@ -44,6 +44,8 @@ namespace SOLVARIO.Common.Job
         /// <summary>
         /// Job task was cancelled.
         /// </summary>
-        Cancelled = 7
+        Cancelled = 7,
+
+        Exporting, Storing, Publishing, Uploading, Uploaded, OutputDeploying, OutputDeployed, ProcessStage, UploadStage, Error
     }
 }
