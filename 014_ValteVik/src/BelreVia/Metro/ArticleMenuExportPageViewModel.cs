@@ -12,7 +12,6 @@ using BelreVia.Metro.Dialogs.Export;
 using BelreVia.Metro.Models;
 using SOLVARIO.Common;
 using static SOLVARIO.Common.AppMessages;
-using SOLVARIO.Common.CoreHost;
 using SOLVARIO.Common.Job;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Common.Data;
@@ -29,6 +28,7 @@ using SOLVARIO.Outputs.Local.Image;
 using SOLVARIO.UI.Data;
 using Se7enRedLines.UI.MVVM;
 using Segment.Model;
+using OutputJob = SOLVARIO.Common.Job.OutputJob;
 
 
 namespace BelreVia.Metro

@@ -1,7 +1,6 @@
 using System;
 using SOLVARIO.Common;
 using SOLVARIO.UI.Data;
-using SOLVARIO.UI.Data.Information;
 using Se7enRedLines.UI.MVVM;
 
 

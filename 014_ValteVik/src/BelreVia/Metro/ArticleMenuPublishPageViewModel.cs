@@ -13,19 +13,11 @@ using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using static SOLVARIO.Common.AppMessages;
-using SOLVARIO.Common.CE;
-using SOLVARIO.Common.Concurrent.Async;
-using SOLVARIO.Common.CoreMessages;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Common.Job;
-using SOLVARIO.Common.MVVM;
-using SOLVARIO.Common.UIMessages;
-using SOLVARIO.Core.CE;
 using SOLVARIO.Core.Services;
 using SOLVARIO.Core.UI;
-using SOLVARIO.Core.UI.Jobs;
-using PD.CR;
 using BelreVia.Metro.Dialogs.Confluence;
 using BelreVia.Metro.Dialogs.EasyDita;
 using BelreVia.Metro.Dialogs.HowTo;
@@ -37,7 +29,6 @@ using static BelreVia.Metro.Models.FileMenuPublishing;
 using SOLVARIO.Outputs;
 using SOLVARIO.Outputs.Job;
 using SOLVARIO.Outputs.Remote.Confluence;
-using SOLVARIO.Outputs.Remote.Confluence.Models;
 using SOLVARIO.Outputs.Remote.EasyDita;
 using SOLVARIO.Outputs.Remote.HowTo;
 using SOLVARIO.Outputs.Remote.SharePoint;
@@ -50,6 +41,7 @@ using Se7enRedLines.UI.MVVM;
 using Se7enRedLines.UI.MVVM.Navigation;
 using Se7enRedLines.UI.MVVM.Contracts.Navigation;
 using Path = System.IO.Path;
+using OutputJob = SOLVARIO.Common.Job.OutputJob;
 
 
 namespace BelreVia.Metro

@@ -14,6 +14,7 @@ using static SOLVARIO.Common.Messages;
 using SOLVARIO.Core.Messaging;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common.UndoManager;
+using IMessenger = GalaSoft.MvvmLight.Messaging.IMessenger;
 
 namespace BelreVia.Metro
 {

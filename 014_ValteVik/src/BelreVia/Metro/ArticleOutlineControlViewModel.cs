@@ -14,7 +14,6 @@ using SOLVARIO.Common.Data;
 using SOLVARIO.Common.FileSystem.Data;
 using SOLVARIO.UI;
 using SOLVARIO.UI.Data;
-using SOLVARIO.UI.Utilities;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace BelreVia.Metro

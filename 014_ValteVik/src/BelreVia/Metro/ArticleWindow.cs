@@ -7,8 +7,6 @@ using SOLVARIO.Common.App;
 using SOLVARIO.Common.Data;
 using static SOLVARIO.UI.CapturingMsg;
 using SOLVARIO.UI.Data;
-using SOLVARIO.UI.UserActionMsg;
-using SOLVARIO.UI.Validation;
 using SOLVARIO.Common;
 using SOLVARIO.Common.FileSystem;
 
@@ -16,11 +14,8 @@ using BelreVia.Metro.Commands;
 
 using Se7enRedLines.UI;
 using Se7enRedLines.UI.MVVM;
-using Se7enRedLines.UI.Specific;
 
-using PD.Across;
 using SOLVARIO.UI;
-using SOLVARIO.UI.Framework;
 using SOLVARIO.Capturing;
 using System.Linq;
 

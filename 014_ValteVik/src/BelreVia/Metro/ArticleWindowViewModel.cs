@@ -13,25 +13,17 @@ using SOLVARIO.Common.Data;
 using SOLVARIO.Common.UndoManager;
 using static SOLVARIO.UI.CapturingMsg;
 using SOLVARIO.UI.Data;
-using SOLVARIO.UI.UserActionMsg;
-using SOLVARIO.UI.Validation;
 using SOLVARIO.Common;
 using SOLVARIO.Common.FileSystem;
-using SOLVARIO.Common.Analytics;
 using SOLVARIO.Capturing;
 
 using BelreVia.Metro.Commands;
 
 using Se7enRedLines.UI;
 using Se7enRedLines.UI.MVVM;
-using Se7enRedLines.UI.Specific;
 
-using PD.Across;
-using SOLVARIO.Common.Account;
 using SOLVARIO.UI;
 using SOLVARIO.Core.UI;
-using SOLVARIO.Core.Share;
-using SOLVARIO.UI.Sharing;
 
 namespace BelreVia.Metro {
 	public class ArticleWindowViewModel : WindowViewModel {

@@ -14,7 +14,6 @@ using SOLVARIO.Common.App;
     using Segment.Model;
     using Segment;
     using System.Windows.Threading;
-    using SOLVARIO.Common.CrashReport;
 
     public class MainWindowViewModel : WindowViewModel
     {

@@ -7,6 +7,7 @@ using SOLVARIO.Common.UndoManager;
 using SOLVARIO.Core.Messaging;
 using SOLVARIO.Core.UI;
 using Se7enRedLines;
+using IMessenger = GalaSoft.MvvmLight.Messaging.IMessenger;
 
 namespace BelreVia.Metro
 {

@@ -7,11 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Common.Data.ObjModel;
 using SOLVARIO.Common.FileSystem;
-using SOLVARIO.Common.Helpers;
-using SOLVARIO.Common.Recording;
-using SOLVARIO.Common.Services;
 using SOLVARIO.Core;
 using SOLVARIO.Core.UI;
 using SOLVARIO.UI.Data;
@@ -20,17 +16,11 @@ using UIMsg = BelreVia.Metro.UIMsg;
 using UINavigationMsg = BelreVia.Metro.UINavigationMsg;
 using UINavWorkspaceTarget = BelreVia.Metro.UINavWorkspaceTarget;
 using UserActionMsg = BelreVia.Metro.UserActionMsg;
-using SOLVARIO.UI.Recording;
-using SOLVARIO.UI.Repositories;
-using SOLVARIO.UI.Services;
-using SOLVARIO.Common.App.ScreenCaptureState;
-using SOLVARIO.UI.Data.Loader;
 using Humanizer;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Capturing;
 using SOLVARIO.Common.Logging;
 using BelreVia.Metro.Controls;
-using SOLVARIO.Core.SkynetAPI;
 
 namespace BelreVia.Metro
 {

@@ -11,7 +11,6 @@ using SOLVARIO.Capturing.Dom;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Localization;
-using SOLVARIO.Common.Resources;
 using SOLVARIO.Core.Messaging;
 using SOLVARIO.Core.Services;
 using SOLVARIO.Core.UI;
@@ -20,6 +19,7 @@ using SOLVARIO.UI.Data;
 using Se7enRedLines.UI.MVVM;
 using BelreVia.Metro.Services;
 using Application = System.Windows.Forms.Application;
+using IMessenger = GalaSoft.MvvmLight.Messaging.IMessenger;
 
 namespace BelreVia.Metro
 {

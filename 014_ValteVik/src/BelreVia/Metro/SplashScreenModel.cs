@@ -5,8 +5,6 @@ using System.Windows;
 using SOLVARIO.Capturing;
 using SOLVARIO.Common;
 using SOLVARIO.Common.FileSystem;
-using SOLVARIO.Common.Helpers;
-using SOLVARIO.Common.Services;
 using UserActionMsg = BelreVia.Metro.UserActionMsg;
 
 namespace BelreVia.Metro

@@ -1,8 +1,6 @@
 using System;
 using SOLVARIO.Common.Data;
 using static SOLVARIO.Common.Messages;
-using SOLVARIO.Common.Shared.Data.Media;
-using SOLVARIO.Common.Shared.Data.Properties;
 using BelreVia.Metro.Controls;
 
 namespace BelreVia.Metro {

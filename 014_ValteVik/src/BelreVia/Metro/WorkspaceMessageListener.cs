@@ -19,21 +19,18 @@ using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;
 using static SOLVARIO.Common.DocArticleMessages;
 using static SOLVARIO.Common.DocManualMsg;
-using SOLVARIO.Common.DocWorkspaceMsgs;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Common.UndoManager;
 using SOLVARIO.Core;
 using SOLVARIO.Core.Messaging;
 using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs;
-using PD.SystemIntegration;
 using SOLVARIO.UI;
 using SOLVARIO.UI.Data;
-using SOLVARIO.UI.Data.MVVM;
-using SOLVARIO.UI.Services.Rendering;
 using PdFile = SOLVARIO.Common.FileSystem.PdFile;
 using MessageBoxResult = SOLVARIO.Core.UI.MessageBoxResult;
 using Application = System.Windows.Application;
+using IMessenger = GalaSoft.MvvmLight.Messaging.IMessenger;
 
 #endregion
 

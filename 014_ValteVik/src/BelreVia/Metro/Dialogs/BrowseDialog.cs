@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Windows;
-using BelreVia.Explorer.Events;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
 using Se7enRedLines.UI.MVVM;
 

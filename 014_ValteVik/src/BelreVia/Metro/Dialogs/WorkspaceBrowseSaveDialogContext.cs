@@ -1,6 +1,5 @@
 using System;
 using SOLVARIO.Common;
-using PD.Events;
 
 namespace BelreVia.Metro.Dialogs
 {

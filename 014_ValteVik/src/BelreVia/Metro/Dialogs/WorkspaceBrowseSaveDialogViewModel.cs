@@ -4,9 +4,7 @@ using GalaSoft.MvvmLight.Command;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Core.UI;
-using PD.Events;
 using SOLVARIO.UI.Data;
-using BelreVia.Explorer.Events;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
 using Se7enRedLines.UI.MVVM;
 

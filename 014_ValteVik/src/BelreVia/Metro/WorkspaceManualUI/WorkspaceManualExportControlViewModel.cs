@@ -11,7 +11,6 @@ using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Common.Job;
-using SOLVARIO.Common.Utils.Extensions;
 using SOLVARIO.Core.Services;
 using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs;
@@ -28,6 +27,7 @@ using BelreVia.Metro.Models;
 using Se7enRedLines.UI.MVVM;
 using Microsoft.Win32;
 using GalaSoft.MvvmLight.Messaging;
+using OutputJob = SOLVARIO.Common.Job.OutputJob;
 
 namespace BelreVia.Metro.WorkspaceManualUI
 {

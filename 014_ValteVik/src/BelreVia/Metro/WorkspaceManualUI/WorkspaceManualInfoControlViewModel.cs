@@ -6,7 +6,6 @@ using SOLVARIO.UI;
 
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
-using SOLVARIO.Common.Analytic;
 using SOLVARIO.Common.Data;
 using static SOLVARIO.Common.DocManualMsg;
 using SOLVARIO.Common.Logging;

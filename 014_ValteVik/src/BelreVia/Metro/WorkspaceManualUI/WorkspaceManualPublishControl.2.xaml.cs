@@ -1,4 +1,3 @@
-using SOLVARIO.Core.IO;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using Se7enRedLines.UI.MVVM; 

@@ -32,6 +32,7 @@ using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Core;
 using Segment.Model;
 using Task = System.Threading.Tasks.Task;
+using OutputJob = SOLVARIO.Common.Job.OutputJob;
 
 namespace BelreVia.Metro.WorkspaceManualUI
 {

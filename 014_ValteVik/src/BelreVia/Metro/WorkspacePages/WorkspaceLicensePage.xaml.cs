@@ -3,9 +3,6 @@ using GalaSoft.MvvmLight.Threading;
 using Newtonsoft.Json;
 using BelreVia.ValteVikClient;
 using SOLVARIO.Core.Lang;
-using PD.Crls;
-using PD.Crls.Exceptions;
-using PD.Metro.Dialogs;
 using If = SOLVARIO.Core.Lang.If;
 
 // ReSharper disable once CheckNamespace

@@ -11,7 +11,6 @@ using SOLVARIO.Common.Localization;
 using SOLVARIO.UI;
 using SOLVARIO.UI.Data;
 using Se7enRedLines.UI;
-using Se7enRedLines.UI.Commands;
 using Se7enRedLines.UI.MVVM;
 using SOLVARIO.Core.UI;
 using System.Linq;

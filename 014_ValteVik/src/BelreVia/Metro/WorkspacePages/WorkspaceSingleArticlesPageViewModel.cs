@@ -13,7 +13,6 @@ using SOLVARIO.UI;
 using SOLVARIO.UI.Data;
 using BelreVia.Metro.Dialogs.ManualBrowse;
 using Se7enRedLines.UI;
-using Se7enRedLines.UI.Commands;
 using Se7enRedLines.UI.MVVM;
 using BelreVia.Metro.Dialogs;
 

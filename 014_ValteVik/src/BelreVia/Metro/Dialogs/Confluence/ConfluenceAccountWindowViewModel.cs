@@ -5,7 +5,7 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs.Remote.Confluence;
-using BelreVia.Metro.Models.AccountOptionsModel;
+using BelreVia.Metro.Models;
 using Se7enRedLines.UI.MVVM;
 using UserActionMsg = BelreVia.Metro.UserActionMsg;
 

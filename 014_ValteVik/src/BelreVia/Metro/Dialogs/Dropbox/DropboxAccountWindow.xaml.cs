@@ -1,7 +1,6 @@
 using System.Windows;
 using Se7enRedLines.UI.MVVM;
 using SOLVARIO.Common;
-using Se7enRedLines.Net.OAuth;
 using SOLVARIO.Common.Data;
 
 namespace BelreVia.Metro.Dialogs.Dropbox

@@ -3,11 +3,9 @@ using GalaSoft.MvvmLight.Ioc;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using Se7enRedLines;
-using Se7enRedLines.UI.CommonControls;
 using Se7enRedLines.UI.MVVM;
 using System.Windows;
 using SOLVARIO.Outputs.Remote.EasyDita;
-using Se7enRedLines.UI.WPF;
 using SOLVARIO.Core.UI;
 using System.Windows.Controls;
 

@@ -4,7 +4,7 @@ using System.Threading;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using BelreVia.Metro.Models.AccountOptionsModel;
+using BelreVia.Metro.Models;
 using Se7enRedLines.UI.MVVM;
 using static BelreVia.Metro.UserActionMsg;
 using SOLVARIO.Core.UI;

@@ -4,12 +4,9 @@ using System.Windows.Controls;
 using GalaSoft.MvvmLight.Ioc;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using PD.FileIO.FTP;
 using Se7enRedLines;
 using Se7enRedLines.UI;
-using Se7enRedLines.UI.CommonControls;
 using Se7enRedLines.UI.MVVM;
-using Se7enRedLines.UI.WPF;
 using SOLVARIO.Core.UI;
 
 

@@ -1,11 +1,8 @@
 using System.IO;
 using GalaSoft.MvvmLight.Command;
 using SOLVARIO.Core.UI;
-using PD.FileIO.FTP;
 using SOLVARIO.Outputs;
-using PD.TaskRunner;
 using Se7enRedLines;
-using Se7enRedLines.Common;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
@@ -17,7 +14,6 @@ using SOLVARIO.Common.Data;
 using Se7enRedLines.UI;
 using SOLVARIO.Outputs.Remote.EasyDita;
 using System.Threading.Tasks;
-using SOLVARIO.Outputs.Remote.EasyDita.REST;
 
 
 namespace BelreVia.Metro.Dialogs.EasyDita

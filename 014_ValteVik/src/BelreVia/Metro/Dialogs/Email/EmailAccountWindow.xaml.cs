@@ -3,12 +3,9 @@ using GalaSoft.MvvmLight.Ioc;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using Se7enRedLines;
-using Se7enRedLines.UI.CommonControls;
 using Se7enRedLines.UI.MVVM;
 using System.Windows;
-using Se7enRedLines.UI.WPF;
 using SOLVARIO.Core.UI;
-using PD.FileIO.FTP;
 
 namespace BelreVia.Metro.Dialogs.Email
 {

@@ -117,7 +117,7 @@ namespace BelreVia.Metro.Dialogs.GenericBrowseDialogs
         /// <summary>
         /// Loads the children.
         /// </summary>
-        public virtual Task LoadChildren(bool force = true) { return TaskEx.FromResult(0); }
+        public virtual Task LoadChildren(bool force = true) { return Task.FromResult(0); }
 
         /// <summary>
         /// Sets the selected item.

@@ -4,7 +4,6 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Core.UI;
 using SOLVARIO.UI.Data;
-using BelreVia.Explorer.Events;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
 using Se7enRedLines.UI.MVVM;
 

@@ -5,10 +5,8 @@ using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Common.Job;
-using SOLVARIO.Common.Libraries;
 using SOLVARIO.UI.Data;
 using SOLVARIO.UI.Data.JobHistory;
-using BelreVia.Explorer.Core;
 using BelreVia.Metro.Models;
 using Se7enRedLines.UI.MVVM;
 

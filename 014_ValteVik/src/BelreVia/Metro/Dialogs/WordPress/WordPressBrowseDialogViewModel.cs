@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using SOLVARIO.Common;
-using SOLVARIO.Common.Analytics;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs.Remote.Wordpress;
