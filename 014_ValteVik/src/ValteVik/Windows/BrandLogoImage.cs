@@ -2,7 +2,7 @@ using Windows.Graphics.Imaging;
 
 namespace ValteVik.Windows;
 
-internal static class BrandLogoImage
+internal sealed class BrandLogoImage : IDisposable
 {
     const uint MaximumLogoSide = 1024;
 
@@ -23,4 +23,29 @@ internal static class BrandLogoImage
             5 * 1024 * 1024,
             cancellationToken).ConfigureAwait(false);
     }
+
+    /// <summary>96 DPI: the preview shows one bitmap pixel per logical pixel.</summary>
+    public const double LogicalSize = 96;
+    readonly SkiaSharp.SKBitmap _bitmap;
+    BrandLogoImage(SkiaSharp.SKBitmap bitmap) => _bitmap = bitmap;
+    public SkiaSharp.SKSizeI BitmapSize => new(_bitmap.Width, _bitmap.Height);
+
+    /// <summary>Decodes a stored base64 PNG logo; unreadable or oversized data throws InvalidDataException.</summary>
+    public static BrandLogoImage Decode(string encoded)
+    {
+        var png = Convert.FromBase64String(encoded);
+        if (!ValteVik.Contracts.BrandLogoPng.HasSupportedDecodeSize(png)) throw new InvalidDataException("The brand logo size is unsupported.");
+        using var decoded = SkiaSharp.SKBitmap.Decode(png) ?? throw new InvalidDataException("The brand logo is not a readable PNG.");
+        var bitmap = new SkiaSharp.SKBitmap(new SkiaSharp.SKImageInfo(decoded.Width, decoded.Height, SkiaSharp.SKColorType.Bgra8888, SkiaSharp.SKAlphaType.Unpremul));
+        if (!decoded.CopyTo(bitmap, SkiaSharp.SKColorType.Bgra8888)) { bitmap.Dispose(); throw new InvalidDataException("The brand logo is not a readable PNG."); }
+        return new BrandLogoImage(bitmap);
+    }
+
+    /// <summary>Straight-alpha BGRA8 rows, as BitmapEncoder.SetPixelData takes them.</summary>
+    public byte[] DecodePixels() => _bitmap.Bytes;
+
+    public static async Task<string> ReadEncodedAsync(global::Windows.Storage.StorageFile source) =>
+        Convert.ToBase64String(await ReadPngAsync(source, CancellationToken.None).ConfigureAwait(false));
+
+    public void Dispose() => _bitmap.Dispose();
 }

@@ -1,5 +1,6 @@
 using ValteVik.Contracts;
 using ValteVik.Windows.Project;
+using ValteVik.Windows.Settings;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Windows.Foundation;
@@ -18,7 +19,7 @@ public sealed partial class MainWindow : Window
 {
     private sealed class SaveSettingsRequest(MainWindow owner, string brandPresetDestination)
     {
-        internal async Task WriteAsync(BrandPreset preset, CancellationToken cancellationToken)
+        internal async Task WriteAsync(SharedBrandPreset preset, CancellationToken cancellationToken)
         {
             owner.RequireTeamBrandPreset();
             // The destination is fingerprinted when the write starts; a preset

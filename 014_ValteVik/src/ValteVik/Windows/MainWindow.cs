@@ -408,11 +408,11 @@ public sealed partial class MainWindow
             RequireTeamBrandPreset();
             if (importing)
             {
-                await ImportSharedBrandAsync(cancellation);
+                await PickBrandPresetAsync(cancellation);
             }
             else
             {
-                await ExportSharedBrandAsync(cancellation);
+                await ExportBrandPresetAsync(cancellation);
             }
         }
         catch (OperationCanceledException) when (cancellation.IsCancellationRequested)

@@ -1,0 +1,89 @@
+using Microsoft.UI.Xaml;
+using Microsoft.Windows.Storage.Pickers;
+using ValteVik.Windows.Export;
+using ValteVik.Windows.Project;
+using ValteVik.Windows.Settings;
+using Windows.Storage;
+
+namespace ValteVik.Windows;
+
+// Joins the library, editing and export handlers to the 001/002 jobs they start.
+public sealed partial class MainWindow : Window
+{
+    /// <summary>The export may go on only while this window shows the same project under the same navigation.</summary>
+    private bool CanContinueProjectExport(OpenedProject project, long navigation) =>
+        !_windowClosed && !_applicationExitInProgress && _projectNavigationRevision == navigation &&
+        TryGetCurrentProject(project, out _);
+
+    /// <summary>Without a navigation (a library row) only the window's lifetime binds the job.</summary>
+    private bool IsProjectNavigationCurrent(OpenedProject project, long? navigation) =>
+        !_windowClosed && !_applicationExitInProgress &&
+        (navigation is not { } value || CanContinueProjectExport(project, value));
+
+    /// <summary>Opens the licence centre; only an entitlement that <paramref name="allows"/> accepts is returned.</summary>
+    private async Task<ExportEntitlement?> AuthorizeProjectExportAsync(
+        OpenedProject project, long navigation, string notice, Func<ExportEntitlement, bool> allows)
+    {
+        if (!CanContinueProjectExport(project, navigation)) return null;
+        StatusText.Text = notice;
+        await ResolveLicenseAsync(notice, allows);
+        if (!CanContinueProjectExport(project, navigation)) return null;
+        var entitlement = CurrentExportEntitlement();
+        return allows(entitlement) ? entitlement : null;
+    }
+
+    private Task RunLocalTutorialExportAsync(OpenedProject project, TutorialExportSnapshot snapshot,
+        TutorialExportChoice choice, ExportEntitlement entitlement, long navigation) =>
+        ExportTutorialToLocalFileAsync(choice, entitlement, snapshot, project, navigation);
+
+    private async Task<TutorialExportDestination?> PickLocalTutorialDestinationAsync(
+        OpenedProject project, ProjectExportFormat format, long navigation)
+    {
+        var extension = format.Extension();
+        var picker = new FileSavePicker(AppWindow.Id)
+        {
+            SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
+            SuggestedFileName = SafeExportName(project.Manifest.Name),
+            DefaultFileExtension = extension
+        };
+        picker.FileTypeChoices.Add(ExportFormatName(format), [extension]);
+        var path = (await picker.PickSaveFileAsync())?.Path;
+        if (path is null || !CanContinueProjectExport(project, navigation)) return null;
+        return await Task.Run(() => TutorialExportDestination.Capture(path, format, _lifetimeCancellation.Token),
+            _lifetimeCancellation.Token);
+    }
+
+    private Task WriteLocalTutorialExportAsync(TutorialExportSnapshot snapshot, TutorialExportChoice choice,
+        ExportEntitlement entitlement, TutorialExportDestination target, CancellationToken token)
+    {
+        if (choice.Format != target.Format) throw new TutorialExportDestinationChangedException();
+        RequireCurrentExportAccess(entitlement);
+        return Task.Run(() => snapshot.SaveAsync(target, token), token);
+    }
+
+    /// <summary>Reveals the written file only while it is still the document this export published.</summary>
+    private async Task<bool> VerifyLocalTutorialExportAsync(TutorialExportDestination target, CancellationToken token)
+    {
+        try
+        {
+            await (await target.OpenVerifiedDocumentAsync(token)).DisposeAsync();
+        }
+        catch (TutorialExportResultChangedException)
+        {
+            return false;
+        }
+        return await RevealFileInExplorerAsync(await StorageFile.GetFileFromPathAsync(target.Path), token);
+    }
+
+    private async Task SaveProjectPackageAsync(OpenedProject project, bool revealInExplorer)
+    {
+        // From the open project the save is bound to its navigation; from a library row it is not.
+        long? navigation = revealInExplorer ? _projectNavigationRevision : null;
+        var prepared = await new ProjectPackageExporter().PrepareAsync(project, _lifetimeCancellation.Token);
+        if (!IsProjectNavigationCurrent(project, navigation)) return;
+        await SaveProjectPackageAsync(project, prepared, false, navigation);
+    }
+
+    private Task WriteBrandPresetAsync(SharedBrandPreset preset, string destination, CancellationToken token) =>
+        new SaveSettingsRequest(this, destination).WriteAsync(preset, token);
+}
