@@ -22,7 +22,7 @@ public sealed record ExportProject(
     internal Action? ValidateTransfer { get; init; }
     internal Func<CancellationToken, Task<IDisposable>>? OpenPublicationSourcesAsync { get; init; }
     internal TutorialExportDestination? LocalDestination { get; init; }
-    internal void RequireOutputCurrent() => ValidateOutput?.Invoke();
+    public void RequireOutputCurrent() => ValidateOutput?.Invoke();
     /// <summary>
     /// Transfer checks fall back to output checks when no separate transfer check is set.
     /// </summary>

@@ -644,7 +644,7 @@ public sealed partial class MainWindow
                     new TextBlock
                     {
                         Text = LicenseText("TutorialShareRecordingsTitle",
-                            project.Steps.Count, project.MediaVersions.Count),
+                            project.Manifest.Steps.Count, project.ScreenshotPaths.Count),
                         TextWrapping = TextWrapping.Wrap,
                     },
                     phaseText,
@@ -687,12 +687,8 @@ public sealed partial class MainWindow
             {
                 // Progress is constructed on the pool thread, so it has no UI context to post to.
                 // Updates are queued to the dispatcher by hand.
-                attachment = await Task.Run(() => TutorialWebShareAttachment.Create(
-                    project,
-                    new Progress<TutorialExportProgress>(value =>
-                        DispatcherQueue.TryEnqueue(() =>
-                            SetTutorialProgress(progress, phaseText, value.Phase, value.Ratio))),
-                    cancellation.Token), cancellation.Token);
+                attachment = await Task.Run(() => TutorialWebShareAttachment.PrepareAsync(
+                    project, _lifetimeCancellation.Token, cancellation.Token), cancellation.Token);
                 // A finished result still counts as cancelled if the user navigated or the
                 // window's root changed meanwhile. Any attachment already built is disposed in the
                 // catch below.
