@@ -67,6 +67,9 @@ namespace SOLVARIO.Core.Services
         Activated,
         Trial,
         TrialExpired,
-        Expired
+        Expired,
+        Undefined,
+        UnExpired,
+        Missing
     }	
 }

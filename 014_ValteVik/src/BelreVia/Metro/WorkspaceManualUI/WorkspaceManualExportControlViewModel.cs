@@ -129,7 +129,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
     /// <summary>
     /// Only the TrialUsed state counts as expired; it adds the watermark and the export countdown.
     /// </summary>
-    public bool IsTrialExpired => LicenseState == LicenseState.TrialUsed;
+    public bool IsTrialExpired => LicenseState == LicenseState.TrialExpired;
 
     protected override void Initialize()
     {
