@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Shapes;
 using Microsoft.UI.Text;
 using Microsoft.Win32;
 using ValteVik.Contracts;
-using ValteVik.Intelligence.InteractiveCapture;
 using ValteVik.Windows.Capture;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.Storage;

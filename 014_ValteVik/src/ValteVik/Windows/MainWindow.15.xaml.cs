@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using ValteVik.Contracts;
 using ValteVik.Intelligence;
 using ValteVik.Windows.Capture;
-using ValteVik.Windows.Diagnostics;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.Services;

@@ -18,8 +18,6 @@ using Microsoft.Windows.ApplicationModel.Resources;
 using Microsoft.Windows.Storage.Pickers;
 using ValteVik.Contracts;
 using ValteVik.Windows.Export;
-using ValteVik.Windows.Interop;
-using ValteVik.Windows.Intelligence;
 using ValteVik.Windows.Licensing;
 using ValteVik.Windows.Capture;
 using ValteVik.Windows.Integrations;
@@ -36,6 +34,7 @@ using Windows.Media.Core;
 using Windows.Media.Playback;
 using Windows.Storage;
 using Windows.Storage.Streams;
+using FilePicker = Microsoft.Windows.Storage.Pickers.FileOpenPicker;
 
 namespace ValteVik.Windows;
 

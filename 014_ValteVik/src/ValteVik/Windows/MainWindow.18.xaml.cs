@@ -2,17 +2,12 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using ValteVik.Contracts;
-using ValteVik.Diagnostics;
-using ValteVik.Display;
 using ValteVik.Windows.Capture;
-using ValteVik.Windows.DestinationPreview;
 using ValteVik.Windows.Export;
-using ValteVik.Windows.Input;
 using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Licensing;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.RegionPicker;
-using ValteVik.Windows.Submission;
 using ValteVik.Windows.Update;
 using ValteVik.Windows.VideoCompositing;
 using Controls = Microsoft.UI.Xaml.Controls;
@@ -121,49 +116,6 @@ public sealed partial class MainWindow
         menu.Items.Add(new Controls.MenuFlyoutSeparator());
         menu.Items.Add(copy);
         menu.Items.Add(export);
-    }
-    private async Task ShareProjectScreenshotAsync(OpenedProject baseline, Guid stepId,
-        ScreenshotReplyFormat? format)
-    {
-        // The busy flag is set only after validation, so a rejected share leaves it untouched.
-        if (!TryReadShareableProjectScreenshot(baseline, stepId, out var project, out var step)) return;
-        _sharingProjectScreenshot = true;
-        try
-        {
-            var request = new ScreenshotReplyShareRequest(project, step);
-            StatusText.Text = LicenseText("ScreenshotSharing");
-            // Authentication state is cleared before sharing so account settings do not show the
-            // previous result while this one runs.
-            AuthenticationDecision = null;
-            AuthenticationTokenAerr = null;
-            RefreshAccountSettings();
-            // A null format means copying the image rather than exporting a file.
-            var result = format is { } selected
-                ? await ShareScreenshotReplyAsync(request, selected)
-                : await ShareScreenshotReplyAsync(request);
-            AuthenticationDecision = ProjectReplyAuthentication.AfterPublish(
-                AuthenticationDecision, result.Authentication);
-            AuthenticationTokenAerr = result.Authentication?.TokenAerr;
-            RefreshAccountSettings();
-            // If the project changed during the share, only the generic saved message is shown.
-            var unchanged = !_windowClosed && ReferenceEquals(_openedProject, project);
-            StatusText.Text = unchanged
-                ? result.Action switch
-                {
-                    ScreenshotReplyAction.OpenedPreview => LicenseText("ProjectReplyOpened"),
-                    ScreenshotReplyAction.SavedFile => LicenseText("ScreenshotExported"),
-                    ScreenshotReplyAction.Copied => LicenseText("ScreenshotCopied"),
-                    _ => LicenseText("ProjectReplyCopied", result.UrlText)
-                }
-                : LicenseText("ProjectStepSaved");
-        }
-        catch (OperationCanceledException) { }
-        catch (Exception ex) when (ex is BrowserLaunchException or ClipboardAccessException or
-            ProjectReplyDeliveryException or ScreenshotReplyDeliveryChangedException)
-        {
-            StatusText.Text = LicenseText("ScreenshotShareFailed", ex.Message);
-        }
-        finally { _sharingProjectScreenshot = false; RefreshStepCommandStates(); }
     }
     private bool TryReadShareableProjectScreenshot(OpenedProject baseline, Guid stepId,
         out OpenedProject project, out CaptureStep step)

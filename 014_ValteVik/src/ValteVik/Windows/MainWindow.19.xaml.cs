@@ -18,7 +18,6 @@ using ValteVik.Windows;
 using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Storage;
 using ValteVik.Windows.VideoCompositing;
-using ValteVik.Windows.Interop;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.RegionPicker;
 using ValteVik.Windows.Settings;

@@ -467,7 +467,7 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        var confirmed = await ConfirmRejectionAsync(ScreenshotLibraryPanel.XamlRoot,
+        var confirmed = await ConfirmRejectionAsync(ScreenshotCards.XamlRoot,
             LicenseText(cards.Count == 1 ? "ScreenshotTrashConfirmTitle" : "ScreenshotTrashSelectedConfirmTitle"),
             LicenseText(cards.Count == 1 ? "ScreenshotTrashConfirmMessage" : "ScreenshotTrashSelectedConfirmMessage"),
             LicenseText("ScreenshotTrashConfirmAction"));
@@ -553,13 +553,13 @@ public sealed partial class MainWindow : Window
     async Task ReportScreenshotTrashFailureAsync(string details)
     {
         // Without a XamlRoot no ContentDialog can be shown, so the details go to the status bar.
-        if (ScreenshotLibraryPanel.XamlRoot is not null)
+        if (ScreenshotCards.XamlRoot is not null)
         {
             try
             {
                 var dialog = new ContentDialog
                 {
-                    XamlRoot = ScreenshotLibraryPanel.XamlRoot,
+                    XamlRoot = ScreenshotCards.XamlRoot,
                     Title = LicenseText("ScreenshotTrashIncomplete"),
                     Content = new ScrollViewer
                     {

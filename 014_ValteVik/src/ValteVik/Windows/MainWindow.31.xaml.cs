@@ -31,7 +31,6 @@ using Microsoft.Windows.ApplicationModel.Resources;
 using ValteVik.Contracts;
 using ValteVik.Intelligence;
 using ValteVik.Windows.Capture;
-using ValteVik.Windows.Capture.Browser;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Licensing;

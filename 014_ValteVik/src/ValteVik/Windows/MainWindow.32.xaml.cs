@@ -17,8 +17,6 @@ using ValteVik.Windows.Services;
 using WinRT.Interop;
 using Windows.Storage.Pickers;
 using ValteVik.Contracts;
-using ValteVik.Windows.ViewModels;
-using ValteVik.Windows.Views;
 using ValteVik.Windows.Capture;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Storage;
@@ -227,68 +225,6 @@ public sealed partial class MainWindow : Window
 
     private void PauseButton_Click(object sender, RoutedEventArgs e) =>
         ToggleRecordingPause();
-
-    /// <summary>
-    /// Shared by the button and the HUD. The in-progress flag keeps a second click from starting an
-    /// overlapping pause or resume.
-    /// </summary>
-    private async void ToggleRecordingPause()
-    {
-        if (_recordingState.Phase is not (RecordingSessionPhase.Recording or RecordingSessionPhase.Paused)
-            || _activeSessionID is not { } sessionID
-            || _recordingStateTransitionInProgress)
-            return;
-
-        bool wasPaused = _recordingState.Phase == RecordingSessionPhase.Paused;
-        _recordingStateTransitionInProgress = true;
-        try
-        {
-            if (wasPaused)
-            {
-                await _recorder.ResumeAsync(_lifetimeCancellation.Token);
-                // A stop may have ended this session during the await; in that case state and text
-                // are left to the stop path.
-                if (_activeSessionID != sessionID)
-                    return;
-                _recordingState.Resume();
-                StatusText.Text = _currentRecordingSteps is { LastStepTitle: { } title, CapturedCount: var count }
-                    ? LicenseText("CaptureStepStatus", count, title)
-                    : LicenseText("CaptureActiveState");
-            }
-            else
-            {
-                await _recorder.PauseAsync(_lifetimeCancellation.Token);
-                if (_activeSessionID != sessionID)
-                    return;
-                _recordingState.Pause();
-                StatusText.Text = LicenseText("CapturePausedState");
-            }
-
-            // Re-read after the transition so status and HUD rebuilds use the recorder's current
-            // draft.
-            _currentRecordingSteps = _recorder.ReadDraft(sessionID);
-            ApplyCapturePausePresentation(!wasPaused);
-            RefreshNotificationIcon();
-        }
-        catch (OperationCanceledException)
-        {
-        }
-        catch (Exception error)
-        {
-            if (!_windowClosed && _activeSessionID == sessionID)
-                StatusText.Text = wasPaused
-                    ? LicenseText("CaptureResumeFailed", error.Message)
-                    : LicenseText("CapturePauseFailed", error.Message);
-        }
-        finally
-        {
-            // Cleared in finally so a failed transition does not leave pause disabled for the rest
-            // of the session.
-            _recordingStateTransitionInProgress = false;
-            if (!_windowClosed && _activeSessionID == sessionID && GenerativeUsageNeedsRefresh())
-                RefreshRecordingCloudPlanningStatus(sessionID);
-        }
-    }
 
     private void ApplyCapturePausePresentation(bool paused)
     {

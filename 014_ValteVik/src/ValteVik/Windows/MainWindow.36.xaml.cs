@@ -38,18 +38,13 @@ using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Licensing;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.Settings;
-using ValteVik.Windows.Tray;
 using ValteVik.Windows.RegionPicker;
-using ValteVik.Windows.Theme;
 using ValteVik.Windows.Update;
 using ValteVik.Windows.VideoCompositing;
-using ValteVik.Windows.Communication;
 
 namespace ValteVik.Windows;
 
-[global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.Markup.IComponentConnector")]
-[global::WinRT.WinRTExposedType(typeof(global::WinRT.ValteVikVtableClasses.ValteVik_Windows_MainWindowWinRTTypeDetails))]
-public sealed partial class MainWindow : Microsoft.UI.Xaml.Window, Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 {
     private void SetAnnotationLayerButtonsEnabled(bool enabled)
     {

@@ -901,7 +901,7 @@ public sealed partial class MainWindow
         GenerateEnglishCaptionsItem.Click += GenerateCaptions_Click;
         GenerateJapaneseCaptionsItem.Click += GenerateCaptions_Click;
         VideoFullScreenButton.Click += VideoFullScreenButton_Click;
-        VideoFocusPickLayer.PointerPressed += VideoFocusPickLayer_PointerPressed;
+        VideoFocusPickLayer.PointerPressed += VideoFocusLayer_PointerPressed;
         VideoCameraExamplesButton.Click += VideoCameraExamples_Click;
         VideoCameraUnlockButton.Click += VideoCameraUnlock_Click;
         VideoManualCaptionList.SelectionChanged += VideoManualCaptionList_SelectionChanged;

@@ -29,8 +29,6 @@ using Microsoft.UI.Text;
 using ValteVik.Contracts;
 using ValteVik.Windows.Capture;
 using ValteVik.Windows.Export;
-using ValteVik.Windows.Export.Pdf;
-using ValteVik.Windows.Intelligence;
 using ValteVik.Windows.Licensing;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.Services;
@@ -41,7 +39,6 @@ using Windows.Graphics.DirectX.Direct3D11;
 using PixelColor = System.Drawing.Color;
 using WinColor = Windows.UI.Color;
 using PixelPoint = System.Drawing.Point;
-using ValteVik.Windows.Capture.CaptureResources;
 using Task = System.Threading.Tasks.Task;
 
 namespace ValteVik.Windows;

@@ -54,10 +54,4 @@ public sealed partial class MainWindow : Window
         DocumentChangeSet? VisualRedoGuard = null,
         IReadOnlyDictionary<Guid, Func<bool>>? VisualSourceChecks = null);
 
-    private sealed partial record LibraryPress(
-        ListViewBase View,
-        string ManifestPath,
-        uint PointerId,
-        global::Windows.Foundation.Point Origin,
-        ulong StartedAt);
 }

@@ -30,15 +30,6 @@ using WinRT.Interop;
 namespace ValteVik.Windows;
 
 public sealed partial class MainWindow : global::Microsoft.UI.Xaml.Window {
-    /// <summary>
-    /// Every part is nullable, so an entry may hold any mix of them, or none.
-    /// </summary>
-    private sealed record ProjectHistoryEntry(
-        SessionManifest? Manifest,
-        ProjectStyleEdit? Style,
-        ProjectReviewEdit? Review,
-        ProjectStepOrderEdit? Order,
-        RecordingStepEdit? RecordingSteps);
 
     /// <summary>
     /// Reverse keeps StepId and swaps Expected with Target, so reversing twice gives an equal edit.

@@ -17,17 +17,9 @@ using Microsoft.Windows.Storage.Pickers;
 using ValteVik.Contracts;
 using ValteVik.Intelligence;
 using ValteVik.Windows.Capture;
-using ValteVik.Windows.Diagnostics;
-using ValteVik.Windows.Discovery;
-using ValteVik.Windows.ElementSelection;
 using ValteVik.Windows.Export;
-using ValteVik.Windows.Extensions;
-using ValteVik.Windows.Intelligence;
-using ValteVik.Windows.Interop;
 using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Licensing;
-using ValteVik.Windows.Localization;
-using ValteVik.Windows.Localization.Custom;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.RegionPicker;
 using ValteVik.Windows.Settings;
@@ -62,7 +54,6 @@ namespace ValteVik.Windows;
 
 public sealed partial class MainWindow : Window
 {
-    private sealed record ProjectStepPress(OpenedProject Project, Guid StepId, uint PointerId, global::Windows.Foundation.Point Origin, ulong StartedAt);
 
     private readonly record struct RecordingOverlaySelection(bool Subtitles, bool Pointer, bool Keystrokes);
 

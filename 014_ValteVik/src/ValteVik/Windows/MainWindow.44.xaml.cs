@@ -10,9 +10,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using ValteVik.Windows.Configuration;
-using ValteVik.Windows.Hotkeys;
-using ValteVik.Windows.Output;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,9 +23,7 @@ using Windows.UI;
 using WinRT.Interop;
 using ValteVik.Windows.Update;
 using ValteVik.Windows.Settings;
-using ValteVik.Windows.Contracts;
 using ValteVik.Windows.Export;
-using ValteVik.Windows.Assistance;
 using ValteVik.Windows.Integrations;
 using Windows.Media.Editing;
 using Windows.Foundation;
@@ -92,18 +87,6 @@ namespace ValteVik.Windows
             RecordingExportedFile File,
             bool Unavailable = false);
 
-        /// <summary>
-        /// A focus pick keeps the project, trim state and input file together with the playback
-        /// session and the time picked in it. ClipId is nullable, so a pick can be held without
-        /// naming a clip. Record equality compares every member, the session included.
-        /// </summary>
-        private sealed record VideoFocusPick(
-            OpenedProject Project,
-            RecordingTrimState State,
-            Guid? ClipId,
-            double Time,
-            MediaPlaybackSession Session,
-            RecordingMediaFile Input);
         #endregion
     }
 

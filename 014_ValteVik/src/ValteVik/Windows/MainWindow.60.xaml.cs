@@ -1,4 +1,3 @@
-using ValteVik.Windows.Branding;
 using ValteVik.Windows.Licensing;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;

@@ -343,11 +343,11 @@ public sealed partial class MainWindow
             LicenseText("DocumentAIGenerationScopeComplete")
         }, SelectedIndex = initial.ExportScope == ExportScope.CompleteGuide ? 1 : 0 };
         var panel = new StackPanel { Spacing = 12 };
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationDesign"), FontWeight = global::Windows.UI.Text.FontWeights.SemiBold });
+        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationDesign"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
         panel.Children.Add(design);
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationAudience"), FontWeight = global::Windows.UI.Text.FontWeights.SemiBold });
+        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationAudience"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
         panel.Children.Add(audience);
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationScope"), FontWeight = global::Windows.UI.Text.FontWeights.SemiBold });
+        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationScope"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
         panel.Children.Add(scope);
         var dialog = new ContentDialog
         {

@@ -10,7 +10,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using ValteVik.Vision;
 using ValteVik.Windows.Capture;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.Settings;

@@ -10,7 +10,6 @@ using ValteVik.Contracts;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Licensing;
 using ValteVik.Windows.RegionPicker;
-using ValteVik.Windows.LinkConflictResolution;
 using ValteVik.Windows.Services;
 using ValteVik.Windows.Settings;
 using ValteVik.Windows.Storage;

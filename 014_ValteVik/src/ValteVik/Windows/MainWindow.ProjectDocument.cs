@@ -8,7 +8,6 @@ using ValteVik.Intelligence;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Project;
-using ValteVik.Windows.Sharing;
 using ValteVik.Windows.VideoCompositing;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Graphics.Canvas;
@@ -26,7 +25,6 @@ using Microsoft.UI.Xaml.Media.Animation;
 using ValteVik.Windows.Capture;
 using ValteVik.Windows.Storage;
 using ValteVik.Windows.Update;
-using ValteVik.Windows.Views;
 using Windows.System;
 using RectStruct = Windows.Foundation.Rect;
 using PointStruct = Windows.Foundation.Point;
@@ -36,7 +34,6 @@ using Windows.Graphics.Imaging;
 namespace ValteVik.Windows;
 public sealed partial class MainWindow
 {
-    uint? _documentTimelineScrubPointer;
 
     // Events have synchronous signatures; the scrub is an async operation
     // that must see the newest whole-project draft before it opens.

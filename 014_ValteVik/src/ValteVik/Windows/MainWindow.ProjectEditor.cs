@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Shapes;
 using ValteVik.Contracts;
 using ValteVik.Intelligence;
 using ValteVik.Windows.Export;
-using ValteVik.Windows.HiddenText;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.Services;
 using Windows.ApplicationModel.DataTransfer;

@@ -4,7 +4,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using ValteVik.Windows.Project;
-using ValteVik.Windows.LinkConflictResolution;
 using System;
 
 namespace ValteVik.Windows;

@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Hosting;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using ValteVik.Windows.Views;
 using ValteVik.Intelligence;
 using ValteVik.Windows.Export;
 using ValteVik.Contracts;

@@ -234,57 +234,6 @@ public sealed partial class MainWindow
         internal bool IsPlacement(RecordingMediaPlacement item) => item.Id == placement;
     }
 
-    private sealed class VideoMediaImport
-    {
-        public MainWindow owner;
-        public List<(RecordingMediaAsset, RecordingMediaFile)> staged;
-        public string recording;
-        public OpenedProject project;
-        public RecordingTrimState before;
-
-        internal void ShowSaveFailure(string error)
-        {
-            owner.ShowVideoMediaMessage("VideoMediaSaveFailed", error);
-        }
-
-        internal bool CanApply()
-        {
-            // Returns false with no message when the project or view has changed; only the rights
-            // and state checks tell the user.
-            if (!owner.IsCurrentRecordingExportProject(project) || !owner.ShowingProjectVideo)
-                return false;
-            if (!owner.CanEditVideo())
-            {
-                owner.ShowVideoMediaMessage("ExportEditedVideoRequiresPro");
-                return false;
-            }
-            // Only the exact state instance captured before the import counts as unchanged.
-            if (ReferenceEquals(owner._videoTrimState, before))
-                return true;
-            owner.ShowVideoMediaMessage("VideoMediaSourceChanged");
-            return false;
-        }
-    }
-
-    private sealed class VideoMediaImportInput
-    {
-        public RecordingMediaFile input;
-        public VideoMediaImport import;
-
-        internal void RequireCurrent()
-        {
-            input.RequireCurrent();
-            foreach (var item in import.staged)
-            {
-                var file = item.Item2;
-                // The path is rewritten to the location beside the recording before each staged
-                // file is checked.
-                file.Path = item.Item1.PathBeside(import.recording);
-                file.RequireCurrent();
-            }
-        }
-    }
-
     private sealed class VideoMediaPreview
     {
         public MainWindow owner;

@@ -324,7 +324,7 @@ public sealed partial class MainWindow
         catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested) { return null; }
         catch (Exception error) when (IsVideoEditError(error))
         {
-            WinUiHelpers.ShowError(Root.XamlRoot, LicenseText("VideoCanvasImageFailed"), VideoCanvasDialog.Title);
+            WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoCanvasImageFailed"), VideoCanvasDialog.Title);
             return null;
         }
     }
@@ -528,7 +528,7 @@ public sealed partial class MainWindow
             if (paddingTop >= RecordingCanvasPadding.BoundOrigin.VerticalPosition * 2
                 || paddingSide >= RecordingCanvasPadding.BoundOrigin.HorizontalPosition * 2)
             {
-                WinUiHelpers.ShowError(Root.XamlRoot, LicenseText("VideoInsetGuard"), VideoCanvasDialog.Title);
+                WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoInsetGuard"), VideoCanvasDialog.Title);
                 return null;
             }
             // A shadow slider at zero stores no shadow rather than a zero shadow.
@@ -545,7 +545,7 @@ public sealed partial class MainWindow
         {
             // An ArgumentException raised while building the new canvas values is shown, and
             // nothing is applied.
-            WinUiHelpers.ShowError(Root.XamlRoot, error.Message, VideoCanvasDialog.Title);
+            WinUiHelpers.ShowError(RootLayout.XamlRoot, error.Message, VideoCanvasDialog.Title);
             return null;
         }
         finally

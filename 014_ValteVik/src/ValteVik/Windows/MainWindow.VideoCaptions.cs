@@ -70,7 +70,7 @@ public sealed partial class MainWindow
             }
             if (!IsCurrentRecordingExportProject(project) || _videoTrimState != trim || !CanAuthorCaptions)
             {
-                WinUiHelpers.ShowError(Root.XamlRoot, AppLicenseText("VideoManualCaptionsStale"), AppLicenseText("VideoManualCaptionInspector"));
+                WinUiHelpers.ShowError(RootLayout.XamlRoot, AppLicenseText("VideoManualCaptionsStale"), AppLicenseText("VideoManualCaptionInspector"));
                 return;
             }
             // The pacing callback ignores its tokens, so every line gets the same value.

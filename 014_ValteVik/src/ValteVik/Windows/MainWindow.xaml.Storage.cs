@@ -657,11 +657,6 @@ public sealed partial class MainWindow
         };
         UpdateEditorAfterBackgroundSave(refreshed, saved.Manifest);
     }
-    /// <summary>
-    /// Captions is nullable because it comes from a checkbox's IsChecked.
-    /// </summary>
-    sealed record RecordingOverlaySelection(
-        bool? Captions, bool Cursor, bool Keys);
     RecordingOverlaySelection SelectedRecordingOverlays() => new(
         PlaybackCaptionToggle.IsChecked, PlaybackCursorToggle.IsOn,
         PlaybackKeysToggle.IsOn);

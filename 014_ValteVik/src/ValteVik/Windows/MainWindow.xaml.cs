@@ -363,7 +363,6 @@ public sealed partial class MainWindow : Window
     private bool _bindingRetention;
     private CancellationTokenSource? _projectTextHighlightScan;
     private bool _tutorialExportInProgress;
-    private bool _tutorialPreviewOpen;
     private bool _tutorialUpdateOpen;
     private RecordingCanvasLayout? _videoCanvasLayout;
     /// <summary>

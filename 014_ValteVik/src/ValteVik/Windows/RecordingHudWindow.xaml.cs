@@ -1,4 +1,4 @@
-using Microsoft.UI.Dispatching; using Microsoft.UI.Windowing; using Microsoft.UI.Xaml; using Microsoft.UI.Xaml.Controls; using Microsoft.UI.Xaml.Controls.Primitives; using Microsoft.UI.Xaml.Media; using ValteVik.Windows.Services; using System; using System.Drawing; using System.Linq; using WinRT.Interop;
+using Microsoft.UI.Dispatching; using Microsoft.UI.Windowing; using Microsoft.UI.Xaml; using Microsoft.UI.Xaml.Controls; using Microsoft.UI.Xaml.Controls.Primitives; using Microsoft.UI.Xaml.Media; using ValteVik.Windows.Services; using System; using System.Linq; using WinRT.Interop;
 namespace ValteVik.Windows {
 /// <summary>Shows an always-on-top recording notice.</summary>
 public sealed partial class RecordingHudWindow : Window {

@@ -13,7 +13,6 @@ using Windows.ApplicationModel.DataTransfer;
 using Windows.Globalization;
 using Windows.System;
 using ValteVik.Windows.RegionPicker;
-using LaunchResult = Microsoft.Windows.AppLifecycle.Activation.AppActivationArguments;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using System.Text.Json;
