@@ -10,14 +10,14 @@ internal static class LiveCloudPlanningPresentation
     internal static string TextKey(LiveCloudPlanningState state) => state switch
     {
         LiveCloudPlanningState.Waiting => "LiveCloudWaiting",
-        LiveCloudPlanningState.InProgress => "LiveCloudPlanningStatus",
+        LiveCloudPlanningState.Planning => "LiveCloudPlanningStatus",
         LiveCloudPlanningState.Completed => "LiveCloudCompleted",
         LiveCloudPlanningState.Fallback => "LiveCloudFallback",
         _ => "LiveDocumentLocalStatus"
     };
 
     /// <summary>
-    /// InProgress has no glyph of its own and shares the default.
+    /// Planning has no glyph of its own and shares the default.
     /// </summary>
     internal static string StateGlyph(LiveCloudPlanningState state) => state switch
     {

@@ -206,7 +206,7 @@ public sealed partial class LiveDocumentWindow : Window
         var text = Text(LiveCloudPlanningPresentation.TextKey(_planningState));
         if (_skippedLabel is not null) text += " · " + _skippedLabel;
         if (!_captureExclusionSupported) text += " · " + Text("LiveDocumentExclusionWarning");
-        var working = _planningState == LiveCloudPlanningState.Working;
+        var working = _planningState == LiveCloudPlanningState.Planning;
         DocumentPlanningSparkles.Visibility = working ? Visibility.Visible : Visibility.Collapsed;
         DocumentStatusIcon.Visibility = working ? Visibility.Collapsed : Visibility.Visible;
         DocumentStatusIcon.Glyph = LiveCloudPlanningPresentation.StateGlyph(_planningState);
@@ -244,7 +244,7 @@ public sealed partial class LiveDocumentWindow : Window
             step.IsSkipped ? Text("LiveDocumentRestore") : null,
             RestoreState: step.IsSkipped ? _restore : null,
             ThumbnailStep: screenshotPath is null ? null : step,
-            IsAIGenerated: step.Intelligence?.Source == IntelligenceSource.MicrosoftRefiner);
+            IsAuthorDecision: step.Intelligence?.Source != IntelligenceSource.MicrosoftRefiner);
     }
 
     private async void StepThumbnail_Loaded(object sender, RoutedEventArgs args)

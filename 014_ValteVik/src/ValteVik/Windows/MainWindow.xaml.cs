@@ -82,7 +82,7 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// No video inspector is shown until one is chosen.
     /// </summary>
-    private VideoInspector _videoInspector = VideoInspector.None;
+    private VideoInspector? _videoInspector;
     private bool _cameraExamplesOpen;
     private Guid? _selectedCameraSceneId;
     private RecordingCameraScenes? _originalCameraScenes;
@@ -120,9 +120,9 @@ public sealed partial class MainWindow : Window
     private CanvasTextEdit? _projectAnnotationText;
     private (CanvasStyleTarget Target, double PointSize)? _pendingCanvasSize;
     /// <summary>
-    /// Canvas colour changes apply to default text until another target is picked.
+    /// Null until a canvas target is picked.
     /// </summary>
-    private CanvasStyleTarget _canvasColorTarget = CanvasStyleTarget.DefaultText;
+    private CanvasStyleTarget? _canvasColorTarget;
     private double? _newCanvasTextSize;
     private uint? _shownCanvasTextColor;
     private bool _bindingCanvasTextStyle;
@@ -161,9 +161,9 @@ public sealed partial class MainWindow : Window
     private bool _exportingEditedRecording;
     private bool _restartingForLanguage;
     /// <summary>
-    /// Drive uploads use the primary account until another one is chosen.
+    /// Null until the Drive connection hands out its account.
     /// </summary>
-    private GoogleDriveConnectionClient.DriveAccount _driveUploadAccount = GoogleDriveConnectionClient.DriveAccount.Primary;
+    private GoogleDriveConnectionClient.DriveAccount? _driveUploadAccount;
     private CancellationTokenSource? _driveAuthorization;
     private bool _dismissingInterruptedDraftNotice;
     private bool _deletingLibraryProjects;
@@ -182,7 +182,7 @@ public sealed partial class MainWindow : Window
     /// Each search box has its own composition state, so text being composed in the library search
     /// never affects the settings search.
     /// </summary>
-    private SearchTextComposition _librarySearchComposition = new();
+    private SearchTextComposition? _librarySearchComposition;
     private ListViewItem? _allProjectsScope;
     private string? _libraryTagFilter;
     private bool _rebuildingLibraryTagScopes;
@@ -350,7 +350,7 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// This is kept separate from the library search composition for the same reason.
     /// </summary>
-    private SearchTextComposition _settingsSearchComposition = new();
+    private SearchTextComposition? _settingsSearchComposition;
     private bool _refreshingStepFraming;
     private bool _savingStepFraming;
     private LogicalPoint? _framingCropStart;
@@ -490,13 +490,13 @@ public sealed partial class MainWindow : Window
     private VideoTrackRows _videoTrackRows = VideoTrackRows.Collapsed;
     private (VideoTrackRows Rows, bool CaptionClips, int? Focus, bool Speech, bool Manual, bool Music, bool Camera)? _drawnTrackLabels;
     private VideoTrackMove? _videoTrackMove;
-    private RecordingTrimState _videoTrimState = RecordingTrimState.Empty;
+    private RecordingTrimState? _videoTrimState;
     private bool? _videoWorkspaceOpenedWithEditing;
     private EditorRecordingPlayback? _editorRecording;
     private Task<BrowserNarrationSource>? _editorBrowserNarration;
     private bool _savingVideoEdit;
     private VideoTrimDrag? _videoTrimDrag;
-    private VideoTrimPlayback _videoTrimPlayback = VideoTrimPlayback.None;
+    private VideoTrimPlayback? _videoTrimPlayback;
     private DispatcherQueueTimer? _videoTrimTimer;
     private ProjectEditorWorkspace _projectWorkspace;
     private VideoTimelineViewport _videoTimelineViewport;
@@ -505,7 +505,7 @@ public sealed partial class MainWindow : Window
     private bool _videoTimelineUserScrolling;
     private VideoTimelineZoomRequest? _videoTimelineZoomRequest;
     private RecordingPlaybackSeek? _pendingVideoSeek;
-    private VideoNativeSeek _nativeVideoSeek = VideoNativeSeek.Empty;
+    private VideoNativeSeek? _nativeVideoSeek;
     private DispatcherQueueTimer? _nativeVideoSeekTimer;
     private bool _videoSeekUnconfirmed;
     private double _lastVideoSourcePosition;
