@@ -205,7 +205,7 @@ public sealed partial class MainWindow : Window
 		{
 			case DesktopCaptureMenuCommand.NewCapture:
 				ShowMainWindow();
-				await OpenCaptureSetupAsync();
+				await ShowCaptureSetupAsync();
 				break;
 			case DesktopCaptureMenuCommand.QuickScreenshot:
 			case DesktopCaptureMenuCommand.ScreenshotWithReply:

@@ -549,7 +549,7 @@ public sealed partial class MainWindow
             // the same request.
             var requested = lockedFormat;
             var initialAccess = entitlement;
-            var hasLatest = await ReconcileLicenseAsync(
+            var hasLatest = await ResolveLicenseAsync(
                 requested is null
                     ? LicenseText("ExportProRequired", LicenseText("TutorialExportBrandLocked"))
                     : LicenseText("ExportProRequired", ExportFormatName(requested.Value)),

@@ -137,64 +137,6 @@ public sealed partial class MainWindow
         }
     }
 
-    private sealed class VideoExportSettingsDialog
-    {
-        public RecordingExportSource source;
-        public CancellationToken token;
-        public string recording;
-        public MainWindow owner;
-        public RecordingCanvasSize size;
-        public RecordingVideoExportFormat[] formats;
-        public ComboBox format;
-        public RecordingVideoExportResolution[] resolutions;
-        public ComboBox resolution;
-        public int[] rates;
-        public ComboBox rate;
-        public bool accessLost;
-        public Action<RecordingVideoExportSettings> preserveSelection;
-        public ContentDialog dialog;
-
-        internal async Task<RecordingCanvasSize> ResolveCanvasAsync()
-        {
-            var canvas = source.Canvas;
-            // An explicit aspect or custom size resolves without media, so the recording is opened
-            // only when neither is set.
-            if (canvas.Aspect != default || canvas.CustomSize.HasValue)
-                return canvas.Resolve(0, 0);
-            // The confirmed media stays open while the track inventory is read.
-            using (await source.OpenConfirmedMediaAsync(token))
-            {
-                var display = RecordingTrackInventory.Read(recording, token, true).DisplayCanvas
-                    ?? throw new InvalidDataException("The recording has no usable video dimensions.");
-                return canvas.Resolve(display.Width, display.Height);
-            }
-        }
-
-        internal string ResolutionLabel(RecordingVideoExportResolution value) => owner.ResolutionLabel(value, size);
-
-        internal void Dialog_Opened(ContentDialog sender, ContentDialogOpenedEventArgs args)
-        {
-            CheckAccess();
-        }
-
-        /// <summary>
-        /// Each combo box must have a selection; a SelectedIndex of -1 would fail the array lookup.
-        /// </summary>
-        internal RecordingVideoExportSettings Selection()
-            => new(formats[format.SelectedIndex], resolutions[resolution.SelectedIndex], rates[rate.SelectedIndex]);
-
-        internal void CheckAccess()
-        {
-            // accessLost makes this run once, so the selection is kept and the dialog hidden only
-            // the first time rights lapse.
-            if (accessLost || ExportEntitlementPolicy.AllowsVideoEditing(owner.CurrentExportEntitlement()))
-                return;
-            accessLost = true;
-            preserveSelection?.Invoke(Selection());
-            dialog.Hide();
-        }
-    }
-
     private sealed class VideoFocusMap
     {
         public RecordingVideoTimeMap map;

@@ -339,8 +339,8 @@ public sealed partial class MainWindow
         var control = new ContentDialog
         {
             Title = LicenseText("VideoScale"),
-            PrimaryButtonText = AppLicenseText("ProjectApply"),
-            CloseButtonText = AppLicenseText("Cancel"),
+            PrimaryButtonText = LicenseText("ProjectApply"),
+            CloseButtonText = LicenseText("Cancel"),
             DefaultButton = ContentDialogButton.Primary,
             Content = combo,
         };
@@ -409,7 +409,7 @@ public sealed partial class MainWindow
         // Blocks re-entry while the edit runs; the finally block clears it on every exit.
         _editingVideoCanvas = true;
         RefreshVideoFullScreenControls();
-        UpdateVideoQuickCanvasControls();
+        UpdateVideoCanvasControls();
         try
         {
             var replacement = await edit(state.Canvas);
@@ -446,7 +446,7 @@ public sealed partial class MainWindow
         {
             _editingVideoCanvas = false;
             RefreshVideoFullScreenControls();
-            UpdateVideoQuickCanvasControls();
+            UpdateVideoCanvasControls();
         }
     }
 
@@ -482,8 +482,8 @@ public sealed partial class MainWindow
         var control = new ContentDialog
         {
             Title = LicenseText("VideoCustomCanvas"),
-            PrimaryButtonText = AppLicenseText("ProjectApply"),
-            CloseButtonText = AppLicenseText("Cancel"),
+            PrimaryButtonText = LicenseText("ProjectApply"),
+            CloseButtonText = LicenseText("Cancel"),
             DefaultButton = ContentDialogButton.Primary,
             Content = panel,
         };

@@ -54,7 +54,7 @@ public sealed partial class MainWindow
         window.SetRuntimeLanguage(UiLanguage);
         _manualCaptionDraftOpen = true;
         VideoPlayer.IsPaused = true;
-        UpdateVideoTimelineMarkers();
+        UpdateVideoTimeline();
         RefreshVideoFullScreenControls();
         try
         {
@@ -70,7 +70,7 @@ public sealed partial class MainWindow
             }
             if (!IsCurrentRecordingExportProject(project) || _videoTrimState != trim || !CanAuthorCaptions)
             {
-                WinUiHelpers.ShowError(RootLayout.XamlRoot, AppLicenseText("VideoManualCaptionsStale"), AppLicenseText("VideoManualCaptionInspector"));
+                WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoManualCaptionsStale"), LicenseText("VideoManualCaptionInspector"));
                 return;
             }
             // The pacing callback ignores its tokens, so every line gets the same value.
@@ -79,7 +79,7 @@ public sealed partial class MainWindow
             // gets "manual-paste-1500".
             var edits = paced.Select(line => new NewRecordingCaption(line.Start, line.End, line.Text,
                 RecordingCaptionSource.ManualPaste, $"manual-paste-{line.Start.ToTimeSpan().TotalMilliseconds:0}", stateVersion: 3)).ToArray();
-            SetBusy(true, AppLicenseText("VideoManualCaptionUnderstanding"));
+            SetBusy(true, LicenseText("VideoManualCaptionUnderstanding"));
             try
             {
                 var run = await _captionPipeline.ApplyPreparedAsync(project.FolderPath, project.RecordingPath, edits, default).ConfigureAwait(true);
@@ -90,10 +90,10 @@ public sealed partial class MainWindow
                 {
                     _captionArtifact = run.Artifact;
                     _timelineCaptionArtifacts[project.RecordingPath] = run.Artifact;
-                    UpdateVideoTimelineMarkers();
+                    UpdateVideoTimeline();
                     VideoPlaybackCoordinator.TimelineChanged();
                     VideoTimelineElement.Seek(VideoPlayer.Position);
-                    StatusText.Text = AppLicenseText("VideoManualCaptionSaved");
+                    StatusText.Text = LicenseText("VideoManualCaptionSaved");
                     ShowVideoManualCaptionInspector(true);
                     if (added is not null)
                     {
@@ -111,7 +111,7 @@ public sealed partial class MainWindow
             if (!_windowClosed)
             {
                 _manualCaptionDraftOpen = false;
-                UpdateVideoTimelineMarkers();
+                UpdateVideoTimeline();
                 RefreshVideoFullScreenControls();
             }
         }
