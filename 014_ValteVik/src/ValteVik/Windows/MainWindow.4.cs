@@ -32,33 +32,6 @@ namespace ValteVik.Windows;
 
 public sealed partial class MainWindow : Window
 {
-    private sealed partial class OnboardingReadinessCheck
-    {
-        internal RecordingEnvironmentReport CheckEnvironment()
-        {
-            return RecordingEnvironmentProbe.Check(
-                RecordingRequest.PrimaryDisplay,
-                location.PrepareCaptureFolder(WindowsVideoRecorder.DefaultStorageRoot),
-                null);
-        }
-
-        internal void AddResult(string key, string? detail = null)
-        {
-            Border card = OnboardingCard(dyt.LicenseText(key), detail);
-            // Only the first card's status text gets the automation id and the polite live
-            // setting, so screen readers announce the first result and the id stays unique. A card
-            // whose child is not a StackPanel starting with a TextBlock is added without either.
-            if (view.Results.Children.Count == 0
-                && card.Child is StackPanel content
-                && content.Children[0] is TextBlock status)
-            {
-                AutomationProperties.SetAutomationId(status, "OnboardingReadinessStatus");
-                AutomationProperties.SetLiveSetting(status, AutomationLiveSetting.Polite);
-            }
-            view.Results.Children.Add(card);
-        }
-    }
-
     private sealed class OriginalCaptionExport
     {
         public string source;

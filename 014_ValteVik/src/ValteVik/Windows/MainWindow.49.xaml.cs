@@ -17,18 +17,6 @@ namespace ValteVik.Windows;
 
 public sealed partial class MainWindow : Window
 {
-    private sealed partial class mc
-    {
-        internal void SelectDetail(object sender, RoutedEventArgs e)
-        {
-            dsa.detail = level;
-            // Only the clicked toggle stays checked, so the detail options behave like radio
-            // buttons.
-            foreach (var option in dsa.detailChoices.Children.OfType<ToggleButton>())
-                option.IsChecked = ReferenceEquals(choice, option);
-        }
-    }
-
     private sealed class StepTextComparison
     {
         public Guid id;
