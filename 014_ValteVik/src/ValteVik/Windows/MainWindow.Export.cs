@@ -240,71 +240,6 @@ public sealed partial class MainWindow
         };
     }
 
-    private async void TutorialPreviewButton_Click(object sender, RoutedEventArgs e)
-    {
-        // Captured before the picker opens; if the user navigates while it is open, the result is
-        // ignored.
-        int navigation = _projectNavigationRevision;
-        TutorialExportChoice? choice = await PickTutorialExportAsync(overviewEnabled: true);
-        // Preview only continues when a single step was picked.
-        if (_windowClosed || navigation != _projectNavigationRevision
-            || choice?.StepId is not { } stepId)
-        {
-            return;
-        }
-
-        // Read after the await; the project shown may have changed while the picker was open.
-        OpenedProject? project = _openedProject;
-        if (project is null || ProjectPanel.Visibility != Visibility.Visible)
-        {
-            return;
-        }
-        ExportEntitlement entitlement = CurrentExportEntitlement();
-        if (!ValteVikViewer.CanPreview(
-                project.Manifest,
-                project.ScreenshotPaths,
-                entitlement,
-                choice,
-                forBuiltInBrowser: _activeExportUsesBuiltInBrowser))
-        {
-            StatusText.Text = LicenseText("TutorialPreviewUnavailable");
-            return;
-        }
-        if (!ValidateTutorialExportRange(project, stepId, entitlement))
-        {
-            return;
-        }
-
-        StatusText.Text = LicenseText("TutorialPreviewOpening");
-        // The active-export scope is released in the finally, whatever the outcome.
-        IDisposable exportActivity = BeginActiveExport();
-        try
-        {
-            // Written to the preview path and not opened as a saved file.
-            _ = await ExportTutorialAsync(
-                project, choice, ValteVikViewer.PreviewPath, openAfterSave: false);
-            StatusText.Text = LicenseText("TutorialPreviewOpened");
-        }
-        catch (Exception exception) when (
-            exception is OperationCanceledException or ExportEntitlementChangedException
-                or IOException or UnauthorizedAccessException
-                or System.Text.Json.JsonException or InvalidOperationException)
-        {
-            if (!_windowClosed)
-            {
-                StatusText.Text = exception is ExportEntitlementChangedException
-                    ? LicenseText("ExportAfterDowngrade")
-                    : exception is OperationCanceledException
-                        ? LicenseText("ExportCancelled")
-                        : LicenseText("TutorialExportFailed", exception.Message);
-            }
-        }
-        finally
-        {
-            exportActivity.Dispose();
-        }
-    }
-
     /// <summary>
     /// The directory is upper-cased so paths that differ only in letter case map to the same
     /// pending revision.
@@ -478,7 +413,7 @@ public sealed partial class MainWindow
 
         if (rerecord is not null)
         {
-            await OpenCaptureSetupAsync(rerecord, false);
+            await ShowCaptureSetupAsync(rerecord, false);
         }
     }
 
@@ -516,7 +451,7 @@ public sealed partial class MainWindow
             pending,
             compareAfterBrowserCloses,
             allowDifferentProject);
-        await OpenCaptureSetupAsync(original, returnToProjectAfter: false);
+        await ShowCaptureSetupAsync(original, returnToProjectAfter: false);
         // True when capture setup already cleared the session, or left it Preparing with no
         // project open.
         bool opened = _rerecord is null

@@ -324,7 +324,7 @@ public sealed partial class MainWindow
         catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested) { return null; }
         catch (Exception error) when (IsVideoEditError(error))
         {
-            WinUiHelpers.ShowError(Root.XamlRoot, LicenseText("VideoCanvasImageFailed"), VideoCanvasDialog.Title);
+            WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoCanvasImageFailed"), VideoCanvasDialog.Title);
             return null;
         }
     }
@@ -339,8 +339,8 @@ public sealed partial class MainWindow
         var control = new ContentDialog
         {
             Title = LicenseText("VideoScale"),
-            PrimaryButtonText = AppLicenseText("ProjectApply"),
-            CloseButtonText = AppLicenseText("Cancel"),
+            PrimaryButtonText = LicenseText("ProjectApply"),
+            CloseButtonText = LicenseText("Cancel"),
             DefaultButton = ContentDialogButton.Primary,
             Content = combo,
         };
@@ -409,7 +409,7 @@ public sealed partial class MainWindow
         // Blocks re-entry while the edit runs; the finally block clears it on every exit.
         _editingVideoCanvas = true;
         RefreshVideoFullScreenControls();
-        UpdateVideoQuickCanvasControls();
+        UpdateVideoCanvasControls();
         try
         {
             var replacement = await edit(state.Canvas);
@@ -446,7 +446,7 @@ public sealed partial class MainWindow
         {
             _editingVideoCanvas = false;
             RefreshVideoFullScreenControls();
-            UpdateVideoQuickCanvasControls();
+            UpdateVideoCanvasControls();
         }
     }
 
@@ -482,8 +482,8 @@ public sealed partial class MainWindow
         var control = new ContentDialog
         {
             Title = LicenseText("VideoCustomCanvas"),
-            PrimaryButtonText = AppLicenseText("ProjectApply"),
-            CloseButtonText = AppLicenseText("Cancel"),
+            PrimaryButtonText = LicenseText("ProjectApply"),
+            CloseButtonText = LicenseText("Cancel"),
             DefaultButton = ContentDialogButton.Primary,
             Content = panel,
         };
@@ -528,7 +528,7 @@ public sealed partial class MainWindow
             if (paddingTop >= RecordingCanvasPadding.BoundOrigin.VerticalPosition * 2
                 || paddingSide >= RecordingCanvasPadding.BoundOrigin.HorizontalPosition * 2)
             {
-                WinUiHelpers.ShowError(Root.XamlRoot, LicenseText("VideoInsetGuard"), VideoCanvasDialog.Title);
+                WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoInsetGuard"), VideoCanvasDialog.Title);
                 return null;
             }
             // A shadow slider at zero stores no shadow rather than a zero shadow.
@@ -545,7 +545,7 @@ public sealed partial class MainWindow
         {
             // An ArgumentException raised while building the new canvas values is shown, and
             // nothing is applied.
-            WinUiHelpers.ShowError(Root.XamlRoot, error.Message, VideoCanvasDialog.Title);
+            WinUiHelpers.ShowError(RootLayout.XamlRoot, error.Message, VideoCanvasDialog.Title);
             return null;
         }
         finally
