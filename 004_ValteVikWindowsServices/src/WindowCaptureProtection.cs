@@ -6,7 +6,7 @@ namespace ValteVik.Windows.Services;
 
 /// <summary>Win32 reads of capture targets (window identity, visible bounds, foreground) and the
 /// display affinity that keeps ValteVik's own windows out of a capture.</summary>
-public static class WindowCaptureProtection
+public static partial class WindowCaptureProtection
 {
     private const uint ExcludeFromCapture = 0x11;
     private const uint RootOwner = 3;

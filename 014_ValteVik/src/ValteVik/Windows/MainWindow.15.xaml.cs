@@ -599,7 +599,7 @@ public sealed partial class MainWindow
 
     private async void UndoLastCapturedStep()
     {
-        await EditRecordingStepsAsync(
+        await RunCaptureStepEditAsync(
             session => _recorder.UndoLastStepAsync(
                 session, _lifetimeCancellation.Token),
             "CaptureUndoFailure");
@@ -607,7 +607,7 @@ public sealed partial class MainWindow
 
     private async void RestoreCapturedStep(Guid stepID)
     {
-        await EditRecordingStepsAsync(
+        await RunCaptureStepEditAsync(
             session => _recorder.RestoreStepAsync(
                 session, stepID,
                 LicenseText("LiveDocumentRestoredByAuthor"),

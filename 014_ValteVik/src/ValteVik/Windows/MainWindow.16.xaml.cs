@@ -169,19 +169,19 @@ public sealed partial class MainWindow : Window
 					? LicenseText("ScreenshotScrollTitle")
 					: LicenseText("ScreenshotProFeature",
 						LicenseText("ScreenshotScrollTitle")),
-			DesktopCaptureMenuCommand.Start =>
-				NotificationWithHotkey("NotificationStartNow", CaptureHotkeyAction.Start),
-			DesktopCaptureMenuCommand.ManualShot =>
+			DesktopCaptureMenuCommand.StartNow =>
+				NotificationWithHotkey("NotificationStartNow", CaptureHotkeyAction.ToggleCapture),
+			DesktopCaptureMenuCommand.ManualScreenshot =>
 				NotificationWithHotkey("CaptureHotkeyManualShot", CaptureHotkeyAction.ManualShot),
-			DesktopCaptureMenuCommand.UndoLastStep =>
+			DesktopCaptureMenuCommand.Undo =>
 				NotificationWithHotkey("CaptureUndoAction", CaptureHotkeyAction.UndoLastStep),
 			DesktopCaptureMenuCommand.PauseResume =>
 				NotificationWithHotkey(phase == DesktopCaptureMenuPhase.Paused
 					? "CaptureResumeAction" : "CapturePauseAction",
-					CaptureHotkeyAction.PauseResume),
+					CaptureHotkeyAction.TogglePause),
 			DesktopCaptureMenuCommand.Finish =>
-				NotificationWithHotkey("CaptureFinishAction", CaptureHotkeyAction.Start),
-			DesktopCaptureMenuCommand.ShowValteVik => LicenseText("NotificationOpenWindow"),
+				NotificationWithHotkey("CaptureFinishAction", CaptureHotkeyAction.ToggleCapture),
+			DesktopCaptureMenuCommand.OpenWindow => LicenseText("NotificationOpenWindow"),
 			DesktopCaptureMenuCommand.Quit => LicenseText("NotificationQuit"),
 			_ => string.Empty
 		};
@@ -205,20 +205,20 @@ public sealed partial class MainWindow : Window
 		{
 			case DesktopCaptureMenuCommand.NewCapture:
 				ShowMainWindow();
-				await OpenCaptureSetupAsync();
+				await ShowCaptureSetupAsync(fromNotificationArea: true);
 				break;
 			case DesktopCaptureMenuCommand.QuickScreenshot:
 			case DesktopCaptureMenuCommand.ScreenshotWithReply:
 				await CaptureScreenshotReplyAsync(
 					command == DesktopCaptureMenuCommand.ScreenshotWithReply);
 				break;
-			case DesktopCaptureMenuCommand.Start:
+			case DesktopCaptureMenuCommand.StartNow:
 				await StartCaptureFromHotkeyAsync(foreground);
 				break;
-			case DesktopCaptureMenuCommand.ManualShot:
+			case DesktopCaptureMenuCommand.ManualScreenshot:
 				await CaptureManualScreenshotAsync();
 				break;
-			case DesktopCaptureMenuCommand.UndoLastStep:
+			case DesktopCaptureMenuCommand.Undo:
 				UndoLastCapturedStep();
 				break;
 			case DesktopCaptureMenuCommand.PauseResume:
@@ -227,7 +227,7 @@ public sealed partial class MainWindow : Window
 			case DesktopCaptureMenuCommand.Finish:
 				await StopRecordingAsync(false);
 				break;
-			case DesktopCaptureMenuCommand.ShowValteVik:
+			case DesktopCaptureMenuCommand.OpenWindow:
 				ShowMainWindow();
 				break;
 			case DesktopCaptureMenuCommand.Quit:

@@ -41,7 +41,6 @@ using Windows.Graphics.DirectX.Direct3D11;
 using PixelColor = System.Drawing.Color;
 using WinColor = Windows.UI.Color;
 using PixelPoint = System.Drawing.Point;
-using ValteVik.Windows.Capture.CaptureResources;
 using Task = System.Threading.Tasks.Task;
 
 namespace ValteVik.Windows;
@@ -406,7 +405,7 @@ public sealed partial class MainWindow
                 // The foreground window is read inside the hotkey callback, before the hop to the
                 // UI thread, so it reflects the window at the moment of the key press. Other
                 // actions do not need it.
-                var foreground = hotkey.Action == CaptureHotkeyAction.Capture
+                var foreground = hotkey.Action == CaptureHotkeyAction.ToggleCapture
                     ? WindowCaptureProtection.ReadForegroundCaptureWindow()
                     : default;
                 DispatcherQueue.TryEnqueue(() =>
@@ -540,7 +539,7 @@ public sealed partial class MainWindow
         }
         switch (hotkey.Action)
         {
-            case CaptureHotkeyAction.Capture:
+            case CaptureHotkeyAction.ToggleCapture:
                 // The Capture hotkey toggles: it stops a running recording, otherwise it starts
                 // one.
                 if (_recordingState.CanStop)
@@ -552,16 +551,16 @@ public sealed partial class MainWindow
                     await StartCaptureFromHotkeyAsync(foreground);
                 }
                 break;
-            case CaptureHotkeyAction.Screenshot:
+            case CaptureHotkeyAction.ManualShot:
                 await CaptureManualScreenshotAsync();
                 break;
-            case CaptureHotkeyAction.PauseResume:
+            case CaptureHotkeyAction.TogglePause:
                 ToggleRecordingPause();
                 break;
-            case CaptureHotkeyAction.UndoStep:
+            case CaptureHotkeyAction.UndoLastStep:
                 UndoLastCapturedStep();
                 break;
-            case CaptureHotkeyAction.ScreenshotReply:
+            case CaptureHotkeyAction.QuickScreenshot:
                 await CaptureScreenshotReplyAsync();
                 break;
         }
@@ -575,7 +574,7 @@ public sealed partial class MainWindow
         {
             return Task.CompletedTask;
         }
-        return EditRecordingStepsAsync(async session =>
+        return RunCaptureStepEditAsync(async session =>
         {
             var step = await _recorder.CaptureManualStepAsync(
                 session,
@@ -596,7 +595,7 @@ public sealed partial class MainWindow
     {
         if (!_recordingState.CanStart || _changingRecordingPause ||
             ExitBlockedByOperation || _localExportProgress is not null ||
-            _sendingTutorial || ProjectCaptureActive || _settingsOpen || _applicationExitInProgress)
+            _tutorialExportInProgress || _browserCaptureWindow is not null || SettingsViewIsOpen || _applicationExitInProgress)
         {
             return;
         }
@@ -634,7 +633,7 @@ public sealed partial class MainWindow
         {
             // The stored foreground window is cleared only if no session came of this start, so a
             // running session keeps it.
-            if (!_recordingState.HasSession)
+            if (_recordingState.CanStart)
             {
                 _foregroundCaptureWindow = default;
             }

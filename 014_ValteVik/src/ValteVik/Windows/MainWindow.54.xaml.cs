@@ -295,8 +295,8 @@ public sealed partial class MainWindow
             mediaRefresh.Interval = TimeSpan.FromMilliseconds(160);
             mediaRefresh.IsRepeating = false;
             mediaRefresh.Tick += (_, _) => camera.Refresh();
-            WatchPrivacyDevices? cameraWatcher = null;
-            WatchPrivacyDevices? microphoneWatcher = null;
+            DeviceListWatcher? cameraWatcher = null;
+            DeviceListWatcher? microphoneWatcher = null;
             var listeningForDefaultMicrophone = false;
             // Watchers and device events are attached only once the dialog is open. The finally
             // block detaches all of them on every exit path.
@@ -312,7 +312,7 @@ public sealed partial class MainWindow
                 // changes update only the live preview; export resolves the
                 // selected device again.
                 Activated += RefreshMediaPermissionState;
-                cameraWatcher = WatchPrivacyDevices.Cameras(camera.Refresh);
+                cameraWatcher = DeviceListWatcher.TryStart(global::Windows.Media.Devices.MediaDevice.GetVideoCaptureSelector, camera.Refresh);
                 // The no-preference default alias is part of the preview identity
                 // and changes devices without raising the concrete watcher.
                 try
@@ -330,7 +330,7 @@ public sealed partial class MainWindow
                 // Refresh once before the watcher starts, so the current default device shows
                 // without waiting for a change.
                 microphone.RefreshIfDefaultDevice();
-                microphoneWatcher = WatchPrivacyDevices.Microphones(microphone.RefreshIfDefaultDevice);
+                microphoneWatcher = DeviceListWatcher.TryStart(global::Windows.Media.Devices.MediaDevice.GetAudioCaptureSelector, microphone.RefreshIfDefaultDevice);
             };
             dialog.PrimaryButtonClick += (_, args) =>
             {

@@ -48,7 +48,7 @@ public sealed partial class MainWindow : Window
     {
         // Video is forced only for the empty-state button while the video editor library is
         // showing. Otherwise the setup picks the mode.
-        await OpenCaptureSetupAsync(
+        await ShowCaptureSetupAsync(
             launcher: sender as Control,
             modeOverride: sender == EmptyNewCaptureButton && ShowingVideoEditorLibrary
                 ? CaptureMode.Video
@@ -62,7 +62,7 @@ public sealed partial class MainWindow : Window
         // Handled is set only when setup can open, leaving the accelerator unhandled otherwise.
         if (!CanOpenCaptureSetup()) return;
         e.Handled = true;
-        await OpenCaptureSetupAsync();
+        await ShowCaptureSetupAsync();
     }
 
     private async Task<string?> LaunchSelectedCaptureAsync(

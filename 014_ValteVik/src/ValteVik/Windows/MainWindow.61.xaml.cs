@@ -50,7 +50,6 @@ using Windows.System;
 using Windows.ApplicationModel.DataTransfer;
 using WinRT.Interop;
 using ValteVik.Windows.Settings;
-using static ValteVik.Windows.OpenedValteVikFile;
 using Windows.Storage.Pickers;
 using WinUiBorderThickness = Microsoft.UI.Xaml.Thickness;
 namespace ValteVik.Windows;

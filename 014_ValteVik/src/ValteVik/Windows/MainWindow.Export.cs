@@ -478,7 +478,7 @@ public sealed partial class MainWindow
 
         if (rerecord is not null)
         {
-            await OpenCaptureSetupAsync(rerecord, false);
+            await ShowCaptureSetupAsync(rerecord, false);
         }
     }
 
@@ -516,7 +516,7 @@ public sealed partial class MainWindow
             pending,
             compareAfterBrowserCloses,
             allowDifferentProject);
-        await OpenCaptureSetupAsync(original, returnToProjectAfter: false);
+        await ShowCaptureSetupAsync(original, false);
         // True when capture setup already cleared the session, or left it Preparing with no
         // project open.
         bool opened = _rerecord is null
