@@ -45,7 +45,7 @@ public sealed partial class MainWindow
     async Task<CaptureSetupSelection?> ShowCaptureSetupAsync(
         CaptureMode mode,
         CaptureSetupSelection? retry = null,
-        RecordingProject? tutorialOriginal = null)
+        SessionManifest? tutorialOriginal = null)
     {
         var xamlRoot = RootLayout.XamlRoot;
         // Without a XamlRoot no dialog can be shown, so the method returns null.

@@ -94,7 +94,7 @@ public sealed partial class MainWindow
             CaptureSetupSelection? initialSelection = null;
             while (CanStartCapture(tutorialOriginal, fromNotificationArea))
             {
-                var selection = await ChooseRecordingTargetAsync(
+                var selection = await ShowCaptureSetupAsync(
                     defaultMode,
                     initialSelection,
                     tutorialOriginal?.Manifest);
@@ -118,7 +118,7 @@ public sealed partial class MainWindow
                 // The loop repeats only after a start failure that was shown to the user. Success,
                 // a closed window or a cancelled picker all end setup.
                 if (failure is null || _windowClosed) break;
-                await ShowCaptureStartFailureAsync(failure);
+                await ShowCameraPreviewDeleteDialog(failure);
 
                 // Reopening the picker with the failed selection lets the user adjust it instead
                 // of starting from scratch.

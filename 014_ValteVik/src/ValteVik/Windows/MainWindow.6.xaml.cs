@@ -178,13 +178,13 @@ public sealed partial class MainWindow : Window
     private RecordingCaptureOptions DefaultRecordingOptions(
         CapturePreferences preferences)
     {
-        var options = RecordingCaptureOptions.Default;
-        options.HighlightsActions = preferences.HighlightsActions;
-        options.MergesTyping = preferences.MergesTyping;
-        options.FramesByDefault = _preferences.FramesByDefault;
-        options.FramingTightness = _preferences.FramingTightness;
-        options.SpeechLanguage = RecordingSpeechLanguages.ForInterfaceLanguage(
-            ReadLocalizedTemplate("CaptureStepLanguage"));
+        var options = RecordingCaptureOptions.Default with {
+        HighlightsActions = preferences.HighlightsActions,
+        MergesTyping = preferences.MergesTyping,
+        FramesByDefault = _preferences.FramesByDefault,
+        FramingTightness = _preferences.FramingTightness,
+        SpeechLanguage = RecordingSpeechLanguages.ForInterfaceLanguage(
+            ReadLocalizedTemplate("CaptureStepLanguage")) };
         return options;
     }
 

@@ -155,7 +155,7 @@ public sealed partial class MainWindow
                 if (request == null)
                 {
                     ShowMainWindow();
-                    await ShowCaptureStartFailureAsync(LicenseText("CaptureHotkeyTargetUnavailable"));
+                    await ShowCameraPreviewDeleteDialog(LicenseText("CaptureHotkeyTargetUnavailable"));
                     return;
                 }
 
@@ -173,7 +173,7 @@ public sealed partial class MainWindow
                 if (failure != null && !_windowClosed)
                 {
                     ShowMainWindow();
-                    await ShowCaptureStartFailureAsync(failure);
+                    await ShowCameraPreviewDeleteDialog(failure);
                 }
             }
             catch (OperationCanceledException) when (_windowClosed)
@@ -192,7 +192,7 @@ public sealed partial class MainWindow
             if (targetChanged && !_windowClosed)
             {
                 ShowMainWindow();
-                await ShowCaptureStartFailureAsync(LicenseText("CaptureHotkeyTargetUnavailable"));
+                await ShowCameraPreviewDeleteDialog(LicenseText("CaptureHotkeyTargetUnavailable"));
             }
         }
         finally
