@@ -598,7 +598,7 @@ public sealed partial class MainWindow
 
     private async void UndoLastCapturedStep()
     {
-        await EditRecordingStepsAsync(
+        await RunCaptureStepEditAsync(
             session => _recorder.UndoLastStepAsync(
                 session, _lifetimeCancellation.Token),
             "CaptureUndoFailure");
@@ -606,7 +606,7 @@ public sealed partial class MainWindow
 
     private async void RestoreCapturedStep(Guid stepID)
     {
-        await EditRecordingStepsAsync(
+        await RunCaptureStepEditAsync(
             session => _recorder.RestoreStepAsync(
                 session, stepID,
                 LicenseText("LiveDocumentRestoredByAuthor"),

@@ -451,7 +451,7 @@ public sealed partial class MainWindow
             pending,
             compareAfterBrowserCloses,
             allowDifferentProject);
-        await ShowCaptureSetupAsync(original, returnToProjectAfter: false);
+        await ShowCaptureSetupAsync(original, false);
         // True when capture setup already cleared the session, or left it Preparing with no
         // project open.
         bool opened = _rerecord is null
