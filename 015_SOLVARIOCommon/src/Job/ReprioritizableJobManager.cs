@@ -32,6 +32,11 @@ namespace SOLVARIO.Common.Job
             AddToQueueInternal(job, callback, userData);
         }
 
+        public void AddToQueue(Guid scopeId, JobBase job, object userData = null)
+        {
+            AddToQueueInternal(job, null, userData);
+        }
+
         /// <summary>
         /// Returns false for unknown or finished ids.
         /// </summary>
