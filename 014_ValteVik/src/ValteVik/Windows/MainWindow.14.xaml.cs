@@ -292,7 +292,7 @@ public sealed partial class MainWindow : Window
                     // The continue-export action appears only when the caller supplied a predicate
                     // and it accepts the current durable entitlement.
                     if (canResumeDelivery?.Invoke(_licenseManager.DurableEntitlement) == true) {
-                        done.Content = LicenseText("LicenseContinueExport");
+                        btnTitle(done, LicenseText("LicenseContinueExport"));
                         AutomationProperties.SetName(done, LicenseText("LicenseContinueExport"));
                         done.Visibility = Visibility.Visible;
                     }
@@ -306,8 +306,8 @@ public sealed partial class MainWindow : Window
                     enter.HorizontalAlignment = HorizontalAlignment.Stretch;
                     enter.HorizontalContentAlignment = HorizontalAlignment.Center;
                     enter.Width = double.NaN;
-                    cancel.Content = LicenseText("LicenseClose");
-                    Show(cancel); Show(enter);
+                    Show(cancel, LicenseText("LicenseClose"));
+                    Show(enter, LicenseText("LicenseEnterCode"));
                     // Manage is offered only for states that have an account to manage.
                     if (status.State is not (LicenseState.Unknown or LicenseState.Unlicensed
                         or LicenseState.SupportEnded or LicenseState.ChallengeRequired)) Show(manage, status.ManageLabel);
@@ -723,6 +723,58 @@ public sealed partial class MainWindow : Window
             // dialog is updated after closing.
             Render(_licenseManager.Current);
             _refreshLicenseDialog = Render;
+            // The dialog's actions: each runs one licence operation at a time, then redraws.
+            async Task RunLicenseActionAsync(Func<Task<LicenseActionError?>> action, bool activating = false)
+            {
+                if (busy || _activationInFlight) return;
+                SetBusy(true); _activationInFlight = true;
+                try
+                {
+                    var error = await action();
+                    if (_windowClosed) return;
+                    formMessage.Text = error is null ? string.Empty : DescribeLicenseError(error);
+                    if (error is null) { activated = activating; showActivation = false; key.Password = string.Empty; }
+                    Render(_licenseManager.Current);
+                }
+                catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested) { }
+                finally { SetBusy(false); _activationInFlight = false; }
+            }
+            var token = _lifetimeCancellation.Token;
+            enter.Click += (_, _) => { showActivation = true; Render(_licenseManager.Current); };
+            back.Click += (_, _) => { showActivation = false; Render(_licenseManager.Current); };
+            activate.Click += async (_, _) =>
+            {
+                if (LicenseActivationForm.ValidationResource(email.Text.Trim(), emailAgain.Text.Trim(),
+                    key.Password.Trim(), oversizedKey) is { } invalid)
+                {
+                    formValidation = true;
+                    formMessage.Text = LicenseText(invalid);
+                    return;
+                }
+                await RunLicenseActionAsync(() => _licenseManager.ActivateAsync(email.Text.Trim(), key.Password, token), true);
+            };
+            retry.Click += async (_, _) => await RunLicenseActionAsync(() => _licenseManager.RetryActivationAsync(token));
+            release.Click += async (_, _) => await RunLicenseActionAsync(() => _licenseManager.ReleaseAsync(token));
+            previousRelease.Click += async (_, _) =>
+                await RunLicenseActionAsync(() => _licenseManager.RetryPreviousDeviceReleaseAsync(token));
+            remove.Click += (_, _) => { _removalConfirmationPending = true; Render(_licenseManager.Current); };
+            confirm.Click += async (_, _) =>
+            {
+                _removalConfirmationPending = false;
+                await RunLicenseActionAsync(() => _licenseManager.RemoveAsync(token));
+            };
+            cancel.Click += (_, _) =>
+            {
+                if (!_removalConfirmationPending) { dialog.Hide(); return; }
+                _removalConfirmationPending = false;
+                Render(_licenseManager.Current);
+            };
+            done.Click += (_, _) => { deliveryConfirmed = true; dialog.Hide(); };
+            purchase.Click += async (_, _) => await OpenExternalUriAsync(LicensePurchasePage);
+            store.Click += async (_, _) => await OpenExternalUriAsync(LicensePurchasePage);
+            manage.Click += async (_, _) => await OpenExternalUriAsync(LicenseManagementPage);
+            manageAccount.Click += async (_, _) => await OpenExternalUriAsync(LicenseManagementPage);
+            dialog.Closed += (_, _) => _removalConfirmationPending = false;
             // Each pass fixes control widths and sizes the dialog from the wide/offer height
             // table. Example: tallest 800 with _minimumImageSize.Height 400 at rasterScale 1.5
             // gives available 600, height 600, dialog.Height 400, visibleContent 455 and
