@@ -18,3 +18,11 @@ internal static class COMHelper
         GC.WaitForPendingFinalizers();
     }
 }
+
+/// <summary>Runs the final exit work once; a later request joins the run already started.</summary>
+internal sealed class ApplicationExitCoordinator
+{
+    private Task? _run;
+
+    internal Task RunAsync(Func<Task> exit) => _run ??= exit();
+}

@@ -112,8 +112,8 @@ public sealed partial class MainWindow
             return rejection.Reason switch
             {
                 ActivationFailure.Unreachable => LicenseText("LicenseOffline"),
-                ActivationFailure.Signature => LicenseText("LicenseSignature"),
-                ActivationFailure.DeviceUnavailable =>
+                ActivationFailure.InvalidSerial => LicenseText("LicenseSignature"),
+                ActivationFailure.InvalidFingerprint =>
                     LicenseText("LicenseDeviceUnavailable"),
                 ActivationFailure.Revoked => LicenseText("LicenseRevoked"),
                 ActivationFailure.Expired => rejection.ExpiresAt is { } date
@@ -164,7 +164,7 @@ public sealed partial class MainWindow
         return LicenseText(error.Local switch
         {
             LocalLicenseError.DeviceUnavailable => "LicenseDeviceUnavailable",
-            LocalLicenseError.NotActivated => "LicenseNotActivated",
+            LocalLicenseError.NoLicense => "LicenseNotActivated",
             LocalLicenseError.StorageUnavailable => "LicenseStorageUnavailable",
             LocalLicenseError.InconsistentGrant => "LicenseInconsistentGrant",
             LocalLicenseError.PreviousSeatNotReleased =>

@@ -29,6 +29,15 @@ public sealed partial class MainWindow
         }
     }
 
+    /// <summary>The onboarding mode choice, kept in the loaded preferences.</summary>
+    private RecorderSettings _settings
+    {
+        get => _preferences.ToRecorderSettings();
+        set => _preferences = _preferences.WithRecorderSettings(value);
+    }
+
+    private static bool SameSettingsValues(RecorderSettings previous, RecorderSettings settings) => previous == settings;
+
     private bool StorageSettingsAreActive => SettingsInputAvailable && _settingsSection == SettingsSection.Storage;
 
     /// <summary>
@@ -218,7 +227,32 @@ public sealed partial class MainWindow
         if (_windowClosed || ConfirmationDialog.XamlRoot is null)
             return Task.FromResult<(ApplicationExitDecision, Task?)>((ApplicationExitDecision.Unavailable, null));
         _applicationExitInProgress = true;
+        _applicationExitCompletion = new(TaskCreationOptions.RunContinuationsAsynchronously);
         return Task.FromResult<(ApplicationExitDecision, Task?)>((ApplicationExitDecision.Proceed, completion));
+    }
+
+    private readonly ApplicationExitCoordinator _exitCoordinator = new();
+    /// <summary>Completes when the started exit has finished; repeated exit requests wait on it.</summary>
+    private TaskCompletionSource<bool>? _applicationExitCompletion;
+    private bool _applicationExitCoordinationReleased;
+
+    /// <summary>
+    /// Lets the main window close for good, which runs its cleanup and ends the launch record, then
+    /// ends the application so no hidden window keeps it running.
+    /// </summary>
+    private async Task FinishApplicationExitAsync()
+    {
+        try
+        {
+            _allowApplicationExit = true;
+            await Task.Yield();
+            if (!_windowClosed) Close();
+            Application.Current.Exit();
+        }
+        finally
+        {
+            _applicationExitCompletion?.TrySetResult(true);
+        }
     }
 
     /// <summary>The project file picker; null when cancelled or the window has closed.</summary>

@@ -210,7 +210,7 @@ public sealed partial class MainWindow
             try
             {
                 // _settings takes the instance returned by the store, not the local copy.
-                _settings = await _settingsStore.SaveAsync(settings);
+                _settings = await _preferencesStore.SaveAsync(settings);
                 await ApplyCaptureShortcutsAsync(warnIfUnavailable: false);
             }
             catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)

@@ -238,7 +238,7 @@ public sealed partial class MainWindow
                 // Clears the key and leaves the form on success and on StateDoesNotMatch. A
                 // removal with an Activation error also counts as removed locally and is reported
                 // as offline.
-                if (error is null || error.Local == LocalLicenseError.StateDoesNotMatch ||
+                if (error is null || error.Local == LocalLicenseError.NoLicense ||
                     (removing && error.Activation is not null))
                 { key.Password = string.Empty; showActivation = false; activated = activating; }
                 dxc(error is null

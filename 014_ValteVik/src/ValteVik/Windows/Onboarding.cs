@@ -1,3 +1,5 @@
+using ValteVik.Contracts;
+using ValteVik.Windows.Settings;
 using Windows.Devices.Enumeration;
 using Windows.Media.Devices;
 
@@ -40,5 +42,25 @@ internal static class PrelaunchReadinessChecker
         {
             return 0;
         }
+    }
+}
+
+/// <summary>The onboarding mode is the capture preferences' mode: Video records only, anything else exports actions.</summary>
+internal static class RecorderSettingsStore
+{
+    internal static RecorderSettings ToRecorderSettings(this AppPreferences preferences) =>
+        preferences.Capture.Mode == CaptureMode.Video
+            ? new RecorderSettings { OnboardingMode = RecorderMode.RecordingOnly, DefaultMode = RecorderMode.RecordingOnly }
+            : new RecorderSettings();
+
+    internal static AppPreferences WithRecorderSettings(this AppPreferences preferences, RecorderSettings settings) =>
+        preferences with { Capture = preferences.Capture with
+            { Mode = settings.DefaultMode == RecorderMode.RecordingOnly ? CaptureMode.Video : CaptureMode.Steps } };
+
+    /// <summary>Writes the chosen mode over the stored preferences and returns the mode as stored.</summary>
+    internal static async Task<RecorderSettings> SaveAsync(this AppPreferencesStore store, RecorderSettings settings)
+    {
+        var saved = await store.SaveAsync((await store.LoadAsync()).WithRecorderSettings(settings));
+        return saved.ToRecorderSettings() with { OnboardingMode = settings.OnboardingMode };
     }
 }
