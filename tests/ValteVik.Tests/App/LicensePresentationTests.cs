@@ -23,6 +23,12 @@ public sealed class LicensePresentationTests : IDisposable
         Assert.False(status.IsAllowed);
         Assert.False(status.RequiresActivation);
         Assert.False(status.CanUpgrade || status.UpgradeQuote.Available || StorePurchaseToken.HasToken);
+        Assert.False(manager.StoreAvailable || manager.HadPreviousActivationOnDevice || manager.KeyEntryTooLarge);
+        Assert.Equal(ValteVik.Windows.Export.ExportEntitlement.Trial, manager.DurableEntitlement);
+        var reviewed = false;
+        var upgrade = await manager.UpgradeAsync(_ => Task.FromResult(reviewed = true));
+        Assert.Equal(LicenseActivationResult.Unavailable, upgrade);
+        Assert.False(reviewed);
     }
 
     [Fact]
