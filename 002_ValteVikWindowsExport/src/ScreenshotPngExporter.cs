@@ -63,7 +63,7 @@ public static class ScreenshotPngExporter
             await RenderAsync(input, step, forSharing, token, maximumSourcePixel).ConfigureAwait(false),
             style, projectDirectory, token, openSource).ConfigureAwait(false);
 
-    internal static async Task<(ScreenshotPng Artwork, ProjectFileFingerprint? Background)> RenderEditorArtworkAsync(
+    public static async Task<(ScreenshotPng Artwork, ProjectFileFingerprint? Fingerprint)> RenderEditorArtworkAsync(
         Stream input,
         CaptureStep? step,
         ScreenshotReplyStyle style,

@@ -166,7 +166,7 @@ public sealed class ScreenshotReplyPreviewSource(
         return ScreenshotPngExporter.RenderCardPreview(stream, Step, width, height);
     }
 
-    internal async Task<ProjectFileFingerprint> ConfirmContentsAsync(CancellationToken token)
+    public async Task<ProjectFileFingerprint> ConfirmContentsAsync(CancellationToken token)
     {
         token.ThrowIfCancellationRequested();
         if (!IsCurrent || Path is not { } path || Version is not { } expected)

@@ -18,11 +18,9 @@ internal static class ScreenshotDeliveryFileDialog
     {
         FileSavePicker picker = new(owner.AppWindow.Id)
         {
-            Title = text("ScreenshotDeliverySaveTitle", [ScreenshotReplyFormats.Title(format)]),
             SuggestedFileName = suggestedName,
             SuggestedStartLocation = PickerLocationId.PicturesLibrary,
             DefaultFileExtension = ScreenshotReplyFormats.FileExtension(format),
-            ShowOverwritePrompt = true,
         };
         // JPEG and TIFF accept both spellings of their extension; other formats offer only their
         // default extension.

@@ -63,6 +63,6 @@ internal sealed partial class ScreenshotReplyWindow : Window
         IReadOnlyList<CaptureStep> Steps,
         Guid? Step,
         Guid? Mark,
-        StyleRevision Styling,
+        StyleRevision Styling = null,
         IReadOnlyDictionary<string, ProjectFileFingerprint> Artwork = null);
 }

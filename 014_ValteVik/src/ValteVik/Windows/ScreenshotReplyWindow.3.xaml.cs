@@ -68,7 +68,7 @@ internal sealed partial class ScreenshotReplyWindow
         return await dialog.ShowAsync() == ContentDialogResult.Primary;
     }
 
-    private async Task<bool> ResolveCaptionSaveAsync(bool closing)
+    private async Task<bool> ResolveCaptionSaveAsync(bool closing = false)
     {
         // This guard blocks re-entry, and a busy or composing editor is left alone. Every early
         // exit reports that nothing was resolved.
@@ -152,7 +152,7 @@ internal sealed partial class ScreenshotReplyWindow
                 }
 
                 // A failed save sets a new error, and the loop prompts again.
-                if (await SaveCaptionAsync(userInitiated: true)) return true;
+                if (await SaveCaptionAsync(resolving: true)) return true;
             }
             return false;
         }

@@ -13,7 +13,6 @@ using Windows.ApplicationModel.DataTransfer;
 using Windows.Globalization;
 using Windows.System;
 using ValteVik.Windows.RegionPicker;
-using LaunchResult = Microsoft.Windows.AppLifecycle.Activation.AppActivationArguments;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using System.Text.Json;
@@ -163,7 +162,7 @@ sealed partial class ScreenshotReplyWindow : Window
             var fingerprint = await source.ConfirmContentsAsync(_lifetime.Token);
             var saved = await MutateReplyImageAsync(async token =>
                 await _library.RotateScreenshotReplyStepImageLeftAsync(
-                    _item, source.StepId, source.ImageFile, fingerprint, token),
+                    _item, source.StepId, source.Step.ScreenshotFile, fingerprint, token),
                 project => project.Manifest.Steps.Any(step => step.Id == source.StepId) ||
                         _captionComposing
                     ? source.StepId
@@ -381,8 +380,7 @@ sealed partial class ScreenshotReplyWindow : Window
             };
         Guid? appendedId = null;
         if (await MutateAsync(
-                token => _library.AddScreenshotReplyStepAsync(
-                    _item, token, pickRegion), project =>
+                token => new ScreenshotAppend(this, pickRegion).AppendAsync(token), project =>
         {
             // Relies on _project still holding the steps from before the add; a step id missing
             // from them is the new one. If none appears, the current selection is kept and the
@@ -455,11 +453,11 @@ sealed partial class ScreenshotReplyWindow : Window
             () => RestoreReplyHistoryAsync(redo: true));
         toolbar.Children.Add(_undoReply);
         toolbar.Children.Add(_redoReply);
-        AddUndoRedoAccelerator(root, VirtualKey.Z, VirtualKeyModifiers.Control, redo: false);
+        AddHistoryAccelerator(root, VirtualKey.Z, VirtualKeyModifiers.Control, redo: false);
         // Both Ctrl+Shift+Z and Ctrl+Y redo.
-        AddUndoRedoAccelerator(root, VirtualKey.Z,
+        AddHistoryAccelerator(root, VirtualKey.Z,
             VirtualKeyModifiers.Control | VirtualKeyModifiers.Shift, redo: true);
-        AddUndoRedoAccelerator(root, VirtualKey.Y, VirtualKeyModifiers.Control, redo: true);
+        AddHistoryAccelerator(root, VirtualKey.Y, VirtualKeyModifiers.Control, redo: true);
     }
 
     void RefreshReplyHistoryControls()

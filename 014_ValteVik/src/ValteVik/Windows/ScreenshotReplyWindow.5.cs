@@ -162,7 +162,7 @@ internal sealed partial class ScreenshotReplyWindow : Window
         // Returns true when there is no text edit or nothing changed, so callers such as the
         // toggle can go ahead.
         if (!InspectorTextChanged || _inspectorTextEdit is not { } edit) return Task.FromResult(true);
-        return _inspectorTextWrite = CommitReplyText(edit, edit.Input.Text);
+        return _inspectorTextWrite = WriteInspectorTextAsync(edit, edit.Input.Text);
     }
     private Task<bool> UpdateReplyMarkAsync(CaptureStep step, StepAnnotation expected, StepAnnotation updated, ProjectFileFingerprint version)
     {

@@ -56,12 +56,12 @@ internal sealed partial class ScreenshotReplyWindow : Window
             ToggleButton button = new() { Width = 34, MinHeight = 34, Padding = new Thickness(0), Content = useText ? new TextBlock { Text = glyph, FontSize = 15 } : new FontIcon { Glyph = glyph, FontSize = 14 } };
             AutomationProperties.SetName(button, label);
             ToolTipService.SetToolTip(button, (key is { } hotkey ? $"{label}  {hotkey}" : label) + "\n" + Text($"ProjectTool{tool}Help"));
-            button.Click += (_, _) => Select(tool);
+            button.Click += (_, _) => SelectArtworkTool(tool);
             if (key is { } handledKey)
             {
                 KeyboardAccelerator handled = new() { Key = handledKey };
                 // Marking the shortcut handled keeps the key from going on to other handlers.
-                handled.Invoked += (_, args) => { Select(tool); args.Handled = true; };
+                handled.Invoked += (_, args) => { SelectArtworkTool(tool); args.Handled = true; };
                 button.KeyboardAccelerators.Add(handled);
             }
             toolbar.Children.Add(button);

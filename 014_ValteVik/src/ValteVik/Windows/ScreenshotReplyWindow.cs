@@ -75,7 +75,7 @@ internal sealed partial class ScreenshotReplyWindow : Window
     private bool _bindingReplyStyle;
     private bool _committingReplyText;
     private bool _replyTextComposing;
-    private DispatcherQueueTimer _captionTimer;
+    private Microsoft.UI.Dispatching.DispatcherQueueTimer _captionTimer;
     private Dictionary<Guid, ScreenshotReplyCaptionDraft> _writingCaptions;
     private Task<bool> _captionWrite;
     private Exception _captionSaveError;
@@ -169,7 +169,7 @@ internal sealed partial class ScreenshotReplyWindow : Window
         XamlRoot root = _artworkCanvas.XamlRoot;
         if (root is not null)
         {
-            DependencyObject focused = FocusManager.GetFocusedElement(root);
+            object focused = FocusManager.GetFocusedElement(root);
             return focused is TextBox or PasswordBox;
         }
         return false;
@@ -390,7 +390,7 @@ internal sealed partial class ScreenshotReplyWindow : Window
             // The text tool only acts on a tap. Dragging with it adds nothing.
             if (IsReplyCanvasTap(gesture, image.VisibleBounds))
             {
-                ShowReplyCanvasText(gesture, mark: null);
+                ShowReplyCanvasText(gesture, original: null);
             }
             return;
         }

@@ -139,7 +139,7 @@ internal sealed partial class ScreenshotReplyWindow : Window
     {
         var path = Screenshot;
         // Crop, text and caption gestures are never rendered as previews.
-        if (_artwork is null || path is null || gesture.Tool is ScreenshotTool.Crop or ScreenshotTool.Text or ScreenshotTool.Caption) return;
+        if (_artwork is null || path is null || gesture.Tool is ScreenshotTool.Crop or ScreenshotTool.Text) return;
         var step = gesture.Step;
         CaptureStep? draft = null;
         if (gesture.Mark is { } existing)
@@ -410,7 +410,7 @@ internal sealed partial class ScreenshotReplyWindow : Window
         }
     }
 
-    private void CancelBackgroundPreview(bool restore)
+    private void CancelBackgroundPreview(bool restore = false)
     {
         // This is a no-op when no preview is active, so _shownBackground is kept and the panel is
         // not rebuilt.
