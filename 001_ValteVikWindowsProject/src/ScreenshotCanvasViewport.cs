@@ -70,4 +70,15 @@ public readonly record struct ScreenshotCanvasViewport
         }
         return new(visible.X - Composition.X, visible.Y - Composition.Y, visible.Width, visible.Height);
     }
+
+    /// <summary>Scroll offset that keeps the image point seen at the anchor (or, on a resize, at the old view centre) under the anchor.</summary>
+    public LogicalPoint OffsetKeepingPosition(ScreenshotCanvasViewport previous, LogicalPoint previousOffset,
+        LogicalPoint previousCenter, double viewWidth, double viewHeight, LogicalPoint anchor)
+    {
+        var oldX = previousOffset.X + anchor.X + previousCenter.X - viewWidth / 2 - previous.Composition.X;
+        var oldY = previousOffset.Y + anchor.Y + previousCenter.Y - viewHeight / 2 - previous.Composition.Y;
+        var x = Composition.X + oldX / previous.Composition.Width * Composition.Width - anchor.X;
+        var y = Composition.Y + oldY / previous.Composition.Height * Composition.Height - anchor.Y;
+        return new(Math.Clamp(x, 0, Math.Max(0, ContentWidth - viewWidth)), Math.Clamp(y, 0, Math.Max(0, ContentHeight - viewHeight)));
+    }
 }

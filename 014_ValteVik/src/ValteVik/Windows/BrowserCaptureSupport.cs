@@ -193,7 +193,7 @@ internal sealed class BrowserWindowRecorder : IDisposable
         { SourceRect = new ScreenRect(bounds.X + crop.X, bounds.Y + crop.Y, crop.Width, crop.Height) };
         var options = new RecorderOptions();
         options.SourceOptions.RecordingSources.Add(source);
-        options.OutputOptions.RecorderMode = RecorderMode.Video;
+        options.OutputOptions.RecorderMode = ScreenRecorderLib.RecorderMode.Video;
         options.VideoEncoderOptions.IsFragmentedMp4Enabled = false;
         options.MouseOptions.IsMousePointerEnabled = false;
         _recorder = Recorder.CreateRecorder(options);

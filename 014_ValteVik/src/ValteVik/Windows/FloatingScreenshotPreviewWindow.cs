@@ -843,7 +843,7 @@ internal sealed partial class FloatingScreenshotPreviewWindow : Window
     /// </summary>
     private async Task ShowQuickLookAsync(PreparedScreenshotPreview<byte[]> preview, Window owner)
     {
-        var image = await ScreenshotPreviewImages.DecodeAsync(preview.Value, animated: false);
+        var image = await ScreenshotPreviewImages.DecodeAsync(preview.Value);
         if (_closingPreviews || !owner.AppWindow.IsVisible)
         {
             return;

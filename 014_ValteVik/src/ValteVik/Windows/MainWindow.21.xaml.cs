@@ -261,13 +261,23 @@ public sealed partial class MainWindow : Window
             }
 
             editor = new ScreenshotReplyWindow(
-                this,
+                _screenshotLibrary,
                 reply,
                 project,
-                version,
-                LoadScreenshotLibraryAsync,
+                (key, arguments) => LicenseText(key, arguments),
+                PickScreenshotRegionAsync,
+                RefreshScreenshotLibraryAsync,
+                CurrentExportEntitlement,
+                (notice, canResume) => ShowLicenseCenterAsync(notice, false, false, canResume),
                 ShowFloatingScreenshotPreview,
-                _screenshotFileTransfer);
+                _notion,
+                _lifetimeCancellation.Token,
+                ReloadNotionConnection,
+                _googleDrive.CaptureConnectionCheck,
+                ShowScreenshotReplyGoogleDocumentAsync);
+            _screenshotReplies[reply.Id] = editor;
+            TrackScreenshotReply(editor, reply);
+            _activeScreenshotReply = editor;
             StatusText.Text = LicenseText("Ready");
             editor.ShowReply();
         }
@@ -524,7 +534,7 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            await LoadScreenshotLibraryAsync();
+            await RefreshScreenshotLibraryAsync();
             _screenshotLibraryFilter.SelectOnly(_screenshotCards.Where(card => trashed.Contains(card.Item.Id)));
             ScreenshotLibrarySelectionChanged();
             if (failures.Count > 0)

@@ -256,14 +256,14 @@ sealed partial class ScreenshotReplyWindow : Window
         }
     }
 
-    public async Task CloseSavingAsync()
+    public async Task<bool> CloseSavingAsync()
     {
-        if (_closed) return;
+        if (_closed) return true;
         if (_busy)
         {
             // Deferred until the running operation clears _busy and checks _closeRequested.
             _closeRequested = true;
-            return;
+            return false;
         }
         _closeRequested = false;
         if (await FinishReplyTextAsync() &&
@@ -272,6 +272,7 @@ sealed partial class ScreenshotReplyWindow : Window
             _closingAfterSave = true;
             Close();
         }
+        return _closed;
     }
 
     internal bool MatchesReply(ProjectLibraryItem item) =>
