@@ -162,7 +162,7 @@ sealed partial class ScreenshotReplyWindow : Window
             var fingerprint = await source.ConfirmContentsAsync(_lifetime.Token);
             var saved = await MutateReplyImageAsync(async token =>
                 await _library.RotateScreenshotReplyStepImageLeftAsync(
-                    _item, source.StepId, source.ImageFile, fingerprint, token),
+                    _item, source.StepId, source.Step.ScreenshotFile, fingerprint, token),
                 project => project.Manifest.Steps.Any(step => step.Id == source.StepId) ||
                         _captionComposing
                     ? source.StepId
@@ -256,14 +256,14 @@ sealed partial class ScreenshotReplyWindow : Window
         }
     }
 
-    public async Task CloseSavingAsync()
+    public async Task<bool> CloseSavingAsync()
     {
-        if (_closed) return;
+        if (_closed) return true;
         if (_busy)
         {
             // Deferred until the running operation clears _busy and checks _closeRequested.
             _closeRequested = true;
-            return;
+            return false;
         }
         _closeRequested = false;
         if (await FinishReplyTextAsync() &&
@@ -272,6 +272,7 @@ sealed partial class ScreenshotReplyWindow : Window
             _closingAfterSave = true;
             Close();
         }
+        return _closed;
     }
 
     internal bool MatchesReply(ProjectLibraryItem item) =>
@@ -380,8 +381,7 @@ sealed partial class ScreenshotReplyWindow : Window
             };
         Guid? appendedId = null;
         if (await MutateAsync(
-                token => _library.AddScreenshotReplyStepAsync(
-                    _item, token, pickRegion), project =>
+                token => new ScreenshotAppend(this, pickRegion).AppendAsync(token), project =>
         {
             // Relies on _project still holding the steps from before the add; a step id missing
             // from them is the new one. If none appears, the current selection is kept and the
@@ -454,11 +454,11 @@ sealed partial class ScreenshotReplyWindow : Window
             () => RestoreReplyHistoryAsync(redo: true));
         toolbar.Children.Add(_undoReply);
         toolbar.Children.Add(_redoReply);
-        AddUndoRedoAccelerator(root, VirtualKey.Z, VirtualKeyModifiers.Control, redo: false);
+        AddHistoryAccelerator(root, VirtualKey.Z, VirtualKeyModifiers.Control, redo: false);
         // Both Ctrl+Shift+Z and Ctrl+Y redo.
-        AddUndoRedoAccelerator(root, VirtualKey.Z,
+        AddHistoryAccelerator(root, VirtualKey.Z,
             VirtualKeyModifiers.Control | VirtualKeyModifiers.Shift, redo: true);
-        AddUndoRedoAccelerator(root, VirtualKey.Y, VirtualKeyModifiers.Control, redo: true);
+        AddHistoryAccelerator(root, VirtualKey.Y, VirtualKeyModifiers.Control, redo: true);
     }
 
     void RefreshReplyHistoryControls()
