@@ -18,7 +18,7 @@ public sealed class TutorialExportSourceChangedException : IOException
 /// Holds a delivery snapshot taken once, so every render and currency check works from the same
 /// captured project.
 /// </summary>
-internal sealed class TutorialPreviewDocument
+public sealed class TutorialPreviewDocument
 {
     private readonly ExportProject _preview;
 
@@ -27,7 +27,7 @@ internal sealed class TutorialPreviewDocument
         _preview = preview;
     }
 
-    internal static async Task<TutorialPreviewDocument> CaptureAsync(
+    public static async Task<TutorialPreviewDocument> CaptureAsync(
         string manifestPath,
         ExportProject project,
         CancellationToken token = default)
@@ -47,7 +47,7 @@ internal sealed class TutorialPreviewDocument
         return new TutorialPreviewDocument(snapshot.ForDelivery());
     }
 
-    internal async Task<IReadOnlyList<string>> RenderAsync(
+    public async Task<IReadOnlyList<string>> RenderAsync(
         MemoryStream destination,
         bool watermark,
         CancellationToken token = default)
@@ -78,7 +78,7 @@ internal sealed class TutorialPreviewDocument
     /// <summary>
     /// With false, only the transfer sources are checked, not the rendered output.
     /// </summary>
-    internal void RequireCurrent(bool verifyContents = true)
+    public void RequireCurrent(bool verifyContents = true)
     {
         if (verifyContents)
         {
@@ -91,7 +91,7 @@ internal sealed class TutorialPreviewDocument
     }
 }
 
-internal readonly record struct TutorialPreviewLayout(double Width, double Height)
+public readonly record struct TutorialPreviewLayout(double Width, double Height)
 {
     public bool Compact => Width < 650;
 
