@@ -93,7 +93,7 @@ public sealed partial class MainWindow
                 .Select(step => step.RecordingTime).OfType<double>().ToArray()
             : [];
         var path = source.Path;
-        var settings = await PickVideoExportSettingsAsync(project, source, false, draft, preserveSelection);
+        var settings = await ChooseVideoExportSettingsAsync(source, project, false, draft, preserveSelection);
         // Each await may let the user navigate away or switch project, so the navigation check is
         // repeated after every picker and read before any further work starts.
         if (settings is null || !CanContinueProjectExport(project, navigation)) return;

@@ -74,10 +74,10 @@ public sealed partial class MainWindow
     }
 
     private async void ShareExportedVideo_Click(object sender, RoutedEventArgs args)
-        => await UseVideoExportResultAsync(true);
+        => await CopyOrShareVideoExportAsync(true);
 
     private async void CopyExportedVideo_Click(object sender, RoutedEventArgs args)
-        => await UseVideoExportResultAsync(false);
+        => await CopyOrShareVideoExportAsync(false);
 
     private bool TryCancelVideoHandoffForExit(long projectRequests)
     {

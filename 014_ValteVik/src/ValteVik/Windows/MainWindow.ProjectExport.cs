@@ -122,8 +122,8 @@ public sealed partial class MainWindow
                 }
             }
             // False ends the export; true loops back for another pass.
-            if (!await OfferOriginalRecordingExportAsync(project, subtitles, hasEdits, navigation, overlays,
-                draft))
+            if (!await ConfirmEditedRecordingExportAsync(project, navigation, overlays,
+                draft, hasEdits, subtitles))
             {
                 return;
             }

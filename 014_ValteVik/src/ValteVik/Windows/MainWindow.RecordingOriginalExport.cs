@@ -106,8 +106,8 @@ public sealed partial class MainWindow
                 (path, plan, staging, cancellation) => RecordingMp4Composition.RenderTrimmedMp4Async(
                     path, plan, staging, project.Manifest.SourceLanguage, cancellation,
                     includeCursor, includeKeys));
-            var settings = await PickVideoExportSettingsAsync(project, source, true,
-                draft?.ForOriginalRecording());
+            var settings = await ChooseVideoExportSettingsAsync(source, project, true,
+                draft?.ForOriginalRecording(), null);
             // A null result means the user cancelled. The method returns with no status, and
             // finally re-enables the buttons.
             if (settings == null)
