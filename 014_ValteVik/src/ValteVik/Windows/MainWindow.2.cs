@@ -614,7 +614,7 @@ public partial class MainWindow
             ? _editingLibrary
                 ? _selectedLibraryRows.ToArray()
                 : Array.Empty<ProjectLibraryRow>()
-            : ReferenceEquals(contextRow.Library, _libraryStore)
+            : ReferenceEquals(contextRow.Library, _projectLibrary)
                 ? new[] { contextRow }
                 : Array.Empty<ProjectLibraryRow>();
         if (targets.Length == 0 || _licenseDialogOpen ||

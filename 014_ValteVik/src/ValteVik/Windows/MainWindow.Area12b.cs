@@ -8,6 +8,9 @@ namespace ValteVik.Windows;
 // Caption export, package reveal and the library state the editing and export handlers share.
 public sealed partial class MainWindow : Window
 {
+    /// <summary>Bumped by each library open; an open whose generation is no longer current drops its result.</summary>
+    private long _libraryOpenGeneration;
+
     /// <summary>Saves the recording's original speech captions as SRT; the edited export passes the inputs it already read.</summary>
     private async Task ExportOriginalCaptionsAsync(OpenedProject project, OriginalCaptionInputs? inputs = null)
     {
