@@ -215,6 +215,7 @@ public sealed partial class ProjectLibrary
     {
         var review = await ReviewDeletionAsync(projects, busy, token).ConfigureAwait(false);
         int deleted = 0, failed = review.FailedCount, pending = 0;
+        var ids = new List<Guid>();
         long bytes = 0;
         foreach (var item in review.Projects)
         {
@@ -232,12 +233,14 @@ public sealed partial class ProjectLibrary
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { failed++; continue; }
             deleted++;
+            ids.Add(item.Id);
             bytes += size;
             if (moveToTrash) continue;
             PrivateFileSecurity.DeleteOwnedDirectoryTree(aside);
             if (Directory.Exists(aside)) pending++;
         }
-        return new ProjectLibraryDeletionResult(deleted, review.BusyCount, failed, pending) { ReclaimedBytes = bytes };
+        return new ProjectLibraryDeletionResult(deleted, review.BusyCount, failed, pending)
+        { ReclaimedBytes = bytes, Moved = moveToTrash, DeletedManifestIds = ids, DestinationName = moveToTrash ? ".Trash" : null };
     }
 
     /// <summary>Moves one project into the library's .Trash folder; throws when it could not be moved.</summary>

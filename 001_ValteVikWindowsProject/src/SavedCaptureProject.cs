@@ -128,6 +128,9 @@ public sealed record ProjectLibraryDeletionResult(
     int CleanupPendingCount)
 {
     public long ReclaimedBytes { get; init; }
+    public bool Moved { get; init; }
+    public IReadOnlyList<Guid> DeletedManifestIds { get; init; } = [];
+    public string? DestinationName { get; init; }
 }
 
 public sealed record ProjectLibraryDeletionReview(

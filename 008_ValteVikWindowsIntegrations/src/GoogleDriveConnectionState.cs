@@ -11,4 +11,7 @@ public sealed record GoogleDriveConnectionState(
     /// Any non-null email counts as connected, even an empty one.
     /// </summary>
     public bool Connected => AccountEmail is not null;
+
+    /// <summary>The notice key that blocks a tutorial upload, or null when Drive can take it.</summary>
+    public string? ExportTutorialMessageKey() => Available ? null : "DriveNoticeUnavailable";
 }

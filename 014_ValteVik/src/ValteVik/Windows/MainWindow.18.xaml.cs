@@ -215,7 +215,7 @@ public sealed partial class MainWindow
     private ProjectStepItem[] ReplaceProjectStepItems(OpenedProject project)
     {
         var (active, skipped) = ProjectStepVisibility.ListEntries(project.Manifest.Steps);
-        var source = active.Select(entry => new ProjectStepItem(entry)).ToArray();
+        var source = active.Select(entry => CreateProjectStepItem(project, entry)).ToArray();
         // With no skipped steps the list is flat and the grouped source is cleared.
         if (skipped.Count == 0)
         {
@@ -227,7 +227,7 @@ public sealed partial class MainWindow
         // While collapsed, the skipped group is empty, but its header still shows the full skipped
         // count.
         var hidden = _showSkippedProjectSteps
-            ? skipped.Select(entry => new ProjectStepItem(entry)).ToArray() : [];
+            ? skipped.Select(entry => CreateProjectStepItem(project, entry)).ToArray() : [];
         // The order is active rows first, then any shown skipped rows, matching the group order.
         _visibleProjectStepItems = [.. source, .. hidden];
         _projectStepGroups.Source = new[]
@@ -248,7 +248,7 @@ public sealed partial class MainWindow
         // Only a selection of several rows is kept for re-applying. A single row is left to the
         // selection below.
         if (priorSelection?.Count == 1) priorSelection = null;
-        var target = _visibleProjectStepItems.FirstOrDefault(item => item.IsSelected);
+        var target = _visibleProjectStepItems.FirstOrDefault(item => ProjectStepList.SelectedItems.Contains(item));
         if (_releasedProjectStepHold != null)
         {
             ApplyProjectStepSelection(priorSelection);
@@ -298,7 +298,7 @@ public sealed partial class MainWindow
             IsEnabled = CanEditProjectSteps()
         };
         change.Click += async (_, _) => await EditProjectStepAsync(row.Id,
-            hide ? DocumentStepEdit.Skip : DocumentStepEdit.Include);
+            hide ? DocumentStepEdit.Skip : DocumentStepEdit.Restore);
         // Every item reuses the enabled state computed when the menu opened.
         var duplicate = new UiMenuFlyoutItem { Text = LicenseText("ProjectStepDuplicate"), IsEnabled = change.IsEnabled };
         duplicate.Click += async (_, _) => await EditProjectStepAsync(row.Id, DocumentStepEdit.Duplicate);
@@ -309,7 +309,7 @@ public sealed partial class MainWindow
                 ? "LibraryDelete" : "ProjectStepDelete"),
             IsEnabled = change.IsEnabled
         };
-        remove.Click += async (_, _) => await EditProjectStepAsync(row.Id, DocumentStepEdit.Remove);
+        remove.Click += async (_, _) => await EditProjectStepAsync(row.Id, DocumentStepEdit.Delete);
         var menu = new Controls.MenuFlyout();
         if (_recordingTimeline.SeekPosition(row.Id) != null)
         {
@@ -397,7 +397,7 @@ public sealed partial class MainWindow
         try
         {
             DocumentStepSaveResult result;
-            if (edit == DocumentStepEdit.MoveMany)
+            if (edit == DocumentStepEdit.Move)
             {
                 result = await DocumentStepEditor.MoveStepsAsync(baseline,
                     selection ?? throw new InvalidOperationException(),
@@ -423,13 +423,13 @@ public sealed partial class MainWindow
                         edit == DocumentStepEdit.MoveUp ? ActionKind.StepMoveUp : ActionKind.StepMoveDown,
                         null, CanEditProjectSteps, cancellation);
             }
-            else if (edit == DocumentStepEdit.Include)
+            else if (edit == DocumentStepEdit.Restore)
             {
                 var statusOnly = baseline.Manifest.Steps.FirstOrDefault(item =>
-                    item.Id == stepId.Value)?.SkipReason == RecordingStepSkip.Status;
+                    item.Id == stepId.Value) is { IsSkipped: true, Kind: ActionKind.StepStatus };
                 // The status-only path is used only if the preview can render with the skip
                 // cleared. Otherwise the general save runs.
-                result = statusOnly && CanRenderStatusStepPreview(baseline.Manifest.Kind,
+                result = statusOnly && CanRenderStatusStepPreview(baseline.Manifest.Mode,
                     DocumentStepSaveResult.WithSkippedStatusCleared(
                         baseline.Manifest, stepId.Value))
                     ? await DocumentStepEditor.IncludeSkippedStatusStepAsync(baseline,
@@ -443,7 +443,7 @@ public sealed partial class MainWindow
                 // Skipping a status step uses the annotated path only when the resulting preview
                 // can render.
                 result = current.Kind == ActionKind.StepStatus
-                        && CanRenderStatusStepPreview(baseline.Manifest.Kind,
+                        && CanRenderStatusStepPreview(baseline.Manifest.Mode,
                             DocumentStepSaveResult.WithSkippedStatusStep(
                                 baseline.Manifest, stepId.Value))
                     ? await DocumentStepEditor.AnnotateSkippedStatusStepAsync(
@@ -453,7 +453,7 @@ public sealed partial class MainWindow
             }
             else result = await DocumentStepEditor.SaveAsync(baseline, stepId.Value,
                 edit == DocumentStepEdit.Duplicate ? ActionKind.StepDuplicate
-                    : edit == DocumentStepEdit.Remove ? ActionKind.StepRemove
+                    : edit == DocumentStepEdit.Delete ? ActionKind.StepRemove
                     : edit == DocumentStepEdit.InsertNote ? ActionKind.DocumentNote
                     : edit == DocumentStepEdit.InsertSection ? ActionKind.DocumentSection
                     : null, null,
@@ -525,7 +525,7 @@ public sealed partial class MainWindow
                 Text = LicenseText(key), IsEnabled = CanEditProjectSteps()
             };
             item.Click += async (_, _) => await EditProjectStepAsync(stepId,
-                DocumentStepEdit.MoveMany, new(anchor, after));
+                DocumentStepEdit.Move, new(new HashSet<Guid> { stepId }, order, anchor ?? stepId, after));
             menu.Items.Add(item);
         }
         AddMove("ScreenshotMoveUp", index <= 0 ? null : order[index - 1], false);

@@ -594,7 +594,7 @@ public partial class MainWindow
                 message = total + Environment.NewLine + detailLines +
                     Environment.NewLine + LicenseText("LibraryDetailsMediaVersions") +
                     Environment.NewLine + Environment.NewLine + LicenseText("LibraryMoveToTrash") + " " +
-                    BilingualText("LibraryDeleteHint");
+                    LicenseText("LibraryDeleteHint");
             }
             else
             {
@@ -616,7 +616,7 @@ public partial class MainWindow
                     string.Join(Environment.NewLine, lines) +
                     $"{Environment.NewLine}Media versions (proofread, redacted, narrated, and rendered exports) are included.{Environment.NewLine}{Environment.NewLine}" +
                     "Move to Trash. " +
-                    BilingualText("LibraryDeleteHint");
+                    LicenseText("LibraryDeleteHint");
             }
         }
         else if (targets.Count(target => target.Project.RecoveryProofReadMayBeUnsaved) ==

@@ -277,7 +277,7 @@ public sealed partial class MainWindow
             var usesPages = format is ProjectExportFormat.Pdf or ProjectExportFormat.Word;
             var usesNotionLayout = format == ProjectExportFormat.Notion;
             var canSend = ProjectExportContract.GoogleDriveAvailable(format) &&
-                GoogleDriveExport.Available;
+                _googleDrive.IsAvailable;
             // Switching to a format without Drive support drops any earlier Drive choice, so the
             // destination cannot stay on Drive.
             if (!canSend)
@@ -286,11 +286,11 @@ public sealed partial class MainWindow
             selected.IsChecked = currentOnly;
             // Limiting the export to the current step needs both range support and a paged or
             // Notion format. Image and video formats always export the full range.
-            selected.IsEnabled = range.CanSelectCurrentOnly &&
+            selected.IsEnabled = range.SelectedStepIsAvailable &&
                 (usesPages || usesNotionLayout);
             AutomationProperties.SetName(selected, LicenseText(
                 "ExportRangeSelected",
-                selectedId ?? LicenseText("ExportRangeChoose")));
+                range.SelectedStep?.Title ?? LicenseText("ExportRangeChoose")));
             ToolTipService.SetToolTip(selected, selected.IsEnabled
                 ? AutomationProperties.GetName(selected)
                 : LicenseText(usesPages || usesNotionLayout
@@ -300,8 +300,8 @@ public sealed partial class MainWindow
             // Branch order matters. Single-step image formats take precedence, then paged formats,
             // then Notion, and anything else is treated as video.
             rangeNote.Text = imageSingleStep ? LicenseText("ExportRangeImageAll") :
-                usesPages ? LicenseText(range.IsExact ? "ExportRangeAll" :
-                    "ExportRangeLimited", range.IncludedSteps, range.TotalSteps) :
+                usesPages ? LicenseText(range.OmittedCaptureSteps == 0 ? "ExportRangeAll" :
+                    "ExportRangeLimited", range.IncludedCaptureSteps, range.IncludedCaptureSteps + range.OmittedCaptureSteps) :
                 usesNotionLayout ? LicenseText("NotionUsesPageRange") :
                 LicenseText("ExportRangeVideo");
             localFile.IsChecked = !uploadToDrive;
@@ -309,12 +309,12 @@ public sealed partial class MainWindow
             googleDrive.IsEnabled = canSend;
             destination.Visibility = usesNotionLayout ? Visibility.Collapsed : Visibility.Visible;
             notionDestination.Visibility = usesNotionLayout ? Visibility.Visible : Visibility.Collapsed;
-            presetPanel.Visibility = usesPages && entitlement.AdvancedExports ?
+            presetPanel.Visibility = usesPages && ExportEntitlementPolicy.AllowsBranding(entitlement) ?
                 Visibility.Visible : Visibility.Collapsed;
-            privacyNote.Text = LicenseText("ExportPrivacyReady", range.Redactions.Count);
-            privacyBlocked.Visibility = range.SelectedRedactionCount == 0 ?
+            privacyNote.Text = LicenseText("ExportPrivacyReady", range.PendingReviewCount(currentOnly));
+            privacyBlocked.Visibility = range.PendingReviewCount(true) == 0 ?
                 Visibility.Collapsed : Visibility.Visible;
-            review.Visibility = range.IsExact && (usesPages || usesNotionLayout) ?
+            review.Visibility = range.PendingReviewCount(currentOnly) > 0 && (usesPages || usesNotionLayout) ?
                 Visibility.Visible : Visibility.Collapsed;
             qualitySummary.Text = imageQuality == ProjectImageQuality.High ?
                 LicenseText("ExportQualityHighSummary") :
@@ -343,21 +343,21 @@ public sealed partial class MainWindow
                 issue = "DriveNoticeConnect";
             driveHint.Visibility = issue is null ? Visibility.Visible : Visibility.Collapsed;
             if (issue is null)
-                driveHint.Text = range.IncludedSteps == 1
+                driveHint.Text = range.IncludedCaptureSteps == 1
                     ? LicenseText("ExportDriveOne", _driveConnection.AccountEmail)
-                    : LicenseText("ExportDriveCount", range.IncludedSteps, _driveConnection.AccountEmail);
+                    : LicenseText("ExportDriveCount", range.IncludedCaptureSteps, _driveConnection.AccountEmail);
             driveConnect.IsEnabled = exportDriveAuthorization is null;
             displayedDriveAccount = _driveConnection.AccountEmail;
             // Text is only reassigned when it is cleared or actually differs. This stops the
             // polite live region from being fed identical text on each timer-driven render.
-            if (issue is null || driveConnectNotice.Text != Describe(issue))
-                driveConnectNotice.Text = issue is null ? string.Empty : Describe(issue);
+            if (issue is null || driveConnectNotice.Text != LicenseText(issue))
+                driveConnectNotice.Text = issue is null ? string.Empty : LicenseText(issue);
             // Export stays disabled while a format is locked, or while an exact range holds
             // redactions with no primary one. It is also disabled when branding is requested
             // without the branding entitlement, or when Drive is chosen for a format that cannot
             // send.
             dialog.IsPrimaryButtonEnabled = lockedFormat is null &&
-                (!range.IsExact || range.Redactions.Count == 0 || range.PrimaryRedaction is not null) &&
+                range.CanExport(currentOnly) &&
                 !(employerFacing && !canBrand) &&
                 (!uploadToDrive || canSend);
         }
@@ -365,7 +365,7 @@ public sealed partial class MainWindow
         {
             // Re-reads the licence at the current clock. canBrand is captured by the handlers, so
             // it must be updated here too.
-            entitlement = _license.Current.Effective(_clock());
+            entitlement = CurrentExportEntitlement();
             canBrand = ExportEntitlementPolicy.AllowsBranding(entitlement);
             Render();
         }
@@ -425,7 +425,7 @@ public sealed partial class MainWindow
             Grid.SetColumn(button, presets.Count);
             presetGrid.Children.Add(button);
             presets.Add(preset, button);
-            button.Click += delegate { layout = preset; Render(); };
+            button.Click += delegate { layout = layout.Applying(preset); Render(); };
         }
         var orderedOptions = new[] { ProjectExportFormat.Pdf, ProjectExportFormat.Word, ProjectExportFormat.Notion, ProjectExportFormat.Html };
         foreach (var option in orderedOptions)
@@ -501,7 +501,7 @@ public sealed partial class MainWindow
         high.Click += delegate { imageQuality = ProjectImageQuality.High; Render(); };
         // Hiding without a confirmation ends the loop. The review is then opened after the dialog
         // has closed.
-        review.Click += delegate { reviewTarget = ProjectExportContract.RedactionReviewTarget(range.Redactions); dialog.Hide(); };
+        review.Click += delegate { reviewTarget = range.FirstPendingReview(currentOnly); dialog.Hide(); };
         dialog.PrimaryButtonClick += delegate
         {
             // Rechecks the rules at the moment of the click. A blank watermark with the switch on
@@ -509,20 +509,20 @@ public sealed partial class MainWindow
             // stays null.
             if (lockedFormat is not null || (exportWatermark.IsOn &&
                 string.IsNullOrWhiteSpace(watermarkText.Text)) ||
-                (range.IsExact && range.PrimaryRedaction is null && range.Redactions.Count > 0))
+                !range.CanExport(currentOnly))
             {
                 Render();
                 return;
             }
-            confirmation = new TutorialExportConfirmation(
+            confirmation = new TutorialExportConfirmation(project, new TutorialExportChoice(
                 format,
-                layout,
-                currentOnly,
                 imageQuality,
-                uploadToDrive,
-                new ExportBrandRequest(
-                    organization.Text,
-                    exportWatermark.IsOn ? watermarkText.Text : string.Empty));
+                currentOnly ? selectedId : null,
+                layout,
+                uploadToDrive ? _driveUploadAccount : null,
+                new DocumentExportBrand(
+                    organization.Text, exportWatermark.IsOn,
+                    exportWatermark.IsOn ? watermarkText.Text : string.Empty)), entitlement);
             dialog.Hide();
         };
         dialog.SecondaryButtonClick += delegate
@@ -566,10 +566,10 @@ public sealed partial class MainWindow
             }
             // Nothing is applied unless the entitlement version advanced past the snapshot taken
             // before the await.
-            if (_license.Current.EntitlementVersion <= initialAccess.EntitlementVersion)
+            if (CurrentExportEntitlement() == initialAccess)
                 return;
 
-            var access = _license.Current.Effective(_clock());
+            var access = CurrentExportEntitlement();
             entitlement = access;
             ReloadGoogleDriveConnection();
             // Unlocks only if the new access grants the requested feature, or branding when

@@ -28,7 +28,10 @@ public sealed partial class MainWindow
         SkipSelection,
         RestoreSelection,
         MergeSelection,
-        RotateScreenshot
+        RotateScreenshot,
+        MergeNext,
+        MoveUp,
+        MoveDown
     }
 
     private enum LibraryFixedScope
