@@ -128,7 +128,7 @@ public sealed partial class MainWindow
         // have changed while the preview was loading.
         if (_videoInspector == VideoInspector.Captions && IsCurrentRecordingExportProject(project) &&
             SelectedCaption is { } current && current.Index == entry.Index)
-            SeekSourceVideoTimeline(CaptionPreviewTime(current.Cue, PlaybackTimeline), autoplay: false);
+            SeekSourceVideoTimeline(CaptionPreviewTime(current.Cue, PlaybackTimeline), play: false);
     }
 
     private IReadOnlyList<RecordingCaption> OriginalSpeechCues() =>
@@ -231,12 +231,12 @@ public sealed partial class MainWindow
             !ReferenceEquals(_videoTrimState, state)) return;
         var committedCaptions = captions.Without(selection.Index);
         if (await SaveVideoEditAsync(project, state with { ManualCaptions = committedCaptions },
-            "VideoManualCaptionSaveFailed", refreshTimeline: true, preservePoster: true)) UpdateVideoTimeline();
+            "VideoManualCaptionSaveFailed")) UpdateVideoTimeline();
     }
 
     private async Task SaveSelectedCaptionTextAsync()
     {
-        if (!CanEditVideoEditor() || SelectedCaption is not { } selection ||
+        if (!CanAuthorCaptions || SelectedCaption is not { } selection ||
             _videoTrimState is not { } state || _openedProject is not { } project) return;
         var text = VideoManualCaptionText.Text;
         // Original speech cues are never rewritten; their text changes are stored as corrections.
@@ -244,15 +244,15 @@ public sealed partial class MainWindow
         {
             if (state.CaptionCorrections is not { } corrections ||
                 !RecordingCaptionCorrections.CanChangeText(selection.Cue, text)) return;
-            var committedCorrections = corrections.Change(selection.Cue, text);
+            var committedCorrections = corrections.WithText(selection.Index, selection.Cue, text);
             if (await SaveVideoEditAsync(project, state with { CaptionCorrections = committedCorrections },
-                "VideoManualCaptionSaveFailed", refreshTimeline: true, preservePoster: true)) UpdateVideoTimeline();
+                "VideoManualCaptionSaveFailed")) UpdateVideoTimeline();
             return;
         }
         if (state.ManualCaptions is not { } manual || !manual.CanChangeText(selection, text)) return;
-        var committedCaptions = manual.ChangingText(selection.Index, text);
+        var committedCaptions = manual.WithText(selection.Index, text);
         if (await SaveVideoEditAsync(project, state with { ManualCaptions = committedCaptions },
-            "VideoManualCaptionSaveFailed", refreshTimeline: true, preservePoster: true)) UpdateVideoTimeline();
+            "VideoManualCaptionSaveFailed")) UpdateVideoTimeline();
     }
 
     private bool HasTimelineCaptions => _openedProject?.RecordingPath is not null &&
@@ -308,7 +308,7 @@ public sealed partial class MainWindow
                 AutomationProperties.SetName(block, LicenseText("VideoCaptionTimelineItem", entry.Cue.Text,
                     FormatTrimBoundary(range.Start), FormatTrimBoundary(range.End)));
                 ToolTipService.SetToolTip(block, entry.Cue.Text + "\n" + LicenseText("VideoCaptionTimelineMove"));
-                block.PointerPressed += (_, e) => BeginCaptionGesture(entry, CaptionGesture.Move, range, e);
+                block.PointerPressed += (_, e) => BeginVideoCaptionDrag(entry, CaptionGesture.Move, e);
                 Canvas.SetTop(block, CaptionTrackTop); Canvas.SetLeft(block, start); VideoTimelineCaptionClips.Children.Add(block);
             }
             // A caption split by cuts gets its start handle on its first visible fragment and its

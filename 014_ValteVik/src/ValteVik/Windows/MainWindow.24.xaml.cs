@@ -83,7 +83,7 @@ public sealed partial class MainWindow
         // The cached crop is keyed by session reference. A new playback session always gets its
         // crop applied, even when the rectangle is equal.
         if (_videoPlaybackCrop is { } applied && ReferenceEquals(applied.Session, session) &&
-            applied.Crop == crop) return;
+            applied.Source == crop) return;
         session.NormalizedSourceRect = new Rect(crop.X, crop.Y, crop.Width, crop.Height);
         _videoPlaybackCrop = (session, crop);
     }
@@ -253,14 +253,14 @@ public sealed partial class MainWindow
     private void RecordingFrameStepSelectionChanged()
     {
         if (!_windowClosed) UpdateVideoFrameStepControls();
-        if (_recordingStepEdit is not { Step: { } stepId } pending) return;
+        if (_recordingStepEdit is not { StepID: { } stepId } pending) return;
         if (SelectedRecordingActionStepId() != stepId)
-            _ = DispatcherQueue.TryEnqueue(() => { if (_recordingStepEdit == pending && SelectedRecordingActionStepId() != stepId) pending.Cancellation.Cancel(); });
+            _ = DispatcherQueue.TryEnqueue(() => { if (_recordingStepEdit == pending && SelectedRecordingActionStepId() != stepId) pending.Save.Cancel(); });
     }
 
     private void CancelRecordingStepEdit()
     {
-        _recordingStepEdit?.Cancellation.Cancel();
+        _recordingStepEdit?.Save.Cancel();
     }
 
     /// <summary>
@@ -415,8 +415,8 @@ public sealed partial class MainWindow
         var tags = ProjectTagsEditor.Text;
         var hasTagEdit = _openedProject is { } current &&
             tags != string.Join(", ", current.Manifest.Tags);
-        RecordProjectEdit(new(RecordingStepEdit: new(project.Manifest, previous, screenshots)));
-        DisplayProject(project, selectedStep, draft: false, light: false);
+        RecordProjectEdit(new ProjectHistoryEntry(RecordingSteps: new(project.Manifest, previous, screenshots)));
+        DisplayProject(project, selectedStep);
         if (hasTagEdit) ProjectTagsEditor.Text = tags;
         if (ProjectStepList.SelectedItem is { } selected && ShowingProjectVideo)
         {

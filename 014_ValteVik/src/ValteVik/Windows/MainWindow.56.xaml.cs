@@ -155,7 +155,7 @@ public sealed partial class MainWindow : Window {
         CancelVideoCaptionDrag();
         if (!resolved.Engaged) {
             // An unengaged move gesture acts as a click and seeks to the caption.
-            if (drag.Gesture == VideoCaptionDragGesture.Move) await SeekSelectedCaptionAsync();
+            if (drag.Gesture == CaptionGesture.Move) await SeekSelectedCaptionAsync();
             return;
         }
         // Each check compares against state captured when the drag began. Any change abandons the

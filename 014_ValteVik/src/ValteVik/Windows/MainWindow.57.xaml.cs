@@ -100,13 +100,13 @@ public sealed partial class MainWindow
             CancellationToken token = load.Token;
             // Captured before any await so a caption change made during the load can be detected.
             int captionRevision = _captionSourceRevision;
-            OpenedProject? recording = _editorRecording?.Original;
+            OpenedRecordingFile? recording = _editorRecording?.Original;
             if (recording is null)
                 return;
             bool browser = _openedProject is not null &&
                 _openedProject.Manifest.Mode == CaptureMode.Browser;
             Task<RecordingInputPresentation> loadInputs = Task.Run(() =>
-                RecordingInputPresentation.Load(recording, browser, token), token);
+                RecordingInputTracks.Read(recording.File.Path, true, true, browser, token), token);
             Task<RecordingCaptions> loadSpeech = ReadPlaybackSpeechAsync(
                 recording, token);
             await Task.WhenAll(loadInputs, loadSpeech);

@@ -76,7 +76,7 @@ public sealed partial class MainWindow : Window
             var dialog = new LocalExportProgressDialog(
                 dialogRoot, typeDescription, Path.GetFileName(path), LicenseText,
                 ct => prepared.WriteAsync(destination, ct),
-                ct => prepared.ReviewDurableRecoveryAsync(destination, ct),
+                ct => RevealProjectPackageAsync(destination, ct),
                 _lifetimeCancellation.Token, "ProjectPackageExportTitle", "ProjectPackageExportDetail", true, false);
             StatusText.Text = LicenseText("ExportWriteBusy", typeDescription);
             await ShowLocalExportProgressAsync(dialog);

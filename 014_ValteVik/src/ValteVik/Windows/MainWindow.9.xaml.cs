@@ -101,8 +101,8 @@ public sealed partial class MainWindow
             StatusText.Text = DocumentOptimizationLabel.Text;
             var result = await Task.Run(async () => cloud is null
                 ? new CloudPlanningResult(new LocalDocumentPlanner().Regenerate(
-                    project.Manifest, localLanguage: localLanguage).Session,
-                    CloudPlanningStatus.ModelUnavailable)
+                    project.Manifest, presentationLanguage: localLanguage).Session,
+                    CloudPlanningStatus.LocalFallback)
                 : await _cloudPlanner.RegenerateAsync(project.Manifest,
                     cloud.ConfigurationForProject(project.ProjectDirectory), preferences!,
                     cancellationToken: token, correctionLanguage: localLanguage), token);
@@ -133,7 +133,7 @@ public sealed partial class MainWindow
             var changed = changes.ReviewableChanges(current.Manifest, staleVisualSources);
             // The local path always reports ModelUnavailable, so the status alone can't tell a
             // fallback apart. Only a cloud request that came back ModelUnavailable counts as one.
-            var usedFallback = cloud is not null && result.Status == CloudPlanningStatus.ModelUnavailable;
+            var usedFallback = cloud is not null && result.Status == CloudPlanningStatus.LocalFallback;
             _documentOptimizationStatusKey = usedFallback || cloud is null ? "DocumentAICompletedLocal" : "DocumentAICompletedCloud";
             RefreshDocumentOptimizationButton();
             StatusText.Text = usedFallback ? LicenseText("DocumentAIFallback") : DocumentOptimizationLabel.Text;
@@ -382,7 +382,7 @@ public sealed partial class MainWindow
         // Only the generation fields are merged into the stored preferences. The chosen set is
         // re-derived from the applied settings only when the save loaded and applied. Otherwise it
         // is returned unchanged.
-        var saved = await _settingsStore.SaveIntelligenceAsync(
+        var saved = await _preferencesStore.SaveIntelligenceAsync(
             _preferences with
             {
                 DesignRendition = chosen.DesignRendition, Audience = chosen.Audience,
@@ -390,7 +390,7 @@ public sealed partial class MainWindow
             });
         if (saved.LoadCompleted && saved.Applied is not null)
         {
-            ApplyIntelligenceSettings(saved.Applied);
+            ApplyIntelligenceSettingsDraft(saved.Applied);
             chosen = DocumentGenerationPreferences.ForGenerationOverride(
                 _preferences, chosen.DesignRendition, chosen.Audience,
                 chosen.CustomAudience, chosen.ExportScope);
@@ -570,7 +570,7 @@ public sealed partial class MainWindow
         if (step.IsSkipped && !_showSkippedProjectSteps)
         {
             _showSkippedProjectSteps = true;
-            BindProjectStepItems(current, retainSelection: true);
+            BindProjectStepItems(current, preserveSelection: true);
         }
         if (_visibleProjectStepItems.FirstOrDefault(row => row.Id == marker.StepId) is not { } row)
         {
@@ -595,7 +595,7 @@ public sealed partial class MainWindow
         {
             position = TimeSpan.Zero;
         }
-        await OpenDocumentTimelineVideoAsync(position, requireSavedProject: true);
+        await OpenDocumentTimelineVideoAsync(position, playbackRequested: false);
     }
 
     private void ProjectDocumentTimelineScrub_PointerPressed(object sender, PointerRoutedEventArgs e)

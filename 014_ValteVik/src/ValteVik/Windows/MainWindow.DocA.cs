@@ -202,4 +202,71 @@ public sealed partial class MainWindow
         _shownDriveConnection = _driveConnection;
         return changed;
     }
+
+    private RerecordSession? _rerecord;
+
+    private bool IsCurrentProjectAction(long navigation)
+        => !_windowClosed && navigation == _projectNavigationRevision;
+
+    private enum RerecordState { Preparing, Recording, Comparing }
+
+    /// <summary>A tutorial re-recording, from capture setup until its result is compared.</summary>
+    private sealed class RerecordSession(OpenedProject original, PendingTutorialRevision pending,
+        bool compareAfterBrowserCloses, bool allowDifferentProject)
+    {
+        public OpenedProject Original { get; } = original;
+        public PendingTutorialRevision Pending { get; } = pending;
+        public bool CompareAfterBrowserCloses { get; } = compareAfterBrowserCloses;
+        public bool AllowDifferentProject { get; } = allowDifferentProject;
+        public RerecordState State { get; set; } = RerecordState.Preparing;
+    }
+
+    private static void FillGenerationDesignRenditions(ComboBox box)
+    {
+        foreach (var rendition in DocumentGenerationPreferences.DesignRenditions) box.Items.Add(rendition);
+    }
+
+    private void FillGenerationAudiences(ComboBox box, string? current)
+    {
+        foreach (var audience in DocumentStyleProtocol.Audiences) box.Items.Add(audience);
+        // Text that names no known audience is the user's own: the custom entry.
+        box.SelectedItem = string.IsNullOrWhiteSpace(current) ? DocumentStyleProtocol.Audiences[0]
+            : DocumentStyleProtocol.Audiences.FirstOrDefault(known => string.Equals(known, current.Trim(),
+                StringComparison.OrdinalIgnoreCase)) ?? DocumentStyleProtocol.CustomAudience;
+    }
+
+    private const double VideoFocusHandleWidth = 12;
+
+    private void UpdateVideoFrameStepControls()
+    {
+        var canEdit = _recordingStepEdit is null && CanEditVideoFrameStep();
+        var selected = canEdit ? SelectedRecordingActionStepId() : null;
+        AddVideoFrameStepButton.IsEnabled = canEdit;
+        ReplaceVideoFrameStepButton.IsEnabled = SplitVideoFrameStepButton.IsEnabled = selected is not null;
+        MergeVideoStepWithNextButton.IsEnabled = selected is { } stepId && _openedProject is { } project
+            && RecordingStepMerge.NextStepId(project.Manifest.Steps, stepId) is not null;
+        VideoFrameStepEmptyText.Visibility = selected is null ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    private async Task<bool> SaveVideoFocusAsync(OpenedProject project, RecordingTrimState state,
+        RecordingFocusClips focus, RecordingMediaFile? input = null)
+    {
+        // Clips worked out from captured media are kept only while that media is still the file.
+        if (input is { IsCurrent: false })
+        {
+            ShowVideoFocusMessage("VideoMediaSourceChanged");
+            return false;
+        }
+        return await SaveVideoEditAsync(project, state with { Focus = focus }, "VideoFocusSaveFailed",
+            reportFailure: message => { if (message is not null) ShowVideoFocusMessage("VideoFocusSaveFailed", message); });
+    }
+
+    /// <summary>Reveals the written package only while it is still the archive this export wrote.</summary>
+    private async Task<bool> RevealProjectPackageAsync(ProjectPackageDestination destination, CancellationToken token)
+    {
+        try { await (await destination.OpenVerifiedArchiveAsync(token)).DisposeAsync(); }
+        catch (ProjectPackageResultChangedException) { return false; }
+        return await RevealFileInExplorerAsync(
+            await global::Windows.Storage.StorageFile.GetFileFromPathAsync(destination.Path).AsTask(token), token);
+    }
 }

@@ -276,7 +276,7 @@ public sealed partial class MainWindow
             return;
         }
 
-        int navigation = _projectNavigationRevision;
+        long navigation = _projectNavigationRevision;
         _tutorialUpdateOpen = true;
         TutorialUpdateButton.IsEnabled = false;
         TutorialUpdateCopy? updated = null;
@@ -504,7 +504,7 @@ public sealed partial class MainWindow
         OpenedProject project,
         TutorialExportSnapshot snapshot)
     {
-        int navigation = _projectNavigationRevision;
+        long navigation = _projectNavigationRevision;
         TutorialWebShareAttachment? attachment =
             await PrepareTutorialShareWithProgressAsync(snapshot.ForDelivery());
         if (attachment is null)
@@ -556,7 +556,7 @@ public sealed partial class MainWindow
     private async Task<TutorialWebShareAttachment?> PrepareTutorialShareWithProgressAsync(
         ExportProject project)
     {
-        int navigation = _projectNavigationRevision;
+        long navigation = _projectNavigationRevision;
         ProgressBar progress = new()
         {
             IsIndeterminate = true,
