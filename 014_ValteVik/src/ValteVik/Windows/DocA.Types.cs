@@ -1,6 +1,7 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using ValteVik.Windows.Export;
+using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Project;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage;
@@ -53,8 +54,11 @@ internal static class WindowsFileShare
         }, token);
     }
 
-    public static async Task<StorageFile> CreateAttachmentFileAsync(BrowserRecordingFile file, CancellationToken token)
-        => await StorageFile.GetFileFromPathAsync(file.Path).AsTask(token);
+    public static async Task<StorageFile> CreateAttachmentFileAsync(RecordingExportedFile file, CancellationToken token)
+    {
+        file.RequireCurrentAccess();
+        return await StorageFile.GetFileFromPathAsync(file.Path).AsTask(token);
+    }
 
     public static Task ShowFileAsync(IntPtr window, StorageFile file, string title, string failure,
         Action requireCurrent, CancellationToken token)
@@ -90,4 +94,60 @@ internal static class DocumentStyleProtocol
     public static string CanonicalAudience(string? id)
         => Audiences.FirstOrDefault(known => string.Equals(known, id?.Trim(), StringComparison.OrdinalIgnoreCase))
             ?? Audiences[0];
+}
+
+internal sealed partial class GoogleDriveExportDialog
+{
+    private async Task OpenFileAsync()
+    {
+        if (_file is not { } file || _openingFile is not null) return;
+        using var opening = CancellationTokenSource.CreateLinkedTokenSource(_lifetime);
+        _openingFile = opening;
+        try
+        {
+            if (!await global::Windows.System.Launcher.LaunchUriAsync(file.Url).AsTask(opening.Token) && !_closing)
+                _detail.Text = Text("DriveOpenFileFailed");
+        }
+        catch (OperationCanceledException) when (opening.IsCancellationRequested) { }
+        finally { _openingFile = null; }
+    }
+}
+
+internal sealed partial class NotionPublishDialog
+{
+    private Task PublishAsync()
+    {
+        if (!CanPublish) return Task.CompletedTask;
+        var destination = SelectedPage;
+        var expected = _link;
+        _started = true;
+        return RunAsync(async token =>
+        {
+            if (_reply is { } reply)
+            {
+                if (NeedsReceipt) await _client.RecoverScreenshotReplyReceiptAsync(reply, expected, token);
+                else
+                {
+                    var artifact = await ScreenshotReplyExporter.PrepareNotionAsync(reply,
+                        _screenshotEntitlement ?? throw new InvalidOperationException(), token);
+                    // The reply's link must still be the one this dialog showed.
+                    await _client.PublishScreenshotReplyAsync(reply, artifact, expected?.PageId is null ? destination : null,
+                        token, saved => { if (saved != expected) throw new NotionConnectionException(NotionConnectionError.ReplyTargetChanged); });
+                }
+                ReloadLink(reply);
+            }
+            else if (_tutorial is { } tutorial)
+            {
+                // A job whose outcome is uncertain is not started again, so no second page appears.
+                if (_tutorialJob is { CanRetry: false }) throw new NotionConnectionException(NotionConnectionError.Uncertain);
+                if (_tutorialJob is null)
+                {
+                    _tutorialArtifact = await NotionTutorialArtifact.PrepareAsync(tutorial, _lifetime, token);
+                    _tutorialJob = _client.CreateTutorialPublishJob(destination ?? throw new InvalidOperationException(), _tutorialArtifact);
+                }
+                await _tutorialJob.PublishAsync(token);
+            }
+            _succeeded = true;
+        });
+    }
 }

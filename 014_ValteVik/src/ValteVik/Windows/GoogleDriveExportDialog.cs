@@ -283,7 +283,7 @@ internal sealed partial class GoogleDriveExportDialog
     private void ReadDocumentConnection()
     {
         // GetConnection may replace _account through the ref argument.
-        try { _connection = _client.GetConnection(ref _account); }
+        try { _connection = _client.GetConnection(out _account); }
         catch (Exception ex) when (ex is IOException or InvalidDataException or UnauthorizedAccessException
                                    or System.Security.Cryptography.CryptographicException
                                    or System.Text.Json.JsonException or GoogleDriveConnectionException)

@@ -666,7 +666,7 @@ public partial class MainWindow
 
         // Deletion runs after the dialog flag is cleared, and no cancellation token is passed to
         // it.
-        await ShowLibraryDeletionResultAsync(await _projectLibrary.DeleteAsync(targets));
+        await ShowLibraryDeletionResultAsync(await _projectLibrary.DeleteAsync(targets.Select(target => target.Project), moveToTrash: true));
     }
 
     private async Task ShowLibraryDeletionResultAsync(ProjectLibraryDeletionResult result)

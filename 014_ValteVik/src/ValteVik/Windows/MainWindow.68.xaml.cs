@@ -88,7 +88,7 @@ public sealed partial class MainWindow : Window
                 return;
             }
 
-            if (!ValidateTutorialExportRange(preparedProject))
+            if (!ValidateTutorialExportRange(preparedProject, null, CurrentExportEntitlement()))
             {
                 return;
             }
