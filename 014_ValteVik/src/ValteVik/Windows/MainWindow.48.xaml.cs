@@ -54,7 +54,7 @@ public sealed partial class MainWindow : Window
     /// every creator must set Project, Title, Summary and PreviewFill or the row template binds
     /// null.
     /// </summary>
-    private sealed class ProjectLibraryRow
+    private sealed class ProjectLibraryPreviewRow
     {
         public ValteVik.Windows.Project.ProjectLibraryItem Project { get; init; } = null!;
         public string Title { get; init; } = null!;
