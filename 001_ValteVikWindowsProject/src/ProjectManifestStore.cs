@@ -101,6 +101,13 @@ public static partial class ProjectManifestStore
                 : null, token).ConfigureAwait(false);
     }
 
+    /// <summary>Sets a step's framing (on/off, tightness, custom crop) while the stored framing still equals the one seen.</summary>
+    public static Task<SavedProjectStepEdit?> SaveProjectStepFramingAsync(OpenedProject project, CaptureStep step,
+        CaptureStep updated, CancellationToken token = default) =>
+        EditStepAsync(project, step.Id, current => current.IsFramed != step.IsFramed ||
+            current.FramingTightness != step.FramingTightness || current.CustomCrop != step.CustomCrop ? null
+            : current with { IsFramed = updated.IsFramed, FramingTightness = updated.FramingTightness, CustomCrop = updated.CustomCrop }, token);
+
     public static Task<SavedProjectStepEdit?> SetProjectClickHighlightVisibleAsync(OpenedProject project, Guid stepId,
         bool visible, CancellationToken token = default) =>
         EditStepAsync(project, stepId, step => step.ShowsClickHighlight == visible ? step : step with { ShowsClickHighlight = visible }, token);

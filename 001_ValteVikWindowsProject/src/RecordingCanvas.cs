@@ -63,7 +63,7 @@ public readonly record struct RecordingCanvas(
 		CornerRadius = background is not RecordingCanvasBackground.Black && CornerRadius == 0 ? 0.022 : CornerRadius
 	};
 
-	public (uint Top, uint Bottom) BackgroundColors => Background switch
+	public (uint Start, uint End) BackgroundColors => Background switch
 	{
 		RecordingCanvasBackground.Graphite => (0xFF525E6E, 0xFF171C26),
 		RecordingCanvasBackground.Indigo => (0xFF1C3070, 0xFF703D8F),

@@ -93,6 +93,30 @@ public sealed class RecordingVideoClips
             ? updated : null;
     }
 
+    /// <summary>True while these clips still leave screen or camera time inside the trim, or placed media.</summary>
+    public bool HasRetainedTimeline(double duration, RecordingTrim trim, RecordingCameraScenes? cameraScenes,
+        double cameraTrackEnd, RecordingMediaPlacements? placements = null) =>
+        Timeline(duration, trim, cameraScenes, cameraTrackEnd).Segments.Count > 0 || placements?.HasItems == true;
+
+    /// <summary>
+    /// Moves the leading or trailing edge of a clip by delta seconds, kept inside the recording and
+    /// at least the minimum clip length; null for an unknown clip or a non-finite value.
+    /// </summary>
+    public RecordingVideoClips? Resize(Guid id, bool leading, double delta, double duration)
+    {
+        var index = Items.ToList().FindIndex(clip => clip.Id == id);
+        if (index < 0 || !double.IsFinite(delta) || !double.IsFinite(duration) || duration < MinimumClipDuration) return null;
+        var clip = Items[index];
+        static double Snap(double value) => Math.Round(value * 600.0, MidpointRounding.AwayFromZero) / 600.0;
+        var resized = leading
+            ? clip with { Start = Snap(Math.Clamp(clip.Start + delta, 0, clip.End - MinimumClipDuration)) }
+            : clip with { End = Snap(Math.Clamp(clip.End + delta, clip.Start + MinimumClipDuration, duration)) };
+        if (resized == clip) return this;
+        var list = Items.ToList();
+        list[index] = resized;
+        return new RecordingVideoClips(list.OrderBy(item => item.Start).ToList().AsReadOnly());
+    }
+
     public static RecordingVideoClips? Read(JsonElement root)
     {
         if (!root.TryGetProperty("videoClips", out var element) || element.ValueKind == JsonValueKind.Null) return null;

@@ -126,7 +126,7 @@ public sealed partial class MainWindow : Window
             // message below shows the attachment as unavailable.
             if (version is { Length: > 0 } projectVersion)
                 duration = await RecordingMusicInput.DurationAsync(
-                    new(path, projectVersion),
+                    new RecordingMediaFile(path, projectVersion),
                     _lifetimeCancellation.Token);
         }
         catch (OperationCanceledException) when (
@@ -293,9 +293,9 @@ public sealed partial class MainWindow : Window
                 var result = music.Split(
                     id,
                     time,
-                    Math.Min(asset.Available, OriginalVideoDuration()));
-                next = result is null ? Guid.Empty : result.NextId;
-                return result?.Music ?? RejectVideoMusicRange(music);
+                    Math.Min(asset.Available, OriginalVideoDuration()), out var newId);
+                next = result is null ? Guid.Empty : newId;
+                return result ?? RejectVideoMusicRange(music);
             }) &&
             next != Guid.Empty)
             {
@@ -346,7 +346,7 @@ public sealed partial class MainWindow : Window
             true,
             true,
             error => ShowVideoMusicMessage("VideoMusicFailed", error),
-            acceptedMedia: validate);
+            authorizePublish: validate);
     }
 
     void ShowVideoMusicMessage(string key, params object[] args)

@@ -112,7 +112,7 @@ public sealed partial class MainWindow : Window
             _activeRecordingPreview.Music is not { } snapshot) return label;
         var path = _openedProject?.RecordingPath;
         if (path is null || !SameMusicPath(snapshot.AudioPath, music.PathBeside(path)) ||
-            _videoMusicAsset?.version != snapshot.AudioFile.Version)
+            _videoMusicAsset?.Version != snapshot.AudioFile.Version)
             return label;
         var hud = new Canvas { Width = usable, Height = VideoFocusTileHeight, IsHitTestVisible = false, Opacity = 0.45 };
         // This gives one tick per 4 px, kept between 1 and 96. A 200 px tile has 192 usable px,

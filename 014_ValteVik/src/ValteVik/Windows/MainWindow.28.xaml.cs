@@ -261,7 +261,7 @@ public sealed partial class MainWindow
         {
             CancelVideoTrimPlayback();
             _videoTrimPlayback = new VideoTrimPlayback(session, TimeSpan.FromSeconds(retained.Start), TimeSpan.FromSeconds(retained.End));
-            QueueVideoSeek(RecordingPlaybackSeek.FromOutput(retained.Start, PlaybackTimeline));
+            QueueVideoSeek(RecordingPlaybackSeek.FromOutput(retained.Start, PlaybackTimeline, true));
             // Start the timer only if the trim playback survived queuing the seek.
             if (_videoTrimPlayback is not null) _videoTrimTimer?.Start();
         }

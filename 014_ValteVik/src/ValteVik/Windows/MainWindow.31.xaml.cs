@@ -156,7 +156,7 @@ public sealed partial class MainWindow
     /// </summary>
     private readonly SemaphoreSlim _videoMediaThumbnails = new(4);
     private readonly SolidColorBrush _musicClipFill = new(Color.FromArgb(0xFF, 0x23, 0x65, 0x53));
-    private readonly List<(RecordingMusicCatalogTrack Track, Button Preview, FontIcon Icon, HyperlinkButton License)> _videoMusicCatalogRows = [];
+    private readonly List<(RecordingMusicCatalogTrack track, Button add, FontIcon icon, HyperlinkButton credit)> _videoMusicCatalogRows = [];
     private readonly Dictionary<Guid, PlacementPreview> _videoPlacementPreviews = [];
     private double _videoPreviewScale = 1;
     private readonly RecordingStylePresetStore _videoStylePresetStore = new();

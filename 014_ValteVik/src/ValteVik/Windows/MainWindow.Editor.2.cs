@@ -80,10 +80,10 @@ public sealed partial class MainWindow
                     {
                         // A camera reader already on the session takes priority over the source
                         // reader and uses the session tolerance.
-                        CameraFilmstripFrameReader? camera = session.CameraReader;
-                        using IRandomAccessStream? frame = camera is null
+                        CameraFilmstripFrameReader? cameraReader = session.CameraReader;
+                        using IRandomAccessStream? frame = cameraReader is null
                             ? await session.Reader!.ReadAsync(time, token)
-                            : await camera.ReadAsync(time, session.Tolerance, token);
+                            : await cameraReader.ReadAsync(time, session.Tolerance, token);
                         if (frame is not null)
                         {
                             frame.Seek(0);

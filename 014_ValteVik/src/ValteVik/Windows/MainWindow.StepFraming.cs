@@ -134,7 +134,7 @@ public sealed partial class MainWindow
             return;
         }
         if (ProjectPanel.Visibility != Visibility.Visible) return;
-        if (EndProjectBackgroundPreview(restorePersisted: true))
+        if (EndProjectBackgroundPreview(restore: true))
         {
             _shownProjectBackground = null;
             RefreshProjectScreenshotBackground();

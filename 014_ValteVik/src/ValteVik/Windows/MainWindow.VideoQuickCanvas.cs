@@ -80,10 +80,10 @@ public sealed partial class MainWindow
         scale.Opening += (_, _) => _videoCanvasEditingInFlyout = true;
         scale.Closed += (_, _) => CloseVideoCanvasFlyout();
         // Reset ignores the current value and applies RecordingCanvas.DefaultVideoScale.
-        reset.Click += async (_, _) => await EditVideoCanvasAsync(_ =>
-            RecordingCanvas.DefaultVideoScale);
+        reset.Click += async (_, _) => await ChangeVideoCanvasAsync(canvas =>
+            canvas with { VideoScale = RecordingCanvas.DefaultVideoScale });
         TrackVideoCanvasSlider(panel, _videoQuickScaleSlider,
-            canvas => canvas.VideoScale,
+            canvas => canvas.ResolvedScale,
             (canvas, value) => canvas with { VideoScale = value },
             () => VideoCanvasEditingInFlyout);
     }

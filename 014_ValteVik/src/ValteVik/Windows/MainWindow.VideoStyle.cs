@@ -89,7 +89,7 @@ public sealed partial class MainWindow
         VideoStyleUnlockButton.IsEnabled = !_licenseDialogOpen;
         VideoCanvasMenu.IsEnabled = VideoBackgroundMenu.IsEnabled = VideoCanvasScaleButton.IsEnabled = ready;
         // Framing applies only when the canvas has a custom size or a non-original aspect.
-        VideoFramingMenu.IsEnabled = ready && (saved.CustomSize is not null || saved.Aspect != ProjectVideoAspect.Original);
+        VideoFramingMenu.IsEnabled = ready && (saved.CustomSize is not null || saved.Aspect != RecordingAspect.Original);
         VideoStyleSavePresetButton.IsEnabled = VideoStylePresetsButton.IsEnabled = ready;
         VideoStyleResetButton.IsEnabled = ready && !saved.IsOriginal;
         VideoReelGuideControls.Visibility = saved.IsPortrait ? Visibility.Visible : Visibility.Collapsed;
@@ -154,7 +154,7 @@ public sealed partial class MainWindow
             // with the same name are removed together.
             var delete = new MenuFlyoutItem { Text = preset.Name };
             delete.Click += async (_, _) => await UpdateVideoStylePresetsAsync(
-                token => _videoStylePresetStore.DeleteAsync(preset.Name, token));
+                token => _videoStylePresetStore.DeleteAsync(preset.Id, () => CanStartVideoStyleCommand && CanEditVideo(), token));
             deleteMenu.Items.Add(delete);
         }
         flyout.Items.Add(new MenuFlyoutSeparator());
@@ -177,7 +177,7 @@ public sealed partial class MainWindow
                 LicenseText("LicenseNamePlaceholder"), LicenseText("LicenseSave"), LicenseText("LicenseCancel"));
             if (string.IsNullOrWhiteSpace(name) || !CanStartVideoStyleCommand) return;
             await UpdateVideoStylePresetsAsync(
-                token => _videoStylePresetStore.SaveCurrentAsync(name, token));
+                token => _videoStylePresetStore.SaveAsync(name, _videoTrimState?.Canvas ?? default, () => CanStartVideoStyleCommand && CanEditVideo(), token));
         }
         finally
         {
@@ -254,7 +254,7 @@ public sealed partial class MainWindow
         AddVideoStyleSlider("VideoCanvasInset", 0.22d,
             canvas => canvas.Inset, (canvas, value) => canvas with { Inset = value });
         AddVideoStyleSlider("VideoCanvasCorners", 0.1d,
-            canvas => canvas.Corners, (canvas, value) => canvas with { Corners = value });
+            canvas => canvas.CornerRadius, (canvas, value) => canvas with { CornerRadius = value });
         AddVideoStyleSlider("VideoCanvasShadow", 1,
             canvas => canvas.Shadow, (canvas, value) => canvas with { Shadow = value });
     }
@@ -292,7 +292,7 @@ public sealed partial class MainWindow
                 if (_videoStyleSliderDraft?.Slider == slider) CancelVideoStyleSliderDraft();
             },
             () => canEdit() && (_videoStyleSliderDraft is null || _videoStyleSliderDraft.Slider == slider),
-            () => read(_videoTrimState?.Canvas ?? default) * 100, aligned: true);
+            () => read(_videoTrimState?.Canvas ?? default) * 100);
 
     async Task CommitVideoStyleSliderAsync(Slider slider, Action<string>? reportFailure)
     {

@@ -369,7 +369,7 @@ public sealed partial class MainWindow : Window
     /// This tuple is not nullable. Before it is assigned, both rectangles are null and the maximum
     /// corner radius is zero.
     /// </summary>
-    private (LogicalRect? PlaybackCrop, LogicalRect? FocusedPicture, double MaximumCornerRadius) _videoCanvasClip;
+    private (LogicalRect? Card, LogicalRect? VisibleCard, double CornerRadius) _videoCanvasClip;
     private (RecordingCanvas Canvas, RecordingCanvasSize Size, RecordingCanvasLayout Layout)? _styledBackdrop;
     private CancellationTokenSource? _styledBackdropLoad;
     private (uint CanvasARGB, uint ColorARGB, double BackdropX, double BackdropY)? _videoBackdrop;
@@ -440,8 +440,8 @@ public sealed partial class MainWindow : Window
     private const double VideoMusicTrackHeight = 26;
     private Guid? _selectedVideoMusicClip;
     private (Guid Track, double Volume, RecordingAudioClip? Clip, double Scroll)? _displayedVideoMusic;
-    private (string FilePath, ProjectMediaVersion? Source, double TotalLineGain)? _videoMusicAsset;
-    private (string FilePath, ProjectMediaVersion? Source)? _videoMusicProbing;
+    private (string Path, ProjectMediaVersion? Version, double Available)? _videoMusicAsset;
+    private (string Path, ProjectMediaVersion? Version)? _videoMusicProbing;
     private CancellationTokenSource? _videoMusicImport;
     private bool _downloadingVideoMusic;
     private bool _videoMusicPreviewNeedsRetry;

@@ -70,7 +70,7 @@ internal static class RecordingCameraExample
             case RecordingCameraLayout.Off:
                 Screen(canvas, paint, Artboard, phase);
                 break;
-            case RecordingCameraLayout.Overlay:
+            case RecordingCameraLayout.Cutout:
                 Screen(canvas, paint, Artboard, phase);
                 // The robot at 0.6 scale sits straight on the screen, with no studio backdrop.
                 Robot(canvas, paint, new SKPoint(411, 185), .6f, phase);

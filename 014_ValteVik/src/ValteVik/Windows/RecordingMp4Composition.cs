@@ -306,7 +306,7 @@ internal sealed class RecordingMp4Composition : IDisposable
             throw new InvalidDataException("The camera frame cannot fill the output canvas.");
         // The cover viewport is computed at the origin and then shifted to the camera frame, so
         // the source crop maps only the visible part.
-        LogicalRect viewport = view; viewport.X += frame.X; viewport.Y += frame.Y;
+        LogicalRect viewport = view with { X = view.X + frame.X, Y = view.Y + frame.Y };
         LogicalRect source = RecordingVideoViewport.SourceCrop(viewport,
             visible, format.Width, format.Height);
         // The rounded mask uses the full camera frame even when only part of it is visible.
@@ -491,7 +491,7 @@ internal sealed class RecordingMp4Composition : IDisposable
             // span. For example, 0–5 s and 5–9 s become 0–9 s, placed at the output time of 0 s.
             while (index + 1 < audio.Count && audio[index + 1].Source.Start == range.End)
             {
-                range.End = audio[++index].Source.End;
+                range = range with { End = audio[++index].Source.End };
             }
             AddMicrophoneSpan(Media, microphone, range,
                 timeline.OutputTimeFor(range.Start), music?.MicrophoneGain ?? 1);

@@ -1,0 +1,146 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using ValteVik.Contracts;
+using ValteVik.Windows.Project;
+
+namespace ValteVik.Windows;
+
+// Video editing members the video files call: canvas layout, music clip commands, trim
+// boundaries, style presets and step framing.
+public sealed partial class MainWindow
+{
+    private static DependencyProperty VisibilityProperty => UIElement.VisibilityProperty;
+    private static DependencyProperty IsEnabledProperty => Control.IsEnabledProperty;
+
+    private bool HasVideoMusicSelection => ShowingProjectVideo && _selectedVideoMusicClip is { } id
+        && _videoTrimState?.Music?.ContainsClip(id) == true;
+
+    private bool HasCaptionSelection => ShowingProjectVideo && SelectedCaption is not null;
+
+    private void SetVideoMusicFade(RecordingAudioFade fade)
+    {
+        if (_selectedVideoMusicClip is { } id)
+            _ = EditVideoMusicAsync(music => music.SetFade(id, fade) ?? RejectVideoMusicRange(music));
+    }
+
+    private void SplitSelectedVideoMusic() => _ = SplitVideoMusicAsync();
+
+    private void RemoveSelectedVideoMusic() => _ = RemoveSelectedVideoMusicClipAsync();
+
+    /// <summary>Sets the trim start or end at the playback position, in recording time.</summary>
+    private async Task SetVideoTrimBoundaryAsync(bool start)
+    {
+        if (_videoTrimState is not { } state || _playbackSession is not { } session) return;
+        var position = SourcePositionForPlayback(session.Position).TotalSeconds;
+        if (!state.Trim.TrySetBoundary(OriginalVideoDuration(), position, start, out var next))
+        {
+            StatusText.Text = LicenseText("VideoTrimInvalid");
+            return;
+        }
+        await SaveVideoTrimAsync(next);
+    }
+
+    /// <summary>
+    /// Sizes the preview canvas to the viewport at the canvas aspect, places the video card in it
+    /// and refreshes the clip, backdrop, reel guide and focus preview that follow that layout.
+    /// </summary>
+    private void UpdateVideoCanvasLayout()
+    {
+        if (_windowClosed) return;
+        var canvas = VisibleVideoCanvas;
+        var session = _playbackSession;
+        uint sourceWidth = session?.NaturalVideoWidth ?? 0, sourceHeight = session?.NaturalVideoHeight ?? 0;
+        RecordingCanvasLayout? layout = null;
+        LogicalRect? bounds = null;
+        if (ShowingProjectVideo && sourceWidth > 0 && sourceHeight > 0 &&
+            canvas.Resolve(sourceWidth, sourceHeight) is var size &&
+            RecordingVideoViewport.Fit(VideoPreviewScroll.ViewportWidth, VideoPreviewScroll.ViewportHeight,
+                size.Width, size.Height) is { } fitted)
+        {
+            bounds = new LogicalRect(0, 0, fitted.Width, fitted.Height);
+            layout = canvas.Place(fitted.Width, fitted.Height, sourceWidth, sourceHeight);
+        }
+        _videoCanvasLayout = layout;
+        ProjectVideoCanvas.Width = bounds?.Width ?? double.NaN;
+        ProjectVideoCanvas.Height = bounds?.Height ?? double.NaN;
+        if (layout is { } placed)
+        {
+            ProjectVideoCard.HorizontalAlignment = HorizontalAlignment.Left;
+            ProjectVideoCard.VerticalAlignment = VerticalAlignment.Top;
+            ProjectVideoCard.Width = placed.VisibleCard.Width;
+            ProjectVideoCard.Height = placed.VisibleCard.Height;
+            ProjectVideoCard.Margin = new Thickness(placed.VisibleCard.X, placed.VisibleCard.Y, 0, 0);
+        }
+        else
+        {
+            ProjectVideoCard.HorizontalAlignment = HorizontalAlignment.Stretch;
+            ProjectVideoCard.VerticalAlignment = VerticalAlignment.Stretch;
+            ProjectVideoCard.Width = ProjectVideoCard.Height = double.NaN;
+            ProjectVideoCard.Margin = default;
+        }
+        SetVideoClip(layout);
+        SetVideoBackdrop(canvas, bounds);
+        SetStyledVideoBackdrop(canvas, bounds, sourceWidth, sourceHeight);
+        UpdateVideoReelGuide(canvas, bounds);
+        UpdateVideoFocusPreview(session?.Position);
+    }
+
+    /// <summary>Shows the batch bar of the step list only while steps are being edited in the document.</summary>
+    private void UpdateProjectStepSelectionBar()
+    {
+        var batch = _editingProjectSteps && !ShowingProjectVideo;
+        var selected = batch ? ProjectStepList.SelectedItems.Count : 0;
+        ProjectStepsSelectionBar.Visibility = ShowingProjectVideo ? Visibility.Collapsed : Visibility.Visible;
+        ProjectStepsSelectedCount.Text = LicenseText("LibrarySelectedCount", selected);
+        ProjectStepsSelectedCount.Visibility = ProjectStepsSelectAllButton.Visibility =
+            ProjectStepsDeleteSelectedButton.Visibility = batch ? Visibility.Visible : Visibility.Collapsed;
+        ProjectStepsDeleteSelectedButton.IsEnabled = batch && selected > 0 && CanEditProjectSteps();
+    }
+
+    private async Task ApplyVideoStylePresetAsync(RecordingStylePreset preset)
+    {
+        if (!CanStartVideoStyleCommand) return;
+        await EditVideoCanvasAsync(_ => Task.FromResult<RecordingCanvas?>(preset.Canvas),
+            message => ShowVideoStyleFeedback("VideoCanvasSaveFailed", message));
+    }
+
+    /// <summary>
+    /// Saves a step's framing while the stored framing still matches the one shown; a changed step
+    /// reports the screenshot-changed status.
+    /// </summary>
+    private async Task SaveStepFramingAsync(OpenedProject project, CaptureStep step, CaptureStep updated)
+    {
+        if (_savingStepFraming || _windowClosed || (updated.IsFramed == step.IsFramed &&
+            updated.FramingTightness == step.FramingTightness && updated.CustomCrop == step.CustomCrop)) return;
+        var token = _lifetimeCancellation.Token;
+        _savingStepFraming = true;
+        try
+        {
+            var saved = await ProjectManifestStore.SaveProjectStepFramingAsync(project, step, updated, token);
+            if (saved is null)
+            {
+                if (!_windowClosed && TryGetCurrentProject(project, out _))
+                    StatusText.Text = LicenseText("ProjectStepScreenshotChanged");
+                return;
+            }
+            PresentProjectDocumentEdit(project, saved);
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+        catch (Exception error)
+        {
+            if (!_windowClosed) StatusText.Text = LicenseText("ProjectStepSaveFailed", error.Message);
+        }
+        finally { _savingStepFraming = false; }
+    }
+
+    /// <summary>Redraws what shows captions after a caption edit: the timeline and the caption inspector.</summary>
+    private void RefreshVideoCaptions()
+    {
+        if (_windowClosed) return;
+        UpdateVideoTimeline();
+        UpdateVideoCaptionInspector();
+    }
+}
