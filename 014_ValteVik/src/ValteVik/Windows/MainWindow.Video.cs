@@ -30,7 +30,7 @@ public sealed partial class MainWindow
                 this.UpdateTutorialVideoCanvas(aspect));
         }
         aspectMenu.Items.Add(new MenuFlyoutSeparator());
-        AddCanvasOption(aspectMenu, "VideoCanvasCustom", CustomVideoCanvasAsync);
+        AddCanvasOption(aspectMenu, "VideoCanvasCustom", () => EditVideoCanvasAsync(ChooseCustomVideoCanvasAsync));
         VideoCanvasMenu.Flyout = aspectMenu;
         VideoFramingMenu.Flyout = CreateVideoFramingMenu();
 
@@ -52,7 +52,7 @@ public sealed partial class MainWindow
         VideoBackgroundMenu.Flyout = backgroundMenu;
         VideoCanvasScaleButton.Click += async (_, _) =>
         {
-            int navigation = _projectNavigationRevision;
+            long navigation = _projectNavigationRevision;
             if (!TryGetCurrentVideoTrimState(navigation, out _))
             {
                 return;

@@ -143,4 +143,50 @@ public sealed partial class MainWindow
         UpdateVideoTimeline();
         UpdateVideoCaptionInspector();
     }
+
+    private bool _videoCanvasEditingInFlyout;
+    private RecordingCanvas? _tutorialVideoCanvasSuggestion;
+    private RecordingCanvasScaleDecision? _tutorialVideoCanvasScaleOverride;
+
+    /// <summary>The quick scale slider edits only while its flyout is open and style commands may run.</summary>
+    private bool VideoCanvasEditingInFlyout => _videoCanvasEditingInFlyout && CanStartVideoStyleCommand && CanEditVideo();
+
+    private void CloseVideoCanvasFlyout()
+    {
+        _videoCanvasEditingInFlyout = false;
+        if (_videoStyleSliderDraft is { } draft && draft.Slider == _videoQuickScaleSlider) CancelVideoStyleSliderDraft();
+        if (!_windowClosed) UpdateVideoCanvasControls();
+    }
+
+    private Task ChooseVideoQuickAspectAsync(RecordingAspect aspect) => UpdateTutorialVideoCanvas(aspect);
+
+    private Task UpdateTutorialVideoCanvas(RecordingAspect aspect) =>
+        ChangeVideoCanvasAsync(canvas => canvas with { Aspect = aspect, CustomSize = null });
+
+    private Task UpdateTutorialVideoCanvasBackground(RecordingCanvasBackground background) =>
+        ChangeVideoCanvasAsync(canvas => canvas.WithBackground(background, canvas.BackgroundImage));
+
+    private Task UpdateTutorialVideoCanvasFraming(bool fill) =>
+        ChangeVideoCanvasAsync(canvas => canvas with { FillsCanvas = fill });
+
+    /// <summary>Picks an image file and makes it the canvas background.</summary>
+    private Task ChooseCanvasImageAsync() => EditVideoCanvasAsync(ChooseImageVideoBackgroundAsync);
+
+    private bool IsCurrentTutorialVideoCanvasAction(long navigation) =>
+        !_windowClosed && navigation == _projectNavigationRevision && ShowingProjectVideo && _videoTrimState is not null;
+
+    private bool TryGetCurrentVideoTrimState(long navigation, out RecordingTrimState state)
+    {
+        state = _videoTrimState!;
+        return IsCurrentTutorialVideoCanvasAction(navigation);
+    }
+
+    /// <summary>Saves the video scale (null = automatic) while the same project view is still current.</summary>
+    private Task SetTutorialVideoCanvasScaleAsync(double? scale, long navigation) =>
+        IsCurrentTutorialVideoCanvasAction(navigation)
+            ? ChangeVideoCanvasAsync(canvas => canvas with { VideoScale = scale })
+            : Task.CompletedTask;
+
+    /// <summary>The scale a cached canvas suggestion proposes, if any.</summary>
+    private static double? VisibleStepSuggestion(RecordingCanvas? suggestion) => suggestion?.VideoScale;
 }
