@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -189,4 +190,105 @@ public sealed partial class MainWindow
 
     /// <summary>The scale a cached canvas suggestion proposes, if any.</summary>
     private static double? VisibleStepSuggestion(RecordingCanvas? suggestion) => suggestion?.VideoScale;
+
+    /// <summary>
+    /// Stages a picked audio file (track null) or downloads a catalog track beside the recording,
+    /// then saves it as the video's music. The staged file is removed unless the save took it.
+    /// </summary>
+    private async Task ImportVideoMusicAsync(RecordingMusicCatalogTrack? track)
+    {
+        if (!await RequireVideoEditingAccessAsync() || !CanEditVideoMusic || _videoMusicImport is not null
+            || _videoTrimState is not { } state || _openedProject is not { RecordingPath: { } recording } project) return;
+        string? selected = null;
+        if (track is null)
+        {
+            var picker = new global::Windows.Storage.Pickers.FileOpenPicker
+            {
+                SuggestedStartLocation = global::Windows.Storage.Pickers.PickerLocationId.MusicLibrary
+            };
+            foreach (var extension in RecordingMusicInput.Extensions) picker.FileTypeFilter.Add(extension);
+            WinRT.Interop.InitializeWithWindow.Initialize(picker, _windowHandle);
+            selected = (await picker.PickSingleFileAsync())?.Path;
+            if (selected is null || !CanEditVideoMusic || _videoMusicImport is not null
+                || !IsCurrentRecordingExportProject(project) || _videoTrimState != state) return;
+        }
+        var import = CancellationTokenSource.CreateLinkedTokenSource(_lifetimeCancellation.Token);
+        _videoMusicImport = import;
+        _downloadingVideoMusic = track is not null;
+        VideoMusicFeedback.Visibility = Visibility.Collapsed;
+        UpdateVideoMusicInspector();
+        string? staged = null;
+        try
+        {
+            var (audio, source, duration) = track is null
+                ? await RecordingMusicInput.StageAsync(selected!, recording, import.Token)
+                : await RecordingMusicInput.StageOnlineAsync(track, recording, import.Token);
+            staged = source.Path;
+            if (duration <= 0)
+            {
+                ShowVideoMusicMessage("VideoMusicCannotRead");
+                return;
+            }
+            if (!IsCurrentRecordingExportProject(project) || _videoTrimState != state) return;
+            if (await SaveVideoEditAsync(project, state with { Music = audio }, "VideoMusicFailed", true, true,
+                    error => ShowVideoMusicMessage("VideoMusicFailed", error ?? string.Empty), stagedMusic: staged,
+                    cancellationToken: import.Token))
+            {
+                staged = null;
+                ResetVideoMusicSelection();
+            }
+        }
+        catch (OperationCanceledException) when (import.IsCancellationRequested) { }
+        catch (Exception error) when (IsVideoEditError(error))
+        {
+            if (!_windowClosed) ShowVideoMusicMessage("VideoMusicFailed", error.Message);
+        }
+        finally
+        {
+            if (staged is not null) RecordingMusicInput.DeleteStaging(staged);
+            if (ReferenceEquals(_videoMusicImport, import))
+            {
+                _videoMusicImport = null;
+                _downloadingVideoMusic = false;
+            }
+            import.Dispose();
+            if (!_windowClosed) UpdateVideoMusicInspector();
+        }
+    }
+
+    /// <summary>
+    /// Loads a placed image or video into its canvas preview. A preview replaced or removed while
+    /// loading is left alone, and a player made for it is disposed.
+    /// </summary>
+    private async Task LoadVideoPlacementPreviewAsync(OpenedProject project, Guid id, PlacementPreview preview)
+    {
+        try
+        {
+            preview.File.RequireCurrent();
+            if (preview.Video is { } video)
+            {
+                var file = await global::Windows.Storage.StorageFile.GetFileFromPathAsync(preview.File.Path);
+                if (!IsCurrentPlacementPreview(project, id, preview)) return;
+                var source = global::Windows.Media.Core.MediaSource.CreateFromStorageFile(file);
+                // Placed audio is mixed into the main composition, so the preview player stays muted.
+                var player = new global::Windows.Media.Playback.MediaPlayer { IsMuted = true, AutoPlay = false, Source = source };
+                preview.Source = source;
+                preview.Player = player;
+                video.SetMediaPlayer(player);
+            }
+            else if (preview.Image is { } image)
+            {
+                var bytes = await System.IO.File.ReadAllBytesAsync(preview.File.Path, _lifetimeCancellation.Token);
+                preview.File.RequireCurrent();
+                if (!IsCurrentPlacementPreview(project, id, preview)) return;
+                image.Source = await CreateCanvasBitmapAsync(bytes, _lifetimeCancellation.Token);
+            }
+            if (IsCurrentPlacementPreview(project, id, preview)) preview.Ready = true;
+        }
+        catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested) { }
+        catch (Exception error) when (IsVideoEditError(error))
+        {
+            if (IsCurrentPlacementPreview(project, id, preview)) StatusText.Text = LicenseText("VideoMediaPreviewFailed");
+        }
+    }
 }
