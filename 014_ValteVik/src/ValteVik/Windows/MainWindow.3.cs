@@ -86,7 +86,7 @@ public sealed partial class MainWindow
     {
         try
         {
-            return await RecordingExportSource.CaptureOriginal(recording)
+            return await RecordingExportSource.CaptureOriginal(recording, true)
                 .ReadCapturedSpeechAsync(token).ConfigureAwait(false);
         }
         catch (RecordingExportSourceChangedException)
@@ -241,7 +241,7 @@ public sealed partial class MainWindow
     {
         if (_activeRecordingPreview is { Tutorial: not null } preview)
         {
-            RestoreOriginalRecording(preview, requestCamera: true);
+            RestoreOriginalRecording(preview);
             return;
         }
         if (_openedProject is { } project) await ShowBrowserTutorialPreviewAsync(project);
@@ -263,7 +263,7 @@ public sealed partial class MainWindow
             // A missing narration task or a null result is treated as a changed source.
             if (acceptedNarration is null || ReferenceEquals(narration = await acceptedNarration.WaitAsync(token).ConfigureAwait(false), null))
                 throw new BrowserNarrationSourceChangedException();
-            var source = RecordingExportSource.CaptureEdited(project, original, edits, token, narration: narration);
+            var source = RecordingExportSource.CaptureEdited(project, original, edits, token, expectedNarration: narration);
             var duration = source.ReadDuration(token);
             var preview = await RecordingTutorialPreview.LoadCapturedAsync(source, duration, token)
                 .ConfigureAwait(false) ?? throw new InvalidDataException("The project does not contain supported browser tutorial edits.");
@@ -313,7 +313,7 @@ public sealed partial class MainWindow
             {
                 music = RecordingMusicMix.Build(
                     musicFile, backgroundAudio, duration, trackDuration,
-                    timeline: timeline, sourceAudio: sourceAudio);
+                    default, timeline, sourceAudio: sourceAudio);
                 timeline = music.Timeline;
             }
         }
@@ -332,8 +332,8 @@ public sealed partial class MainWindow
         // so an abandoned build leaves it unset.
         _ = ShowRecordingPreviewAsync(project, (original, token) => RecordingCompositionPlayback.CreateMainTrackAsync(
             original, duration, timeline, token, music: music,
-            renderItems: state.Placements?.RenderItems(state.MediaLibrary, path, timeline, token),
-            mediaSourceAudio: hasMedia ? sourceAudio : null),
+            placedMedia: state.Placements?.RenderItems(state.MediaLibrary, path, timeline, token),
+            sourceAudio: hasMedia ? sourceAudio : null),
             play: false, cut: requested);
     }
 
@@ -507,7 +507,7 @@ public sealed partial class MainWindow
             // are not.
             _videoMusicPreviewNeedsRetry = preview.Tutorial is null;
         }
-        RestoreOriginalRecording(preview, requestCamera: false, message: LicenseText(error));
+        RestoreOriginalRecording(preview, failure: LicenseText(error));
         StatusText.Text = LicenseText(error);
         if (error == "VideoMusicSourceChanged")
         {
