@@ -256,7 +256,7 @@ public sealed partial class MainWindow
         // The narration task is captured once, so a later change to the editor field cannot switch
         // narration in the middle of a build.
         var acceptedNarration = _editorBrowserNarration;
-        return ShowRecordingPreviewAsync(project, async (original, token) =>
+        return ObserveRecordingPreviewAsync(async (original, token) =>
         {
             BrowserNarrationSource? narration;
             if (BrowserNarrationSource.IsUnavailable(project, edits)) throw new BrowserNarrationUnavailableException();
@@ -273,7 +273,7 @@ public sealed partial class MainWindow
             // meanwhile, the composition is disposed before the exception continues.
             try { source.RequireCurrent(); return composition; }
             catch { composition.Dispose(); throw; }
-        }, play: play);
+        }, project, play, null);
     }
 
     private void EnsureCutPreview()
@@ -330,11 +330,11 @@ public sealed partial class MainWindow
             { _clipPreviewRevision = requested; if (_activeRecordingPreview is { Tutorial: null } activeOriginal) RestoreOriginalRecording(activeOriginal); return; }
         // Not awaited. The revision is passed along and stored only when the preview is applied,
         // so an abandoned build leaves it unset.
-        _ = ShowRecordingPreviewAsync(project, (original, token) => RecordingCompositionPlayback.CreateMainTrackAsync(
+        _ = ObserveRecordingPreviewAsync((original, token) => RecordingCompositionPlayback.CreateMainTrackAsync(
             original, duration, timeline, token, music: music,
             placedMedia: state.Placements?.RenderItems(state.MediaLibrary, path, timeline, token),
             sourceAudio: hasMedia ? sourceAudio : null),
-            play: false, cut: requested);
+            project, false, requested);
     }
 
     private CutPreviewRevision? CurrentCutPreviewRevision()

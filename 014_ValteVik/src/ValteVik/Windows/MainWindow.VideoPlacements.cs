@@ -39,7 +39,7 @@ namespace ValteVik.Windows
                 // A first interaction with a rectangle should reveal its
                 // controls without immediately changing the layout or video.
                 SetVideoInspector(VideoInspector.Media);
-                SelectVideoPlacement(before);
+                SelectVideoPlacement(before, false);
                 return;
             }
             // Without capture, moves and the release outside the host would be missed, so no
@@ -55,7 +55,7 @@ namespace ValteVik.Windows
             _videoPlacementGesture = new PlacementGesture(host, args.Pointer.PointerId,
                 point, draft, draft, preview.Asset, preview.File)
             { Resize = resize };
-            SelectVideoPlacement(before);
+            SelectVideoPlacement(before, false);
         }
 
         private void MoveVideoPlacementDrag(object sender, PointerRoutedEventArgs args)
