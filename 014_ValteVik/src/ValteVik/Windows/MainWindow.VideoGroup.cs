@@ -291,4 +291,19 @@ public sealed partial class MainWindow
             if (IsCurrentPlacementPreview(project, id, preview)) StatusText.Text = LicenseText("VideoMediaPreviewFailed");
         }
     }
+
+    /// <summary>Shows a dialog on this window's root; a closed window shows nothing.</summary>
+    private async Task<ContentDialogResult> ShowContentDialogAsync(ContentDialog dialog)
+    {
+        if (_windowClosed || RootLayout.XamlRoot is not { } root) return ContentDialogResult.None;
+        dialog.XamlRoot ??= root;
+        dialog.RequestedTheme = RootLayout.ActualTheme;
+        return await dialog.ShowAsync();
+    }
+
+    private void InitializeWindowPicker(object picker) => WinRT.Interop.InitializeWithWindow.Initialize(picker, _windowHandle);
+
+    /// <summary>A file's size in bytes, read from its basic properties.</summary>
+    private static async Task<ulong> ItemLengthAsync(global::Windows.Storage.StorageFile file) =>
+        (await file.GetBasicPropertiesAsync()).Size;
 }
