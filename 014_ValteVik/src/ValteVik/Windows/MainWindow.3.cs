@@ -86,7 +86,7 @@ public sealed partial class MainWindow
     {
         try
         {
-            return await RecordingExportSource.CaptureOriginal(recording)
+            return await RecordingExportSource.CaptureOriginal(recording, true)
                 .ReadCapturedSpeechAsync(token).ConfigureAwait(false);
         }
         catch (RecordingExportSourceChangedException)
@@ -241,7 +241,7 @@ public sealed partial class MainWindow
     {
         if (_activeRecordingPreview is { Tutorial: not null } preview)
         {
-            RestoreOriginalRecording(preview, requestCamera: true);
+            RestoreOriginalRecording(preview);
             return;
         }
         if (_openedProject is { } project) await ShowBrowserTutorialPreviewAsync(project);
@@ -256,14 +256,14 @@ public sealed partial class MainWindow
         // The narration task is captured once, so a later change to the editor field cannot switch
         // narration in the middle of a build.
         var acceptedNarration = _editorBrowserNarration;
-        return ShowRecordingPreviewAsync(project, async (original, token) =>
+        return ObserveRecordingPreviewAsync(async (original, token) =>
         {
             BrowserNarrationSource? narration;
             if (BrowserNarrationSource.IsUnavailable(project, edits)) throw new BrowserNarrationUnavailableException();
             // A missing narration task or a null result is treated as a changed source.
             if (acceptedNarration is null || ReferenceEquals(narration = await acceptedNarration.WaitAsync(token).ConfigureAwait(false), null))
                 throw new BrowserNarrationSourceChangedException();
-            var source = RecordingExportSource.CaptureEdited(project, original, edits, token, narration: narration);
+            var source = RecordingExportSource.CaptureEdited(project, original, edits, token, expectedNarration: narration);
             var duration = source.ReadDuration(token);
             var preview = await RecordingTutorialPreview.LoadCapturedAsync(source, duration, token)
                 .ConfigureAwait(false) ?? throw new InvalidDataException("The project does not contain supported browser tutorial edits.");
@@ -273,7 +273,7 @@ public sealed partial class MainWindow
             // meanwhile, the composition is disposed before the exception continues.
             try { source.RequireCurrent(); return composition; }
             catch { composition.Dispose(); throw; }
-        }, play: play);
+        }, project, play, null);
     }
 
     private void EnsureCutPreview()
@@ -313,7 +313,7 @@ public sealed partial class MainWindow
             {
                 music = RecordingMusicMix.Build(
                     musicFile, backgroundAudio, duration, trackDuration,
-                    timeline: timeline, sourceAudio: sourceAudio);
+                    default, timeline, sourceAudio: sourceAudio);
                 timeline = music.Timeline;
             }
         }
@@ -330,11 +330,11 @@ public sealed partial class MainWindow
             { _clipPreviewRevision = requested; if (_activeRecordingPreview is { Tutorial: null } activeOriginal) RestoreOriginalRecording(activeOriginal); return; }
         // Not awaited. The revision is passed along and stored only when the preview is applied,
         // so an abandoned build leaves it unset.
-        _ = ShowRecordingPreviewAsync(project, (original, token) => RecordingCompositionPlayback.CreateMainTrackAsync(
+        _ = ObserveRecordingPreviewAsync((original, token) => RecordingCompositionPlayback.CreateMainTrackAsync(
             original, duration, timeline, token, music: music,
-            renderItems: state.Placements?.RenderItems(state.MediaLibrary, path, timeline, token),
-            mediaSourceAudio: hasMedia ? sourceAudio : null),
-            play: false, cut: requested);
+            placedMedia: state.Placements?.RenderItems(state.MediaLibrary, path, timeline, token),
+            sourceAudio: hasMedia ? sourceAudio : null),
+            project, false, requested);
     }
 
     private CutPreviewRevision? CurrentCutPreviewRevision()
@@ -507,7 +507,7 @@ public sealed partial class MainWindow
             // are not.
             _videoMusicPreviewNeedsRetry = preview.Tutorial is null;
         }
-        RestoreOriginalRecording(preview, requestCamera: false, message: LicenseText(error));
+        RestoreOriginalRecording(preview, failure: LicenseText(error));
         StatusText.Text = LicenseText(error);
         if (error == "VideoMusicSourceChanged")
         {
