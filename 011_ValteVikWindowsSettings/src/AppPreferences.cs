@@ -90,6 +90,7 @@ public sealed record AppPreferences
     public bool GenerateTranscriptByDefault { get; init; }
     /// <summary>Speech language tag last chosen for captions; null means automatic. The recording panel sets it in place.</summary>
     public string? PreferredSpeechLanguage { get; set; }
+    public string? CameraId { get; init; }
 
     /// <summary>The preferences AppPreferencesStore loaded or saved last.</summary>
     public static AppPreferences Current { get; internal set; } = new();

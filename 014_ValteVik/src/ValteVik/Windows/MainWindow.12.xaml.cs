@@ -189,7 +189,7 @@ public sealed partial class MainWindow
         var opened = ReadEditorRecording(project, token);
         var narration = await ReadEditorNarrationAsync(project, token);
         var source = await Task.Run(() => RecordingExportSource.CaptureEdited(
-            project, recording, edits, token, opened: opened, narration: narration), token);
+            project, recording, edits, token, openedRecording: opened, expectedNarration: narration), token);
         // Contents are confirmed before the source is returned to any export path.
         await source.ConfirmContentsAsync(token);
         return source;

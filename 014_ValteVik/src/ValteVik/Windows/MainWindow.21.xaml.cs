@@ -225,7 +225,7 @@ public sealed partial class MainWindow : Window
     {
         // This is a reentry guard: a second open is ignored while one is in flight or while
         // recording work runs.
-        if (!CanOpenLibraryProject(false) || _recordingState.IsWorking || _openingScreenshotReply)
+        if (!CanOpenLibraryProject(false) || !_recordingState.CanStart || _openingScreenshotReply)
         {
             return;
         }

@@ -118,7 +118,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             }
             // Selection may have changed during any await, so the render is checked again before
             // each step that uses or commits its result.
-            if (fingerprint is null || !IsCurrentSelectedRender()) return;
+            if (fingerprint is null || !IsCurrentSelectedRender(stepID, version)) return;
             await using var verified = await fingerprint.OpenVerifiedAsync(screenshotPath, token);
             var rendered = await Task.Run(
                 () => ProjectPreviewRenderer.RenderVerified(
@@ -126,11 +126,11 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             // A draft render is dropped if its background fingerprint no longer matches the last
             // committed full render, so a draft never paints over a screenshot that has since
             // changed.
-            if (!IsCurrentSelectedRender() || draft is not null &&
+            if (!IsCurrentSelectedRender(stepID, version) || draft is not null &&
                 rendered.Fingerprint != _selectedStepBackground) return;
             var preview = rendered.Preview;
             var image = await ScreenshotPreviewImages.DecodeAsync(preview.Bytes);
-            if (!IsCurrentSelectedRender()) return;
+            if (!IsCurrentSelectedRender(stepID, version)) return;
             _selectedStepFingerprint = fingerprint;
             if (draft is null) _selectedStepBackground = rendered.Fingerprint;
             _selectedStepVisibleBounds = preview.VisibleBounds;
@@ -147,7 +147,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         {
             // Failures are reported only for full renders that are still current; a failed draft
             // leaves the last preview in place.
-            if (draft is null && IsCurrentSelectedRender())
+            if (draft is null && IsCurrentSelectedRender(stepID, version))
             {
                 if (UsingProjectStepBatchActions)
                     UpdateProjectCanvasPlaceholder(PrimaryProjectStepRow(), false);
@@ -306,13 +306,12 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             {
                 Manifest = saved,
                 ScreenshotPaths = ProjectImporter.ResolveScreenshotPaths(
-                    current.ProjectDirectory, saved, verifyMediaVersions: true
+                    current.ProjectDirectory, saved
                 ),
                 EvidencePaths = ProjectImporter.ResolveEvidencePaths(
                     current.ProjectDirectory, saved,
                     saved.RecordingFile is not null,
-                    current.VerifiedRecordingDuration,
-                    verifyMediaVersions: true
+                    current.VerifiedRecordingDuration
                 )
             };
             source.RemoveAt(source.Count - 1);
@@ -461,7 +460,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         {
             if (!ExportVideoButton.IsEnabled) return;
             args.Handled = true;
-            await ExportEditedVideoAsync();
+            await ExportEditedVideoAsync(subtitles: false);
             return;
         }
         if (!ExportProjectButton.IsEnabled) return;
@@ -496,7 +495,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             // does not change the selected step.
             if (sender.PlaybackState is MediaPlaybackState.Playing)
             {
-                FollowVideoTimeline(playback);
+                FollowVideoTimeline(playback, false);
                 FollowVideoStepAt(source);
             }
         });

@@ -126,7 +126,7 @@ public sealed partial class MainWindow
                     speech is not null)
                 {
                     _playbackCaptions = speech;
-                    UpdateRecordingSpeech(enabled: true);
+                    UpdateRecordingSpeech(refreshedSource: true);
                     UpdatePlaybackOverlays();
                 }
             }

@@ -117,8 +117,8 @@ public sealed partial class MainWindow : Window
         hideItem.Click += async (_, _) =>
             await RunEditAsync(
                 hide
-                    ? DocumentStepEdit.PreventStepGeneration
-                    : DocumentStepEdit.AllowStepGeneration
+                    ? DocumentStepEdit.Skip
+                    : DocumentStepEdit.Include
             );
         menu.Items.Add(hideItem);
 
@@ -304,8 +304,8 @@ public sealed partial class MainWindow : Window
         }
 
         AddBatchAction("ProjectStepMenu.RotateSelection", DocumentStepEdit.RotateScreenshot);
-        AddBatchAction("ProjectStepMenu.HideSelection", DocumentStepEdit.PreventStepGeneration);
-        AddBatchAction("ProjectStepMenu.IncludeSelection", DocumentStepEdit.AllowStepGeneration);
+        AddBatchAction("ProjectStepMenu.HideSelection", DocumentStepEdit.Skip);
+        AddBatchAction("ProjectStepMenu.IncludeSelection", DocumentStepEdit.Include);
         AddBatchAction("ProjectStepMenu.DeleteSelection", DocumentStepEdit.Delete);
         AddBatchAction("ProjectStepMenu.PixelateSelection", DocumentStepEdit.AdjustPixelate);
         AddBatchAction("ProjectStepMenu.RaysSelection", DocumentStepEdit.AdjustRay);

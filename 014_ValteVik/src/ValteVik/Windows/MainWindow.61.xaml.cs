@@ -219,7 +219,7 @@ public sealed partial class MainWindow : Window
                 HorizontalContentAlignment = HorizontalAlignment.Stretch,
                 IsEnabled = false,
                 AccessKey = key,
-                Content = OnboardingPanel(LicenseText(key), description)
+                Content = OnboardingCheckContent(LicenseText(key), description)
             };
             // With a description, the accessible name reads "title. description".
             AutomationProperties.SetName(item, description is null
@@ -230,7 +230,7 @@ public sealed partial class MainWindow : Window
     }
 
     private async Task ShowScreenshotTrashFailureAsync(
-        DocumentImportResult failure,
+        AppOperationFailure failure,
         string details)
     {
         var title = LicenseText("ScreenshotTrashFailed");

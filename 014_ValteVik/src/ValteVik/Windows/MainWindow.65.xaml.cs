@@ -62,7 +62,7 @@ public sealed partial class MainWindow : Window
 
         // Captured so that each CanContinueProjectExport check after an await can tell whether the
         // user moved to another project or step in the meantime.
-        int navigation = _projectNavigationRevision;
+        long navigation = _projectNavigationRevision;
         _sharingProjectScreenshot = true;
         CancellationToken token = _lifetimeCancellation.Token;
         // The on-screen fingerprint and background are passed as evidence only when the requested
@@ -122,7 +122,7 @@ public sealed partial class MainWindow : Window
 
                     // Copying the PNG bytes runs off the UI thread. The image stream must stay
                     // open until the clipboard publish below completes.
-                    byte[] pngBytes = await Task.Run(() => delivery.CopyPngBytes(), token);
+                    byte[] pngBytes = await Task.Run(() => delivery.RenderPngAsync(CurrentExportEntitlement, token), token);
                     using IRandomAccessStream image = await ScreenshotPreviewImages.OpenPngStreamAsync(pngBytes);
                     DataPackage package = new();
                     package.SetBitmap(RandomAccessStreamReference.CreateFromStream(image));

@@ -75,7 +75,7 @@ public sealed partial class MainWindow
         try
         {
             var items = BindProjectStepItems(current, true);
-            var matchingSelection = items.FirstOrDefault(item => item.CommentSequenceId == selected?.CommentSequenceId);
+            var matchingSelection = items.FirstOrDefault(item => item.Id == selected?.Id);
             // Falls back to the first row when the previous selection was filtered out, or to null
             // when the list is empty.
             SelectProjectStep(matchingSelection ?? items.FirstOrDefault());
@@ -144,7 +144,7 @@ public sealed partial class MainWindow
             // If the dialog is already gone when rendering ends, this continuation disposes a
             // finished attachment and reads any exception so it is not left unobserved. Unwrap
             // hands the original outcome to the await below.
-            render = CreateTutorialWebShareAttachmentAsync(project, false, token).ContinueWith(task =>
+            render = TutorialWebShareAttachment.PrepareAsync(project, token, preparation.Token).ContinueWith(task =>
             {
                 renderFinished = true;
                 if (dismissed)

@@ -387,7 +387,7 @@ public sealed partial class MainWindow
                 }
                 // Both parts are always present, joined by a separator. Trim only removes
                 // whitespace at the ends.
-                view.Status.Text = (LicenseText(status.CameraReady ? "OnboardingCameraReady" : "PermReasonCameraUnavailable")
+                view.Microphone.Text = (LicenseText(status.CameraReady ? "OnboardingCameraReady" : "PermReasonCameraUnavailable")
                     + "  ·  " + LicenseText(status.MicrophoneReady ? "OnboardingMicrophoneReady" : "PermReasonMicrophoneUnavailable")).Trim();
                 // The camera-check button appears only when a camera exists but is not yet ready.
                 // A missing device or a ready camera hides it.

@@ -1,0 +1,168 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using ValteVik.Windows.Export;
+using ValteVik.Windows.Integrations;
+using ValteVik.Windows.Services;
+using Windows.System;
+
+namespace ValteVik.Windows;
+
+// Capture, screenshot-library, onboarding and studio members the capture-group callers use.
+public sealed partial class MainWindow
+{
+    private string? _pendingScreenshotCapture;
+
+    private ScreenshotCardSelection _screenshotLibraryFilter => new(ScreenshotCards);
+
+    private IEnumerable<ScreenshotLibraryCard> _screenshotCards =>
+        ScreenshotCards.Items.OfType<ScreenshotLibraryCard>();
+
+    private IEnumerable<ProjectStepItem> _screenshotThumbnails =>
+        ProjectStepList.Items.OfType<ProjectStepItem>();
+
+    private bool IsCaptureInvocation => _pendingScreenshotCapture is not null;
+
+    private bool EditingRecordingStep => _recordingStepEdit is not null;
+
+    private void SetBusy(bool busy)
+    {
+        LibraryScopeList.IsEnabled = !busy;
+        ScreenshotCards.IsEnabled = !busy;
+    }
+
+    private void CompleteCaptureFeedback(bool fromCapture, bool opened)
+    {
+        if (!fromCapture) return;
+        _pendingScreenshotCapture = null;
+        if (!opened && !_windowClosed) StatusText.Text = LicenseText("ScreenshotCaptureFailed");
+    }
+
+    private async Task ShowLibraryOpenUnavailableAsync(Exception exception)
+    {
+        if (_windowClosed || RootLayout.XamlRoot is not { } root) return;
+        var dialog = new ContentDialog
+        {
+            XamlRoot = root,
+            Title = LicenseText("LibraryOpenFailed", exception.Message),
+            CloseButtonText = LicenseText("TutorialUpdateOK"),
+            DefaultButton = ContentDialogButton.Close
+        };
+        await dialog.ShowAsync();
+    }
+
+    private async Task ReturnScreenshotToLibraryAsync(Guid replyId)
+    {
+        await ShowScreenshotLibraryAsync(false);
+        _screenshotLibraryFilter.SelectOnly(_screenshotCards.Where(card => card.Item.Id == replyId));
+    }
+
+    private async Task ShowScreenshotLibraryAsync(bool onlyIfChanged)
+    {
+        ShowMainWindow();
+        LibraryScopeList.SelectedItem = LibraryScopeList.Items.OfType<ListViewItem>()
+            .FirstOrDefault(item => item.Tag is LibraryFixedScope.Screenshots) ?? LibraryScopeList.SelectedItem;
+        PresentScreenshotLibraryScope();
+        await RefreshScreenshotLibraryAsync(onlyIfChanged);
+    }
+
+    private void RefreshLicenseStatus() => RefreshLicensePresentationIfChanged();
+
+    private void CaptureCommandChanged() => SetCaptureEntryEnabled(_recordingState.CanStart && !_captureSetupOpen);
+
+    private void ScreenshotLibrarySelectionChanged()
+    {
+        if (!_windowClosed) UpdateScreenshotLibraryCaptureLabels();
+    }
+
+    private async Task<bool> ConfirmRejectionAsync(XamlRoot root, string title, string message, string action)
+    {
+        var dialog = new ContentDialog
+        {
+            XamlRoot = root,
+            Title = title,
+            Content = new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap },
+            PrimaryButtonText = action,
+            CloseButtonText = LicenseText("Cancel"),
+            DefaultButton = ContentDialogButton.Close
+        };
+        return await dialog.ShowAsync() == ContentDialogResult.Primary;
+    }
+
+    private async Task DrainContextualSaveTasksAsync(IReadOnlySet<Guid> ids)
+    {
+        foreach (var id in ids)
+            if (_screenshotReplies.TryGetValue(id, out var editor)) await editor.SaveBeforeClosingAsync();
+    }
+
+    private bool CanOpenLibraryProject(bool requireVisibleLibrary) =>
+        IsProjectNavigationIdle() && (!requireVisibleLibrary || LibraryPanel.Visibility == Visibility.Visible);
+
+    private bool IsCurrentSelectedRender(Guid stepId, int version) =>
+        !_windowClosed && version == _stepPreviewVersion && PrimaryProjectStepRow()?.Id == stepId;
+
+    private async Task<string> ConnectGoogleDriveAsync(CancellationToken token)
+    {
+        try
+        {
+            await _googleDrive.ConnectAsync((uri, cancel) => Launcher.LaunchUriAsync(uri).AsTask(cancel),
+                DriveCallbackText(), token);
+            return LicenseText("DriveDocumentConnected");
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested)
+        {
+            return LicenseText("DriveAccountSetupCancelled");
+        }
+        catch (GoogleDriveConnectionException error)
+        {
+            return GoogleDriveErrorText(error);
+        }
+    }
+
+    private void ApplyCaptureMode() => ApplyCaptureSettings(_preferences.Capture);
+
+    private Task ApplyCaptureShortcutsAsync(bool warnIfUnavailable)
+    {
+        _captureNativeHotkeys.Registration.Initialize(EnabledCaptureHotkeys(_preferences));
+        PublishActiveCaptureHotkeys();
+        ApplyCaptureHotkeySettings();
+        if (warnIfUnavailable && _captureNativeHotkeys.Registration.Unavailable.Count > 0)
+            StatusText.Text = LicenseText("CaptureHotkeyUnavailableSummary");
+        return Task.CompletedTask;
+    }
+
+    private static StackPanel OnboardingCheckContent(string title, string? description)
+    {
+        var panel = new StackPanel { Spacing = 2 };
+        panel.Children.Add(new TextBlock { Text = title, TextWrapping = TextWrapping.Wrap });
+        if (description is not null)
+            panel.Children.Add(new TextBlock { Text = description, Opacity = .75, FontSize = 12, TextWrapping = TextWrapping.Wrap });
+        return panel;
+    }
+
+    /// <summary>A resource key for a device failure: permission, missing device, or the given key.</summary>
+    private static string DiagnosticText(string key, Exception error) =>
+        CaptureMediaPrivacy.IsPermissionDenied(error) ? "CaptureCameraPermission"
+        : error is FileNotFoundException or System.Runtime.InteropServices.COMException ? "CaptureCameraUnavailable"
+        : key;
+
+    /// <summary>PNG is free; the other reply formats need screenshot Pro access.</summary>
+    private async Task<bool> ConfirmPaidReplyFormatOverwriteAsync(ScreenshotReplyFormat format, int screenshotCount)
+    {
+        if (format == ScreenshotReplyFormat.Png || CurrentExportEntitlement().AllowsScreenshotProFeatures()) return true;
+        await ShowLicenseCenterAsync(LicenseText("ScreenshotProFeature", ScreenshotReplyFormats.Title(format)),
+            entitlementOnly: false);
+        return CurrentExportEntitlement().AllowsScreenshotProFeatures();
+    }
+
+    private async Task ShowVisiblePlaybackDialogAsync(ContentDialog dialog)
+    {
+        if (_applicationMenuDialogOpen || _licenseDialogOpen || _windowClosed) return;
+        _applicationMenuDialogOpen = true;
+        try { await dialog.ShowAsync(); }
+        finally { _applicationMenuDialogOpen = false; }
+    }
+
+    private static bool IsKeyPressed(VirtualKey key) =>
+        (Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(key)
+            & global::Windows.UI.Core.CoreVirtualKeyStates.Down) != 0;
+}
