@@ -57,7 +57,7 @@ public sealed partial class MainWindow
         if (ShowingScreenshotLibrary && !fromNotificationArea
             && tutorialOriginal is null)
         {
-            await CaptureScreenshotReplyAsync(suppressLauncherReturn: false);
+            await CaptureScreenshotReplyAsync();
             return;
         }
         // An explicit mode wins. Notification-area launches ignore the library filter and fall
@@ -185,7 +185,7 @@ public sealed partial class MainWindow
 
         token.ThrowIfCancellationRequested();
         return CanStartUpdateInstall()
-            && await RevealFileInExplorerAsync(file)
+            && await RevealFileInExplorerAsync(file, token)
             ? "SettingsUpdatesInstallerInExplorer"
             : null;
     }

@@ -11,6 +11,8 @@ namespace ValteVik.Windows;
 public sealed partial class MainWindow
 {
     private string? _pendingScreenshotCapture;
+    /// <summary>Margin of the playback caption and key badges from the video edge.</summary>
+    private const double PlaybackBadgeOffset = 12;
 
     private ScreenshotCardSelection _screenshotLibraryFilter => new(ScreenshotCards);
 
@@ -149,9 +151,9 @@ public sealed partial class MainWindow
     private async Task<bool> ConfirmPaidReplyFormatOverwriteAsync(ScreenshotReplyFormat format, int screenshotCount)
     {
         if (format == ScreenshotReplyFormat.Png || CurrentExportEntitlement().AllowsScreenshotProFeatures()) return true;
-        await ShowLicenseCenterAsync(LicenseText("ScreenshotProFeature", ScreenshotReplyFormats.Title(format)),
-            entitlementOnly: false);
-        return CurrentExportEntitlement().AllowsScreenshotProFeatures();
+        return await ShowLicenseCenterAsync(LicenseText("ScreenshotProFeature", ScreenshotReplyFormats.Title(format)),
+            false, false, ExportEntitlementPolicy.AllowsScreenshotProFeatures)
+            && CurrentExportEntitlement().AllowsScreenshotProFeatures();
     }
 
     private async Task ShowVisiblePlaybackDialogAsync(ContentDialog dialog)
