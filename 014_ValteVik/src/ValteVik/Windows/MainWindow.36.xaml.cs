@@ -121,14 +121,14 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             if (fingerprint is null || !IsCurrentSelectedRender(stepID, version)) return;
             await using var verified = await fingerprint.OpenVerifiedAsync(screenshotPath, token);
             var rendered = await Task.Run(
-                () => ProjectPreviewRenderer.RenderVerified(
-                    verified, step, style, step.ExportProfile), token);
+                () => ScreenshotPngExporter.RenderEditorArtworkAsync(
+                    verified, step, style, project.ProjectDirectory, token), token);
             // A draft render is dropped if its background fingerprint no longer matches the last
             // committed full render, so a draft never paints over a screenshot that has since
             // changed.
             if (!IsCurrentSelectedRender(stepID, version) || draft is not null &&
                 rendered.Fingerprint != _selectedStepBackground) return;
-            var preview = rendered.Preview;
+            var preview = rendered.Artwork;
             var image = await ScreenshotPreviewImages.DecodeAsync(preview.Bytes);
             if (!IsCurrentSelectedRender(stepID, version)) return;
             _selectedStepFingerprint = fingerprint;
