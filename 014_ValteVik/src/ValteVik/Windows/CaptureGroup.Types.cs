@@ -1,7 +1,9 @@
 using Microsoft.UI.Xaml.Controls;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Security.Authorization.AppCapabilityAccess;
+using ValteVik.Contracts;
 using ValteVik.Windows.Export;
+using ValteVik.Windows.Project;
 
 namespace ValteVik.Windows;
 
@@ -94,6 +96,51 @@ internal static class ProductLauncher
             or System.Runtime.InteropServices.COMException or UnauthorizedAccessException)
         {
             return false;
+        }
+    }
+}
+
+/// <summary>Quarter turn left of one reply step's screenshot, written as a new image with the step's geometry turned.</summary>
+internal static class ScreenshotReplyRotation
+{
+    public static async Task<SavedScreenshotReplySteps> RotateScreenshotReplyStepImageLeftAsync(this ProjectLibrary library,
+        ProjectLibraryItem item, Guid stepId, string? screenshotFile, ProjectFileFingerprint expected, CancellationToken token)
+    {
+        var images = Path.Combine(Path.GetDirectoryName(item.ManifestPath)!, "images");
+        var source = Path.Combine(images, screenshotFile ?? throw new InvalidDataException("The step has no screenshot."));
+        var before = (await library.OpenScreenshotReplyAsync(item, token)).Manifest.Steps.ToList();
+        if (before.FirstOrDefault(step => step.Id == stepId && step.ScreenshotFile == screenshotFile) is not { } step
+            || ProjectMediaVersion.Read(source) != expected.Version)
+            throw new ProjectPackageSourceChangedException();
+        var (bytes, _, _) = await ScreenshotPngExporter.RotateLeftAsync(source, token);
+        var name = Guid.NewGuid().ToString("N") + ".png";
+        var written = Path.Combine(images, name);
+        await File.WriteAllBytesAsync(written, bytes, token);
+        // Frame-relative (u, v) turns to (v, W - u); the frame keeps its origin and swaps its sides.
+        var f = step.DisplayFrame;
+        LogicalPoint Turn(LogicalPoint p) => new(f.X + (p.Y - f.Y), f.Y + f.Width - (p.X - f.X));
+        LogicalPoint? TurnOptional(LogicalPoint? p) => p is { } point ? Turn(point) : null;
+        var rotated = step with
+        {
+            ScreenshotFile = name,
+            DisplayFrame = new LogicalRect(f.X, f.Y, f.Height, f.Width),
+            CustomCrop = step.CustomCrop is { } c ? new LogicalRect(f.X + (c.Y - f.Y), f.Y + f.Width - (c.X - f.X) - c.Width, c.Height, c.Width) : null,
+            ActionPoint = TurnOptional(step.ActionPoint),
+            DragEndPoint = TurnOptional(step.DragEndPoint),
+            ClickHighlightPoint = TurnOptional(step.ClickHighlightPoint),
+            Annotations = step.Annotations.Select(mark => mark with { Start = Turn(mark.Start), End = Turn(mark.End) }).ToList()
+        };
+        var artwork = new Dictionary<string, ProjectFileFingerprint> { [screenshotFile] = expected };
+        try
+        {
+            var project = await library.RestoreScreenshotReplyStepsAsync(item, before,
+                before.Select(current => current.Id == stepId ? rotated : current).ToList(), token, artwork);
+            return new SavedScreenshotReplySteps(project, before, [rotated], artwork);
+        }
+        catch
+        {
+            File.Delete(written);
+            throw;
         }
     }
 }
