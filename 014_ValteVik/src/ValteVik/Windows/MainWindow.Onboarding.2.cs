@@ -173,6 +173,20 @@ public sealed partial class MainWindow
         root.Children.Add(preview);
         OnboardingDetails.Children.Add(root);
 
+        // The gesture callout names the example step's target beside its highlight.
+        var gestureText = new TextBlock { Foreground = new SolidColorBrush(Microsoft.UI.Colors.White), FontSize = 16 };
+        var showcaseGesturePopup = new Popup
+        {
+            Child = new Border
+            {
+                Padding = new Thickness(8, 4, 8, 4),
+                CornerRadius = new CornerRadius(4),
+                Background = new SolidColorBrush(global::Windows.UI.Color.FromArgb(230, 32, 32, 32)),
+                Child = gestureText
+            },
+            IsOpen = mark.IsChecked == true
+        };
+        frame.Children.Add(showcaseGesturePopup);
         var selected = Showcase.Guide;
         var configuring = false;
         var revision = 0;
@@ -237,8 +251,7 @@ public sealed partial class MainWindow
         // timeline and the step picker always refer to the same step.
         playback.ValueChanged += (_, _) =>
         {
-            var step = ValteVik.Windows.Project.RecordingTutorialPreview
-                .Closest((int)Math.Round(playback.Value), 0, selector.Items.Count - 1);
+            var step = Math.Clamp((int)Math.Round(playback.Value), 0, Math.Max(0, selector.Items.Count - 1));
             if (selector.SelectedIndex != step)
             {
                 selector.SelectedIndex = step;
@@ -257,7 +270,67 @@ public sealed partial class MainWindow
             OnboardingPage.Edit => Showcase.Video,
             _ => Showcase.Guide
         });
+
+        // Fills the example for a tab; the step last shown on that tab is selected again.
+        void ShowShowcase(Showcase kind)
+        {
+            configuring = true;
+            try
+            {
+                if (selector.SelectedIndex >= 0) selectedExamples[selected] = selector.SelectedIndex;
+                selected = kind;
+                foreach (var (key, button) in buttons) button.IsChecked = key == kind;
+                title.Text = labels[kind];
+                exampleTitle.Text = kind == Showcase.Capture ? LicenseText("OnboardingCaptureTarget") : sample.Name;
+                selector.Items.Clear();
+                foreach (var item in kind == Showcase.Capture ? targets : sample.Steps.Select(step => step.Title))
+                    selector.Items.Add(item);
+                mark.Visibility = kind == Showcase.Reply ? Visibility.Visible : Visibility.Collapsed;
+                captureSequence.Visibility = captureSaved.Visibility =
+                    kind == Showcase.Capture ? Visibility.Visible : Visibility.Collapsed;
+                videoTimeline.Visibility = kind == Showcase.Video ? Visibility.Visible : Visibility.Collapsed;
+                formats.Text = LicenseText(kind == Showcase.Reply ? "ShowcaseScreenshotReplyDetail" : "ShowcaseSteps");
+                displayedStep = null;
+                selector.SelectedIndex = Math.Min(selectedExamples.GetValueOrDefault(kind, 0), selector.Items.Count - 1);
+            }
+            finally { configuring = false; }
+            DisplayShowcaseStep();
+        }
+
+        // Draws the selected example step: its screenshot, the numbered highlight at its action
+        // point (the example's 1440x900 frame at half scale) and its caption.
+        async void DisplayShowcaseStep()
+        {
+            var index = Math.Min(selector.SelectedIndex, sample.Steps.Count - 1);
+            if (configuring || index < 0 || displayedStep == index) return;
+            displayedStep = index;
+            playback.Value = index;
+            var step = sample.Steps[index];
+            var (x, y) = index switch { 0 => (136d, 77d), 1 => (360d, 215d), _ => (595d, 395d) };
+            stepNumber.Text = (index + 1).ToString(System.Globalization.CultureInfo.CurrentCulture);
+            SetShowcaseHighlight(highlight, new global::Windows.Foundation.Rect(x - 20, y - 20, 40, 40), 20,
+                global::Windows.UI.Color.FromArgb(255, 0xEC, 0x30, 0x13));
+            gestureText.Text = step.Target;
+            Canvas.SetLeft(showcaseGesturePopup, x + 26);
+            Canvas.SetTop(showcaseGesturePopup, y - 14);
+            caption.Text = selected == Showcase.Capture ? LicenseText("ShowcaseDemoStep") : step.Caption;
+            var current = ++revision;
+            var bitmap = new Microsoft.UI.Xaml.Media.Imaging.BitmapImage();
+            await using (var artwork = ExampleProjectCatalog.OpenArtwork(sample.Locale, index + 1))
+            {
+                var buffer = new MemoryStream();
+                await artwork.CopyToAsync(buffer);
+                buffer.Position = 0;
+                await bitmap.SetSourceAsync(System.IO.WindowsRuntimeStreamExtensions.AsRandomAccessStream(buffer));
+            }
+            // A newer step or tab replaced this one while the image loaded.
+            if (current == revision) image.Source = bitmap;
+        }
     }
+
+    /// <summary>One line of the capture sequence in the onboarding example.</summary>
+    private string OnboardingCaptureSequenceStep(int value) =>
+        $"{value}. {LicenseText(value == 1 ? "OnboardingCaptureTarget" : "CaptureStart")}";
 
     /// <summary>Builds the video timeline strip below the playback slider.</summary>
     private static StackPanel OnboardingVideoTimeline(
