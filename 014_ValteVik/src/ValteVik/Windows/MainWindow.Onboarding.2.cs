@@ -546,7 +546,7 @@ public sealed partial class MainWindow
             // video, so the badge starts inside the video and not in the letterbox band above it.
             offset.Height = canvas.IsOriginal
                 ? new GridLength(
-                    PlaybackBadgeOffset + (bounds?.Top ?? 0),
+                    PlaybackBadgeOffset + (bounds?.Y ?? 0),
                     GridUnitType.Pixel)
                 : new GridLength(
                     PlaybackBadgeOffset + canvas.ContentBounds.Top,
