@@ -26,10 +26,15 @@ public sealed partial class MainWindow
 
     private bool EditingRecordingStep => _recordingStepEdit is not null;
 
+    private bool _libraryBusy;
+
+    /// <summary>Locks the library and the capture commands while a library item opens or moves.</summary>
     private void SetBusy(bool busy)
     {
+        _libraryBusy = busy;
         LibraryScopeList.IsEnabled = !busy;
         ScreenshotCards.IsEnabled = !busy;
+        CaptureCommandChanged();
     }
 
     private void CompleteCaptureFeedback(bool fromCapture, bool opened)
@@ -69,11 +74,12 @@ public sealed partial class MainWindow
 
     private void RefreshLicenseStatus() => RefreshLicensePresentationIfChanged();
 
-    private void CaptureCommandChanged() => SetCaptureEntryEnabled(_recordingState.CanStart && !_captureSetupOpen);
+    private void CaptureCommandChanged() =>
+        SetCaptureEntryEnabled(!_libraryBusy && _recordingState.CanStart && !_captureSetupOpen);
 
     private void ScreenshotLibrarySelectionChanged()
     {
-        if (!_windowClosed) UpdateScreenshotLibraryCaptureLabels();
+        if (!_windowClosed) UpdateLibrarySelectionBar();
     }
 
     private async Task<bool> ConfirmRejectionAsync(XamlRoot root, string title, string message, string action)
