@@ -39,9 +39,8 @@ public sealed partial class MainWindow
 
     private void CompleteCaptureFeedback(bool fromCapture, bool opened)
     {
-        if (!fromCapture) return;
-        _pendingScreenshotCapture = null;
-        if (!opened && !_windowClosed) StatusText.Text = LicenseText("ScreenshotCaptureFailed");
+        // A capture whose reply could not be opened reports it; the saved capture stays in the library.
+        if (fromCapture && !opened && !_windowClosed) StatusText.Text = LicenseText("ScreenshotCaptureFailed");
     }
 
     private async Task ShowLibraryOpenUnavailableAsync(Exception exception)
