@@ -113,7 +113,7 @@ public sealed partial class MainWindow
         {
             await _googleDrive.ConnectAsync((uri, cancel) => Launcher.LaunchUriAsync(uri).AsTask(cancel),
                 DriveCallbackText(), token);
-            return LicenseText("DriveDocumentConnected");
+            return LicenseText("DriveSettingsConnected");
         }
         catch (OperationCanceledException) when (token.IsCancellationRequested)
         {
