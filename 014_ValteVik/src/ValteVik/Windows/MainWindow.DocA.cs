@@ -260,13 +260,4 @@ public sealed partial class MainWindow
         return await SaveVideoEditAsync(project, state with { Focus = focus }, "VideoFocusSaveFailed",
             reportFailure: message => { if (message is not null) ShowVideoFocusMessage("VideoFocusSaveFailed", message); });
     }
-
-    /// <summary>Reveals the written package only while it is still the archive this export wrote.</summary>
-    private async Task<bool> RevealProjectPackageAsync(ProjectPackageDestination destination, CancellationToken token)
-    {
-        try { await (await destination.OpenVerifiedArchiveAsync(token)).DisposeAsync(); }
-        catch (ProjectPackageResultChangedException) { return false; }
-        return await RevealFileInExplorerAsync(
-            await global::Windows.Storage.StorageFile.GetFileFromPathAsync(destination.Path).AsTask(token), token);
-    }
 }
