@@ -8,6 +8,24 @@ namespace SOLVARIO.Core
     /// </summary>
     public static class OSHelper
     {
+        public static string GetOSUserName()
+        {
+            return Environment.UserName;
+        }
+
+        /// <summary>Opens Explorer on the file's folder with the file selected.</summary>
+        public static void OpenFileInFolder(string path)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + path + "\"");
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Cannot open the folder.", "Error", MessageBoxButton.OK);
+            }
+        }
+
         public static void OpenFile(string path)
         {
             try

@@ -1,3 +1,4 @@
+using OSHelper = SOLVARIO.Core.OSHelper;
 using System;
 using SOLVARIO.Common;
 using SOLVARIO.UI.Data;

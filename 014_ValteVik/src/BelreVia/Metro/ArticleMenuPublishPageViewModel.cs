@@ -38,8 +38,6 @@ using SOLVARIO.UI.Data;
 using Segment.Model;
 using Se7enRedLines;
 using Se7enRedLines.UI.MVVM;
-using Se7enRedLines.UI.MVVM.Navigation;
-using Se7enRedLines.UI.MVVM.Contracts.Navigation;
 using Path = System.IO.Path;
 using OutputJob = SOLVARIO.Common.Job.OutputJob;
 

@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
-using SOLVARIO.Controls.AttachedProperties;
 using static SOLVARIO.UI.CapturingMsg;
 using SOLVARIO.UI.Data;
 using BelreVia.Metro.Controls;

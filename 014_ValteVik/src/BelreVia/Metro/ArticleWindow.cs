@@ -10,7 +10,6 @@ using SOLVARIO.UI.Data;
 using SOLVARIO.Common;
 using SOLVARIO.Common.FileSystem;
 
-using BelreVia.Metro.Commands;
 
 using Se7enRedLines.UI;
 using Se7enRedLines.UI.MVVM;

@@ -17,7 +17,6 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.FileSystem;
 using SOLVARIO.Capturing;
 
-using BelreVia.Metro.Commands;
 
 using Se7enRedLines.UI;
 using Se7enRedLines.UI.MVVM;
@@ -123,9 +122,9 @@ namespace BelreVia.Metro {
 				var hotkeys = CoreGlobal.AppData.Options.Hotkeys;
 
                 HotkeyManager.Subscribe(this, hotkeys.Hotkeys[PdHotkeyType.CaptureRegion].KeyGesture, this.DoCaptureRegion);
-                HotkeyManager.Subscribe(this, hotkeys.Hotkeys[PdHotkeyType.CaptureWindow].KeyGesture, this.DoCaptureWindow);
-                HotkeyManager.Subscribe(this, hotkeys.Hotkeys[PdHotkeyType.CaptureScreen].KeyGesture, this.DoCaptureScreen);
-                HotkeyManager.Subscribe(this, hotkeys.Hotkeys[PdHotkeyType.RecordSession].KeyGesture, this.DoRecording);
+                HotkeyManager.Subscribe(this, hotkeys.Hotkeys[PdHotkeyType.CaptureActiveWindow].KeyGesture, this.DoCaptureWindow);
+                HotkeyManager.Subscribe(this, hotkeys.Hotkeys[PdHotkeyType.CaptureActiveMonitor].KeyGesture, this.DoCaptureScreen);
+                HotkeyManager.Subscribe(this, hotkeys.Hotkeys[PdHotkeyType.RecordingStartStop].KeyGesture, this.DoRecording);
 
 				this._isSubscribedToHotKeys = true;
 			}
@@ -135,13 +134,13 @@ namespace BelreVia.Metro {
 
 
 		private void DoCaptureScreen(HotkeyEventArgs e) {
-			this.DoCapture(CaptureType.Screen);
+			this.DoCapture(CaptureType.Fullscreen);
 		}
 		private void DoCaptureWindow(HotkeyEventArgs e) {
 			this.DoCapture(CaptureType.Window);
 		}
 		private void DoCaptureRegion(HotkeyEventArgs e) {
-			this.DoCapture(CaptureType.RegionFull);
+			this.DoCapture(CaptureType.Region);
 		}
 
 		private void DoCapture(CaptureType captureType) {

@@ -1,3 +1,4 @@
+using OSHelper = SOLVARIO.Core.OSHelper;
 using System;
 using System.IO;
 using System.Linq;
@@ -20,6 +21,10 @@ using Se7enRedLines;
 using System.Windows.Threading;
 using SOLVARIO.Common.Localization;
 using SOLVARIO.Common.UndoManager;
+using Bobasoft.Serialization;
+using IMessenger = GalaSoft.MvvmLight.Messaging.IMessenger;
+using DefaultUndoManager = SOLVARIO.Core.UndoManager.DefaultUndoManager;
+using PDSettings = SOLVARIO.Common.PDSettings;
 using SOLVARIO.Outputs.Remote.Confluence;
 using SOLVARIO.Outputs.Remote.EasyDita;
 using SOLVARIO.Outputs.Remote.HowTo;

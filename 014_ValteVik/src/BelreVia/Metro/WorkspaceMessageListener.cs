@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Forms;
 using Humanizer;
 using GalaSoft.MvvmLight.Messaging;
-using BelreVia.MessagingSupport;
 using BelreVia.Metro.Data;
 using Se7enRedLines;
 using Se7enRedLines.UI.Command;

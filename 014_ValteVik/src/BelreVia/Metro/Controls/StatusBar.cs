@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using BelreVia.Metro.Extensions;
 
 namespace BelreVia.Metro.Controls
 {

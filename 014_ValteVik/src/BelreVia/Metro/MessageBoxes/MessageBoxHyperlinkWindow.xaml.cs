@@ -5,7 +5,6 @@ using SOLVARIO.Core.UI;
 using SOLVARIO.Common;
 using SOLVARIO.UI.Data;
 using Se7enRedLines.UI.MVVM;
-using FilterType = SOLVARIO.UI.Data.FilterType;
 using Color = System.Windows.Media.Color;
 
 namespace BelreVia.Metro.MessageBoxes

@@ -1,4 +1,5 @@
 using System;
+using SOLVARIO.Common.Data;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -26,7 +27,6 @@ using SOLVARIO.Outputs.Remote.SharePoint;
 using SOLVARIO.Outputs.Remote.Wordpress;
 using SOLVARIO.Outputs.Remote.Wordpress.Models;
 using Se7enRedLines.UI.MVVM;
-using BelreVia.Metro.Commands.FileMenu;
 using SOLVARIO.UI.Data;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Core;

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using SOLVARIO.Core.Lang;
 using MVVM = Se7enRedLines.UI.MVVM;
 
 // ReSharper disable once CheckNamespace

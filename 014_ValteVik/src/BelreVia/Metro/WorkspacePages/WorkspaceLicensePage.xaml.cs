@@ -1,9 +1,6 @@
 using System.Windows;
 using GalaSoft.MvvmLight.Threading;
 using Newtonsoft.Json;
-using BelreVia.ValteVikClient;
-using SOLVARIO.Core.Lang;
-using If = SOLVARIO.Core.Lang.If;
 
 // ReSharper disable once CheckNamespace
 namespace BelreVia.Metro.WorkspacePages

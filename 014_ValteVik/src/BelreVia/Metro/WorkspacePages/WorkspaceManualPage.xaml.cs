@@ -4,7 +4,6 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.UI.Data;
 using Se7enRedLines.IoC;
-using SOLVARIO.Core.Lang;
 
 // ReSharper disable once CheckNamespace
 namespace BelreVia.Metro.WorkspacePages

@@ -6,7 +6,6 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.UI.Data;
 using Se7enRedLines.IoC;
-using SOLVARIO.Core.Lang;
 using MVVM = Se7enRedLines.UI.MVVM;
 
 // ReSharper disable once CheckNamespace

@@ -7,7 +7,7 @@ namespace SOLVARIO.Core.UndoManager
     /// Keeps two stacks of edits; a new edit clears redo history, while Undo and Redo move one
     /// action between the stacks.
     /// </summary>
-    public class DefaultUndoManager : IUndoManager
+    public class DefaultUndoManager : IUndoManager, SOLVARIO.Common.UndoManager.IUndoManager
     {
         public enum ActionType
         {
@@ -40,6 +40,7 @@ namespace SOLVARIO.Core.UndoManager
         /// </summary>
         public void Push(UndoAction action)
         {
+            if (_recorded != null && _isInAction == ActionType.None) { _recorded.Add(action); return; }
             // Actions pushed while an undo runs are dropped, so undoing cannot record new history.
             if (_isInAction == ActionType.Undo)
             {
@@ -109,6 +110,24 @@ namespace SOLVARIO.Core.UndoManager
             {
                 IsPaused = true;
             }
+        }
+
+        private List<UndoAction> _recorded;
+
+        /// <summary>Actions pushed between StartRecording and StopRecording are undone and redone as one.</summary>
+        public void StartRecording()
+        {
+            if (_recorded == null) _recorded = new List<UndoAction>();
+        }
+
+        public void StopRecording()
+        {
+            var actions = _recorded;
+            _recorded = null;
+            if (actions == null || actions.Count == 0) return;
+            Push(new GenericUndoAction(
+                () => { for (int i = actions.Count - 1; i >= 0; i--) actions[i].Undo(); },
+                () => actions.ForEach(a => a.Redo())) { Name = "recorded" });
         }
 
         public void Resume()

@@ -6,7 +6,6 @@ using Se7enRedLines;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using Folder = PD.FileIO.FTP.Folder;
 using MessageBox=System.Windows.MessageBox;
 using IWin32Window = System.Windows.Forms.IWin32Window;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;

@@ -1,3 +1,4 @@
+using OSHelper = SOLVARIO.Core.OSHelper;
 using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight.Messaging;
 using BelreVia.Metro.Models;

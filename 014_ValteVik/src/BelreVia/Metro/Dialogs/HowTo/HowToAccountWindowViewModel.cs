@@ -5,7 +5,6 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Core.UI;
 using SOLVARIO.Outputs.Remote.HowTo;
-using BelreVia.Common.Data;
 using BelreVia.Metro.Models;
 using Se7enRedLines.UI.MVVM;
 using UserActionMsg = BelreVia.Metro.UserActionMsg;

@@ -11,7 +11,6 @@ using SOLVARIO.Outputs.Remote.Wordpress;
 using SOLVARIO.Outputs.Remote.Wordpress.Constants;
 using SOLVARIO.Outputs.Remote.Wordpress.Models;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
-using BelreVia.Metro.Navigation;
 
 namespace BelreVia.Metro.Dialogs.HowTo
 {

@@ -1,3 +1,4 @@
+using OSHelper = SOLVARIO.Core.OSHelper;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -8,7 +8,6 @@ using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.Core.UI;
 using SOLVARIO.UI.Data;
-using BelreVia.Metro.Common;
 using BelreVia.Metro.Dialogs.Confluence;
 using BelreVia.Metro.Dialogs.Dropbox;
 using BelreVia.Metro.Dialogs.Email;

@@ -1,12 +1,12 @@
 #region
 
+using OSHelper = SOLVARIO.Core.OSHelper;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;
 using SOLVARIO.UI.Data;
-using BelreVia.Metro.Common;
 using Se7enRedLines.UI.MVVM;
 
 #endregion
