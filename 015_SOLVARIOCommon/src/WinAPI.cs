@@ -337,7 +337,11 @@ namespace SOLVARIO.Common
 		ActiveMonitor = 2,
 		Window = 3,
 		ActiveWindow = 4,
-		Region = 5
+		Region = 5,
+		// BelreVia's window and messages: none chosen yet, the standalone default type, click capturing.
+		Invalid = -1,
+		Single = 6,
+		ClickCapturing = 7
 	}
 
 	/// <summary>

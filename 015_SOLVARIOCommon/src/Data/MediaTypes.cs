@@ -71,6 +71,6 @@ namespace SOLVARIO.Common.Data {
             Name = name;
         }
 
-        public string Name { get; private set; }
+        public string Name { get; set; }
     }
 }

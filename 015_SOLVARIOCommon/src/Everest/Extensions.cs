@@ -40,6 +40,12 @@ namespace Se7enRedLines {
             foreach (var item in items.ToList()) collection.Remove(item);
         }
 
+        public static int RemoveAll<T>(this ObservableCollection<T> collection, Func<T, bool> match) {
+            var items = collection.Where(match).ToList();
+            foreach (var item in items) collection.Remove(item);
+            return items.Count;
+        }
+
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action) {
             foreach (var item in items.ToList()) action(item);
         }

@@ -18,6 +18,22 @@ namespace SOLVARIO.Outputs.Remote.Wordpress
             Url = _config.FullUrl;
         }
 
+        /// <summary>
+        /// Checks the url and login by listing the user's blogs; false when the call fails.
+        /// </summary>
+        public bool TryConnect()
+        {
+            try
+            {
+                Invoke("wp.getUsersBlogs", typeof(object), _config.Username, _config.Password);
+                return true;
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
+
         public Post[] GetPosts(PostFilter filter)
         {
             return (Post[])Invoke("wp.getPosts", typeof(Post[]), _config.BlogId, _config.Username, _config.Password, filter);

@@ -158,7 +158,7 @@ namespace BelreVia.Metro
             ExportTemplates = new ObservableCollection<TemplateViewModel>();
             ExportOptions = new ExportOptionsModel
             {
-                ImageQuality = ImageQuality.Perfect,
+                ImageQuality = ImageQuality.Best,
                 ImageScale = 1.0d,
             };
             // Publishes the initial scale value before the event handlers are registered.
@@ -378,7 +378,7 @@ namespace BelreVia.Metro
                     PDMessageBox.Ask("ValteVik", "Directory is not empty. Files would be overwritten. Do you want to continue?",
                     result =>
                     {
-                        if (result == MessageBoxResult.Ok)
+                        if (result == MessageBoxResult.OK)
                             DoExportImages(outputPath);
                     });
                 }
@@ -412,7 +412,7 @@ namespace BelreVia.Metro
             SaveExportOptions();
 
             var eventName = "desktop_app_export_article";
-            Properties properties = new Properties { { "type", title } };
+            var properties = new Segment.Model.Properties { { "type", title } };
             ValteVikAnalytics.Track(eventName, properties);
 
             // The document model is built on a worker thread; the continuation runs back on the UI
@@ -431,7 +431,7 @@ namespace BelreVia.Metro
 
                     // Only an expired trial consumes the export count, and only after a job
                     // reaches Done; RefreshExportOptions then re-reads the allowance and label.
-                    if (job.JobState == JobState.Done && IsTrialExpired)
+                    if (job.JobState == JobState.Completed && IsTrialExpired)
                     {
                         _licenseService.DecrementExportPublishCount();
                         RefreshExportOptions();
@@ -523,7 +523,7 @@ namespace BelreVia.Metro
 
         private void RefreshExportOptions()
         {
-            var imageQuality = ImageQuality.Perfect;
+            var imageQuality = ImageQuality.Best;
             var imageScale = 1.0d;
 
             string lastTemplateName = null;
@@ -646,7 +646,7 @@ namespace BelreVia.Metro
             ExportTemplate = ExportTemplates[0];
             ExportOptions = new ExportOptionsModel
             {
-                ImageQuality = ImageQuality.Normal,
+                ImageQuality = ImageQuality.Average,
                 ImageScale = 0.9d,
             };
             SetValue(ValueExportOptionsScale, 90);

@@ -791,7 +791,7 @@ namespace BelreVia.Metro
             // that later fails is still recorded, and its settings are still remembered.
             SavePublishOptions();
             string documentEvent = "desktop_app_publish_article";
-            var properties = new Properties {{"type", title}};
+            var properties = new Segment.Model.Properties {{"type", title}};
 			ValteVikAnalytics.Track(documentEvent, properties);
             // The article is converted to its model on a worker task. The continuation runs on the
             // captured UI synchronization context, so touching bound properties and showing the
@@ -810,7 +810,7 @@ namespace BelreVia.Metro
                                   // the job reports SuccessCompleted. HowTo publishes never
                                   // decrement the count, and they are also exempt from the licence
                                   // gate in CheckCanBePublish.
-                                  if (job.JobState == JobState.SuccessCompleted && IsTrialExpired && Option!=SharingOption.HowTo)
+                                  if (job.JobState == JobState.Completed && IsTrialExpired && Option!=SharingOption.HowTo)
                                   {
                                       _licenseService.DecrementExportPublishCount();
                                       CheckCanBePublish();
@@ -1202,20 +1202,20 @@ namespace BelreVia.Metro
                     var opt1 = dita.SelectedResource != null && dita.SelectedAccount != null;
                     opt1 &= dita.AutogenerateAssetsFolder || dita.AssetsFolder != null;
                     opt1 = opt1 && _licenseService.CanExportPublish;
-                    ChangeCommandState(CommandPublishEasyDita, opt1, keepState: true);
+                    ChangeCommandState(CommandPublishEasyDita, opt1);
                     SetValue(ValuePublishAllow, _licenseService.CanExportPublish);
                     break;
                 case SharingOption.Confluence:
                     var conf = ConfluenceOptions;
                     var opt2 = (conf.SelectedAccount != null) && (conf.SelectedPage != null);
                     opt2 = opt2 && _licenseService.CanExportPublish;
-                    ChangeCommandState(CommandPublishConfluence, opt2, keepState: true);
+                    ChangeCommandState(CommandPublishConfluence, opt2);
                     SetValue(ValuePublishAllow, _licenseService.CanExportPublish);
                     break;
                 case SharingOption.HowTo:
                     var howTo = HowToOptions;
                     var opt3 = (howTo.SelectedAccount != null) && (howTo.SelectedPost != null);
-                    ChangeCommandState(CommandPublishHowTo, opt3, keepState: true);
+                    ChangeCommandState(CommandPublishHowTo, opt3);
                     // HowTo always reports publishing as allowed, whatever the licence state.
                     SetValue(ValuePublishAllow, true);
                     break;
@@ -1223,7 +1223,7 @@ namespace BelreVia.Metro
                     var wp = WordPressOptions;
                     var opt4 = (wp.SelectedAccount != null) && (wp.SelectedPost != null);
                     opt4 = opt4 && _licenseService.CanExportPublish;
-                    ChangeCommandState(CommandPublishWordPress, opt4, keepState: true);
+                    ChangeCommandState(CommandPublishWordPress, opt4);
                     SetValue(ValuePublishAllow, _licenseService.CanExportPublish);
                     break;
                 case SharingOption.SharePoint:
@@ -1237,7 +1237,7 @@ namespace BelreVia.Metro
                         opt5 = false;
                     }
                     opt5 = opt5 && _licenseService.CanExportPublish;
-                    ChangeCommandState(CommandPublishSharePoint, opt5, keepState: true);
+                    ChangeCommandState(CommandPublishSharePoint, opt5);
                     SetValue(ValuePublishAllow, _licenseService.CanExportPublish);
                     break;
                 default:

@@ -1,4 +1,6 @@
+using ImagingHelper = SOLVARIO.Outputs.Local.ImagingHelper;
 using System;
+using Se7enRedLines;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Linq;
@@ -162,7 +164,7 @@ namespace BelreVia.Metro
             }
 
             MessengerExtensions.PublishInContext(_messenger,new UIMsg.SelectStepsMessage(e.StepId));
-            MessengerExtensions.PublishInContext(_messenger,new UIMsg.DrawingsMsg.OnDrawingsSelectionChangedMessage(step.Id));
+            MessengerExtensions.PublishInContext(_messenger,new SOLVARIO.UI.DrawingsMsg.OnDrawingsSelectionChangedMessage(step.Id));
             CheckIsDirtyState(article, e);
 
             //Perform undo action
@@ -263,7 +265,7 @@ namespace BelreVia.Metro
             }
 
             MessengerExtensions.PublishInContext(_messenger,new UIMsg.SelectStepsMessage(e.StepId));
-            MessengerExtensions.PublishInContext(_messenger,new UIMsg.DrawingsMsg.OnDrawingsSelectionChangedMessage(step.Id));
+            MessengerExtensions.PublishInContext(_messenger,new SOLVARIO.UI.DrawingsMsg.OnDrawingsSelectionChangedMessage(step.Id));
             CheckIsDirtyState(article, e);
 
             AddUndoAction<DocArticleMessages.RePositionDrawingsMessage, DocArticleMessages.RePositionDrawingsMessage>("RePositionDrawings", new DocArticleMessages.RePositionDrawingsMessage(e.StepId, e.Drawings, -e.Dx, -e.Dy), new DocArticleMessages.RePositionDrawingsMessage(e.StepId, e.Drawings, e.Dx, e.Dy));
@@ -329,7 +331,7 @@ namespace BelreVia.Metro
             MessengerExtensions.PublishInContext(_messenger,new UIMsg.SelectStepsMessage(e.StepId));
             // The selection-changed notice is only sent for a fresh selecting add. Undo-driven
             // adds leave the drawing selection UI alone.
-            if (e.Select && !e.IsUndo) MessengerExtensions.PublishInContext(_messenger,new UIMsg.DrawingsMsg.OnDrawingsSelectionChangedMessage(step.Id));
+            if (e.Select && !e.IsUndo) MessengerExtensions.PublishInContext(_messenger,new SOLVARIO.UI.DrawingsMsg.OnDrawingsSelectionChangedMessage(step.Id));
 
             //Perform undo action
             AddUndoAction<DocArticleMessages.RemoveDrawingsMessage, DocArticleMessages.AddDrawingsMessage>("AddDrawings", new DocArticleMessages.RemoveDrawingsMessage(stepId, drawingids), new DocArticleMessages.AddDrawingsMessage(stepId, e.Drawings, e.Index, e.Select));
@@ -359,7 +361,7 @@ namespace BelreVia.Metro
             }
 
             MessengerExtensions.PublishInContext(_messenger,new UIMsg.SelectStepsMessage(e.StepId));
-            MessengerExtensions.PublishInContext(_messenger,new UIMsg.DrawingsMsg.OnDrawingsSelectionChangedMessage(step.Id));
+            MessengerExtensions.PublishInContext(_messenger,new SOLVARIO.UI.DrawingsMsg.OnDrawingsSelectionChangedMessage(step.Id));
 
             CheckIsDirtyState(article, e);
 

@@ -909,7 +909,7 @@ namespace BelreVia.Metro
 		{
 			// The menu opens at the current cursor position, measured against the screen bounds
 			// reported by the capture helpers.
-			var cursorStartPosition = CursorInfo.GetCursorPosition(CaptureHelpers.GetScreenBounds());
+			var cursorStartPosition = SOLVARIO.Capturing.CursorInfo.GetCursorPosition(CaptureHelpers.GetScreenBounds());
 
 			Control.DoContextMenuOpen(null, cursorStartPosition, el);
 			if (Control != null && Control.listbox != null)
@@ -928,7 +928,7 @@ namespace BelreVia.Metro
 		/// </summary>
 		protected override void InitializeDesignTime()
 		{
-			RecordingType = CaptureType.FullScreen;
+			RecordingType = CaptureType.Fullscreen;
 			CapturingType = CaptureType.Region;
 
 			var section1 = new ArticleSectionViewModel(Guid.NewGuid(), "section 1") {Title = "section 1"};

@@ -128,7 +128,7 @@ namespace BelreVia.Metro
         {
             base.Initialize();
 
-            IoC ioc = PDRuntimeContext.Current.IoC;
+            var ioc = PDRuntimeContext.Current.IoC;
 
             _messenger = ioc.Resolve<IMessenger>();
             _undoManager = ioc.Resolve<IUndoManager>();

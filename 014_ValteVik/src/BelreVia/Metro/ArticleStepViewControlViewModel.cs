@@ -485,8 +485,8 @@ namespace BelreVia.Metro
       // Only File and Email accounts are offered for sharing. The list is cleared first, so
       // repeated reloads do not add duplicates.
       foreach (ServiceAccount a in CoreGlobal.Workspace.Accounts.Where(a =>
-              a.Type == ServiceAccountType.File ||
-              a.Type == ServiceAccountType.Email))
+              a.Type == ServiceAccountType.ImageSharing ||
+              a is EmailAccount))
       {
         ShareAccounts.Add(ModelMapper.ToViewModel(a));
       }

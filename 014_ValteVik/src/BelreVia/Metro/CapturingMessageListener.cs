@@ -48,7 +48,8 @@ namespace BelreVia.Metro
 			try
 			{
 				_messenger.PublishInContext(new CapturingMsg.PreCaptureMessage());
-				switch (e.CaptureType)
+				var type = e.CaptureType == CaptureType.Single ? CoreGlobal.AppData.Options.Capturing.StandaloneCaptureType : e.CaptureType;
+				switch (type)
 				{
 					case CaptureType.ActiveMonitor:
 					case CaptureType.Monitor: shot = _provider.CaptureActiveMonitor(config); break;

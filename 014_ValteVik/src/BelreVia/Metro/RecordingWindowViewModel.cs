@@ -1,3 +1,4 @@
+using ImagingHelper = SOLVARIO.Outputs.Local.ImagingHelper;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -204,7 +205,7 @@ namespace BelreVia.Metro
                 {
                     var capturingOptions = CoreGlobal.AppData.Options.Capturing;
 
-                    capturingOptions.RegionFollow = _config.PositionType == SurfacePositionType.Self;
+                    capturingOptions.RegionFollow = _config.PositionType == SurfacePositionType.Follow;
                     capturingOptions.RegionBounds = UIMediaTransformer.ToMedia(_config.RegionBounds);
                 }
             }
@@ -422,7 +423,7 @@ namespace BelreVia.Metro
                     LeftClickCaptureDelay = capturingOptions.LeftClickCaptureDelay,
                     RightClickCaptureDelay = capturingOptions.RightClickCaptureDelay,
                     RegionBounds = UIMediaTransformer.ToUIMedia(capturingOptions.RegionBounds),
-                    PositionType = capturingOptions.RegionFollow ? SurfacePositionType.Self : SurfacePositionType.Manual
+                    PositionType = capturingOptions.RegionFollow ? SurfacePositionType.Follow : SurfacePositionType.Fixed
                 };
 
                 // The chosen type is saved to the options before recording starts, so it persists

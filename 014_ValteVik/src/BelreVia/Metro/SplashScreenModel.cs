@@ -1,3 +1,4 @@
+using ImagingHelper = SOLVARIO.Outputs.Local.ImagingHelper;
 using Segment;
 using Se7enRedLines.UI.MVVM;
 using System;

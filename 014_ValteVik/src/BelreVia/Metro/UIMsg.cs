@@ -15,7 +15,7 @@ namespace BelreVia.Metro {
             /// <summary>
             /// A null array becomes an empty one, so subscribers never need a null check on Steps.
             /// </summary>
-            public SelectStepsMessage(Guid[] slides) {
+            public SelectStepsMessage(params Guid[] slides) {
                 Steps = slides ?? new Guid[0];
                 // Scrolling is on by default. Senders that must keep the view still set it to
                 // false after construction.

@@ -989,7 +989,7 @@ namespace BelreVia.Metro {
       var mainCtx = PDRuntimeContext.GetMainContext();
       if (mainCtx.Window != null) {
         mainCtx.Dispatcher.Invoke((Action)(() => {
-                                             action((MainWindowViewModel)mainCtx.Window.Model);
+                                             action((MainWindowViewModel)((Se7enRedLines.UI.MVVM.WindowBase)mainCtx.Window).Model);
                                            }));
       }
     }

@@ -1,3 +1,4 @@
+using ImagingHelper = SOLVARIO.Outputs.Local.ImagingHelper;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;

@@ -60,7 +60,7 @@ namespace BelreVia.Metro.Dialogs
 
       if (SelectedNode == null)
       {
-        ChangeCommandState(CommandOk, canExecute: false);
+        ChangeCommandState(CommandOk, false);
         return;
       }
 

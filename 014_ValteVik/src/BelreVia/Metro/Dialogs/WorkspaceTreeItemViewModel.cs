@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using SOLVARIO.Common.FileSystem;
+using SOLVARIO.Common.Data;
 using SOLVARIO.UI.Data;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
 

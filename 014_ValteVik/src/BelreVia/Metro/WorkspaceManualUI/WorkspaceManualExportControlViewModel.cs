@@ -148,7 +148,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
       ExportTemplates = new ObservableCollection<TemplateViewModel>();
       ExportOptions = new ExportOptionsModel
       {
-        ImageQuality = ImageQuality.Maximum,
+        ImageQuality = ImageQuality.Best,
         ImageScale = 1,
       };
 
@@ -350,7 +350,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
               dlg.ShowDialog();
 
               //Artcile limits
-              if (job.JobState == JobState.Success && IsTrialExpired)
+              if (job.JobState == JobState.Completed && IsTrialExpired)
               {
                 _licenseService.DecrementExportPublishCount();
                 RefreshExportOptions();
@@ -522,7 +522,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
     internal void RefreshExportOptions()
     {
       // Defaults for a manual or format with no saved settings: maximum quality at scale 1.
-      var imageQuality = ImageQuality.Maximum;
+      var imageQuality = ImageQuality.Best;
       double imageScale = 1;
       string templateName = null;
       var manualParams = GetCurrentManualParams();

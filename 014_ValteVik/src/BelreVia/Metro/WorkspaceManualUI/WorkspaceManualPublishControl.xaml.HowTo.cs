@@ -72,7 +72,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
 					OutputOptions = outputOptions,
 					HasWatermark = false,
 				};
-				var job = new WordPressJob(_howToProviderFactory, props);
+				var job = new WordPressJob((IWordPressProviderFactory)_howToProviderFactory, props);
 				DoPublishJob("Publish Manual to Professional-How-To", job);
 			}
 			catch (Exception)

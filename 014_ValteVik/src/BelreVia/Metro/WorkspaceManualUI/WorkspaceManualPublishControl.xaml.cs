@@ -308,7 +308,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
 			PreparingToExport = true;
 			SavePublishOptions();
 			const string disposition = "desktop_app_publish_manual";
-            ValteVikAnalytics.Track(disposition, new Properties() { { "type", title } });
+            ValteVikAnalytics.Track(disposition, new Segment.Model.Properties() { { "type", title } });
             Task
                .Factory
                .StartNew(() => PdFile.Open<SOLVARIO.Common.Data.DocumentManual>(Manual.OriginalFilePath))
@@ -415,7 +415,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
 					break;
 			}
 
-			var quality = ImageQuality.Highest;
+			var quality = ImageQuality.Best;
 			double scale = 1d;
 			string templateName = null;
 			var param = GetCurrentManualParams();

@@ -334,7 +334,7 @@ namespace BelreVia.Metro.WorkspacePages
 
             RecordingResources = new[] { "en", "de" };
 
-            Options.Capturing.HighlightCursorStyle = HighlightCursorStyle.Mouse32;
+            Options.Capturing.HighlightCursorStyle = HighlightCursorStyle.YellowCircle;
 
             AppVersion = "4.3.0";
 

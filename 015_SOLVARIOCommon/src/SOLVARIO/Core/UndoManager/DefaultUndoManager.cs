@@ -40,7 +40,7 @@ namespace SOLVARIO.Core.UndoManager
         /// </summary>
         public void Push(UndoAction action)
         {
-            if (_recorded != null && _isInAction == ActionType.None) { _recorded.Add(action); return; }
+            if (_recorded != null && _isInAction != ActionType.Undo) { _recorded.Add(action); return; }
             // Actions pushed while an undo runs are dropped, so undoing cannot record new history.
             if (_isInAction == ActionType.Undo)
             {
@@ -127,7 +127,15 @@ namespace SOLVARIO.Core.UndoManager
             if (actions == null || actions.Count == 0) return;
             Push(new GenericUndoAction(
                 () => { for (int i = actions.Count - 1; i >= 0; i--) actions[i].Undo(); },
-                () => actions.ForEach(a => a.Redo())) { Name = "recorded" });
+                () =>
+                {
+                    // The handlers replay and push fresh actions; they replace the group's entries.
+                    _recorded = new List<UndoAction>();
+                    actions.ForEach(a => a.Redo());
+                    var fresh = _recorded;
+                    _recorded = null;
+                    if (fresh.Count == actions.Count) { actions.Clear(); actions.AddRange(fresh); }
+                }) { Name = "recorded" });
         }
 
         public void Resume()

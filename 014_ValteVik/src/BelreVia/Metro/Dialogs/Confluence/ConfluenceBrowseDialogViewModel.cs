@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using MessageBoxResult = SOLVARIO.Core.UI.MessageBoxResult;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
 using SOLVARIO.Common;
 using SOLVARIO.Core;

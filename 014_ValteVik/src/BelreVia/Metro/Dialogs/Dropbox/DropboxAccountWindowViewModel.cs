@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using MessageBoxButton = System.Windows.MessageBoxButton;
 using GalaSoft.MvvmLight.Messaging;
 using SOLVARIO.Common;
 using SOLVARIO.Common.Data;

@@ -265,7 +265,7 @@ namespace BelreVia.Metro.Dialogs.EasyDita
                 selectedIdPathStack = Context.Selected.GetPathStack().Select(i => (object) i.Id).ToArray();
 
             // Folder-only mode stops the tree at containers, so files cannot be picked.
-            var lastItemType = Context.OnlyFolder ? TreeViewItemType.Container : TreeViewItemType.Item;
+            var lastItemType = Context.OnlyFolder ? TreeViewItemType.Container : TreeViewItemType.Leaf;
 
             PushBusy("loading...");
 

@@ -85,7 +85,7 @@ namespace BelreVia.Metro.Dialogs.EasyDita
 
                         foreach (var i in t.Result)
                         {
-                            var type = i is RepositoryContainer ? TreeViewItemType.Container : TreeViewItemType.Document;
+                            var type = i is RepositoryContainer ? TreeViewItemType.Container : TreeViewItemType.Leaf;
 
                             // Filters by enum order: a child appears only when its type is at most
                             // LastItemType, so a Container limit hides documents. Children inherit

@@ -67,7 +67,7 @@ namespace BelreVia.Metro.Dialogs.Export
         {
             base.Initialize();
 
-            IoC ioc = PDRuntimeContext.Current.IoC;
+            var ioc = PDRuntimeContext.Current.IoC;
             _messenger = ioc.Resolve<IMessenger>();
             _jobManager = ioc.Resolve<IJobManager>();
 
@@ -123,6 +123,12 @@ namespace BelreVia.Metro.Dialogs.Export
             _job.JobStateChanged -= OnJobStateChanged;
         }
 
+        /// <summary>The job's output (file or link); null while it has none.</summary>
+        private string GetPrimaryPath()
+        {
+          return OutputJob == null || string.IsNullOrEmpty(OutputJob.OutputPath) ? null : OutputJob.OutputPath;
+        }
+
         private void DoOpenFile()
         {
             var primaryPath = GetPrimaryPath();
@@ -164,7 +170,7 @@ namespace BelreVia.Metro.Dialogs.Export
         {
             Accounts.Clear();
 
-            foreach (var atlassianAccount in CoreGlobal.Workspace.Accounts.Where(a => a.Type == ServiceAccountType.Atlassian))
+            foreach (var atlassianAccount in CoreGlobal.Workspace.Accounts.Where(a => a is ConfluenceAccount))
             {
                 Accounts.Add(atlassianAccount.ToViewModel());
             }

@@ -98,7 +98,7 @@ namespace BelreVia.Metro.Dialogs.HowTo
 		{
 			PDMessageBox.Input("Create post", "Post name:", "", (newTitle, result) =>
 			{
-				if (result == MessageBoxResult.Ok)
+				if (result == MessageBoxResult.OK)
 				{
 					var newPost = new Post
 					{

@@ -95,7 +95,7 @@ namespace BelreVia.Metro.Dialogs.ImageShack
         {
             base.Initialize();
 
-            IoC ioc = PDRuntimeContext.Current.IoC;
+            var ioc = PDRuntimeContext.Current.IoC;
             _messenger = ioc.Resolve<IMessenger>();
 
             // The add command serves both add and change; the caption and title below are what

@@ -51,7 +51,7 @@ namespace BelreVia.Metro.Dialogs.ManualBrowse
 
       if (SelectedNode == null)
       {
-        ChangeCommandState(CommandOk, canExecute: false);
+        ChangeCommandState(CommandOk, false);
         return;
       }
 

@@ -106,6 +106,12 @@ namespace BelreVia.Metro.Dialogs.Publish
       ((JobBase) _job).JobStateChanged -= OnJobStateChanged;
     }
 
+    /// <summary>The job's output (file or link); null while it has none.</summary>
+    private string GetPrimaryPath()
+    {
+      return OutputJob == null || string.IsNullOrEmpty(OutputJob.OutputPath) ? null : OutputJob.OutputPath;
+    }
+
     private void DoOpenFile()
     {
       var path = GetPrimaryPath();

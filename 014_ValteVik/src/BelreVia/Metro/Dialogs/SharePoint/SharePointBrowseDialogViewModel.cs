@@ -151,7 +151,7 @@ namespace BelreVia.Metro.Dialogs.SharePoint
                     {
                         // Folders can only be created under containers; for anything else the
                         // prompt just closes.
-                        if (result == MessageBoxResult.Ok && selectedNode.Content is SharePointContainer)
+                        if (result == MessageBoxResult.OK && selectedNode.Content is SharePointContainer)
                         {
                             if (String.IsNullOrWhiteSpace(newName))
                             {
@@ -235,7 +235,7 @@ namespace BelreVia.Metro.Dialogs.SharePoint
 
             // With OnlyFolder, files are never added to the tree because item types deeper than
             // Container are filtered out.
-            var lastItemType = Context.OnlyFolder ? TreeViewItemType.Container : TreeViewItemType.File;
+            var lastItemType = Context.OnlyFolder ? TreeViewItemType.Container : TreeViewItemType.Leaf;
 
             PushBusy("loading...");
             _provider.GetListsAsync(CancellationToken.None)

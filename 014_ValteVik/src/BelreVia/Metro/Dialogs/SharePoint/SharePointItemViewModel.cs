@@ -81,7 +81,7 @@ namespace BelreVia.Metro.Dialogs.SharePoint
                             Children.Remove(DummyChild);
                             foreach (var newItem in t.Result)
                             {
-                                var ntype = newItem is SharePointContainer ? TreeViewItemType.Container : TreeViewItemType.File;
+                                var ntype = newItem is SharePointContainer ? TreeViewItemType.Container : TreeViewItemType.Leaf;
                                 // Relies on Container ordering before File in the enum, so a File
                                 // limit allows both and a Container limit allows only folders.
                                 if (ntype <= LastItemType)
