@@ -57,6 +57,15 @@ namespace SOLVARIO.Capturing
         public static double DpiY { get { return _dpiY; } }
 
         /// <summary>Reads the system DPI scale (1.0 at 96 dpi).</summary>
+        /// <summary>Reads the DPI scale of the display the visual is shown on; falls back to the desktop's.</summary>
+        public static void InitDpi(System.Windows.Media.Visual visual)
+        {
+            var source = System.Windows.PresentationSource.FromVisual(visual);
+            if (source == null || source.CompositionTarget == null) { InitDpi(); return; }
+            _dpiX = source.CompositionTarget.TransformToDevice.M11;
+            _dpiY = source.CompositionTarget.TransformToDevice.M22;
+        }
+
         public static void InitDpi()
         {
             using (var g = Graphics.FromHwnd(IntPtr.Zero))

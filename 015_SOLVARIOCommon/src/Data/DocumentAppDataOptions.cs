@@ -53,6 +53,7 @@ namespace SOLVARIO.Common.Data
                 { PdHotkeyType.CaptureActiveWindow, new HotkeyInfo("Capture active window", new KeyGesture(Key.Snapshot, ModifierKeys.Alt)) },
                 { PdHotkeyType.CaptureRegion, new HotkeyInfo("Capture region", new KeyGesture(Key.Snapshot)) },
                 { PdHotkeyType.SwitchRegionMode, new HotkeyInfo("Change region capturing mode (bind region to screen or cursor)", new KeyGesture(Key.F2, ModifierKeys.Control)) },
+                { PdHotkeyType.AddNewLink, new HotkeyInfo("Add new link", new KeyGesture(Key.K, ModifierKeys.Control)) },
             }),
             new EditorParameters(20, 18, new SingleParameters()),
             new UIParameters(

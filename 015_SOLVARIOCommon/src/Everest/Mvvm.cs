@@ -212,6 +212,9 @@ namespace Se7enRedLines.UI.MVVM {
     public class UserControlBase : UserControl, GalaSoft.MvvmLight.ICleanup {
         private UserControlViewModel _model;
 
+        /// <summary>The control's root element (its content).</summary>
+        public FrameworkElement RootElement { get { return Content as FrameworkElement; } }
+
         public UserControlViewModel Model {
             get { return _model; }
             set {

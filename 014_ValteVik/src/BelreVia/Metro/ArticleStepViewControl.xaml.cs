@@ -11,6 +11,12 @@ namespace BelreVia.Metro
         {
             InitializeComponent();
             base.Model = new Vm();
+            Model.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != "Step" || Model.Step == null) return;
+                title.Document = RichTextboxAssistant.HtmlToFlowDocument(Model.Step.Title);
+                notes.Document = RichTextboxAssistant.HtmlToFlowDocument(Model.Step.Description);
+            };
             title.TextChanged += (s, e) => { if (title.IsKeyboardFocusWithin) Raise(Vm.EventTitleChanged, title.Document); };
             notes.TextChanged += (s, e) => { if (notes.IsKeyboardFocusWithin) Raise(Vm.EventDescriptionChanged, notes.Document); };
             foreach (var box in new[] { title, notes })

@@ -125,7 +125,7 @@ namespace BelreVia.Metro
                 {
                     PostToValteVikAnalytics<RunApplicationPayload>("/account/runapp", new RunApplicationPayload
                     {
-                        AccountName = user.AccountName,
+                        AccountName = user.Name,
                         Email = user.Email
                     });
                 }

@@ -17,5 +17,7 @@ namespace SOLVARIO.Common.FileSystem.Data
         CaptureRegion = 3,
 
         SwitchRegionMode = 4,
+
+        AddNewLink = 5,
     }
 }

@@ -1459,6 +1459,8 @@ namespace SOLVARIO.Common.FileSystem.Data
                     return FileV3HotkeyType.CaptureRegion;
                 case PdHotkeyType.SwitchRegionMode:
                     return FileV3HotkeyType.SwitchRegionMode;
+                case PdHotkeyType.AddNewLink:
+                    return FileV3HotkeyType.AddNewLink;
                 default:
                     throw new NotSupportedException("Unsupported type: " + type);
             }
@@ -1478,6 +1480,8 @@ namespace SOLVARIO.Common.FileSystem.Data
                     return PdHotkeyType.CaptureRegion;
                 case FileV3HotkeyType.SwitchRegionMode:
                     return PdHotkeyType.SwitchRegionMode;
+                case FileV3HotkeyType.AddNewLink:
+                    return PdHotkeyType.AddNewLink;
                 default:
                     throw new NotSupportedException("Unsupported type: " + type);
             }

@@ -1,3 +1,4 @@
+using SOLVARIO.Common;
 using System.IO;
 using GalaSoft.MvvmLight.Command;
 using SOLVARIO.Core.UI;
