@@ -29,8 +29,9 @@ namespace BelreVia.Metro.MessageBoxes
         {
             var btn = MessageBoxMapping.Map(button);
             var btni = MessageBoxMapping.Map(icon);
-            // The callback is never called and the result of the standard box is dropped.
-            System.Windows.MessageBox.Show(text, caption, btn, btni);
+            var result = System.Windows.MessageBox.Show(text, caption, btn, btni);
+            // Both enums name the same five results.
+            if (callback != null) callback((MessageBoxResult)Enum.Parse(typeof(MessageBoxResult), result.ToString()));
         }
     }
 }
