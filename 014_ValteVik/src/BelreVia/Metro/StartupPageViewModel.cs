@@ -12,11 +12,9 @@ using SOLVARIO.Core.Services;
 using SOLVARIO.Core.UI;
 using SOLVARIO.UI.Data;
 using UIMsg = BelreVia.Metro.UIMsg;
-using UINavigationMessages = SOLVARIO.Common.AppMessages.UINavigationMessages;
 using UINavigationMsg = BelreVia.Metro.UINavigationMsg;
 using UINavWorkspaceTarget = BelreVia.Metro.UINavWorkspaceTarget;
 using UserActionMsg = BelreVia.Metro.UserActionMsg;
-using UIAssets = SOLVARIO.Common.UI.UIAssets;
 using Se7enRedLines;
 using SOLVARIO.Common.Logging;
 using System.Net.Http.Headers;
@@ -127,7 +125,7 @@ namespace BelreVia.Metro
                 {
                     PostToValteVikAnalytics<RunApplicationPayload>("/account/runapp", new RunApplicationPayload
                     {
-                        AccountName = user.AccountName,
+                        AccountName = user.Name,
                         Email = user.Email
                     });
                 }

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Forms;
 using Humanizer;
 using GalaSoft.MvvmLight.Messaging;
-using BelreVia.MessagingSupport;
 using BelreVia.Metro.Data;
 using Se7enRedLines;
 using Se7enRedLines.UI.Command;
@@ -990,7 +989,7 @@ namespace BelreVia.Metro {
       var mainCtx = PDRuntimeContext.GetMainContext();
       if (mainCtx.Window != null) {
         mainCtx.Dispatcher.Invoke((Action)(() => {
-                                             action((MainWindowViewModel)mainCtx.Window.Model);
+                                             action((MainWindowViewModel)((Se7enRedLines.UI.MVVM.WindowBase)mainCtx.Window).Model);
                                            }));
       }
     }

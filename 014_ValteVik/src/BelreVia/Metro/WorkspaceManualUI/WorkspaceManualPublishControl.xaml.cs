@@ -1,4 +1,5 @@
 using System;
+using SOLVARIO.Common.Data;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -26,7 +27,6 @@ using SOLVARIO.Outputs.Remote.SharePoint;
 using SOLVARIO.Outputs.Remote.Wordpress;
 using SOLVARIO.Outputs.Remote.Wordpress.Models;
 using Se7enRedLines.UI.MVVM;
-using BelreVia.Metro.Commands.FileMenu;
 using SOLVARIO.UI.Data;
 using SOLVARIO.Common.Data.Template;
 using SOLVARIO.Core;
@@ -308,7 +308,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
 			PreparingToExport = true;
 			SavePublishOptions();
 			const string disposition = "desktop_app_publish_manual";
-            ValteVikAnalytics.Track(disposition, new Properties() { { "type", title } });
+            ValteVikAnalytics.Track(disposition, new Segment.Model.Properties() { { "type", title } });
             Task
                .Factory
                .StartNew(() => PdFile.Open<SOLVARIO.Common.Data.DocumentManual>(Manual.OriginalFilePath))
@@ -415,7 +415,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
 					break;
 			}
 
-			var quality = ImageQuality.Highest;
+			var quality = ImageQuality.Best;
 			double scale = 1d;
 			string templateName = null;
 			var param = GetCurrentManualParams();

@@ -1,3 +1,4 @@
+using SOLVARIO.Common;
 using System.IO;
 using GalaSoft.MvvmLight.Command;
 using SOLVARIO.Core.UI;
@@ -6,7 +7,6 @@ using Se7enRedLines;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using Folder = PD.FileIO.FTP.Folder;
 using MessageBox=System.Windows.MessageBox;
 using IWin32Window = System.Windows.Forms.IWin32Window;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
@@ -266,7 +266,7 @@ namespace BelreVia.Metro.Dialogs.EasyDita
                 selectedIdPathStack = Context.Selected.GetPathStack().Select(i => (object) i.Id).ToArray();
 
             // Folder-only mode stops the tree at containers, so files cannot be picked.
-            var lastItemType = Context.OnlyFolder ? TreeViewItemType.Container : TreeViewItemType.Item;
+            var lastItemType = Context.OnlyFolder ? TreeViewItemType.Container : TreeViewItemType.Leaf;
 
             PushBusy("loading...");
 

@@ -11,7 +11,6 @@ using SOLVARIO.Outputs.Remote.Wordpress;
 using SOLVARIO.Outputs.Remote.Wordpress.Constants;
 using SOLVARIO.Outputs.Remote.Wordpress.Models;
 using BelreVia.Metro.Dialogs.GenericBrowseDialogs;
-using BelreVia.Metro.Navigation;
 
 namespace BelreVia.Metro.Dialogs.HowTo
 {
@@ -99,7 +98,7 @@ namespace BelreVia.Metro.Dialogs.HowTo
 		{
 			PDMessageBox.Input("Create post", "Post name:", "", (newTitle, result) =>
 			{
-				if (result == MessageBoxResult.Ok)
+				if (result == MessageBoxResult.OK)
 				{
 					var newPost = new Post
 					{

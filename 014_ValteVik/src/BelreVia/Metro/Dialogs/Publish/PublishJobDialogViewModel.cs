@@ -1,3 +1,4 @@
+using OSHelper = SOLVARIO.Core.OSHelper;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -103,6 +104,12 @@ namespace BelreVia.Metro.Dialogs.Publish
     {
       base.Cleanup();
       ((JobBase) _job).JobStateChanged -= OnJobStateChanged;
+    }
+
+    /// <summary>The job's output (file or link); null while it has none.</summary>
+    private string GetPrimaryPath()
+    {
+      return OutputJob == null || string.IsNullOrEmpty(OutputJob.OutputPath) ? null : OutputJob.OutputPath;
     }
 
     private void DoOpenFile()
