@@ -273,7 +273,7 @@ public sealed partial class MainWindow
     {
         // A secret change, or a difference in any field listed here, counts as a cloud change.
         // Other preference fields do not.
-        return secretUpdate != SecretUpdateKind.Unchanged ||
+        return secretUpdate != SecretUpdateKind.Preserve ||
                previous.CloudPlanningEnabled !=
                    candidate.CloudPlanningEnabled ||
                previous.AllowsCloudVisualAnalysis !=

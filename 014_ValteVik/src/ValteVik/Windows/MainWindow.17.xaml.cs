@@ -425,7 +425,7 @@ public sealed partial class MainWindow : Window
             if (!_windowClosed)
             {
                 bool shown = await ShowProjectAsync(project,
-                    shouldContinue: () => CanOpenSelectedProject(true));
+                    canPresent: () => CanOpenSelectedProject(true));
                 // The project is already open in the library when showing it is refused. The queue
                 // keeps a capture of that opened project in place of the original source, so
                 // resuming shows it instead of importing it again.
@@ -772,7 +772,7 @@ public sealed partial class MainWindow : Window
         if (await SaveProjectScreenshotStyleAsync(project, style, wallpaper))
         {
             // The undo entry is recorded only after the style was persisted.
-            RecordProjectEdit(new(null, style.Reverse()));
+            RecordProjectEdit(new ProjectHistoryEntry(null, style.Reverse()));
             return;
         }
         // A failed persist falls back to the last durable style; a project that

@@ -392,6 +392,17 @@ public sealed partial class MainWindow
 			"ProjectStepDeleteSelection",
 			DocumentStepEdit.DeleteSelection);
 		return menu;
+
+		void AddMenuItem(string key, DocumentStepEdit edit)
+		{
+			var item = new MenuFlyoutItem { Text = LicenseText(key, selection.Count), IsEnabled = CanEditProjectSteps() };
+			item.Click += async (_, _) =>
+			{
+				if (UsingProjectStepBatchActions && TryGetCurrentProject(project, out _))
+					await EditProjectStepAsync(null, edit, selection: selection);
+			};
+			menu.Items.Add(item);
+		}
 	}
 
 	private async void ProjectStepSelectionVisibilityButton_Click(
@@ -409,7 +420,7 @@ public sealed partial class MainWindow
 			skipped
 				? DocumentStepEdit.SkipSelection
 				: DocumentStepEdit.RestoreSelection,
-			selectionIds: selection);
+			selection: selection);
 	}
 
 	private async void ProjectStepSelectionMergeButton_Click(
@@ -421,7 +432,7 @@ public sealed partial class MainWindow
 		await EditProjectStepAsync(
 			null,
 			DocumentStepEdit.MergeSelection,
-			selectionIds: ReadProjectStepSelection());
+			selection: ReadProjectStepSelection());
 	}
 
 	private async void MergeProjectStepsAccelerator_Invoked(
@@ -452,7 +463,7 @@ public sealed partial class MainWindow
 		await EditProjectStepAsync(
 			null,
 			DocumentStepEdit.MergeSelection,
-			selectionIds: selection);
+			selection: selection);
 	}
 
 	private async void ProjectStepsEditButton_Click(
@@ -546,7 +557,7 @@ public sealed partial class MainWindow
 			: EditProjectStepAsync(
 				null,
 				DocumentStepEdit.DeleteSelection,
-				selectionIds: ReadProjectStepSelection());
+				selection: ReadProjectStepSelection());
 
 	private void ProjectStepList_PointerPressed(
 		object sender,

@@ -29,6 +29,8 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Shapes;
 using WinRT.Interop;
+using DispatcherQueueTimer = Microsoft.UI.Dispatching.DispatcherQueueTimer;
+using Path = System.IO.Path;
 
 namespace ValteVik.Windows;
 
@@ -748,7 +750,7 @@ public sealed partial class MainWindow : Window
     {
         // Ignores clicks while an edit or a settings save is running, or while settings input is
         // unavailable.
-        if (_brandLogoEditInProgress || _settingsSaveInProgress
+        if (_brandLogoEditInProgress || _savingSettings
             || !SettingsInputAvailable || _windowClosed)
         {
             return;
@@ -825,10 +827,10 @@ public sealed partial class MainWindow : Window
             // Restores the earlier enabled state, but only if settings input is still available
             // and no save has started.
             ChooseBrandLogoButton.IsEnabled = editingAvailable
-                && !_settingsSaveInProgress
+                && !_savingSettings
                 && previousChooseEnabled;
             RemoveBrandLogoButton.IsEnabled = editingAvailable
-                && !_settingsSaveInProgress
+                && !_savingSettings
                 && previousRemoveEnabled;
         }
     }

@@ -438,7 +438,7 @@ public sealed partial class MainWindow
         // another thread.
         var hotkeyActive = _preferences.UsesGlobalScreenshotShortcut
             && _captureNativeHotkeys?.Registration.Unavailable.Contains(
-                CaptureHotkeyAction.Screenshot) == false
+                CaptureHotkeyAction.QuickScreenshot) == false
             && Volatile.Read(in _activeCaptureHotkeyKeys).Contains(shortcut);
         var label = LicenseText("ScreenshotCapture");
         var named = hotkeyActive ? $"{label} ({shortcut.Display})" : label;
@@ -474,14 +474,14 @@ public sealed partial class MainWindow
             await ShowLicenseCenterAsync(
                 LicenseText("ScreenshotProFeature",
                     LicenseText("ScreenshotScrollTitle")),
-                entitlementOnly: false);
+                teamOffer: false);
             return;
         }
         // This flag and the disabled capture entry stop a second capture from starting while this
         // one is in progress. The finally block restores both.
         _captureSetupOpen = true;
         SetCaptureEntryEnabled(false);
-        string? manifest = null;
+        SavedCaptureProject? manifest = null;
         try
         {
             // While a reply is open, the new shot is added to it. For scrolling, the picker is

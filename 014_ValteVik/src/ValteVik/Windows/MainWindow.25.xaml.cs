@@ -404,7 +404,7 @@ public sealed partial class MainWindow : Window
             _displayedVideoMedia = null;
             UpdateVideoMediaInspector();
             if (HasBrowserTutorial(project))
-                await ShowBrowserTutorialPreviewAsync(project, suppressFailureStatus: false, refreshCanvas: true);
+                await ShowBrowserTutorialPreviewAsync(project, play: false, refresh: true);
             else
             {
                 _clipPreviewRevision = null;

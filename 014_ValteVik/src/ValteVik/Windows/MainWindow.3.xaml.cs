@@ -240,13 +240,13 @@ public sealed partial class MainWindow : Window
         var menu = new MenuFlyout();
         var split = new MenuFlyoutItem { Text = LicenseText("VideoClipSplit") };
         // A null layout requests a split of this scene rather than a layout change.
-        split.Click += async (_, _) => await ChangeCameraSceneAsync(scene.Id, null);
+        split.Click += async (_, _) => await SetCameraLayoutAsync(scene.Id, null);
         menu.Items.Add(split);
         menu.Items.Add(new MenuFlyoutSeparator());
         foreach (var mode in Enum.GetValues<RecordingCameraLayout>())
         {
             var item = new ToggleMenuFlyoutItem { Text = CameraSceneTitle(mode), Tag = mode };
-            item.Click += async (_, _) => await ChangeCameraSceneAsync(scene.Id, mode);
+            item.Click += async (_, _) => await SetCameraLayoutAsync(scene.Id, mode);
             menu.Items.Add(item);
         }
         // Enabled and checked states are refreshed on every opening because the scene's layout and
@@ -340,8 +340,8 @@ public sealed partial class MainWindow : Window
         if (VideoPlaybackTransitionPending) return Task.CompletedTask;
         if (HasVideoMusicSelection) return SplitVideoMusicAsync();
         return _selectedCameraSceneId is { } sceneId
-            ? ChangeCameraSceneAsync(sceneId, null)
-            : SplitVideoClipAsync();
+            ? SetCameraLayoutAsync(sceneId, null)
+            : SplitSelectedVideoClipAsync();
     }
 
     private void ClearSelectedCameraScene()

@@ -168,11 +168,11 @@ public sealed partial class MainWindow
         // Space toggles playback only without modifiers, and not while a text field, button or
         // slider has focus, since those use Space themselves.
         if (e.Key != global::Windows.System.VirtualKey.Space || FocusedControlAcceptsText() ||
-            KeyState(global::Windows.System.VirtualKey.Control) ||
-            KeyState(global::Windows.System.VirtualKey.Menu) ||
-            KeyState(global::Windows.System.VirtualKey.Shift) ||
-            KeyState(global::Windows.System.VirtualKey.LeftWindows) ||
-            KeyState(global::Windows.System.VirtualKey.RightWindows) ||
+            IsProjectEditingKey(global::Windows.System.VirtualKey.Control) ||
+            IsProjectEditingKey(global::Windows.System.VirtualKey.Menu) ||
+            IsProjectEditingKey(global::Windows.System.VirtualKey.Shift) ||
+            IsProjectEditingKey(global::Windows.System.VirtualKey.LeftWindows) ||
+            IsProjectEditingKey(global::Windows.System.VirtualKey.RightWindows) ||
             FocusManager.GetFocusedElement(RootLayout.XamlRoot) is ButtonBase or Slider)
         {
             return;

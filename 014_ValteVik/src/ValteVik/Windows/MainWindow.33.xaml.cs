@@ -42,7 +42,7 @@ public sealed partial class MainWindow : Window
             !string.Equals(_openedProject.RecordingPath, project.RecordingPath, StringComparison.OrdinalIgnoreCase);
         if (changedProjectOrRecording || !ShowingProjectVideo)
         {
-            if (VideoIsFullScreen) ExitVideoFullScreen(restorePlayback: false);
+            if (VideoIsFullScreen) ExitVideoFullScreen(restoreFocus: false);
         }
         // A document belongs to one project at a time. Opening another
         // project starts from that project's saved state.
@@ -416,7 +416,7 @@ public sealed partial class MainWindow : Window
     {
         // If full screen can't be left, the whole return is abandoned and the editor stays as it
         // is.
-        if (VideoIsFullScreen && !ExitVideoFullScreen(restorePlayback: false)) return;
+        if (VideoIsFullScreen && !ExitVideoFullScreen(restoreFocus: false)) return;
         _libraryReturnPosition = null;
         // Cancel before advancing the lifecycle token: playback suppression
         // belongs to the old editor lifecycle and must not survive into and

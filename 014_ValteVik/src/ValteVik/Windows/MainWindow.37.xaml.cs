@@ -400,7 +400,7 @@ public sealed partial class MainWindow
 
     private async void CloseSettingsButton_Click(object sender, RoutedEventArgs e)
     {
-        if (!await ConfirmSettingsExitAsync()) return;
+        if (!await ResolvePendingSettingsBeforeNavigationAsync()) return;
 
         CloseSettingsView();
     }

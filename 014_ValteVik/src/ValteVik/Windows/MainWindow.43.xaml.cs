@@ -49,6 +49,7 @@ using Windows.System;
 using WinRT.Interop;
 
 using MediaTrimming = global::Windows.Media.Editing;
+using Path = System.IO.Path;
 
 namespace ValteVik.Windows;
 

@@ -50,7 +50,7 @@ public sealed partial class MainWindow : Window
         double seconds = SourcePositionForPlayback(player.Position).TotalSeconds;
         var updated = layout is { } value
             ? current.SetLayout(sceneId, value)
-            : current.Split(sceneId, seconds, ref nextId);
+            : current.Split(sceneId, seconds, out nextId);
         // Null means the change was refused. Only a split reports it, because a split at the
         // playhead can be invalid.
         if (updated is null)
@@ -67,7 +67,7 @@ public sealed partial class MainWindow : Window
             return;
         }
         if (!await SaveVideoEditAsync(openedProject, state with { CameraScenes = updated }, "VideoEditSaveFailed",
-            reportErrors: true, beforeApply: cameraInfo.File.RequireCurrent))
+            authorizePublish: cameraInfo.File.RequireCurrent))
         {
             // After a failed save, the old scene is reselected only while this project's video is
             // still shown.

@@ -281,7 +281,7 @@ public sealed partial class MainWindow : Window
         {
             if (SettingsViewIsOpen && HasPendingSettingsDraft())
             {
-                if (!await ConfirmSettingsExitAsync() || _windowClosed)
+                if (!await ResolvePendingSettingsBeforeNavigationAsync() || _windowClosed)
                 {
                     return;
                 }

@@ -199,7 +199,7 @@ public sealed partial class MainWindow : Window
             ApplyPreferencesToSettings();
             // The preferences are already saved at this point. The method still reports the
             // credential problem and returns false.
-            if (cloudCredential.Kind != SecretUpdateKind.Unchanged &&
+            if (cloudCredential.Kind != SecretUpdateKind.Preserve &&
                 CloudCredentialRecoveryRequired)
             {
                 ShowSettingsSaveError(
@@ -313,9 +313,9 @@ public sealed partial class MainWindow : Window
             project,
             state with { Focus = updated },
             "VideoFocusSaveFailed",
-            requireMediaCurrent: true,
-            clearVideoStateFirst: true,
-            feedback: error => ShowVideoFocusMessage("VideoFocusSaveFailed", error),
+            recordHistory: true,
+            showAccessPrompt: true,
+            reportFailure: error => ShowVideoFocusMessage("VideoFocusSaveFailed", error),
             null,
             null,
             input is { } media ? new Action(media.RequireCurrent) : null);

@@ -1,4 +1,5 @@
 using ValteVik.Windows.Project;
+using ValteVik.Windows.Settings;
 
 namespace ValteVik.Windows;
 

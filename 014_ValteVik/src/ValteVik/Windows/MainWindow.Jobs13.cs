@@ -283,8 +283,6 @@ public sealed partial class MainWindow
     private const double UnscaledWideLicenseDialogHeight = 760, UnscaledWideLicenseWithOfferHeight = 900;
     private const double LicenseScaleFactor = 1, LicenseRasterScaleFactor = 1;
 
-    /// <summary>No store purchase is held in this build, so the store link stays collapsed outside the tree.</summary>
-    private readonly Button LicenseStoreLinkButton = new() { Visibility = Visibility.Collapsed };
     private bool _removalConfirmationPending;
     private bool _activationInFlight;
     private bool _windowRestoreLocked;

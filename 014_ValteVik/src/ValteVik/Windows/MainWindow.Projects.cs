@@ -47,8 +47,8 @@ public sealed partial class MainWindow
         if (ShowingProjectVideo && HasBrowserTutorial(project))
             await ShowBrowserTutorialPreviewAsync(
                 project,
-                focusWebsite: false,
-                suppressErrors: false);
+                play: false,
+                refresh: false);
         return true;
     }
 
@@ -73,9 +73,9 @@ public sealed partial class MainWindow
                 return false;
             }
         }
-        if (HasProjectEditsForNavigation(allowStepDeletion: true))
+        if (HasProjectEditsForNavigation(includeTags: true))
         {
-            if (!await ResolveDocumentTextExitAsync(allowStepDeletion: true)
+            if (!await ResolveDocumentTextExitAsync(includeTags: true)
                 || _windowClosed)
                 return false;
             // If the project being opened is the current one, the copy holding the just-resolved

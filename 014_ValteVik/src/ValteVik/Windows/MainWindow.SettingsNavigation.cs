@@ -138,6 +138,6 @@ public sealed partial class MainWindow
             SettingsSearchBox.Text = string.Empty;
             SettingsSearchBox.Focus(FocusState.Keyboard);
         }
-        else if (await ConfirmSettingsExitAsync()) CloseSettingsView();
+        else if (await ResolvePendingSettingsBeforeNavigationAsync()) CloseSettingsView();
     }
 }

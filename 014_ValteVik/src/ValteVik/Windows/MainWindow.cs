@@ -277,7 +277,7 @@ public sealed partial class MainWindow
         var scene = CameraInspectorScene(scenes);
         if (scene is { } found)
         {
-            await ChangeCameraSceneAsync(found.Id, layout);
+            await SetCameraLayoutAsync(found.Id, layout);
         }
     }
 
