@@ -106,8 +106,13 @@ public sealed partial class ProjectLibrary
         return await capture.VerifyRecordingAsync(opened, token).ConfigureAwait(false);
     }
 
-    public Task<OpenedProject> OpenSavedScreenshotReplyAsync(SavedCaptureProject capture, CancellationToken token = default) =>
-        OpenSavedCaptureAsync(capture, token);
+    /// <summary>Opens a just-saved reply together with its library entry, which the editor keeps.</summary>
+    public async Task<(ProjectLibraryItem Reply, OpenedProject Project)> OpenSavedScreenshotReplyAsync(
+        SavedCaptureProject capture, CancellationToken token = default)
+    {
+        var project = await OpenSavedCaptureAsync(capture, token).ConfigureAwait(false);
+        return (await Task.Run(() => ReadItem(capture.ManifestPath), token).ConfigureAwait(false), project);
+    }
 
     /// <summary>Opens a confirmed package (imported into this library) or session.json.</summary>
     public Task<OpenedProject> OpenConfirmedFileAsync(ProjectFileOpenSource source, CancellationToken token = default) =>

@@ -262,7 +262,7 @@ public sealed partial class MainWindow : Window
             {
                 if (startup == null)
                 {
-                    picker.ClearFileFilters();
+                    picker.FileTypeFilter.Clear();
                     picker.SuggestedStartLocation = PickerLocationId.DocumentsLibrary;
                     picker.SettingsIdentifier = "OpenValteVikProject";
                     picker.FileTypeFilter.Add(".valtevik");

@@ -518,7 +518,7 @@ public sealed partial class MainWindow : Window
             _recordingTimeline.SeekPosition(row.Id) is { } position &&
             ProjectPlayer.Source is not null)
         {
-            SeekSourceVideoTimeline(position.TotalSeconds, notifyStepPlayback: false, true);
+            SeekSourceVideoTimeline(position.TotalSeconds, false, true);
         }
     }
 

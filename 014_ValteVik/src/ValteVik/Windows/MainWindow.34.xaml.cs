@@ -139,7 +139,8 @@ public sealed partial class MainWindow : Window
             // sized to the step's approximate source bounds.
             FillAnnotationEditor(ValteVik.Contracts.StepAnnotation.CreateDefault(
                 SelectedAnnotationKind(),
-                ApproximateSourceBounds(step)));
+                ApproximateSourceBounds(step),
+                AnnotationTextEditor.Text));
         }
         finally
         {
@@ -206,10 +207,11 @@ public sealed partial class MainWindow : Window
             await SaveStepEditAsync(
                 project,
                 updated,
-                message: resetPosition
+                null,
+                successMessage: resetPosition
                     ? LicenseText("ProjectClickHighlightRestored")
                     : LicenseText("ProjectClickHighlightSaved"),
-                preservesClickHighlight: true);
+                keepClickHighlightSelected: true);
         }
         catch (Exception exception)
         {
@@ -538,7 +540,7 @@ public sealed partial class MainWindow : Window
         {
             try
             {
-                await CommitProjectAnnotationGestureAsync(gesture);
+                await FinishProjectAnnotationGestureAsync(gesture, e);
             }
             catch (Exception exception)
             {
@@ -551,9 +553,9 @@ public sealed partial class MainWindow : Window
             }
             return;
         }
-        if (_framingCropStart is not null)
+        if (_framingCropStart is { } cropStart)
         {
-            FinishStepCropPreview();
+            await FinishStepCropAsync(cropStart, e);
             ResetAnnotationCanvasDrag();
             return;
         }
@@ -580,7 +582,7 @@ public sealed partial class MainWindow : Window
             _selectedScreenshotPath,
             updated,
             original.Id,
-            ValteVik.Contracts.FrameworkLocalization.Text("MainWindow.ProjectAnnotationUpdated"));
+            LicenseText("ProjectAnnotationUpdated"));
     }
 
     private void AnnotationCanvas_PointerCanceled(object sender, PointerRoutedEventArgs e)
@@ -708,8 +710,9 @@ public sealed partial class MainWindow : Window
             await SaveStepEditAsync(
                 project,
                 updated,
-                message: LicenseText("ProjectClickHighlightCanvasSaved"),
-                preservesClickHighlight: true);
+                null,
+                successMessage: LicenseText("ProjectClickHighlightCanvasSaved"),
+                keepClickHighlightSelected: true);
         }
         catch (Exception exception)
         {

@@ -438,7 +438,7 @@ public sealed partial class MainWindow : Window
         DisplayProject(
             project with { Manifest = manifest },
             updatedStep.Id,
-            recorded: false);
+            reloadRecording: false);
         if (should_select_click_highlight)
         {
             _clickHighlightCanvasSelected = true;

@@ -218,10 +218,10 @@ public sealed partial class MainWindow : Window
     /// with expression.
     /// </summary>
     private Task SetPortraitVideoCanvasAsync() => ChangeVideoCanvasAsync(
-        static canvas => canvas with { Vertical = true, Width = 1080, Height = 1920 });
+        static canvas => canvas with { Aspect = RecordingAspect.Vertical9x16, CustomSize = null });
 
     private Task SetLandscapeVideoCanvasAsync() => ChangeVideoCanvasAsync(
-        static canvas => canvas with { Vertical = false, Width = 1920, Height = 1080 });
+        static canvas => canvas with { Aspect = RecordingAspect.Wide16x9, CustomSize = null });
     private void ShowVideoFocusError(string error) =>
         ShowVideoFocusMessage("VideoFocusSaveFailed", error);
 

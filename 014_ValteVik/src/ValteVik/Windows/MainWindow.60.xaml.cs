@@ -98,7 +98,7 @@ public sealed partial class MainWindow : Window
                 // Copies the current canvas and replaces only Size.
                 choice = current with
                 {
-                    Size = RecordingCanvasSize.Make(
+                    CustomSize = RecordingCanvasSize.Make(
                         requestedWidth, requestedHeight)
                 };
             }

@@ -129,7 +129,7 @@ public sealed partial class MainWindow
             // result that arrives for a superseded job is dropped rather than shown against
             // different settings.
             if (ReferenceEquals(_cloudConnectionTest, job))
-                CloudConnectionStatus.Text = result.Outcome == CloudRequestOutcome.Success
+                CloudConnectionStatus.Text = result.Outcome == CloudRequestOutcome.Succeeded
                     ? LicenseText("CloudConnectionSuccess", result.Milliseconds)
                     : LicenseText("CloudConnectionFailed", CloudFailureText(result));
         }
@@ -148,12 +148,12 @@ public sealed partial class MainWindow
     /// </summary>
     private string CloudFailureText(CloudDiagnosticEntry entry) => entry.Outcome switch
     {
-        CloudRequestOutcome.HttpFailure => LicenseText("CloudFailureHttp", entry.HttpStatus ?? 0),
+        CloudRequestOutcome.Rejected => LicenseText("CloudFailureHttp", entry.HttpStatus ?? 0),
         CloudRequestOutcome.EmptyResponse => LicenseText("CloudFailureEmpty"),
-        CloudRequestOutcome.MalformedResponse => LicenseText("CloudFailureMalformed"),
-        CloudRequestOutcome.Timeout => LicenseText("CloudFailureTimeout"),
+        CloudRequestOutcome.InvalidResponse => LicenseText("CloudFailureMalformed"),
+        CloudRequestOutcome.TimedOut => LicenseText("CloudFailureTimeout"),
         CloudRequestOutcome.InvalidConfiguration => LicenseText("CloudFailureConfiguration"),
-        CloudRequestOutcome.StepChanged => LicenseText("CloudFailureSourceChanged"),
+        CloudRequestOutcome.SourceChanged => LicenseText("CloudFailureSourceChanged"),
         _ => LicenseText("CloudFailureNetwork")
     };
 

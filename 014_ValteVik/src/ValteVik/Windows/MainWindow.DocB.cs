@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using ValteVik.Contracts;
+using ValteVik.Intelligence;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Project;
 
@@ -158,4 +161,144 @@ public sealed partial class MainWindow
         UpdateInterruptedDraftNotice();
         RestoreLibraryPosition(view, restore);
     }
+
+    /// <summary>The screenshot of the step the editor shows now.</summary>
+    private string? _selectedScreenshotPath => PrimaryProjectStepRow()?.ScreenshotPath;
+
+    /// <summary>Stores an annotation moved or resized on the canvas, if the same screenshot is still shown.</summary>
+    private async Task SaveAnnotationEditAsync(OpenedProject? project, string? screenshotPath, StepAnnotation updated, Guid annotationId, string message)
+    {
+        if (project is null || screenshotPath is null || !TryGetSelectedProjectStep(out var current, out var step) ||
+            !TryGetCurrentProject(project, out _) || _selectedScreenshotPath != screenshotPath ||
+            step.Annotations.All(mark => mark.Id != annotationId))
+        {
+            UpdateCanvasSelection(null);
+            return;
+        }
+        try
+        {
+            await SaveStepEditAsync(current, ProjectAnnotations.Update(step, updated with { Id = annotationId }), annotationId, message);
+        }
+        catch (Exception exception)
+        {
+            if (!_windowClosed) StatusText.Text = LicenseText("ProjectAnnotationUpdateFailed", exception.Message);
+        }
+    }
+
+    /// <summary>Stops a running text search; its finding message goes with it.</summary>
+    private void CancelProjectTextHighlight()
+    {
+        if (_projectTextHighlightScan is not { } scan) return;
+        _projectTextHighlightScan = null;
+        scan.Cancel();
+        if (!_windowClosed && StatusText.Text == LicenseText("ScreenshotTextHighlightFinding")) StatusText.Text = string.Empty;
+    }
+
+    /// <summary>Finds the text lines inside the dragged area and stores one text highlight per line.</summary>
+    private async Task HighlightProjectTextAsync(ProjectAnnotationPlacement placement, LogicalPoint end)
+    {
+        if (!CanEditProjectSteps() || !TryGetCurrentProject(placement.Project, out var project) ||
+            !project.ScreenshotPaths.TryGetValue(placement.Step.Id, out var path)) return;
+        CancelProjectTextHighlight();
+        var scan = CancellationTokenSource.CreateLinkedTokenSource(_lifetimeCancellation.Token);
+        _projectTextHighlightScan = scan;
+        StatusText.Text = LicenseText("ScreenshotTextHighlightFinding");
+        RefreshProjectAnnotationTools();
+        try
+        {
+            var start = placement.Start;
+            LogicalRect selection = new(Math.Min(start.X, end.X), Math.Min(start.Y, end.Y),
+                Math.Abs(end.X - start.X), Math.Abs(end.Y - start.Y));
+            var marks = await ScreenshotTextHighlight.RecognizeAsync(project.Manifest.SourceLanguage, path, selection,
+                placement.VisibleBounds, scan.Token);
+            if (!ShouldApplyProjectHighlightResult(scan.Token, scan, project, placement.Step.Id)) return;
+            CancelProjectTextHighlight();
+            if (marks is not { Count: > 0 })
+            {
+                StatusText.Text = LicenseText("ProjectToolTextHighlightHelp");
+                return;
+            }
+            _annotationCanvasSaving = true;
+            RefreshProjectAnnotationTools();
+            var saved = await ProjectManifestStore.AddProjectAnnotationsAsync(project, placement.Step, marks.ToList(),
+                placement.Fingerprint, _lifetimeCancellation.Token);
+            if (saved is null)
+            {
+                if (!_windowClosed && TryGetCurrentProject(project, out _)) StatusText.Text = LicenseText("ProjectStepScreenshotChanged");
+                return;
+            }
+            if (!PresentProjectDocumentEdit(project, saved)) return;
+            if (PrimaryProjectStepRow()?.Id == saved.StepId) SelectAnnotation(marks[^1].Id);
+            StatusText.Text = LicenseText("ProjectStepSaved");
+        }
+        catch (OperationCanceledException) { }
+        catch (Exception exception)
+        {
+            if (ReferenceEquals(_projectTextHighlightScan, scan)) CancelProjectTextHighlight();
+            if (!_windowClosed) StatusText.Text = LicenseText("ProjectStepSaveFailed", exception.Message);
+        }
+        finally
+        {
+            scan.Dispose();
+            _annotationCanvasSaving = false;
+            if (!_windowClosed) RefreshProjectAnnotationTools();
+        }
+    }
+
+    /// <summary>Shows the cloud usage counts and the request log kept by the diagnostics store.</summary>
+    private void RefreshCloudDiagnostics()
+    {
+        var snapshot = _cloudDiagnostics.Snapshot();
+        CloudUsageRows.Children.Clear();
+        AddCloudUsageRow("CloudSettingsPlanning", snapshot.Planning.Total.ToString(CultureInfo.CurrentCulture), snapshot.Planning);
+        AddCloudUsageRow("CloudConnectionTest", snapshot.Connection.Total.ToString(CultureInfo.CurrentCulture), snapshot.Connection);
+        AddCloudUsageRow("CloudVisualConsent", snapshot.VisualSamples.ToString(CultureInfo.CurrentCulture));
+        CloudLogRows.Children.Clear();
+        foreach (var entry in snapshot.Entries.OrderByDescending(item => item.CompletedAt))
+        {
+            var outcome = entry.Outcome == CloudRequestOutcome.Succeeded
+                ? LicenseText("CloudConnectionSuccess", entry.Milliseconds)
+                : LicenseText("CloudConnectionFailed", CloudFailureText(entry));
+            var operation = LicenseText(entry.Operation == CloudOperation.Planning ? "CloudSettingsPlanning" : "CloudConnectionTest");
+            CloudLogRows.Children.Add(new TextBlock
+            {
+                Text = $"{entry.CompletedAt.ToLocalTime().ToString("g", CultureInfo.CurrentCulture)} · {operation} · {outcome}",
+                TextWrapping = TextWrapping.Wrap,
+                IsTextSelectionEnabled = true
+            });
+        }
+        ResetCloudUsageButton.IsEnabled = snapshot.Planning.Total + snapshot.Connection.Total > 0;
+        ClearCloudLogButton.IsEnabled = snapshot.Entries.Length > 0;
+    }
+
+    /// <summary>
+    /// Applies a size or colour from the style bar: to the open inline editor, to the style of the
+    /// next new text mark, or to the selected mark, which is saved.
+    /// </summary>
+    private async Task ApplyCanvasStyleAsync(CanvasStyleTarget target, double? size = null, uint? color = null)
+    {
+        var style = CurrentCanvasStyle(target);
+        var updated = new CanvasTextStyle(size ?? style.FontSize, color ?? style.Color);
+        if (updated == style) return;
+        if (target.IsInline)
+        {
+            if (_projectAnnotationText is { } edit) _projectAnnotationText = edit with { Style = updated };
+            PositionProjectAnnotationText();
+        }
+        else if (target.Mark is not { } mark)
+        {
+            if (size is not null) _newCanvasTextSize = updated.FontSize;
+            _newCanvasTextColor = updated.Color;
+        }
+        else if (CanEditProjectSteps())
+        {
+            await SaveExistingProjectCanvasAnnotationAsync(target.Project, target.Step, mark,
+                mark with { FontSize = updated.FontSize, ColorHex = updated.Color }, target.Fingerprint);
+        }
+        if (!_windowClosed) RefreshProjectCanvasTextStyle();
+    }
+
+    private bool CanZoomProjectCanvas() =>
+        !_windowClosed && _projectCanvasViewport is not null && !ShowingProjectVideo &&
+        ProjectPanel.Visibility == Visibility.Visible && _selectedStepSourceBounds is not null;
 }

@@ -103,7 +103,7 @@ public sealed partial class MainWindow
             if (!ChangeProjectWorkspace(ProjectEditorWorkspace.Video))
                 return;
 
-            SeekVideoStep(stepId, position.TotalSeconds, playbackRequested: true);
+            SeekVideoStep(stepId, position.TotalSeconds, play: true);
             VideoTimelinePlayButton.Focus(FocusState.Programmatic);
         }
     }

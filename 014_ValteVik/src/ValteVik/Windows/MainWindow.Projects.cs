@@ -168,9 +168,7 @@ public sealed partial class MainWindow
         ResetVideoTimeline();
         DisplayProject(
             project,
-            announce: false,
-            showTutorial: true,
-            playback: recording);
+            verifiedRecording: recording);
         if (projectChanged)
             PresentNewProjectWindow(firstProject);
         RemoveDeferredDesktopCapture(project);
