@@ -135,9 +135,9 @@ public sealed class AppPreferencesStore
     /// <summary>Throws when the candidate's custom project folder cannot hold captures.</summary>
     public static void ValidateProposedProjectLocation(
         AppPreferences candidate, string standard,
-        IReadOnlyList<(CaptureProjectLocation Location, string Path)> others)
+        IReadOnlyList<string> others)
     {
         if (candidate.ProjectLocation.CustomFolder is { } folder)
-            CaptureProjectLocation.Validate(folder, standard, others.Select(other => other.Path).ToList());
+            CaptureProjectLocation.Validate(folder, standard, others);
     }
 }

@@ -61,13 +61,13 @@ namespace ValteVik.Windows
         }
 
         private AppPreferences WithCaptureHotkeyDraft(AppPreferences preferences) {
-            var screenshot = _captureHotkeyDraft[CaptureHotkeyAction.TakeScreenshot];
+            var screenshot = _captureHotkeyDraft[CaptureHotkeyAction.QuickScreenshot];
             var next = preferences with {
                 UsesGlobalScreenshotShortcut = _enableCaptureHotkeys.IsOn,
                 ScreenshotShortcutOverride = screenshot == ScreenshotShortcut.Default
                     ? null : screenshot,
             };
-            next.DesktopHotkeys = CaptureHotkeys.FromBindings(_captureHotkeyDraft);
+            next = next with { DesktopHotkeys = CaptureHotkeys.FromBindings(_captureHotkeyDraft) };
             return next;
         }
 
@@ -140,7 +140,7 @@ namespace ValteVik.Windows
             string? problem = binding.Validate() switch {
                 ScreenshotShortcutIssue.NeedsModifier => "ScreenshotHotkeyNeedsModifier",
                 ScreenshotShortcutIssue.Reserved => "ScreenshotHotkeyReserved",
-                ScreenshotShortcutIssue.Unsupported => "ScreenshotHotkeyUnsupported",
+                ScreenshotShortcutIssue.UnsupportedKey => "ScreenshotHotkeyUnsupported",
                 _ => null,
             };
             // On rejection the draft is unchanged and recording stays active, so the user can try
@@ -225,7 +225,7 @@ namespace ValteVik.Windows
             ChooseSettingsStorageButton.Content = LicenseText("SettingsStorageChangeLocation");
             OpenSettingsStorageButton.Content = LicenseText("SettingsStorageOpenFolder");
             ResetSettingsStorageLocationButton.Content = LicenseText("SettingsStorageResetLocation");
-            ChooseSettingsStorageButton.Click += async (_, _) => await ChooseCaptureFolderAsync();
+            ChooseSettingsStorageButton.Click += async (sender, args) => await OpenSettingsStorageEvent(sender, args);
             OpenSettingsStorageButton.Click += async (_, _) =>
                 await RevealCaptureFolderAsync();
             ResetSettingsStorageLocationButton.Click += (_, _) => StageDefaultCaptureFolder();
@@ -243,8 +243,7 @@ namespace ValteVik.Windows
         private void StageDefaultCaptureFolder() {
             // Passing null selects the default location. Only the draft changes, and preferences
             // stay as they are until a save.
-            var location = _preferences.ProjectLocation.SelectFolder(
-                null, WindowsVideoRecorder.DefaultStorageRoot, []);
+            var location = new CaptureProjectLocation();
             SetCaptureLocationDraft(location);
             SettingsDraftEdited();
         }

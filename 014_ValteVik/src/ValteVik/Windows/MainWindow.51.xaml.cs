@@ -286,7 +286,7 @@ public sealed partial class MainWindow : Window
             RecordingMediaPlacement? added = null;
             // Fills added through ref with the placement it creates. The returned collection is a
             // new value that is stored through trim with.
-            var updated = placements.Add(asset, center, VideoPlacementCanvas, position, OriginalVideoDuration(), ref added);
+            var updated = placements.Add(asset, center, VideoPlacementCanvas, position, OriginalVideoDuration(), out added);
             // The new placement is selected only after the save succeeds. A failed save leaves the
             // selection unchanged.
             if (await SaveVideoPlacementAsync(project, trim with { Placements = updated }, null))

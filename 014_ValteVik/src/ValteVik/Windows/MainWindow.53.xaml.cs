@@ -119,7 +119,7 @@ public sealed partial class MainWindow : Window
             }
             // These are snapshots taken before validation runs off the UI thread. The check below
             // drops the result if the draft or saved location changed meanwhile.
-            string? previous = _preferences.ProjectLocation;
+            CaptureProjectLocation? previous = _preferences.ProjectLocation;
             CaptureProjectLocation? choosingLocation = _captureLocationDraft;
             string standard = WindowsVideoRecorder.DefaultStorageRoot;
             IReadOnlyList<string> other = OtherProjectFolders();

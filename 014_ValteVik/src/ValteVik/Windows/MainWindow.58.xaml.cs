@@ -57,7 +57,7 @@ public sealed partial class MainWindow {
                 };
                 player.MediaFailed += (_, _) => {
                     if (IsCurrentPlacementPreview(project, id, preview))
-                        SetPlacementPreviewError(id, AppPaths.RequireLocalized("PlacementPreviewVideoError"));
+                        SetPlacementPreviewError(id, LicenseText("PlacementPreviewVideoError"));
                 };
                 preview.Video.SetMediaPlayer(player);
                 // The source is set last so MediaOpened and MediaFailed already have their
@@ -147,7 +147,7 @@ public sealed partial class MainWindow {
         // next attempt.
         _videoPresetNameDraft = name.Text;
         if (await UpdateVideoStylePresetsAsync(token =>
-            VideoStyleDocumentStore.AddPresetAsync(project, name.Text, token)))
+            _videoStylePresetStore.SaveCurrentAsync(name.Text, token)))
             _videoPresetNameDraft = string.Empty;
     }
 

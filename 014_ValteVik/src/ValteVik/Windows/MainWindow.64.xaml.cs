@@ -113,7 +113,7 @@ public sealed partial class MainWindow : Window
             if (candidate.ProjectLocation != _preferences.ProjectLocation)
             {
                 string standard = WindowsVideoRecorder.DefaultStorageRoot;
-                IReadOnlyList<(CaptureProjectLocation Location, string Path)> otherFolders =
+                IReadOnlyList<string> otherFolders =
                     OtherProjectFolders();
                 validateLocation =
                     () => AppPreferencesStore.ValidateProposedProjectLocation(

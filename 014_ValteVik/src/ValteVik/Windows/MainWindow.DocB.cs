@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml;
@@ -10,6 +12,10 @@ using ValteVik.Contracts;
 using ValteVik.Intelligence;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Project;
+using ValteVik.Windows.Services;
+using ValteVik.Windows.Storage;
+using Windows.Media.Editing;
+using Windows.Storage;
 
 namespace ValteVik.Windows;
 
@@ -301,4 +307,73 @@ public sealed partial class MainWindow
     private bool CanZoomProjectCanvas() =>
         !_windowClosed && _projectCanvasViewport is not null && !ShowingProjectVideo &&
         ProjectPanel.Visibility == Visibility.Visible && _selectedStepSourceBounds is not null;
+
+    /// <summary>Adds a labelled choice to the documentation options; labels come from the DocumentAI{name}{item} strings.</summary>
+    private ComboBox AddIntelligenceChoice(StackPanel panel, string name, string[] items, int selected)
+    {
+        var choice = new ComboBox { Header = LicenseText("DocumentAIOptions" + name), HorizontalAlignment = HorizontalAlignment.Stretch };
+        foreach (var item in items) choice.Items.Add(new ComboBoxItem { Content = LicenseText("DocumentAI" + name + item) });
+        choice.SelectedIndex = Math.Clamp(selected, 0, items.Length - 1);
+        panel.Children.Add(choice);
+        return choice;
+    }
+
+    /// <summary>Opens the capture folder in File Explorer; false when it is missing or could not be shown.</summary>
+    private static async Task<bool> TryRevealCaptureFolderAsync(CaptureProjectLocation location)
+    {
+        try
+        {
+            var folder = location.PrepareCaptureFolder(WindowsVideoRecorder.DefaultStorageRoot);
+            return await global::Windows.System.Launcher.LaunchFolderPathAsync(folder);
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException or ArgumentException or COMException)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>Identity of a library item for matching a right-clicked card against the selection.</summary>
+    private static (Guid Id, DateTimeOffset CreatedAt, string Path) ReadContextSelectionKey(ProjectLibraryItem item) =>
+        (item.Id, item.CreatedAt, item.ManifestPath.ToUpperInvariant());
+
+    /// <summary>A placed video finished opening: it counts as ready and the overlay is drawn again.</summary>
+    private void RefreshPlacementPreview(Guid id)
+    {
+        if (!_videoPlacementPreviews.TryGetValue(id, out var preview)) return;
+        preview.Ready = true;
+        if (_playbackSession is { } session) DrawVideoPlacementPreview(session);
+    }
+
+    /// <summary>A placed item could not be shown: the preview is marked for a retry and the reason shown.</summary>
+    private void SetPlacementPreviewError(Guid id, string message)
+    {
+        if (_videoPlacementPreviews.TryGetValue(id, out var preview)) preview.Ready = false;
+        _videoPlacementPreviewNeedsRetry = true;
+        StatusText.Text = message;
+        UpdateVideoMediaInspector();
+    }
+
+    /// <summary>The export canvas: the edited canvas resolved against the recording's own frame size.</summary>
+    private async Task<RecordingCanvasSize> ReadRecordingCanvasSizeAsync(string recording, CancellationToken token)
+    {
+        var canvas = _videoTrimState?.Canvas ?? default;
+        var file = await StorageFile.GetFileFromPathAsync(recording).AsTask(token).ConfigureAwait(false);
+        var clip = await MediaClip.CreateFromFileAsync(file).AsTask(token).ConfigureAwait(false);
+        var video = clip.GetVideoEncodingProperties();
+        return canvas.Resolve(video.Width, video.Height);
+    }
+
+    /// <summary>Names a resolution choice with the frame size it gives for this canvas.</summary>
+    private string ExportResolutionChoiceLabel(RecordingVideoExportResolution resolution, RecordingCanvasSize canvas)
+    {
+        var size = new RecordingVideoExportSettings(Resolution: resolution).Resolve(canvas);
+        var name = resolution switch
+        {
+            RecordingVideoExportResolution.P1080 => "1080p",
+            RecordingVideoExportResolution.P1440 => "1440p",
+            RecordingVideoExportResolution.P2160 => "2160p",
+            _ => LicenseText("VideoCanvasAspect")
+        };
+        return $"{name} ({size.Width} × {size.Height})";
+    }
 }
