@@ -147,7 +147,7 @@ public sealed partial class MainWindow {
         // next attempt.
         _videoPresetNameDraft = name.Text;
         if (await UpdateVideoStylePresetsAsync(token =>
-            _videoStylePresetStore.SaveCurrentAsync(name.Text, token)))
+            _videoStylePresetStore.SaveAsync(name.Text, state.Canvas, () => !_windowClosed, token)))
             _videoPresetNameDraft = string.Empty;
     }
 

@@ -154,6 +154,7 @@ public sealed partial class MainWindow : Window
             }
             // The output callback is passed only when PDF, brand or folder settings changed. A
             // non-null validateLocation marks a folder change.
+            _pendingOutputChange = (pdfSettingsChanged && candidate.DefaultExportFormat == "pdf", pdfSettingsChanged || brandSettingsChanged);
             AppPreferences saved = await _settingsCommitCoordinator.SaveAsync(
                 candidate,
                 cloudCredential,

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using ValteVik.Contracts;
 using ValteVik.Intelligence;
@@ -15,6 +16,7 @@ using ValteVik.Windows.Project;
 using ValteVik.Windows.Services;
 using ValteVik.Windows.Storage;
 using Windows.Media.Editing;
+using Windows.Media.Playback;
 using Windows.Storage;
 
 namespace ValteVik.Windows;
@@ -375,5 +377,87 @@ public sealed partial class MainWindow
             _ => LicenseText("VideoCanvasAspect")
         };
         return $"{name} ({size.Width} × {size.Height})";
+    }
+
+    private (bool Pdf, bool Branding) _pendingOutputChange;
+
+    /// <summary>
+    /// Runs just before changed PDF, brand or folder preferences replace the stored ones: the
+    /// licence is read again, and a plan that no longer covers them stops the write.
+    /// </summary>
+    private void RecordingOutputSettingsChanged()
+    {
+        var entitlement = CurrentExportEntitlement();
+        if (_pendingOutputChange.Pdf && !entitlement.Allows(ProjectExportFormat.Pdf))
+            throw new ExportLicenseRequiredException(ProjectExportFormat.Pdf);
+        if (_pendingOutputChange.Branding && !entitlement.AllowsBranding())
+            throw new ExportEntitlementChangedException();
+    }
+
+    /// <summary>A preview load may publish only while the project video is still shown and editable.</summary>
+    private bool IsCurrentRecordingPreview() =>
+        !_windowClosed && ShowingProjectVideo && ProjectPanel.Visibility == Visibility.Visible && !_savingVideoEdit;
+
+    /// <summary>
+    /// The player could not play a prepared preview: a changed source invalidates it, anything else
+    /// returns to the original recording with the player's message. Late failures of older loads are ignored.
+    /// </summary>
+    private void OnRecordingPreviewFailed(MediaPlayer sender, MediaPlayerFailedEventArgs failure,
+        Func<RecordingMediaFile, CancellationToken, Task<RecordingCompositionPlayback>> prepare, OpenedProject project,
+        long navigation, CancellationToken token, RecordingMediaFile input, RecordingCompositionPlayback preview)
+    {
+        var message = failure.ErrorMessage;
+        DispatcherQueue.TryEnqueue(() =>
+        {
+            if (_windowClosed || token.IsCancellationRequested || navigation != _projectNavigationRevision ||
+                !ReferenceEquals(_activeRecordingPreview, preview) || !IsCurrentRecordingExportProject(project)) return;
+            if (!input.IsCurrent) InvalidateChangedRecordingPreview();
+            else RestoreOriginalRecording(preview, false, message);
+        });
+    }
+
+    // The camera layout examples dialog: one animated sample scene for the chosen layout.
+    private sealed partial class CameraExamplesDialogState
+    {
+        public Task SelectLayoutAsync(RecordingCameraLayout layout)
+        {
+            Selected = layout;
+            foreach (var card in Cards) card.Select(card.Layout == layout);
+            if (Image is not null) AutomationProperties.SetName(Image, Owner.CameraSceneTitle(layout));
+            if (Text is not null)
+                Text.Text = Owner.LicenseText(layout switch
+                {
+                    RecordingCameraLayout.Fullscreen => "VideoCameraExampleFullscreen",
+                    RecordingCameraLayout.Split => "VideoCameraExampleSplit",
+                    RecordingCameraLayout.Overlay => "VideoCameraExampleOverlay",
+                    RecordingCameraLayout.Screen => "VideoCameraExampleScreen",
+                    _ => "VideoCameraExampleCutout"
+                });
+            Render();
+            return Task.CompletedTask;
+        }
+
+        public void OnTick(Microsoft.UI.Dispatching.DispatcherQueueTimer sender, object args) => Render();
+
+        /// <summary>The setting can change off the UI thread; the timer follows it on the dispatcher.</summary>
+        public void OnAnimationsEnabledChanged(global::Windows.UI.ViewManagement.UISettings sender,
+            global::Windows.UI.ViewManagement.UISettingsAnimationsEnabledChangedEventArgs args) =>
+            Owner.DispatcherQueue.TryEnqueue(() =>
+            {
+                if (!DialogActive || Owner._windowClosed) return;
+                Animate = sender.AnimationsEnabled;
+                if (Animate) Timer.Start(); else Timer.Stop();
+                Render();
+            });
+
+        /// <summary>Draws one frame (a still one when animations are off) and copies it to the shown bitmap.</summary>
+        public void Render()
+        {
+            if (!DialogActive || Owner._windowClosed || Art is null || Bitmap is null || PixelStream is null || Surface is null) return;
+            RecordingCameraExample.Draw(Art, Pixels, Rows, Selected, Animate ? Stopwatch.Elapsed.TotalSeconds : 0d);
+            PixelStream.Position = 0;
+            PixelStream.Write(Bitmap.GetPixelSpan());
+            Surface.Invalidate();
+        }
     }
 }
