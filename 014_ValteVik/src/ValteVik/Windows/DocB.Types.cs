@@ -86,3 +86,15 @@ internal static class VideoBackgroundImage
             throw new InvalidDataException("The background picture is not a supported JPEG.");
     }
 }
+
+/// <summary>
+/// Exit requests that arrived behind a project file activation: the newest activation revision an
+/// exit was requested for, kept so the exit can follow once that activation has been handled.
+/// </summary>
+internal sealed class ProjectActivationExit
+{
+    public long? RequestedRevision { get; private set; }
+
+    public void RequestExitAfterActivation(long revision) =>
+        RequestedRevision = Math.Max(RequestedRevision ?? revision, revision);
+}

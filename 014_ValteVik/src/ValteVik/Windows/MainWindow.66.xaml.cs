@@ -34,7 +34,7 @@ namespace ValteVik.Windows
             public Stream? PixelStream;
             public Image? Image;
             public TextBlock? Text;
-            public CameraLayoutCard[] Cards = Array.Empty<CameraLayoutCard>();
+            public IReadOnlyList<CameraLayoutCard> Cards = Array.Empty<CameraLayoutCard>();
         }
 
         private async Task ShowCameraExamplesAsync(XamlRoot root)

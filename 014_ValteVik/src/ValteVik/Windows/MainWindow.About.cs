@@ -50,10 +50,7 @@ public sealed partial class MainWindow {
     /// </summary>
     private Task<ContentDialogResult> ShowApplicationMenuDialogAsync(string title, UIElement content,
         bool showTitle = true, string primaryButtonText = null, string automationId = null) {
-        return ShowDialogAsync(title, content,
-            primaryButtonText is null ? null : new[] { primaryButtonText, LicenseText("LicenseDialogClose") },
-            () => _applicationMenuDialogOpen, open => _applicationMenuDialogOpen = open,
-            out _, "ApplicationMenuDialog", showTitle, automationId);
+        return ShowReferencedContentAsync(title, content, primaryButtonText, automationId, showTitle);
     }
 
     private async Task<bool> TryLaunchApplicationUriAsync(Uri uri) {

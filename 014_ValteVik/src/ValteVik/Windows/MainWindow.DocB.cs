@@ -460,4 +460,53 @@ public sealed partial class MainWindow
             Surface.Invalidate();
         }
     }
+
+    private readonly ProjectActivationExit _projectNavigation = new();
+
+    /// <summary>Shows a dialog the caller built, unless the window is closing or another modal owns it.</summary>
+    private async Task<ContentDialogResult> ShowDialogAsync(ContentDialog dialog)
+    {
+        if (_windowClosed || _licenseDialogOpen || _applicationExitInProgress || dialog.XamlRoot is null)
+            return ContentDialogResult.None;
+        dialog.RequestedTheme = ElementTheme.Dark;
+        return await dialog.ShowAsync();
+    }
+
+    /// <summary>Loads a small picture of a media asset into its card; the placeholder icon stays when it can't be read.</summary>
+    private async Task LoadVideoMediaThumbnailAsync(OpenedProject project, Image image, string path)
+    {
+        if (image.Source is not null) return;
+        var token = _lifetimeCancellation.Token;
+        try
+        {
+            await _videoMediaThumbnails.WaitAsync(token);
+            try
+            {
+                if (!IsCurrentRecordingExportProject(project)) return;
+                var file = await StorageFile.GetFileFromPathAsync(path).AsTask(token);
+                Microsoft.UI.Xaml.Media.ImageSource source;
+                if (LocalImageFile.FileExtensions().Contains(Path.GetExtension(path), StringComparer.OrdinalIgnoreCase))
+                {
+                    using var bitmap = await LocalImageFile.ReadBitmapAsync(file, 256, global::Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied, token);
+                    var picture = new Microsoft.UI.Xaml.Media.Imaging.SoftwareBitmapSource();
+                    await picture.SetBitmapAsync(bitmap);
+                    source = picture;
+                }
+                else
+                {
+                    using var thumbnail = await file.GetThumbnailAsync(global::Windows.Storage.FileProperties.ThumbnailMode.VideosView, 256).AsTask(token);
+                    var picture = new Microsoft.UI.Xaml.Media.Imaging.BitmapImage();
+                    await picture.SetSourceAsync(thumbnail);
+                    source = picture;
+                }
+                if (!_windowClosed && IsCurrentRecordingExportProject(project)) image.Source = source;
+            }
+            finally
+            {
+                _videoMediaThumbnails.Release();
+            }
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+        catch (Exception error) when (IsVideoEditError(error) || error is NotSupportedException) { }
+    }
 }

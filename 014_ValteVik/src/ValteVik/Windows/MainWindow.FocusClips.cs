@@ -63,9 +63,9 @@ public sealed partial class MainWindow
             await RequireVideoEditingAccessAsync();
             UpdateVideoFocusInspector();
         };
-        VideoFocusPickButton.Click += async (_, _) => await BeginVideoFocusPickAsync();
-        VideoFocusChangeButton.Click += async (_, _) => await BeginVideoFocusPickAsync(changeSelected: true);
-        VideoFocusApplyButton.Click += async (_, _) => await EditSelectedVideoFocusAsync();
+        VideoFocusPickButton.Click += async (_, _) => await BeginVideoFocusPickAsync(false);
+        VideoFocusChangeButton.Click += async (_, _) => await BeginVideoFocusPickAsync(forSelected: true);
+        VideoFocusApplyButton.Click += async (_, _) => await ApplySelectedVideoFocusAsync();
         VideoFocusApplyAllButton.Click += async (_, _) => await ApplyVideoFocusScaleAsync();
         VideoFocusAutoButton.Click += async (_, _) => await GenerateVideoFocusAsync();
         SetAccessibleLabel(VideoTimelineFocusAdd, "VideoFocusAdd");
@@ -75,7 +75,7 @@ public sealed partial class MainWindow
             // The Focus inspector is opened first so the point pick starts with its controls
             // visible.
             SetVideoInspector(VideoInspector.Focus);
-            await BeginVideoFocusPickAsync();
+            await BeginVideoFocusPickAsync(false);
         };
         VideoTimelineFocusAuto.Click += async (_, _) =>
         {

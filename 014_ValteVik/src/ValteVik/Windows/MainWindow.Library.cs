@@ -413,7 +413,7 @@ public sealed partial class MainWindow
     {
         ProjectSearchBox.AddHandler(
             UIElement.KeyDownEvent,
-            new Microsoft.UI.Xaml.Input.KeyEventHandler(ProjectSearchBox_KeyDown),
+            new Microsoft.UI.Xaml.Input.KeyEventHandler(LibraryPanel_KeyDown),
             handledEventsToo: true);
         _librarySearchComposition = new SearchTextComposition(ProjectSearchBox);
     }

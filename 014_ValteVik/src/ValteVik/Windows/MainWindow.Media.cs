@@ -73,7 +73,7 @@ public sealed partial class MainWindow
         // Add buttons carry their asset in Tag, which separates them from preview buttons here.
         if (_displayedVideoMedia is { } displayed
             && ReferenceEquals(displayed.Project, project)
-            && ReferenceEquals(displayed.Library, library))
+            && ReferenceEquals(displayed.Media, library))
         {
             foreach (var button in VideoMediaCards.Children.OfType<Grid>()
                 .SelectMany(row => row.Children.OfType<Button>()))
@@ -115,7 +115,7 @@ public sealed partial class MainWindow
             var name = LicenseText("VideoMediaPreview", asset.Name);
             AutomationProperties.SetName(button, name);
             ToolTipService.SetToolTip(button, name);
-            button.Click += async (_, _) => await PreviewVideoMediaAsync(project, asset);
+            button.Click += async (_, _) => await PreviewWorkspaceVideoAsync(project, asset);
             image.Loaded += async (_, _) => await LoadVideoMediaThumbnailAsync(
                 project, image, asset.PathBeside(recording));
             var add = LicenseText("VideoPlacementAddAsset", asset.Name);

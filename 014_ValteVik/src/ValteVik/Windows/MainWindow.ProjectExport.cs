@@ -58,7 +58,7 @@ public sealed partial class MainWindow
         // Captions never take this path.
         if (!subtitles && !hasEdits && !ExportEntitlementPolicy.AllowsVideoEditing(CurrentExportEntitlement()))
         {
-            await ExportOriginalVideoAsync(subtitles: false, overlays);
+            await ExportOriginalVideoAsync(editedFallback: false, overlays);
             return;
         }
 

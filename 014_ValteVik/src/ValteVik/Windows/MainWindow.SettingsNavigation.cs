@@ -23,7 +23,7 @@ public sealed partial class MainWindow
             SettingsSearchEmpty.Visibility = result.Entries.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
             foreach (var entry in result.Entries)
             {
-                var isGrouped = entry.Section is SettingsSection.Output or SettingsSection.Licence;
+                var isGrouped = entry.Section is SettingsSection.Output or SettingsSection.License;
                 var item = new ListViewItem
                 {
                     Tag = entry.Section,
@@ -62,7 +62,7 @@ public sealed partial class MainWindow
             SettingsSection.Output => "\uE734",
             SettingsSection.Autostep => "\uEA18",
             SettingsSection.Storage => "\uEDA2",
-            SettingsSection.Licence => "\uE192",
+            SettingsSection.License => "\uE192",
             SettingsSection.Ai => "\uE790",
             SettingsSection.Privacy => "\uE71B",
             _ => "\uE713",

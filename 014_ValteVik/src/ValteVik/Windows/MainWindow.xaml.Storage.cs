@@ -205,7 +205,7 @@ public sealed partial class MainWindow
                 if (_playbackCamera?.PlaybackSession is not { } session ||
                     !ReferenceEquals(session, source)) return;
                 if (_cameraSeek is { } seek &&
-                    RecordingPlaybackSeek.PositionMatches(seek.Target,
+                    RecordingPlaybackSeek.PositionMatches(seek.Position,
                         session.Position))
                     _cameraSeek = null;
             }
@@ -296,7 +296,7 @@ public sealed partial class MainWindow
             if (_cameraSeek is { } seek)
             {
                 // Wait for a pending seek to complete, for at most one second.
-                if (now - seek.Requested < 1000) return;
+                if (now - seek.RequestedAt < 1000) return;
                 _cameraSeek = null;
             }
             // Seek the camera to the source position when it needs a cue or
