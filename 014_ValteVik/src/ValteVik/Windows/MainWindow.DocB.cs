@@ -70,8 +70,16 @@ public sealed partial class MainWindow
         {
             while (true)
             {
-                if (includeTags) await SavePendingProjectEditsAsync(project);
-                else await SaveSelectedStepAsync();
+                // An unreadable tags field is reported in the dialog like a failed save.
+                try
+                {
+                    if (includeTags) await SavePendingProjectEditsAsync(project);
+                    else await SaveSelectedStepAsync();
+                }
+                catch (InvalidDataException error)
+                {
+                    _documentTextSaveError = error.Message;
+                }
                 if (_windowClosed) return false;
                 if (!HasProjectEditsForNavigation(includeTags)) return true;
                 if (RootLayout.XamlRoot is not { } xamlRoot) return false;
@@ -152,7 +160,7 @@ public sealed partial class MainWindow
             _libraryModeFilter, _libraryTagFilter, ShowingVideoEditorLibrary, _activeSessionID);
         // History lists by last change only; the other scopes keep the snapshot's pinned-first order.
         if (history) matches = matches.OrderByDescending(project => project.UpdatedAt);
-        var newest = history ? null : all.Where(project => !project.IsPinned).MaxBy(project => project.CreatedAt);
+        var newest = all.MaxBy(project => project.CreatedAt);
         var rows = matches.Select(project => CreateLibraryRow(project, ReferenceEquals(project, newest))).ToArray();
         if (all.Count == 0) ExitLibraryEditing();
         ReplaceLibraryRows(view, rows, selectedPaths ?? ReadLibrarySelection(view));
