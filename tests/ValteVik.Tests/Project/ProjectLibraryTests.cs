@@ -139,7 +139,10 @@ public sealed class ProjectLibraryTests : IDisposable
         // A screenshot that does not match its region is refused.
         await Assert.ThrowsAsync<InvalidDataException>(() => replies.SaveScreenshotReplyAsync(Png(40, 31), region, "Bad", "en-US", DateTimeOffset.UtcNow));
 
-        var item = Assert.Single((await replies.ListAsync()).Projects);
+        // Opening the just-saved reply also hands back its library entry, as the editor needs it.
+        var (item, reply) = await replies.OpenSavedScreenshotReplyAsync(saved);
+        Assert.Equal(saved.Id, reply.Manifest.Id);
+        Assert.True(ProjectLibraryQuery.IsSameProject(Assert.Single((await replies.ListAsync()).Projects), item));
         var opened = await replies.AppendScreenshotReplyAsync(item, Png(40, 30), region, DateTimeOffset.UtcNow);
         var second = opened.Manifest.Steps[1].Id;
         var moved = await replies.MoveScreenshotReplyStepAsync(item, second, true);
