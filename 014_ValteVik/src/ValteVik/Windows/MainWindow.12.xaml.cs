@@ -93,7 +93,7 @@ public sealed partial class MainWindow
                 .Select(step => step.RecordingTime).OfType<double>().ToArray()
             : [];
         var path = source.Path;
-        var settings = await PickVideoExportSettingsAsync(project, source, false, draft, preserveSelection);
+        var settings = await ChooseVideoExportSettingsAsync(source, project, false, draft, preserveSelection);
         // Each await may let the user navigate away or switch project, so the navigation check is
         // repeated after every picker and read before any further work starts.
         if (settings is null || !CanContinueProjectExport(project, navigation)) return;
@@ -189,7 +189,7 @@ public sealed partial class MainWindow
         var opened = ReadEditorRecording(project, token);
         var narration = await ReadEditorNarrationAsync(project, token);
         var source = await Task.Run(() => RecordingExportSource.CaptureEdited(
-            project, recording, edits, token, opened: opened, narration: narration), token);
+            project, recording, edits, token, openedRecording: opened, expectedNarration: narration), token);
         // Contents are confirmed before the source is returned to any export path.
         await source.ConfirmContentsAsync(token);
         return source;

@@ -544,7 +544,7 @@ public partial class MainWindow
             ? _editingLibrary
                 ? _selectedLibraryRows.ToArray()
                 : Array.Empty<ProjectLibraryRow>()
-            : ReferenceEquals(contextRow.Library, _libraryStore)
+            : ReferenceEquals(contextRow.Library, _projectLibrary)
                 ? new[] { contextRow }
                 : Array.Empty<ProjectLibraryRow>();
         if (targets.Length == 0 || _licenseDialogOpen ||
@@ -594,7 +594,7 @@ public partial class MainWindow
                 message = total + Environment.NewLine + detailLines +
                     Environment.NewLine + LicenseText("LibraryDetailsMediaVersions") +
                     Environment.NewLine + Environment.NewLine + LicenseText("LibraryMoveToTrash") + " " +
-                    BilingualText("LibraryDeleteHint");
+                    LicenseText("LibraryDeleteHint");
             }
             else
             {
@@ -616,7 +616,7 @@ public partial class MainWindow
                     string.Join(Environment.NewLine, lines) +
                     $"{Environment.NewLine}Media versions (proofread, redacted, narrated, and rendered exports) are included.{Environment.NewLine}{Environment.NewLine}" +
                     "Move to Trash. " +
-                    BilingualText("LibraryDeleteHint");
+                    LicenseText("LibraryDeleteHint");
             }
         }
         else if (targets.Count(target => target.Project.RecoveryProofReadMayBeUnsaved) ==
@@ -666,7 +666,7 @@ public partial class MainWindow
 
         // Deletion runs after the dialog flag is cleared, and no cancellation token is passed to
         // it.
-        await ShowLibraryDeletionResultAsync(await _projectLibrary.DeleteAsync(targets));
+        await ShowLibraryDeletionResultAsync(await _projectLibrary.DeleteAsync(targets.Select(target => target.Project), moveToTrash: true));
     }
 
     private async Task ShowLibraryDeletionResultAsync(ProjectLibraryDeletionResult result)

@@ -1,0 +1,309 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using ValteVik.Contracts;
+using ValteVik.Windows.Project;
+
+namespace ValteVik.Windows;
+
+// Video editing members the video files call: canvas layout, music clip commands, trim
+// boundaries, style presets and step framing.
+public sealed partial class MainWindow
+{
+    private static DependencyProperty VisibilityProperty => UIElement.VisibilityProperty;
+    private static DependencyProperty IsEnabledProperty => Control.IsEnabledProperty;
+
+    private bool HasVideoMusicSelection => ShowingProjectVideo && _selectedVideoMusicClip is { } id
+        && _videoTrimState?.Music?.ContainsClip(id) == true;
+
+    private bool HasCaptionSelection => ShowingProjectVideo && SelectedCaption is not null;
+
+    private void SetVideoMusicFade(RecordingAudioFade fade)
+    {
+        if (_selectedVideoMusicClip is { } id)
+            _ = EditVideoMusicAsync(music => music.SetFade(id, fade) ?? RejectVideoMusicRange(music));
+    }
+
+    private void SplitSelectedVideoMusic() => _ = SplitVideoMusicAsync();
+
+    private void RemoveSelectedVideoMusic() => _ = RemoveSelectedVideoMusicClipAsync();
+
+    /// <summary>Sets the trim start or end at the playback position, in recording time.</summary>
+    private async Task SetVideoTrimBoundaryAsync(bool start)
+    {
+        if (_videoTrimState is not { } state || _playbackSession is not { } session) return;
+        var position = SourcePositionForPlayback(session.Position).TotalSeconds;
+        if (!state.Trim.TrySetBoundary(OriginalVideoDuration(), position, start, out var next))
+        {
+            StatusText.Text = LicenseText("VideoTrimInvalid");
+            return;
+        }
+        await SaveVideoTrimAsync(next);
+    }
+
+    /// <summary>
+    /// Sizes the preview canvas to the viewport at the canvas aspect, places the video card in it
+    /// and refreshes the clip, backdrop, reel guide and focus preview that follow that layout.
+    /// </summary>
+    private void UpdateVideoCanvasLayout()
+    {
+        if (_windowClosed) return;
+        var canvas = VisibleVideoCanvas;
+        var session = _playbackSession;
+        uint sourceWidth = session?.NaturalVideoWidth ?? 0, sourceHeight = session?.NaturalVideoHeight ?? 0;
+        RecordingCanvasLayout? layout = null;
+        LogicalRect? bounds = null;
+        if (ShowingProjectVideo && sourceWidth > 0 && sourceHeight > 0 &&
+            canvas.Resolve(sourceWidth, sourceHeight) is var size &&
+            RecordingVideoViewport.Fit(VideoPreviewScroll.ViewportWidth, VideoPreviewScroll.ViewportHeight,
+                size.Width, size.Height) is { } fitted)
+        {
+            bounds = new LogicalRect(0, 0, fitted.Width, fitted.Height);
+            layout = canvas.Place(fitted.Width, fitted.Height, sourceWidth, sourceHeight);
+        }
+        _videoCanvasLayout = layout;
+        ProjectVideoCanvas.Width = bounds?.Width ?? double.NaN;
+        ProjectVideoCanvas.Height = bounds?.Height ?? double.NaN;
+        if (layout is { } placed)
+        {
+            ProjectVideoCard.HorizontalAlignment = HorizontalAlignment.Left;
+            ProjectVideoCard.VerticalAlignment = VerticalAlignment.Top;
+            ProjectVideoCard.Width = placed.VisibleCard.Width;
+            ProjectVideoCard.Height = placed.VisibleCard.Height;
+            ProjectVideoCard.Margin = new Thickness(placed.VisibleCard.X, placed.VisibleCard.Y, 0, 0);
+        }
+        else
+        {
+            ProjectVideoCard.HorizontalAlignment = HorizontalAlignment.Stretch;
+            ProjectVideoCard.VerticalAlignment = VerticalAlignment.Stretch;
+            ProjectVideoCard.Width = ProjectVideoCard.Height = double.NaN;
+            ProjectVideoCard.Margin = default;
+        }
+        SetVideoClip(layout);
+        SetVideoBackdrop(canvas, bounds);
+        SetStyledVideoBackdrop(canvas, bounds, sourceWidth, sourceHeight);
+        UpdateVideoReelGuide(canvas, bounds);
+        UpdateVideoFocusPreview(session?.Position);
+    }
+
+    /// <summary>Shows the batch bar of the step list only while steps are being edited in the document.</summary>
+    private void UpdateProjectStepSelectionBar()
+    {
+        var batch = _editingProjectSteps && !ShowingProjectVideo;
+        var selected = batch ? ProjectStepList.SelectedItems.Count : 0;
+        ProjectStepsSelectionBar.Visibility = ShowingProjectVideo ? Visibility.Collapsed : Visibility.Visible;
+        ProjectStepsSelectedCount.Text = LicenseText("LibrarySelectedCount", selected);
+        ProjectStepsSelectedCount.Visibility = ProjectStepsSelectAllButton.Visibility =
+            ProjectStepsDeleteSelectedButton.Visibility = batch ? Visibility.Visible : Visibility.Collapsed;
+        ProjectStepsDeleteSelectedButton.IsEnabled = batch && selected > 0 && CanEditProjectSteps();
+    }
+
+    private async Task ApplyVideoStylePresetAsync(RecordingStylePreset preset)
+    {
+        if (!CanStartVideoStyleCommand) return;
+        await EditVideoCanvasAsync(_ => Task.FromResult<RecordingCanvas?>(preset.Canvas),
+            message => ShowVideoStyleFeedback("VideoCanvasSaveFailed", message));
+    }
+
+    /// <summary>
+    /// Saves a step's framing while the stored framing still matches the one shown; a changed step
+    /// reports the screenshot-changed status.
+    /// </summary>
+    private async Task SaveStepFramingAsync(OpenedProject project, CaptureStep step, CaptureStep updated)
+    {
+        if (_savingStepFraming || _windowClosed || (updated.IsFramed == step.IsFramed &&
+            updated.FramingTightness == step.FramingTightness && updated.CustomCrop == step.CustomCrop)) return;
+        var token = _lifetimeCancellation.Token;
+        _savingStepFraming = true;
+        try
+        {
+            var saved = await ProjectManifestStore.SaveProjectStepFramingAsync(project, step, updated, token);
+            if (saved is null)
+            {
+                if (!_windowClosed && TryGetCurrentProject(project, out _))
+                    StatusText.Text = LicenseText("ProjectStepScreenshotChanged");
+                return;
+            }
+            PresentProjectDocumentEdit(project, saved);
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+        catch (Exception error)
+        {
+            if (!_windowClosed) StatusText.Text = LicenseText("ProjectStepSaveFailed", error.Message);
+        }
+        finally { _savingStepFraming = false; }
+    }
+
+    /// <summary>Redraws what shows captions after a caption edit: the timeline and the caption inspector.</summary>
+    private void RefreshVideoCaptions()
+    {
+        if (_windowClosed) return;
+        UpdateVideoTimeline();
+        UpdateVideoCaptionInspector();
+    }
+
+    private bool _videoCanvasEditingInFlyout;
+    private RecordingCanvas? _tutorialVideoCanvasSuggestion;
+    private RecordingCanvasScaleDecision? _tutorialVideoCanvasScaleOverride;
+
+    /// <summary>The quick scale slider edits only while its flyout is open and style commands may run.</summary>
+    private bool VideoCanvasEditingInFlyout => _videoCanvasEditingInFlyout && CanStartVideoStyleCommand && CanEditVideo();
+
+    private void CloseVideoCanvasFlyout()
+    {
+        _videoCanvasEditingInFlyout = false;
+        if (_videoStyleSliderDraft is { } draft && draft.Slider == _videoQuickScaleSlider) CancelVideoStyleSliderDraft();
+        if (!_windowClosed) UpdateVideoCanvasControls();
+    }
+
+    private Task ChooseVideoQuickAspectAsync(RecordingAspect aspect) => UpdateTutorialVideoCanvas(aspect);
+
+    private Task UpdateTutorialVideoCanvas(RecordingAspect aspect) =>
+        ChangeVideoCanvasAsync(canvas => canvas with { Aspect = aspect, CustomSize = null });
+
+    private Task UpdateTutorialVideoCanvasBackground(RecordingCanvasBackground background) =>
+        ChangeVideoCanvasAsync(canvas => canvas.WithBackground(background, canvas.BackgroundImage));
+
+    private Task UpdateTutorialVideoCanvasFraming(bool fill) =>
+        ChangeVideoCanvasAsync(canvas => canvas with { FillsCanvas = fill });
+
+    /// <summary>Picks an image file and makes it the canvas background.</summary>
+    private Task ChooseCanvasImageAsync() => EditVideoCanvasAsync(ChooseImageVideoBackgroundAsync);
+
+    private bool IsCurrentTutorialVideoCanvasAction(long navigation) =>
+        !_windowClosed && navigation == _projectNavigationRevision && ShowingProjectVideo && _videoTrimState is not null;
+
+    private bool TryGetCurrentVideoTrimState(long navigation, out RecordingTrimState state)
+    {
+        state = _videoTrimState!;
+        return IsCurrentTutorialVideoCanvasAction(navigation);
+    }
+
+    /// <summary>Saves the video scale (null = automatic) while the same project view is still current.</summary>
+    private Task SetTutorialVideoCanvasScaleAsync(double? scale, long navigation) =>
+        IsCurrentTutorialVideoCanvasAction(navigation)
+            ? ChangeVideoCanvasAsync(canvas => canvas with { VideoScale = scale })
+            : Task.CompletedTask;
+
+    /// <summary>The scale a cached canvas suggestion proposes, if any.</summary>
+    private static double? VisibleStepSuggestion(RecordingCanvas? suggestion) => suggestion?.VideoScale;
+
+    /// <summary>
+    /// Stages a picked audio file (track null) or downloads a catalog track beside the recording,
+    /// then saves it as the video's music. The staged file is removed unless the save took it.
+    /// </summary>
+    private async Task ImportVideoMusicAsync(RecordingMusicCatalogTrack? track)
+    {
+        if (!await RequireVideoEditingAccessAsync() || !CanEditVideoMusic || _videoMusicImport is not null
+            || _videoTrimState is not { } state || _openedProject is not { RecordingPath: { } recording } project) return;
+        string? selected = null;
+        if (track is null)
+        {
+            var picker = new global::Windows.Storage.Pickers.FileOpenPicker
+            {
+                SuggestedStartLocation = global::Windows.Storage.Pickers.PickerLocationId.MusicLibrary
+            };
+            foreach (var extension in RecordingMusicInput.Extensions) picker.FileTypeFilter.Add(extension);
+            WinRT.Interop.InitializeWithWindow.Initialize(picker, _windowHandle);
+            selected = (await picker.PickSingleFileAsync())?.Path;
+            if (selected is null || !CanEditVideoMusic || _videoMusicImport is not null
+                || !IsCurrentRecordingExportProject(project) || _videoTrimState != state) return;
+        }
+        var import = CancellationTokenSource.CreateLinkedTokenSource(_lifetimeCancellation.Token);
+        _videoMusicImport = import;
+        _downloadingVideoMusic = track is not null;
+        VideoMusicFeedback.Visibility = Visibility.Collapsed;
+        UpdateVideoMusicInspector();
+        string? staged = null;
+        try
+        {
+            var (audio, source, duration) = track is null
+                ? await RecordingMusicInput.StageAsync(selected!, recording, import.Token)
+                : await RecordingMusicInput.StageOnlineAsync(track, recording, import.Token);
+            staged = source.Path;
+            if (duration <= 0)
+            {
+                ShowVideoMusicMessage("VideoMusicCannotRead");
+                return;
+            }
+            if (!IsCurrentRecordingExportProject(project) || _videoTrimState != state) return;
+            if (await SaveVideoEditAsync(project, state with { Music = audio }, "VideoMusicFailed", true, true,
+                    error => ShowVideoMusicMessage("VideoMusicFailed", error ?? string.Empty), stagedMusic: staged,
+                    cancellationToken: import.Token))
+            {
+                staged = null;
+                ResetVideoMusicSelection();
+            }
+        }
+        catch (OperationCanceledException) when (import.IsCancellationRequested) { }
+        catch (Exception error) when (IsVideoEditError(error))
+        {
+            if (!_windowClosed) ShowVideoMusicMessage("VideoMusicFailed", error.Message);
+        }
+        finally
+        {
+            if (staged is not null) RecordingMusicInput.DeleteStaging(staged);
+            if (ReferenceEquals(_videoMusicImport, import))
+            {
+                _videoMusicImport = null;
+                _downloadingVideoMusic = false;
+            }
+            import.Dispose();
+            if (!_windowClosed) UpdateVideoMusicInspector();
+        }
+    }
+
+    /// <summary>
+    /// Loads a placed image or video into its canvas preview. A preview replaced or removed while
+    /// loading is left alone, and a player made for it is disposed.
+    /// </summary>
+    private async Task LoadVideoPlacementPreviewAsync(OpenedProject project, Guid id, PlacementPreview preview)
+    {
+        try
+        {
+            preview.File.RequireCurrent();
+            if (preview.Video is { } video)
+            {
+                var file = await global::Windows.Storage.StorageFile.GetFileFromPathAsync(preview.File.Path);
+                if (!IsCurrentPlacementPreview(project, id, preview)) return;
+                var source = global::Windows.Media.Core.MediaSource.CreateFromStorageFile(file);
+                // Placed audio is mixed into the main composition, so the preview player stays muted.
+                var player = new global::Windows.Media.Playback.MediaPlayer { IsMuted = true, AutoPlay = false, Source = source };
+                preview.Source = source;
+                preview.Player = player;
+                video.SetMediaPlayer(player);
+            }
+            else if (preview.Image is { } image)
+            {
+                var bytes = await System.IO.File.ReadAllBytesAsync(preview.File.Path, _lifetimeCancellation.Token);
+                preview.File.RequireCurrent();
+                if (!IsCurrentPlacementPreview(project, id, preview)) return;
+                image.Source = await CreateCanvasBitmapAsync(bytes, _lifetimeCancellation.Token);
+            }
+            if (IsCurrentPlacementPreview(project, id, preview)) preview.Ready = true;
+        }
+        catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested) { }
+        catch (Exception error) when (IsVideoEditError(error))
+        {
+            if (IsCurrentPlacementPreview(project, id, preview)) StatusText.Text = LicenseText("VideoMediaPreviewFailed");
+        }
+    }
+
+    /// <summary>Shows a dialog on this window's root; a closed window shows nothing.</summary>
+    private async Task<ContentDialogResult> ShowContentDialogAsync(ContentDialog dialog)
+    {
+        if (_windowClosed || RootLayout.XamlRoot is not { } root) return ContentDialogResult.None;
+        dialog.XamlRoot ??= root;
+        dialog.RequestedTheme = RootLayout.ActualTheme;
+        return await dialog.ShowAsync();
+    }
+
+    private void InitializeWindowPicker(object picker) => WinRT.Interop.InitializeWithWindow.Initialize(picker, _windowHandle);
+
+    /// <summary>A file's size in bytes, read from its basic properties.</summary>
+    private static async Task<ulong> ItemLengthAsync(global::Windows.Storage.StorageFile file) =>
+        (await file.GetBasicPropertiesAsync()).Size;
+}
