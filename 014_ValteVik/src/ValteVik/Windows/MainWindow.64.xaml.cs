@@ -113,7 +113,7 @@ public sealed partial class MainWindow : Window
             if (candidate.ProjectLocation != _preferences.ProjectLocation)
             {
                 string standard = WindowsVideoRecorder.DefaultStorageRoot;
-                IReadOnlyList<(CaptureProjectLocation Location, string Path)> otherFolders =
+                IReadOnlyList<string> otherFolders =
                     OtherProjectFolders();
                 validateLocation =
                     () => AppPreferencesStore.ValidateProposedProjectLocation(
@@ -154,6 +154,7 @@ public sealed partial class MainWindow : Window
             }
             // The output callback is passed only when PDF, brand or folder settings changed. A
             // non-null validateLocation marks a folder change.
+            _pendingOutputChange = (pdfSettingsChanged && candidate.DefaultExportFormat == "pdf", pdfSettingsChanged || brandSettingsChanged);
             AppPreferences saved = await _settingsCommitCoordinator.SaveAsync(
                 candidate,
                 cloudCredential,
@@ -199,7 +200,7 @@ public sealed partial class MainWindow : Window
             ApplyPreferencesToSettings();
             // The preferences are already saved at this point. The method still reports the
             // credential problem and returns false.
-            if (cloudCredential.Kind != SecretUpdateKind.Unchanged &&
+            if (cloudCredential.Kind != SecretUpdateKind.Preserve &&
                 CloudCredentialRecoveryRequired)
             {
                 ShowSettingsSaveError(
@@ -313,9 +314,9 @@ public sealed partial class MainWindow : Window
             project,
             state with { Focus = updated },
             "VideoFocusSaveFailed",
-            requireMediaCurrent: true,
-            clearVideoStateFirst: true,
-            feedback: error => ShowVideoFocusMessage("VideoFocusSaveFailed", error),
+            recordHistory: true,
+            showAccessPrompt: true,
+            reportFailure: error => ShowVideoFocusMessage("VideoFocusSaveFailed", error),
             null,
             null,
             input is { } media ? new Action(media.RequireCurrent) : null);
