@@ -202,6 +202,21 @@ namespace Microsoft.SharePoint.Client
 
         public FolderCollection Folders { get; private set; }
 
+        /// <summary>The folder above this one, named from the server-relative address; null at the top.</summary>
+        public Folder ParentFolder
+        {
+            get
+            {
+                var url = (ServerRelativeUrl ?? "").TrimEnd('/');
+                int cut = url.LastIndexOf('/');
+                if (cut <= 0) return null;
+                var parent = ByUrl(Context, url.Substring(0, cut));
+                parent.ServerRelativeUrl = url.Substring(0, cut);
+                parent.Name = parent.ServerRelativeUrl.Substring(parent.ServerRelativeUrl.LastIndexOf('/') + 1);
+                return parent;
+            }
+        }
+
         public void DeleteObject()
         {
             Context.Enqueue(() => Context.Send("POST", Path, "DELETE"));
