@@ -264,7 +264,6 @@ public sealed partial class MainWindow : Window
                 {
                     picker.FileTypeFilter.Clear();
                     picker.SuggestedStartLocation = PickerLocationId.DocumentsLibrary;
-                    picker.SettingsIdentifier = "OpenValteVikProject";
                     picker.FileTypeFilter.Add(".valtevik");
                     picker.FileTypeFilter.Add(ProjectImporter.ProjectPackageFileType);
                     picker.CommitButtonText = window.LicenseText("OpenProject");

@@ -98,7 +98,6 @@ public sealed partial class MainWindow
         // three extensions are offered.
         FileOpenPicker picker = new(AppWindow.Id)
         {
-            Title = LicenseText("ProjectPackageImportTitle"),
             CommitButtonText = LicenseText("ProjectPackageImportAction"),
             SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
             FileTypeFilter = { ".valtevik", ".actioncapture", ".json" }

@@ -106,10 +106,7 @@ public sealed partial class MainWindow : Window
             // Validation reports a target that is the default root or another project's folder.
             FolderPicker picker = new(AppWindow.Id)
             {
-                Title = LicenseText("SettingsStorageChooseLocation"),
                 SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
-                SuggestedStartFolder = _captureLocationDraft.EffectiveFolder(WindowsVideoRecorder.DefaultStorageRoot),
-                SettingsIdentifier = "ValteVikCaptureFolder"
             };
             PickFolderResult? selected = await picker.PickSingleFolderAsync();
             // The picker awaits user input, so editing may have been disabled while it was open.

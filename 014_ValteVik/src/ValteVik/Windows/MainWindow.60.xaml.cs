@@ -301,7 +301,6 @@ public sealed partial class MainWindow : Window
             SuggestedFileName = source.SuggestedName(
                 SafeExportName(project.Manifest.Name), original),
             DefaultFileExtension = extension,
-            ShowOverwritePrompt = true
         };
         picker.FileTypeChoices.Add(
             extension[1..].ToUpperInvariant(),
