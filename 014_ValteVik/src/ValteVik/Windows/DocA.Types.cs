@@ -82,16 +82,3 @@ internal static class WindowsFileShare
         return Task.CompletedTask;
     }
 }
-
-/// <summary>Audience ids offered for generation; "custom" keeps the user's own audience text.</summary>
-internal static class DocumentStyleProtocol
-{
-    public const string CustomAudience = "custom";
-
-    public static IReadOnlyList<string> Audiences { get; } =
-        [.. Enum.GetNames<ValteVik.Contracts.DocumentAudience>().Select(name => name.ToLowerInvariant()), CustomAudience];
-
-    public static string CanonicalAudience(string? id)
-        => Audiences.FirstOrDefault(known => string.Equals(known, id?.Trim(), StringComparison.OrdinalIgnoreCase))
-            ?? Audiences[0];
-}

@@ -281,13 +281,13 @@ public sealed partial class MainWindow
     }
 
     private async void AddVideoFrameStepButton_Click(object sender, RoutedEventArgs e) =>
-        await ApplyVideoFrameStepAsync(RecordingFrameStepAction.Add);
+        await ExtractRecordingFrameStepAsync(RecordingFrameStepAction.Add);
 
     private async void ReplaceVideoFrameStepButton_Click(object sender, RoutedEventArgs e) =>
-        await ApplyVideoFrameStepAsync(RecordingFrameStepAction.Replace);
+        await ExtractRecordingFrameStepAsync(RecordingFrameStepAction.Replace);
 
     private async void SplitVideoFrameStepButton_Click(object sender, RoutedEventArgs e) =>
-        await ApplyVideoFrameStepAsync(RecordingFrameStepAction.Split);
+        await ExtractRecordingFrameStepAsync(RecordingFrameStepAction.Split);
 
     private async void MergeVideoStepWithNextButton_Click(object sender, RoutedEventArgs e)
     {
@@ -345,63 +345,6 @@ public sealed partial class MainWindow
         {
             // This always clears the pending edit so the controls re-enable, whether the save
             // succeeded, failed or was cancelled.
-            _recordingStepEdit = null;
-            if (!_windowClosed) UpdateVideoFrameStepControls();
-        }
-    }
-
-    private async Task ApplyVideoFrameStepAsync(RecordingFrameStepAction action)
-    {
-        if (!CanEditVideoFrameStep() || _openedProject is not { } project) return;
-        ProjectPlayer.MediaPlayer?.Pause();
-        var navigation = _projectNavigationRevision;
-        using var operation = CancellationTokenSource.CreateLinkedTokenSource(_lifetimeCancellation.Token);
-        // Add, Replace and Split register no step id, so selection changes never cancel them; only
-        // closing the window does.
-        _recordingStepEdit = (null, operation);
-        var token = operation.Token;
-        try
-        {
-            UpdateVideoFrameStepControls();
-            var selectedStep = SelectedRecordingActionStepId();
-            var saved = action == RecordingFrameStepAction.Add
-                ? await ProjectManifestStore.AddRecordingActionFrameStepAsync(project, selectedStep, token)
-                : action == RecordingFrameStepAction.Replace
-                    ? await ProjectManifestStore.ReplaceRecordingStepFrameAsync(project, selectedStep!.Value, token)
-                    : await ProjectManifestStore.SplitRecordingStepAsync(project, selectedStep!.Value, token);
-            if (!TryGetRecordingStepView(project, navigation, out var current)) return;
-            if (saved is null)
-            {
-                StatusText.Text = LicenseText("RecordingFrameStepFailed",
-                    LicenseText("RecordingFrameStepChanged"));
-                return;
-            }
-            _recordingStepEdit = null;
-            // This reads the first step past the old count, so it relies on the saved manifest
-            // having grown and holding the new step last. With 4 steps before the edit, the new
-            // step is Steps[4]. A manifest that did not grow would throw here.
-            var added = saved.Steps[project.Manifest.Steps.Count];
-            var updated = current with
-            {
-                Manifest = saved,
-                ScreenshotPaths = current.ScreenshotPaths.ToDictionary(),
-                EvidencePaths = current.EvidencePaths.ToDictionary()
-            };
-            // The pre-edit manifest and screenshot map are recorded alongside the saved one.
-            PresentRecordingStepChange(updated, project.Manifest, current.ScreenshotPaths, added.Id,
-                action == RecordingFrameStepAction.Replace ? "RecordingFrameStepReplaced" :
-                action == RecordingFrameStepAction.Split ? "RecordingFrameStepSplit" : "RecordingFrameStepAdded");
-            await RefreshProjectLibraryAsync();
-        }
-        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
-        catch (Exception failure) when (failure is IOException or InvalidDataException or UnauthorizedAccessException
-            or JsonException)
-        {
-            if (TryGetRecordingStepView(project, navigation, out _))
-                StatusText.Text = LicenseText("RecordingFrameStepFailed", failure.Message);
-        }
-        finally
-        {
             _recordingStepEdit = null;
             if (!_windowClosed) UpdateVideoFrameStepControls();
         }

@@ -130,11 +130,9 @@ public sealed partial class MainWindow : Window {
             FooterNote = FooterNoteEditor.Text,
         });
         var picker = new FileSavePicker(AppWindow.Id) {
-            Title = LicenseText("BrandPresetExportPanel", Array.Empty<object>()),
             SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
             SuggestedFileName = LicenseText("BrandPresetDefaultName", Array.Empty<object>()),
             DefaultFileExtension = ".acbrand",
-            ShowOverwritePrompt = true,
             FileTypeChoices = {
                 { LicenseText("BrandPresetTitle", Array.Empty<object>()), new List<string> { ".acbrand" } },
             },

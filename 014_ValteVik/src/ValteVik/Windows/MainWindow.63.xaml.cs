@@ -23,13 +23,11 @@ public sealed partial class MainWindow : Window
         {
             var picker = new FileSavePicker(AppWindow.Id)
             {
-                Title = LicenseText("ProjectPackageExportTitle"),
                 SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
                 SuggestedFileName = SafeExportName(project.Manifest.Name) + (recoveredGuide
                     ? project.HasUnavailableRecording ? "-guide" : "-recovered"
                     : string.Empty),
                 DefaultFileExtension = ".valtevik",
-                ShowOverwritePrompt = true
             };
             picker.FileTypeChoices.Add(typeDescription, [".valtevik"]);
             var selected = await picker.PickSaveFileAsync();

@@ -86,7 +86,7 @@ public sealed partial class MainWindow
             // later runs in this session, and cancelling the dialog aborts.
             if (cloud is not null)
             {
-                preferences = await ChooseGenerationPreferencesAsync(preferences, root);
+                preferences = await PromptDocumentationPreferencesAsync(preferences, root);
                 if (preferences is null)
                 {
                     return;
@@ -321,82 +321,6 @@ public sealed partial class MainWindow
         && !_windowClosed
         && ProjectPanel.Visibility == Visibility.Visible
         && !ShowingProjectVideo;
-
-    private async Task<IntelligencePreferences?> ChooseGenerationPreferencesAsync(
-        IntelligencePreferences? initial, XamlRoot root)
-    {
-        initial ??= _documentGenerationPreferences ?? _preferences;
-        var design = new ComboBox();
-        FillGenerationDesignRenditions(design);
-        // Renditions are compared by their canonical form from ForDesign. If none matches, the
-        // default rendition is selected.
-        design.SelectedItem = design.Items.OfType<string>()
-            .FirstOrDefault(rendition => string.Equals(
-                DocumentGenerationPreferences.ForDesign(rendition).DesignRendition,
-                initial.DesignRendition, StringComparison.Ordinal))
-            ?? DocumentGenerationPreferences.DefaultDesignRendition;
-        var audience = new ComboBox();
-        FillGenerationAudiences(audience, initial.Audience);
-        var scope = new ComboBox { ItemsSource = new[]
-        {
-            LicenseText("DocumentAIGenerationScopeSelected"),
-            LicenseText("DocumentAIGenerationScopeComplete")
-        }, SelectedIndex = initial.ExportScope == ExportScope.CompleteGuide ? 1 : 0 };
-        var panel = new StackPanel { Spacing = 12 };
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationDesign"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
-        panel.Children.Add(design);
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationAudience"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
-        panel.Children.Add(audience);
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationScope"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
-        panel.Children.Add(scope);
-        var dialog = new ContentDialog
-        {
-            XamlRoot = root, Title = LicenseText("DocumentAIGenerationOptionsTitle"),
-            Content = panel, PrimaryButtonText = LicenseText("DocumentAIGeneratePrimary"),
-            SecondaryButtonText = LicenseText("ProjectExportCancel"),
-            DefaultButton = ContentDialogButton.Primary
-        };
-        if (await dialog.ShowAsync() != ContentDialogResult.Primary
-            || design.SelectedItem is not string selectedDesign
-            || audience.SelectedItem is not string selectedAudienceId)
-        {
-            return null;
-        }
-        // Scope index 1 is the complete guide and index 0 the selected steps, matching the order
-        // of ItemsSource.
-        var exportScope = scope.SelectedIndex == 1
-            ? ExportScope.CompleteGuide : ExportScope.SelectedSteps;
-        var chosen = initial with
-        {
-            DesignRendition = selectedDesign,
-            Audience = selectedAudienceId is DocumentStyleProtocol.CustomAudience
-                ? initial.CustomAudience ?? initial.Audience
-                : DocumentStyleProtocol.CanonicalAudience(selectedAudienceId),
-            ExportScope = exportScope
-        };
-        if (!chosen.HasCompletePolishRequest)
-        {
-            StatusText.Text = LicenseText("DocumentAIGenerationIncomplete");
-            return null;
-        }
-        // Only the generation fields are merged into the stored preferences. The chosen set is
-        // re-derived from the applied settings only when the save loaded and applied. Otherwise it
-        // is returned unchanged.
-        var saved = await _preferencesStore.SaveIntelligenceAsync(
-            _preferences with
-            {
-                DesignRendition = chosen.DesignRendition, Audience = chosen.Audience,
-                CustomAudience = chosen.CustomAudience, ExportScope = chosen.ExportScope
-            });
-        if (saved.LoadCompleted && saved.Applied is not null)
-        {
-            ApplyIntelligenceSettingsDraft(saved.Applied);
-            chosen = DocumentGenerationPreferences.ForGenerationOverride(
-                _preferences, chosen.DesignRendition, chosen.Audience,
-                chosen.CustomAudience, chosen.ExportScope);
-        }
-        return chosen;
-    }
 
     #region Document recording timeline
 

@@ -221,20 +221,6 @@ public sealed partial class MainWindow
         public RerecordState State { get; set; } = RerecordState.Preparing;
     }
 
-    private static void FillGenerationDesignRenditions(ComboBox box)
-    {
-        foreach (var rendition in DocumentGenerationPreferences.DesignRenditions) box.Items.Add(rendition);
-    }
-
-    private void FillGenerationAudiences(ComboBox box, string? current)
-    {
-        foreach (var audience in DocumentStyleProtocol.Audiences) box.Items.Add(audience);
-        // Text that names no known audience is the user's own: the custom entry.
-        box.SelectedItem = string.IsNullOrWhiteSpace(current) ? DocumentStyleProtocol.Audiences[0]
-            : DocumentStyleProtocol.Audiences.FirstOrDefault(known => string.Equals(known, current.Trim(),
-                StringComparison.OrdinalIgnoreCase)) ?? DocumentStyleProtocol.CustomAudience;
-    }
-
     private const double VideoFocusHandleWidth = 12;
 
     private void UpdateVideoFrameStepControls()
