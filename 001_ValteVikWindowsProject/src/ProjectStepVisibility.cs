@@ -58,7 +58,7 @@ public static class ProjectStepVisibility
     /// Moves only visible rows and moves a multi-selection together while preserving its
     /// current relative order. Hidden steps keep their positions in the document.
     /// </summary>
-    internal static SessionManifest MoveVisible(
+    public static SessionManifest MoveVisible(
         SessionManifest current,
         IReadOnlySet<Guid> sourceIds,
         Guid targetId,
@@ -123,7 +123,7 @@ public static class ProjectStepVisibility
         return current with { Steps = steps.ToList() };
     }
 
-    internal static SessionManifest SetSkipped(
+    public static SessionManifest SetSkipped(
         SessionManifest current, Guid stepId, bool skipped, string authorReason)
     {
         var index = current.Steps.FindIndex(step => step.Id == stepId);

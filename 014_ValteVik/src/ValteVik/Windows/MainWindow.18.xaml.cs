@@ -400,7 +400,7 @@ public sealed partial class MainWindow
             if (edit == DocumentStepEdit.Move)
             {
                 result = await DocumentStepEditor.MoveStepsAsync(baseline,
-                    selection ?? throw new InvalidOperationException(),
+                    move ?? throw new InvalidOperationException(),
                     CanEditProjectSteps, cancellation);
             }
             else if (edit == DocumentStepEdit.MergeNext)
