@@ -229,7 +229,7 @@ internal sealed class DocumentIntelligenceReviewDialog
         }
         text.Children.Add(Paragraph(title, true));
 
-        if (change.Kind == DocumentChangeKind.Skip)
+        if (change.Kind == DocumentChangeKind.Visibility)
         {
             text.Children.Add(Paragraph(Text(change.AfterIsSkipped == true
                 ? "DocumentAIReviewVisibilityRemove"
@@ -242,7 +242,7 @@ internal sealed class DocumentIntelligenceReviewDialog
 
             // Inline lines show only the first 6 entries, so longer reorders get the numbered full
             // list.
-            if (change.Kind == DocumentChangeKind.Reorder &&
+            if (change.Kind == DocumentChangeKind.Order &&
                 Math.Max(change.Before.Count, change.After.Count) > 6)
             {
                 var fullOrder = new StackPanel { Spacing = 6 };

@@ -382,7 +382,7 @@ public sealed partial class MainWindow
                 // Rendering before the await disables the connect button, because
                 // exportDriveAuthorization is now set.
                 Render();
-                await ConnectGoogleDriveAsync(authorization);
+                await ConnectGoogleDriveAsync(authorization.Token);
                 if (!IsCurrentGoogleDriveAuthorization(authorization))
                     return;
                 uploadToDrive = true;

@@ -497,7 +497,7 @@ public sealed partial class MainWindow
             PrimaryButtonText = LicenseText("Close"),
             DefaultButton = ContentDialogButton.Primary,
         };
-        await ShowDialogAsync(dialog);
+        await ShowContentDialogAsync(dialog);
     }
 
     private async Task ShareTutorialWebPageAsync(
