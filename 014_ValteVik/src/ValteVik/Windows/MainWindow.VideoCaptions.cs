@@ -31,9 +31,9 @@ public sealed partial class MainWindow
         }
     }
 
-    private async void AddVideoCaption_Click(object sender, RoutedEventArgs args) => await AddManualCaptionAsync(RecordingCaptionDraftMode.Single);
+    private async void AddVideoCaption_Click(object sender, RoutedEventArgs args) => await OpenManualCaptionDraftAsync(RecordingCaptionDraftMode.Single);
 
-    private async void PasteVideoCaptionScript_Click(object sender, RoutedEventArgs args) => await AddManualCaptionAsync(RecordingCaptionDraftMode.Multiple);
+    private async void PasteVideoCaptionScript_Click(object sender, RoutedEventArgs args) => await OpenManualCaptionDraftAsync(RecordingCaptionDraftMode.Multiple);
 
     /// <summary>
     /// Project and trim state are captured before the modal dialog, so the result can be dropped if
