@@ -118,7 +118,7 @@ public sealed partial class MainWindow : Window
             await RunEditAsync(
                 hide
                     ? DocumentStepEdit.Skip
-                    : DocumentStepEdit.Include
+                    : DocumentStepEdit.Restore
             );
         menu.Items.Add(hideItem);
 
@@ -305,7 +305,7 @@ public sealed partial class MainWindow : Window
 
         AddBatchAction("ProjectStepMenu.RotateSelection", DocumentStepEdit.RotateScreenshot);
         AddBatchAction("ProjectStepMenu.HideSelection", DocumentStepEdit.Skip);
-        AddBatchAction("ProjectStepMenu.IncludeSelection", DocumentStepEdit.Include);
+        AddBatchAction("ProjectStepMenu.IncludeSelection", DocumentStepEdit.Restore);
         AddBatchAction("ProjectStepMenu.DeleteSelection", DocumentStepEdit.Delete);
         AddBatchAction("ProjectStepMenu.PixelateSelection", DocumentStepEdit.AdjustPixelate);
         AddBatchAction("ProjectStepMenu.RaysSelection", DocumentStepEdit.AdjustRay);

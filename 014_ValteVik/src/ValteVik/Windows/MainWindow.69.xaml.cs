@@ -31,7 +31,12 @@ public sealed partial class MainWindow
         RotateScreenshot,
         MergeNext,
         MoveUp,
-        MoveDown
+        MoveDown,
+        ChangeImage,
+        AdjustPixelate,
+        AdjustRay,
+        RedactFaceRegions,
+        EnhanceSelection
     }
 
     private enum LibraryFixedScope

@@ -520,13 +520,13 @@ public sealed partial class MainWindow
         Badge(PlaybackKeyBadge, PlaybackKeyText, PlaybackKeyOffset, key, spoken: true);
         return;
 
-        void Badge(Border badge, TextBlock text, RowDefinition offset, string? value, bool spoken)
+        void Badge(Border badge, TextBlock text, TranslateTransform offset, string? value, bool spoken)
         {
             // In the camera view the badge is removed and added again so it becomes the last child
             // and draws above the other canvas content. It is clipped to the canvas, and its width
             // leaves the offset on both sides: a 300-pixel canvas with an offset of 12 gives 276.
             // Math.Max keeps the width at 1 or more on very narrow canvases.
-            if (VisibleVideoCanvas.IsCamera)
+            if (!canvas.IsOriginal)
             {
                 ProjectVideoCanvas.Children.Remove(badge);
                 ProjectVideoCanvas.Children.Add(badge);
@@ -542,21 +542,17 @@ public sealed partial class MainWindow
                 badge.MaxWidth = double.PositiveInfinity;
             }
             text.Text = value ?? "";
-            // On the original canvas the row height is the offset plus the top of the fitted
+            // On the original canvas the offset is the badge offset plus the top of the fitted
             // video, so the badge starts inside the video and not in the letterbox band above it.
-            offset.Height = canvas.IsOriginal
-                ? new GridLength(
-                    PlaybackBadgeOffset + (bounds?.Y ?? 0),
-                    GridUnitType.Pixel)
-                : new GridLength(
-                    PlaybackBadgeOffset + canvas.ContentBounds.Top,
-                    GridUnitType.Star);
+            offset.Y = PlaybackBadgeOffset + (canvas.IsOriginal
+                ? bounds?.Y ?? 0
+                : canvas.SceneBounds(width, height).Y);
             // A spoken value of true aligns left and adds the content's left edge to the margin,
             // so the key badge sits left and the caption badge sits right.
             badge.HorizontalAlignment = spoken ? HorizontalAlignment.Left : HorizontalAlignment.Right;
             badge.Margin = new Thickness(
                 PlaybackBadgeOffset + (spoken && !canvas.IsOriginal
-                    ? canvas.ContentBounds.Left : 0),
+                    ? canvas.SceneBounds(width, height).X : 0),
                 0,
                 PlaybackBadgeOffset,
                 0);
