@@ -95,6 +95,7 @@ internal sealed class CaptureCameraPicker
     internal bool CanStart => !Toggle.IsOn || _available;
     internal event Action? Changed;
 
+    internal void Refresh() => _ = RefreshAsync();
     internal async Task RefreshAsync()
     {
         if (_cancellationToken.IsCancellationRequested) return;

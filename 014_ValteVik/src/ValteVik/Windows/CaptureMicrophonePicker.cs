@@ -59,6 +59,8 @@ internal sealed class CaptureMicrophonePicker {
     /// </summary>
     internal bool CanStart => !Toggle.IsOn || _available;
     internal event Action? Changed;
+    /// <summary>Refreshes only while the selection follows the system default device.</summary>
+    internal void RefreshIfDefaultDevice() { if (SelectionID is null) Refresh(); }
     internal void Refresh() {
         _details.Visibility = Toggle.IsOn ? Visibility.Visible : Visibility.Collapsed;
         // Devices are not read while the toggle is off. The stale status stays hidden with the

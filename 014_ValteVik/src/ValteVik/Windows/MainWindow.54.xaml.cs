@@ -456,19 +456,19 @@ public sealed partial class MainWindow
                 var selectedCountdown = countdown.SelectedItem as ComboBoxItem;
                 // A null selection means the stored countdown had no matching item, so it is left
                 // unchanged.
-                options.CountdownSeconds = selectedCountdown?.Tag is int seconds ? seconds : options.CountdownSeconds;
-                options.HighlightsActions = highlights.IsOn;
-                options.MergesTyping = merge.IsOn;
-                options.ShowsKeystrokes = keystrokes.IsOn;
-                options.RecordsMicrophone = microphone.Toggle.IsOn;
-                options.MicrophoneDeviceID = microphone.SelectionID;
-                options.RecordsCamera = camera.Toggle.IsOn;
-                options.CameraDeviceID = camera.SelectionID;
-                options.EditableCursor = editableCursor.IsOn;
-                options.GeneratesCaptions = generateCaptions.IsOn;
-                options.SpeechLanguage = speechLanguage.SelectedItem is ComboBoxItem { Tag: RecordingSpeechLanguage selectedLanguage }
+                options = options with { CountdownSeconds = selectedCountdown?.Tag is int seconds ? seconds : options.CountdownSeconds,
+                HighlightsActions = highlights.IsOn,
+                MergesTyping = merge.IsOn,
+                ShowsKeystrokes = keystrokes.IsOn,
+                RecordsMicrophone = microphone.Toggle.IsOn,
+                MicrophoneDeviceID = microphone.SelectionID,
+                RecordsCamera = camera.Toggle.IsOn,
+                CameraDeviceID = camera.SelectionID,
+                EditableCursor = editableCursor.IsOn,
+                GeneratesCaptions = generateCaptions.IsOn,
+                SpeechLanguage = speechLanguage.SelectedItem is ComboBoxItem { Tag: RecordingSpeechLanguage selectedLanguage }
                     ? selectedLanguage
-                    : options.SpeechLanguage;
+                    : options.SpeechLanguage };
                 // Mode and the edited options are applied on top of the confirmed request.
                 return new CaptureSetupSelection(confirmedRequest.WithMode(mode).WithOptions(options), selectedWindow, selectedRegion);
             }
