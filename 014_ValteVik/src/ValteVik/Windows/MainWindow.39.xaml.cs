@@ -203,15 +203,6 @@ public sealed partial class MainWindow : Window
         ProjectAnnotationTools.Children.Add(button);
         _projectAnnotationToolButtons.Add((kind, button));
     }
-    private Task ChooseVideoCanvasColor() =>
-        EditVideoCanvasAsync(PickCustomCanvasAsync, null);
-    private Task ChangeVideoCanvasBackground() =>
-        EditVideoCanvasAsync(PickVideoBackgroundAsync, null);
-    private async void ChangeVideoCanvasScale(
-        object _, RoutedEventArgs __)
-    {
-        await EditVideoCanvasAsync(PickVideoScaleAsync, null);
-    }
 
     /// <summary>
     /// Only orientation and size change here. All other canvas settings are carried over by the

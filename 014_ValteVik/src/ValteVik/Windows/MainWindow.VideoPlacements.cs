@@ -219,7 +219,7 @@ namespace ValteVik.Windows
             ToolTipService.SetToolTip(VideoPlacementRemove, LicenseText("VideoPlacementRemoveHelp"));
             foreach (var input in VideoPlacementInputs())
                 input.ValueChanged += async (NumberBox box, NumberBoxValueChangedEventArgs args) =>
-                    await ApplyVideoPlacementValueAsync(box, args.NewValue);
+                    await ApplyVideoPlacementFieldAsync(args.NewValue, box);
             VideoPlacementRemove.Click += async (_, _) => await RemoveSelectedVideoPlacementAsync();
             VideoWorkspacePanels.SizeChanged += (_, args) =>
                 VideoPlacementInspector.Width = Math.Clamp(args.NewSize.Width * .25, 224, 350);
@@ -414,61 +414,5 @@ namespace ValteVik.Windows
             VideoPlacementX, VideoPlacementY, VideoPlacementWidth,
             VideoPlacementHeight, VideoPlacementStart, VideoPlacementLength
         };
-
-        private async Task ApplyVideoPlacementValueAsync(NumberBox field, double value)
-        {
-            // Fields map to 0–3 for X, Y, width and height, and 4–5 for start and length.
-            int? selectedField = ReferenceEquals(field, VideoPlacementX) ? 0
-                : ReferenceEquals(field, VideoPlacementY) ? 1
-                : ReferenceEquals(field, VideoPlacementWidth) ? 2
-                : ReferenceEquals(field, VideoPlacementHeight) ? 3
-                : ReferenceEquals(field, VideoPlacementStart) ? 4
-                : ReferenceEquals(field, VideoPlacementLength) ? 5 : null;
-            // Non-empty text that does not parse with invariant culture is ignored rather than
-            // committed.
-            if (_showingPlacementValues || !CanEditVideoPlacements || _videoTrimState == null
-                || _loadedVideoProject == null || IsVideoBusy()
-                || !Guid.TryParse(_selectedVideoPlacement?.ToString("D"), out var id)
-                || _videoTrimState.Placements?.Items.FirstOrDefault(item => item.Id == id) is not { } before
-                || selectedField == null
-                || (field.Text.Trim().Length != 0
-                    && !double.TryParse(field.Text.Trim(), System.Globalization.NumberStyles.Float,
-                        System.Globalization.CultureInfo.InvariantCulture, out double typed))) return;
-
-            var draft = before;
-            var canvas = VideoPlacementCanvas;
-            // When the canvas size is unknown, geometry is left unchanged, but timing edits still
-            // apply.
-            if (canvas.Width > 0 && canvas.Height > 0)
-            {
-                var rect = before.Fit(canvas.Width, canvas.Height,
-                    VideoAssetById(_videoTrimState.MediaLibrary!, before.AssetId));
-                switch (selectedField.Value)
-                {
-                    // X and Y replace the stored rect's origin, while width and height scale the
-                    // fitted rect. A fitted 0.25 width on 1920 px is 480 px, so typing 960 gives a
-                    // factor of 2.
-                    case 0: rect = before.Rect with { X = value / canvas.Width }; break;
-                    case 1: rect = before.Rect with { Y = value / canvas.Height }; break;
-                    case 2: rect = RecordingMediaPlacement.Resize(rect, value / (rect.Width * canvas.Width)); break;
-                    case 3: rect = RecordingMediaPlacement.Resize(rect, value / (rect.Height * canvas.Height)); break;
-                }
-                // This also runs for the timing fields, so the draft then carries the clamped
-                // fitted rect.
-                draft = RecordingMediaPlacement.Clamp(before with { Rect = rect });
-            }
-            // The text is parsed with invariant culture so timing uses what was typed. It falls
-            // back to the control value when the text is empty.
-            var edited = double.TryParse(field.Text.Trim(),
-                System.Globalization.NumberStyles.Float,
-                System.Globalization.CultureInfo.InvariantCulture, out double text)
-                ? text : value;
-            if (selectedField.Value == 4)
-                draft = RecordingMediaPlacement.WithStart(draft, edited);
-            if (selectedField.Value == 5)
-                draft = RecordingMediaPlacement.WithLength(draft, edited);
-
-            await CommitVideoPlacementAsync(draft, before: before);
-        }
     }
 }

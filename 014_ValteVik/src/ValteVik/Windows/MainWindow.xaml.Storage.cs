@@ -693,6 +693,6 @@ public sealed partial class MainWindow
         var load = CancellationTokenSource.CreateLinkedTokenSource(
             _lifetimeCancellation.Token);
         _playbackOverlayLoad = load;
-        _ = LoadPlaybackOverlaysAsync(load);
+        _ = LoadReplayPendingEffectsAsync(load);
     }
 }
