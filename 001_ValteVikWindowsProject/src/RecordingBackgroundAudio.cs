@@ -189,6 +189,8 @@ public sealed record RecordingBackgroundAudio(Guid Id, string Title, string File
         // Every fade must name a clip that exists.
         return fades.Keys.All(seen.Contains) ? audio with { Segments = clips.AsReadOnly() } : throw new InvalidDataException("An audio fade refers to a missing clip.");
     }
+    /// <summary>The audio as JSON text, for comparing two edit states.</summary>
+    public string Text => Write().ToJsonString();
     internal JsonObject Write()
     {
         // Starting from a fresh copy of the imported JSON keeps properties this type does not

@@ -117,4 +117,6 @@ public sealed class RecordingCaptionCorrections
       && first._items.Count == second._items.Count
       && first._items.All(item => second._items.GetValueOrDefault(item.Key) == item.Value);
    internal JsonNode? Write() => JsonSerializer.SerializeToNode(this._items);
+   /// <summary>The corrections as JSON text, for comparing two edit states.</summary>
+   public string Text => Write()?.ToJsonString() ?? "";
 }

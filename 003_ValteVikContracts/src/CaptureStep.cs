@@ -82,4 +82,9 @@ public sealed record CaptureStep
     /// </summary>
     [JsonExtensionData]
     public Dictionary<string, System.Text.Json.JsonElement>? ExtensionData { get; init; }
+
+    /// <summary>A step saved as a clip keeps "captureKind": "clip" among the unmodelled properties.</summary>
+    [JsonIgnore]
+    public CaptureCaptureKind CaptureKind => ExtensionData?.GetValueOrDefault("captureKind") is { ValueKind: System.Text.Json.JsonValueKind.String } kind
+        && Enum.TryParse<CaptureCaptureKind>(kind.GetString(), true, out var value) ? value : CaptureCaptureKind.Step;
 }

@@ -140,7 +140,7 @@ public sealed partial class MainWindow
                 var originalCaptionPreview = _activeRecordingPreview?.Tutorial; RecordingTutorialPreview? captionPreview = null; if (changedCaptions && updated is { ManualCaptions: { } manual, CaptionCorrections: { } corrections }) captionPreview = originalCaptionPreview?.WithCaptionEdits(manual, corrections);
                 await Task.Run(async () =>
                 {
-                    await RecordingComposition.UpdateAsync(_recordingCompositionFile, recording, token, stagedMusic, stagedAssets,
+                    await RecordingComposition.UpdateAsync(new(path, duration, before, updated, CanEditVideo), recording, token, stagedMusic, stagedAssets,
                         updatePublished: stagedMusic is not null ||
                             !RecordingTrimStore.SameText(RecordingComposition.CaptionText(before.ManualCaptions, before.CaptionCorrections), RecordingComposition.CaptionText(updated.ManualCaptions, updated.CaptionCorrections)) ||
                             !RecordingTrimStore.SameText(RecordingComposition.MusicText(before.Music), RecordingComposition.MusicText(updated.Music)),

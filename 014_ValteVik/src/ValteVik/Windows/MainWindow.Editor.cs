@@ -109,7 +109,7 @@ public sealed partial class MainWindow
         // Split and delete follow the toolbar buttons' enabled state, so the menu never allows
         // more than the toolbar does.
         split.IsEnabled = VideoTimelineSplitButton.IsEnabled;
-        split.Click += async (_, _) => await SplitVideoClipAsync();
+        split.Click += async (_, _) => await SplitSelectedVideoClipAsync();
         var delete = new MenuFlyoutItem { Text = LicenseText("VideoClipDelete") };
         delete.IsEnabled = VideoTimelineDeleteButton.IsEnabled;
         delete.Click += async (_, _) => await DeleteSelectedVideoClipAsync();

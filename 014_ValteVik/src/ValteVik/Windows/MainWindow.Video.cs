@@ -57,7 +57,7 @@ public sealed partial class MainWindow
             {
                 return;
             }
-            RecordingCanvas? suggestion = _tutorialVideoCanvasSuggestion;
+            TutorialVideoCanvasSizing? suggestion = _tutorialVideoCanvasSuggestion;
             RecordingCanvasScaleDecision? previous = _tutorialVideoCanvasScaleOverride;
             // With an override already set, clicking reapplies its proven scale directly and shows
             // no dialog.

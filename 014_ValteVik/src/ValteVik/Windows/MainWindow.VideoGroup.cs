@@ -146,7 +146,7 @@ public sealed partial class MainWindow
     }
 
     private bool _videoCanvasEditingInFlyout;
-    private RecordingCanvas? _tutorialVideoCanvasSuggestion;
+    private TutorialVideoCanvasSizing? _tutorialVideoCanvasSuggestion;
     private RecordingCanvasScaleDecision? _tutorialVideoCanvasScaleOverride;
 
     /// <summary>The quick scale slider edits only while its flyout is open and style commands may run.</summary>
@@ -189,7 +189,7 @@ public sealed partial class MainWindow
             : Task.CompletedTask;
 
     /// <summary>The scale a cached canvas suggestion proposes, if any.</summary>
-    private static double? VisibleStepSuggestion(RecordingCanvas? suggestion) => suggestion?.VideoScale;
+    private static double? VisibleStepSuggestion(TutorialVideoCanvasSizing? suggestion) => suggestion?.ProvenScale;
 
     /// <summary>
     /// Stages a picked audio file (track null) or downloads a catalog track beside the recording,

@@ -1,0 +1,55 @@
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media.Imaging;
+using ValteVik.Windows.Project;
+using Windows.Storage;
+using Windows.Storage.FileProperties;
+
+namespace ValteVik.Windows;
+
+public sealed partial class MainWindow
+{
+    /// <summary>Stops a pending text-highlight scan; its result is then dropped.</summary>
+    private void CancelProjectTextHighlight()
+    {
+        _projectTextHighlightScan?.Cancel();
+        _projectTextHighlightScan = null;
+    }
+
+    /// <summary>
+    /// Sizes the canvas from the playing video, or from the recording file while nothing plays.
+    /// </summary>
+    private async Task<TutorialVideoCanvasSizing> LoadTutorialVideoCanvasSizingAsync()
+    {
+        var canvas = _videoTrimState?.Canvas ?? default;
+        uint width = _playbackSession?.NaturalVideoWidth ?? 0, height = _playbackSession?.NaturalVideoHeight ?? 0;
+        if ((width == 0 || height == 0) && _openedProject?.RecordingPath is { } path)
+        {
+            try
+            {
+                var file = await StorageFile.GetFileFromPathAsync(path);
+                var video = await file.Properties.GetVideoPropertiesAsync();
+                (width, height) = (video.Width, video.Height);
+            }
+            catch (Exception error) when (IsVideoEditError(error)) { }
+        }
+        return TutorialVideoCanvasSizing.For(canvas, width, height);
+    }
+
+    /// <summary>
+    /// Shows the media file's shell thumbnail; a missing or unreadable file leaves the image blank.
+    /// </summary>
+    private async Task LoadVideoMediaThumbnailAsync(OpenedProject project, Image image, string path)
+    {
+        if (image.Source is not null) return;
+        try
+        {
+            var file = await StorageFile.GetFileFromPathAsync(path);
+            using var thumbnail = await file.GetThumbnailAsync(ThumbnailMode.SingleItem, 160);
+            if (thumbnail is null || _windowClosed || !TryGetCurrentProject(project, out _)) return;
+            var bitmap = new BitmapImage();
+            await bitmap.SetSourceAsync(thumbnail);
+            if (!_windowClosed && TryGetCurrentProject(project, out _)) image.Source = bitmap;
+        }
+        catch (Exception error) when (IsVideoEditError(error)) { }
+    }
+}
