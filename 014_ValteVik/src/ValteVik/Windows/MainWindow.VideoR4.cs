@@ -16,6 +16,13 @@ public sealed partial class MainWindow
     }
 
     /// <summary>
+    /// Pending step text is saved before a canvas change; a failed save stops the change. This
+    /// version has no find and replace to cancel.
+    /// </summary>
+    private async Task<bool> ConfirmDiscardUnsavedChangesAsync(bool cancelFindReplace) =>
+        !HasPendingDocumentText || _openedProject is { } project && await SavePendingProjectEditsAsync(project);
+
+    /// <summary>
     /// Sizes the canvas from the playing video, or from the recording file while nothing plays.
     /// </summary>
     private async Task<TutorialVideoCanvasSizing> LoadTutorialVideoCanvasSizingAsync()
