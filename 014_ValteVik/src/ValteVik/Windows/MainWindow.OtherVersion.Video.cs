@@ -1,6 +1,6 @@
 // Another version's methods, moved verbatim; their twins are built: ObserveRecordingPreviewAsync (MW.66),
 // LoadReplayPendingEffectsAsync (MW.57), ChooseImageVideoBackgroundAsync/ChooseCustomVideoCanvasAsync (MW.60),
-// the VideoStyle inspector and VideoCanvasScaleButton (MW.Video), AddManualCaptionAsync (MW.59), ApplyVideoPlacementFieldAsync (MW.52).
+// the VideoStyle inspector and VideoCanvasScaleButton (MW.Video), ApplyVideoPlacementFieldAsync (MW.52).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -389,88 +389,6 @@ public sealed partial class MainWindow
         }
     }
 
-    // moved from MainWindow.VideoCaptions.cs
-    /// <summary>
-    /// Project and trim state are captured before the modal dialog, so the result can be dropped if
-    /// either changes while it is open.
-    /// </summary>
-    private async Task OpenManualCaptionDraftAsync(RecordingCaptionDraftMode mode)
-    {
-        if (!await RequireVideoEditingAccessAsync() || !CanAuthorCaptions || _videoTrimState is not { } trim)
-        {
-            return;
-        }
-
-        var project = _openedProject;
-        var window = new ManualCaptionWindow(mode, () => 8d)
-        {
-            Owner = this,
-        };
-        window.SetRuntimeLanguage(UiLanguage);
-        _manualCaptionDraftOpen = true;
-        VideoPlayer.IsPaused = true;
-        UpdateVideoTimeline();
-        RefreshVideoFullScreenControls();
-        try
-        {
-            window.ShowDialog(this);
-            // Cleared before the staleness check below, because CanAuthorCaptions returns false
-            // while this flag is set.
-            _manualCaptionDraftOpen = false;
-            // Cancelling, closing the window, entering full screen or an empty script all end
-            // quietly with nothing saved.
-            if (window.Cancelled || _windowClosed || VideoIsFullScreen || !window.Lines.Any())
-            {
-                return;
-            }
-            if (!IsCurrentRecordingExportProject(project) || _videoTrimState != trim || !CanAuthorCaptions)
-            {
-                WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoManualCaptionsStale"), LicenseText("VideoManualCaptionInspector"));
-                return;
-            }
-            // The pacing callback ignores its tokens, so every line gets the same value.
-            var paced = RecordingCaptionPacing.Apply(window.Lines, tokens => 8d);
-            // Ids come from the start time in whole milliseconds, e.g. a line starting at 1.5 s
-            // gets "manual-paste-1500".
-            var edits = paced.Select(line => new NewRecordingCaption(line.Start, line.End, line.Text,
-                RecordingCaptionSource.ManualPaste, $"manual-paste-{line.Start.ToTimeSpan().TotalMilliseconds:0}", stateVersion: 3)).ToArray();
-            SetBusy(true, LicenseText("VideoManualCaptionUnderstanding"));
-            try
-            {
-                var run = await _captionPipeline.ApplyPreparedAsync(project.FolderPath, project.RecordingPath, edits, default).ConfigureAwait(true);
-                RecordingCaption? added = run.Artifact.Captions.Count > 0 ? run.Artifact.Captions[0] : null;
-                // The returned artifact is applied only if the same project is still shown;
-                // otherwise the queued handoff is shown instead.
-                if (!_windowClosed && IsCurrentRecordingExportProject(project))
-                {
-                    _captionArtifact = run.Artifact;
-                    _timelineCaptionArtifacts[project.RecordingPath] = run.Artifact;
-                    UpdateVideoTimeline();
-                    VideoPlaybackCoordinator.TimelineChanged();
-                    VideoTimelineElement.Seek(VideoPlayer.Position);
-                    StatusText.Text = LicenseText("VideoManualCaptionSaved");
-                    ShowVideoManualCaptionInspector(true);
-                    if (added is not null)
-                    {
-                        SelectManualCaption(added.Id);
-                    }
-                }
-                else ShowCaptionQueuedHandoff();
-            }
-            finally { if (!_windowClosed) SetBusy(false); }
-        }
-        finally
-        {
-            // Runs on every exit, including exceptions from the dialog, so the draft flag does not
-            // stay set. The UI refresh is skipped once the window has closed.
-            if (!_windowClosed)
-            {
-                _manualCaptionDraftOpen = false;
-                UpdateVideoTimeline();
-                RefreshVideoFullScreenControls();
-            }
-        }
-    }
 
     // moved from MainWindow.VideoPlacements.cs
 
