@@ -8,13 +8,6 @@ namespace ValteVik.Windows;
 
 public sealed partial class MainWindow
 {
-    /// <summary>Stops a pending text-highlight scan; its result is then dropped.</summary>
-    private void CancelProjectTextHighlight()
-    {
-        _projectTextHighlightScan?.Cancel();
-        _projectTextHighlightScan = null;
-    }
-
     /// <summary>
     /// Pending step text is saved before a canvas change; a failed save stops the change. This
     /// version has no find and replace to cancel.
@@ -42,21 +35,4 @@ public sealed partial class MainWindow
         return TutorialVideoCanvasSizing.For(canvas, width, height);
     }
 
-    /// <summary>
-    /// Shows the media file's shell thumbnail; a missing or unreadable file leaves the image blank.
-    /// </summary>
-    private async Task LoadVideoMediaThumbnailAsync(OpenedProject project, Image image, string path)
-    {
-        if (image.Source is not null) return;
-        try
-        {
-            var file = await StorageFile.GetFileFromPathAsync(path);
-            using var thumbnail = await file.GetThumbnailAsync(ThumbnailMode.SingleItem, 160);
-            if (thumbnail is null || _windowClosed || !TryGetCurrentProject(project, out _)) return;
-            var bitmap = new BitmapImage();
-            await bitmap.SetSourceAsync(thumbnail);
-            if (!_windowClosed && TryGetCurrentProject(project, out _)) image.Source = bitmap;
-        }
-        catch (Exception error) when (IsVideoEditError(error)) { }
-    }
 }
