@@ -16,7 +16,8 @@ public readonly record struct RecordingCaptureOptions(
     string? CameraDeviceID = null,
     bool EditableCursor = false,
     bool GeneratesCaptions = false,
-    RecordingSpeechLanguage SpeechLanguage = RecordingSpeechLanguage.English)
+    RecordingSpeechLanguage SpeechLanguage = RecordingSpeechLanguage.English,
+    bool AllowRawInput = false)
 {
     /// <summary>
     /// Settings not named here take their parameter defaults.

@@ -80,5 +80,11 @@ public sealed record RecordableWindowInfo(
     /// </summary>
     public LogicalRect? VisibleBounds => WindowCaptureProtection.ReadVisibleBounds(Handle, Identity);
 
+    /// <summary>The visible bounds now, empty once the window is gone.</summary>
+    public LogicalRect Frame => VisibleBounds ?? default;
+
+    /// <summary>The owning process is known, so the window's capture protection can be identified.</summary>
+    public bool OpenGameToolsority => Identity.IsKnown;
+
     public override string ToString() => Title;
 }

@@ -525,7 +525,7 @@ public sealed partial class WindowsVideoRecorder : IDisposable
         System.Windows.Forms.Screen.PrimaryScreen is { } screen
             ? ReadDisplay(screen) : null;
 
-    private static IEnumerable<RecordingDisplay> ReadConnectedDisplays() =>
+    internal static IEnumerable<RecordingDisplay> ReadConnectedDisplays() =>
         System.Windows.Forms.Screen.AllScreens.Select(ReadDisplay);
 
     private static RecordingDisplay ReadDisplay(System.Windows.Forms.Screen screen) =>

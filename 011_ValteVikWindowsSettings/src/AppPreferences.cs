@@ -25,6 +25,7 @@ public sealed record AppPreferences
     public int SchemaVersion { get; init; } = CurrentSchemaVersion;
 
     public CapturePreferences Capture { get; init; } = new();
+    public GameToolsPreferences GameTools { get; init; } = new();
     /// <summary>
     /// Holds an ApplicationLanguage value; ApplicationLanguage.Normalize treats anything
     /// unrecognised as System.
@@ -95,3 +96,6 @@ public sealed record AppPreferences
     /// <summary>The preferences AppPreferencesStore loaded or saved last.</summary>
     public static AppPreferences Current { get; internal set; } = new();
 }
+
+/// <summary>Whether a window off every display may be recorded with the screen around it.</summary>
+public sealed record GameToolsPreferences(bool AllowSurroundingScreen = false);

@@ -2,6 +2,8 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
+using ValteVik.Contracts;
+using ValteVik.Windows.Capture;
 using ValteVik.Windows.Services;
 using System;
 using System.Threading;
@@ -84,6 +86,40 @@ internal sealed class CaptureWindowPreview : IAsyncDisposable
 
     public StackPanel View { get; }
 
+    /// <summary>Raised whenever the shown message or frame changes.</summary>
+    public event EventHandler? StateChanged;
+
+    /// <summary>The region shown by PreviewRegion; null for a display or window.</summary>
+    public LogicalRect? Region { get; private set; }
+
+    public void PreviewDisplay()
+    {
+        Cancel();
+        Region = null;
+        ShowMessage("CaptureDisplayHint");
+    }
+
+    public void PreviewRegion(LogicalRect? region)
+    {
+        Cancel();
+        Region = region;
+        ShowMessage(region is null ? "CaptureRegionNone" : "CaptureRegionHint");
+        if (region is { } value) _dimensions.Text = Text("CaptureRegionDimensions", value.X, value.Y, value.Width, value.Height);
+    }
+
+    /// <summary>A window blocked until consent or with no capture path shows why instead of its frames.</summary>
+    public void PreviewWindow(nint? window, GameToolsoritySourceDecision decision = default, bool allowRawInput = false)
+    {
+        Region = null;
+        if (window is not { } handle || decision == GameToolsoritySourceDecision.Direct)
+            Select(window is { } live ? new RecordableWindowInfo(live, string.Empty, WindowCaptureProtection.ReadIdentity(live)) : null);
+        else
+        {
+            Cancel();
+            ShowMessage(decision == GameToolsoritySourceDecision.BlockUntilConsent ? "CaptureWindowHint" : "CaptureWindowPreviewUnavailable");
+        }
+    }
+
     public void Select(RecordableWindowInfo? window)
     {
         if (_disposed)
@@ -164,6 +200,7 @@ internal sealed class CaptureWindowPreview : IAsyncDisposable
                             frame.SourceWidth,
                             frame.SourceHeight);
                         _state.Visibility = Visibility.Collapsed;
+                        StateChanged?.Invoke(this, EventArgs.Empty);
                     }
                 }
                 catch (Exception exception)
@@ -231,6 +268,7 @@ internal sealed class CaptureWindowPreview : IAsyncDisposable
         _dimensions.Text = string.Empty;
         _state.Text = Text(key);
         _state.Visibility = Visibility.Visible;
+        StateChanged?.Invoke(this, EventArgs.Empty);
     }
 
     private string Text(string key, params object[] arguments)

@@ -29,6 +29,7 @@ using ValteVik.Windows.Integrations;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.RegionPicker;
 using ValteVik.Windows.Settings;
+using WindowChoice = ValteVik.Windows.Services.RecordableWindowInfo;
 
 namespace ValteVik.Windows;
 
@@ -58,8 +59,8 @@ public sealed partial class MainWindow
         // then the saved preference. Any kind not listed falls through to the window tab.
         target.SelectedItem = retry?.Request.Kind switch
         {
-            RecordingSourceKind.Display => display,
-            RecordingSourceKind.GraphicsCapturePicker => region,
+            RecordingSourceKind.Display or RecordingSourceKind.PrimaryDisplay => display,
+            RecordingSourceKind.GraphicsCapturePicker or RecordingSourceKind.Region => region,
             RecordingSourceKind.Window => window,
             _ => (tutorialOriginal?.Target ?? preferred.Target) switch
             {
@@ -142,7 +143,7 @@ public sealed partial class MainWindow
         // A confirmed display is carried over only with the region it confirmed: from a picker
         // retry, or with the last region when neither retry nor tutorial applies. A region from a
         // tutorial or from preferences has no confirmed display.
-        var selectedRegionDisplay = retry?.Request.Kind == RecordingSourceKind.GraphicsCapturePicker
+        var selectedRegionDisplay = retry?.Request.Kind is RecordingSourceKind.GraphicsCapturePicker or RecordingSourceKind.Region
             ? retry.Request.ConfirmedDisplay
             : retry is null && tutorialOriginal is null && _lastCaptureRegion.HasValue ? _lastCaptureRegionDisplay : null;
         var targetStatus = new TextBlock
@@ -240,6 +241,12 @@ public sealed partial class MainWindow
         // Run once so the narration controls match the initial toggle states before either toggle
         // fires.
         RefreshAutomaticNarrationControls();
+        // Captions are generated from the microphone, so they and their language show only with it.
+        void RefreshAutomaticNarrationControls()
+        {
+            generateCaptionsRow.Visibility = microphone.Toggle.IsOn ? Visibility.Visible : Visibility.Collapsed;
+            speechLanguageRow.Visibility = microphone.Toggle.IsOn && generateCaptions.IsOn ? Visibility.Visible : Visibility.Collapsed;
+        }
         var editableCursor = new ToggleSwitch
         {
             IsOn = options.EditableCursor,
@@ -273,6 +280,17 @@ public sealed partial class MainWindow
         AutomationProperties.SetAutomationId(dialog, "CaptureSetupDialog");
         // Overriding this resource lets the dialog grow to 760 wide so both columns fit.
         dialog.Resources["ContentDialogMaxWidth"] = 760d;
+        // Start is accepted only while this holds a request. Every preview change clears it
+        // first, so a request built for an earlier target can never be started.
+        RecordingRequest? confirmedRequest = null;
+        // A window that closed under the preview can no longer be started, nor can unavailable media.
+        void MarkCapturePreviewChanged()
+        {
+            if (confirmedRequest is { Kind: RecordingSourceKind.Window } chosen
+                && !WindowCaptureProtection.IsWindowAvailable(chosen.WindowHandle, chosen.WindowIdentity))
+                confirmedRequest = null;
+            dialog.IsPrimaryButtonEnabled = camera.CanStart && microphone.CanStart;
+        }
         var preview = new CaptureWindowPreview(
             LicenseText,
             MarkCapturePreviewChanged,
@@ -283,9 +301,6 @@ public sealed partial class MainWindow
             windowPicker.SelectionChanged += RefreshWindowSelection;
             microphone.Changed += MarkCapturePreviewChanged;
             camera.Changed += MarkCapturePreviewChanged;
-            // Start is accepted only while this holds a request. Every preview change clears it
-            // first, so a request built for an earlier target can never be started.
-            RecordingRequest? confirmedRequest = null;
             var dispatcher = DispatcherQueue;
             // One-shot timer: once started, it runs a single camera refresh 160 ms later.
             DispatcherQueueTimer? mediaRefresh = dispatcher.CreateTimer();
@@ -341,19 +356,23 @@ public sealed partial class MainWindow
                 }
             };
             // The preview stops on every close, whichever button ended the dialog.
-            dialog.Closed += (_, _) => preview.Stop();
+            dialog.Closed += (_, _) => preview.Cancel();
             refresh.Click += (_, _) => RefreshWindows();
             void PreviewWindow()
             {
                 confirmedRequest = null;
                 if (target.SelectedItem == display)
                 {
+                    confirmedRequest = RecordingRequest.PrimaryDisplay;
                     preview.PreviewDisplay();
                     return;
                 }
                 if (target.SelectedItem == region)
                 {
                     preview.PreviewRegion(selectedRegion);
+                    confirmedRequest = selectedRegionDisplay is not null && AvailableRegion(selectedRegion, selectedRegionDisplay) is { } available
+                        ? RecordingRequest.ForRegion(available, selectedRegionDisplay)
+                        : null;
                     return;
                 }
                 // The list selection wins. Otherwise the remembered window from the retry or the
@@ -378,8 +397,8 @@ public sealed partial class MainWindow
                 var directWindow = choice.OpenGameToolsority
                     ? GameToolsorityImage.Identify(choice.Handle)
                     : GameToolsorityImage.Image.None;
-                var direct = RecordingRequest.ForReadiness(choice) with { Options = options };
-                var fallback = RecordingRequest.ForGraphicsCapturePicker(options);
+                var direct = RecordingRequest.ForSelectedWindow(choice).WithOptions(options);
+                var fallback = frame.Width < 2 || frame.Height < 2 ? direct : RecordingRequest.ForRegion(frame);
                 var route = _captureCompositor.DescribeChosenPath(direct, directWindow, fallback)
                     .WithSurroundingScreen(GameToolsorityConsentSource.Settings, outsideDisplay);
                 // A blocked route is announced, but the preview below still runs with the
@@ -400,17 +419,17 @@ public sealed partial class MainWindow
                         direct.Options.AllowRawInput)
                     : decision;
                 preview.PreviewWindow(choice.Handle, decision, options.AllowRawInput);
-                // Only a consent-blocked window gets a request here, and it is always a
-                // graphics-capture-picker request; any other decision leaves confirmedRequest
-                // null.
+                // A direct window confirms its own request, a consent-blocked one the bounded desktop
+                // around it; a window with no capture path leaves confirmedRequest null.
+                if (decision == GameToolsoritySourceDecision.Direct) confirmedRequest = direct;
                 if (decision != GameToolsoritySourceDecision.BlockUntilConsent) return;
-                confirmedRequest = RecordingRequest.ForGraphicsCapturePicker(options);
+                confirmedRequest = fallback;
             }
             // Stop the old preview before switching controls and starting the new one. Reposition
             // last, because the dialog's size may have changed.
             target.SelectionChanged += (_, _) =>
             {
-                preview.Stop();
+                preview.Cancel();
                 UpdateCaptureTargetControls();
                 PreviewWindow();
                 PositionCaptureDialog();
@@ -418,29 +437,92 @@ public sealed partial class MainWindow
             chooseRegion.Click += (_, _) =>
             {
                 // The running preview is stopped before the region selection begins.
-                preview.Stop();
+                preview.Cancel();
                 BeginRegionSelection((chosenRegion, displayBounds) =>
                 {
                     selectedRegion = chosenRegion;
                     // With no display bounds, no display was confirmed, so no request is built and
                     // Start stays refused.
-                    confirmedRequest = displayBounds is null
-                        ? null
-                        : RecordingRequest.ForGraphicsCapturePicker(options) with
-                        {
-                            ConfirmedLogicalRegion = chosenRegion,
-                            // The DWM border can shift the picker's continuous
-                            // logical/device translation by a fraction of a
-                            // pixel. Keep that origin for a frame contained by
-                            // this display.
-                            ConfirmedDisplay = WindowCaptureGeometry.DisplayConfirmation(
-                                displayBounds, _windowManager.ScaleForRect(displayBounds), LogicalScaleFallback())
-                        };
+                    selectedRegionDisplay = displayBounds;
                     PreviewWindow();
                     target.SelectedItem = region;
                     PositionCaptureDialog();
                 });
             };
+            void RefreshWindowSelection(object sender, SelectionChangedEventArgs args)
+            {
+                if (refreshingWindows) return;
+                if (windowPicker.SelectedItem is RecordableWindowInfo chosen) selectedWindow = chosen;
+                PreviewWindow();
+            }
+            void RefreshWindows()
+            {
+                // The list's own selection events are ignored while it is rebuilt.
+                refreshingWindows = true;
+                try
+                {
+                    var recordable = WindowsVideoRecorder.GetRecordableWindows(_windowHandle);
+                    windowPicker.ItemsSource = recordable;
+                    windowPicker.SelectedItem = recordable.FirstOrDefault(item =>
+                        item.Handle == selectedWindow?.Handle && item.Identity == selectedWindow.Identity);
+                }
+                finally
+                {
+                    refreshingWindows = false;
+                }
+                targetStatus.Text = windowPicker.Items.Count == 0 ? LicenseText("CaptureWindowEmpty") : string.Empty;
+                PreviewWindow();
+            }
+            // The window list loads the first time its tab shows; the other tabs preview at once.
+            void UpdateCaptureTargetControls()
+            {
+                windows.Visibility = target.SelectedItem == window ? Visibility.Visible : Visibility.Collapsed;
+                chooseRegion.Visibility = target.SelectedItem == region ? Visibility.Visible : Visibility.Collapsed;
+                chooseRegion.Content = LicenseText(selectedRegion is null ? "CaptureRegionChoose" : "CaptureRegionChooseAgain");
+                hint.Text = LicenseText(target.SelectedItem == display ? "CaptureDisplayHint"
+                    : target.SelectedItem == region ? "CaptureRegionHint" : "CaptureWindowHint");
+                targetStatus.Text = string.Empty;
+                if (target.SelectedItem == window && windowPicker.ItemsSource is null) RefreshWindows();
+                else PreviewWindow();
+            }
+            // Media sits beside the target when the window is wide enough, else below it.
+            void PositionCaptureDialog(object? sender = null, SizeChangedEventArgs? args = null)
+            {
+                var wide = xamlRoot.Size.Width >= 800;
+                mediaColumn.Width = new GridLength(wide ? 1 : 0, GridUnitType.Star);
+                Grid.SetColumn(mediaPanel, wide ? 1 : 0);
+                Grid.SetRow(mediaPanel, wide ? 0 : 1);
+                _refreshDialogSurface?.Invoke(wide ? 760 : 410);
+            }
+            // A chosen region is handed on with the one display that holds it, or none.
+            async void BeginRegionSelection(Action<LogicalRect, RecordingDisplay?> chosen)
+            {
+                if (await ChooseCaptureRegionAsync(selectedRegion) is not { } picked)
+                {
+                    PreviewWindow();
+                    return;
+                }
+                RecordingDisplay? pickedDisplay;
+                try { pickedDisplay = RecordingRegionGeometry.Resolve(picked, _displayStreamService.Displays()).Display; }
+                catch (ArgumentOutOfRangeException) { pickedDisplay = null; }
+                chosen(picked, pickedDisplay);
+            }
+            void Announce(string text)
+            {
+                targetStatus.Text = text;
+                FrameworkElementAutomationPeer.FromElement(targetStatus)?.RaiseAutomationEvent(AutomationEvents.LiveRegionChanged);
+            }
+            string ServiceErrorText(string? code) => LicenseText("OnboardingIssue_" + code);
+            void RefreshMediaPermissionState(object sender, WindowActivatedEventArgs args)
+            {
+                if (args.WindowActivationState == WindowActivationState.Deactivated) return;
+                mediaRefresh.Stop();
+                mediaRefresh.Start();
+                microphone.Refresh();
+            }
+            // The default-device event arrives off the UI thread.
+            void RefreshMicrophone(object sender, global::Windows.Media.Devices.DefaultAudioCaptureDeviceChangedEventArgs args) =>
+                dispatcher.TryEnqueue(microphone.RefreshIfDefaultDevice);
             UpdateCaptureTargetControls();
             // The window list is loaded up front only when the window tab starts selected.
             if (window == target.SelectedItem) RefreshWindows();
