@@ -80,6 +80,8 @@ public sealed partial class ProjectLibrary
             ThumbnailStep = thumbnail,
             LastStepId = manifest.Steps.LastOrDefault()?.Id,
             RequiresSchemaUpgrade = legacy is not null,
+            RequiresRecoveryReview = manifest.RecordingFile is not null
+                && new FileInfo(Path.Combine(directory, manifest.RecordingFile)) is not { Exists: true, Length: > 0 },
             ManifestDigest = ProjectManifestStore.ComputeManifestDigest(text),
         };
     }

@@ -47,6 +47,10 @@ public sealed record ProjectLibraryItem(
     public Guid? LastStepId { get; init; }
     public bool RequiresSchemaUpgrade { get; init; }
     public bool IsInRetainedStorage { get; init; }
+    /// <summary>The manifest names a recording that is missing or empty on disk, as ReviewRecovery would report it.</summary>
+    public bool RequiresRecoveryReview { get; init; }
+    /// <summary>An unfinished draft with an unavailable recording: edits made since the interruption may never have been saved.</summary>
+    public bool RecoveryProofReadMayBeUnsaved => RequiresRecoveryReview && !IsFinished;
     internal string? ManifestDigest { get; init; }
     internal Guid[]? InterruptedStepIds { get; init; }
     internal string? InterruptedRecordingFile { get; init; }

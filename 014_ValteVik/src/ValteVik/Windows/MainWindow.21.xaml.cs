@@ -254,7 +254,7 @@ public sealed partial class MainWindow : Window
                 return;
             }
 
-            var (range, version) = await TakeRecentProjectWarningAsync("LibraryOpenSensitiveConfirm");
+            var (range, version) = await TakeRecentProjectWarningAsync(project, "LibraryOpenSensitiveConfirm");
             if (_windowClosed || generation != _libraryOpenGeneration)
             {
                 return;
@@ -348,7 +348,6 @@ public sealed partial class MainWindow : Window
                     RefreshLicenseStatus();
                     NotificationAvailabilityChanged();
                     CaptureCommandChanged();
-                    _ = UpdateOpenForAiButtonAsync();
                 }
             }
         }

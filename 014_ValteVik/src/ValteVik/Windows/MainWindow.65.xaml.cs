@@ -143,8 +143,7 @@ public sealed partial class MainWindow : Window
                     () => CanContinueProjectExport(baseline, navigation),
                     () => ConfirmPaidReplyFormatOverwriteAsync(encoding, 1),
                     CurrentExportEntitlement,
-                    token,
-                    RecordExportAchieved)
+                    token)
                     && CanContinueProjectExport(baseline, navigation))
                 {
                     // Shown only when the dialog reports success and the user is still on the same

@@ -532,7 +532,7 @@ public sealed partial class MainWindow
             LicenseText(project.IsPinned ? "LibraryUnpin" : "LibraryPin"),
             status,
             _editingLibrary,
-            isNewest && status is null);
+            isNewest && status is null) { Library = _projectLibrary };
     }
 
     private string ReadLocalizedTemplate(string key)

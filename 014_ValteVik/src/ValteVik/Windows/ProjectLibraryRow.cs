@@ -61,6 +61,8 @@ public sealed record ProjectLibraryRow(
     bool IsEditing,
     bool HighlightsStepCount)
 {
+    /// <summary>The library the row was listed from; a row from a replaced library is not acted on.</summary>
+    public ValteVik.Windows.Project.ProjectLibrary? Library { get; init; }
     public string Name => Project.Name;
     public string ManifestPath => Project.ManifestPath;
     public Visibility PinVisibility => IsEditing ? Visibility.Collapsed : Visibility.Visible;
