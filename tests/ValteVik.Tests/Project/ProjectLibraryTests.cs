@@ -56,6 +56,18 @@ public sealed class ProjectLibraryTests : IDisposable
     private static IntelligenceSource? Intelligence(CaptureStep step) => step.Intelligence?.Source;
 
     [Fact]
+    public async Task MissingRecordingIsListedForRecoveryReview()
+    {
+        var project = await _library.InstallExampleAsync(Example);
+        var manifest = Path.Combine(project.ProjectDirectory, "session.json");
+        await ProjectManifestStore.WriteAsync(manifest, project.Manifest with { RecordingFile = "video.mp4", IsFinished = false }, default);
+        var item = Assert.Single((await _library.ListAsync()).Projects);
+        Assert.True(item.RequiresRecoveryReview && item.RecoveryProofReadMayBeUnsaved);
+        await File.WriteAllBytesAsync(Path.Combine(project.ProjectDirectory, "video.mp4"), [1]);
+        Assert.False(Assert.Single((await _library.ListAsync()).Projects).RequiresRecoveryReview);
+    }
+
+    [Fact]
     public async Task ExportedPackageImportsWithTheSameSteps()
     {
         var project = await _library.InstallExampleAsync(Example);
