@@ -97,7 +97,7 @@ public sealed partial class MainWindow
         // Each await may let the user navigate away or switch project, so the navigation check is
         // repeated after every picker and read before any further work starts.
         if (settings is null || !CanContinueProjectExport(project, navigation)) return;
-        var target = await PickRecordingExportTargetAsync(project, source, settings.Extension, false);
+        var target = await ChooseRecordingExportTargetAsync(source, project, settings.Extension, false);
         if (target is null || !CanContinueProjectExport(project, navigation)) return;
         var lifetime = _lifetimeCancellation.Token;
         var duration = await Task.Run(() => source.ReadDuration(lifetime), lifetime);
@@ -157,7 +157,7 @@ public sealed partial class MainWindow
             StatusText.Text = LicenseText("ExportCaptionsEmpty");
             return;
         }
-        var target = await PickRecordingExportTargetAsync(project, source, ".srt", false);
+        var target = await ChooseRecordingExportTargetAsync(source, project, ".srt", false);
         if (target is null || !CanContinueProjectExport(project, navigation)) return;
         var saved = await RunRecordingExportWithProgressAsync(project, source, target, false,
             "ExportCaptions", "ExportCaptionsBusy", async (attempt, cancellation) =>

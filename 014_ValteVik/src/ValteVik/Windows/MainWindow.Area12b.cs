@@ -31,7 +31,7 @@ public sealed partial class MainWindow : Window
                 return;
             }
             var source = inputs.Source;
-            var target = await PickRecordingExportTargetAsync(project, source, ".srt", true);
+            var target = await ChooseRecordingExportTargetAsync(source, project, ".srt", true);
             if (target == null) return;
             var exported = await RunRecordingExportWithProgressAsync(project, source, target, true,
                 "ExportCaptions", "ExportCaptionsBusy", async (attempt, token) =>

@@ -112,7 +112,7 @@ public sealed partial class MainWindow
             // finally re-enables the buttons.
             if (settings == null)
                 return;
-            var target = await PickRecordingExportTargetAsync(project, source,
+            var target = await ChooseRecordingExportTargetAsync(source, project,
                 settings.Extension, true);
             if (target == null)
                 return;
@@ -160,70 +160,6 @@ public sealed partial class MainWindow
         return source;
     }
 
-    async Task<RecordingExportTarget?> PickRecordingExportTargetAsync(OpenedProject project,
-        RecordingExportSource source, string extension, bool original)
-    {
-        // Re-shows the picker after an unusable destination until a file is chosen, the user
-        // cancels, or the project or window changes.
-        while (IsCurrentRecordingExportProject(project))
-        {
-            var picker = new FileSavePicker
-            {
-                SuggestedStartLocation = PickerLocationId.VideosLibrary,
-                SuggestedFileName = RecordingExportPlanner.NameWithAvailableSuffix(
-                    source.ReadManifestSnapshot().Name,
-                    value => File.Exists(Path.Combine(project.FullDirectory,
-                        Path.ChangeExtension(value, extension)))),
-            };
-            // extension carries its leading dot, so ".mp4" yields the choice label "MP4".
-            picker.FileTypeChoices.Add(extension.Substring(1).ToUpperInvariant(), [extension]);
-            InitializeWithWindow.Initialize(picker, _windowHandle);
-            StorageFile? file;
-            if (_projectMediaAccess == null)
-            {
-                file = await picker.PickSaveFileAsync();
-            }
-            else
-            {
-                // Activation rebinding is paused while the picker is open and resumed even if the
-                // picker throws.
-                _projectMediaAccess.SuppressActivationRebind();
-                try
-                {
-                    file = await picker.PickSaveFileAsync();
-                }
-                finally
-                {
-                    _projectMediaAccess.ResumeActivationRebind();
-                }
-            }
-            if (file == null)
-                return null;
-            // Access is checked again after the picker's await, before anything is written.
-            RequireRecordingExportAccess(original);
-            var target = await RecordingExportDestination.TransactionalTargetAsync(
-                Path.GetDirectoryName(_openedProject?.FullDirectory) ??
-                throw new IOException(LicenseText("ProjectSaveFailed")),
-                Path.GetDirectoryName(project.RecordingPath) ??
-                throw new IOException(LicenseText("ProjectSaveFailed")),
-                project.RecordingPath,
-                Path.Combine(project.FullDirectory, RecordingExportPlan.CaptionFile),
-                file.Path, extension, _lifetimeCancellation.Token);
-            // A null target means the destination cannot be used. The user is told, and the loop
-            // shows the picker again.
-            if (target != null)
-                return target;
-            await new ContentDialog
-            {
-                XamlRoot = RootLayout.XamlRoot,
-                Title = LicenseText("RecordingExportDestinationUnavailableTitle"),
-                CloseButtonText = LicenseText("Close"),
-                Content = LicenseText("RecordingExportDestinationUnavailableDetail"),
-            }.ShowAsync();
-        }
-        return null;
-    }
-
     bool IsCurrentRecordingExportProject(OpenedProject project)
     {
         // Recording paths are compared without case, matching Windows file names.
@@ -249,10 +185,11 @@ public sealed partial class MainWindow
             // Copied so the export and retry lambdas keep this attempt's path after target is
             // reassigned.
             var attempt = target;
+            var work = new RecordingExportAttempt { attempt = attempt, reveal = new RecordingExportReveal { export = export, window = this } };
             var progress = new LocalExportProgressDialog(root, extension[1..].ToUpperInvariant(),
                 Path.GetFileName(attempt.Path), LicenseText,
-                token => export(attempt, token),
-                token => source.ConfirmRetryDestinationAsync(attempt.Path, token),
+                work.RunAsync,
+                work.RevealAsync,
                 _lifetimeCancellation.Token, title, writingDetail, true, !original);
             StatusText.Text = LicenseText(writingDetail);
             await ShowLocalExportProgressAsync(progress);
@@ -263,7 +200,7 @@ public sealed partial class MainWindow
                 return null;
             if (progress.ChooseAnotherLocation)
             {
-                var alternative = await PickRecordingExportTargetAsync(project, source,
+                var alternative = await ChooseRecordingExportTargetAsync(source, project,
                     extension, original);
                 if (alternative == null)
                     break;
