@@ -53,12 +53,12 @@ public sealed partial class MainWindow
         };
         window.SetRuntimeLanguage(UiLanguage);
         _manualCaptionDraftOpen = true;
-        VideoPlayer.IsPaused = true;
+        ProjectPlayer.MediaPlayer?.Pause();
         UpdateVideoTimeline();
         RefreshVideoFullScreenControls();
         try
         {
-            window.ShowDialog(this);
+            await window.ShowDialog(this);
             // Cleared before the staleness check below, because CanAuthorCaptions returns false
             // while this flag is set.
             _manualCaptionDraftOpen = false;
@@ -73,34 +73,35 @@ public sealed partial class MainWindow
                 WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoManualCaptionsStale"), LicenseText("VideoManualCaptionInspector"));
                 return;
             }
-            // The pacing callback ignores its tokens, so every line gets the same value.
-            var paced = RecordingCaptionPacing.Apply(window.Lines, tokens => 8d);
-            // Ids come from the start time in whole milliseconds, e.g. a line starting at 1.5 s
-            // gets "manual-paste-1500".
-            var edits = paced.Select(line => new NewRecordingCaption(line.Start, line.End, line.Text,
-                RecordingCaptionSource.ManualPaste, $"manual-paste-{line.Start.ToTimeSpan().TotalMilliseconds:0}", stateVersion: 3)).ToArray();
+            // Lines are placed from the playhead into kept video that no caption covers; a script that
+            // does not fit is reported and nothing is saved.
+            var keep = new RecordingTimeRange(trim.Trim.Start ?? 0, trim.Trim.End ?? OriginalVideoDuration());
+            RecordingManualCaptions captions; int first;
+            try
+            {
+                var paced = RecordingCaptionDraft.Schedule(string.Join('\n', window.Lines),
+                    mode == RecordingCaptionDraftMode.Manual ? RecordingCaptionDraftMode.Single : RecordingCaptionDraftMode.Multiple,
+                    SourcePositionForPlayback(_playbackSession?.Position ?? TimeSpan.Zero).TotalSeconds,
+                    PlaybackTimeline?.PictureRanges(keep) ?? [keep],
+                    trim.ManualCaptions.IndexedCaptions(OriginalSpeechCues()).Select(entry => entry.Cue).ToArray());
+                (captions, first) = trim.ManualCaptions.WithAdded(paced);
+            }
+            catch (RecordingCaptionDraftException)
+            {
+                WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("ErrorManualCaptionsTooLong"), LicenseText("VideoManualCaptionInspector"));
+                return;
+            }
             SetBusy(true, LicenseText("VideoManualCaptionUnderstanding"));
             try
             {
-                var run = await _captionPipeline.ApplyPreparedAsync(project.FolderPath, project.RecordingPath, edits, default).ConfigureAwait(true);
-                RecordingCaption? added = run.Artifact.Captions.Count > 0 ? run.Artifact.Captions[0] : null;
-                // The returned artifact is applied only if the same project is still shown;
-                // otherwise the queued handoff is shown instead.
-                if (!_windowClosed && IsCurrentRecordingExportProject(project))
+                // The new captions are shown only if the same project is still shown.
+                if (await SaveVideoEditAsync(project, trim with { ManualCaptions = captions }, "VideoManualCaptionSaveFailed")
+                    && !_windowClosed && IsCurrentRecordingExportProject(project))
                 {
-                    _captionArtifact = run.Artifact;
-                    _timelineCaptionArtifacts[project.RecordingPath] = run.Artifact;
                     UpdateVideoTimeline();
-                    VideoPlaybackCoordinator.TimelineChanged();
-                    VideoTimelineElement.Seek(VideoPlayer.Position);
                     StatusText.Text = LicenseText("VideoManualCaptionSaved");
-                    ShowVideoManualCaptionInspector(true);
-                    if (added is not null)
-                    {
-                        SelectManualCaption(added.Id);
-                    }
+                    SelectTimelineCaption(first);
                 }
-                else ShowCaptionQueuedHandoff();
             }
             finally { if (!_windowClosed) SetBusy(false); }
         }
