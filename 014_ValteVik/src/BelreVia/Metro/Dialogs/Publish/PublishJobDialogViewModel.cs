@@ -152,8 +152,8 @@ namespace BelreVia.Metro.Dialogs.Publish
     private void ReloadAccounts()
     {
       Accounts.Clear();
-      // Only IHub accounts are listed.
-      foreach (var account in CoreGlobal.Workspace.Accounts.Where(a => a.Type == ServiceAccountType.IHub))
+      // Only publish accounts are listed.
+      foreach (var account in CoreGlobal.Workspace.Accounts.Where(a => a.Type == ServiceAccountType.Publish))
       {
         Accounts.Add(account.ToViewModel());
       }
