@@ -176,11 +176,6 @@ namespace BelreVia.Metro.Dialogs.Export
             }
         }
 
-        private void DoShare(Tuple<object, object> model)
-        {
-            DoShare((Guid)model.Item1, (AccountViewModel)model.Item2);
-        }
-
         protected override void OnClosed()
         {
             base.OnClosed();
