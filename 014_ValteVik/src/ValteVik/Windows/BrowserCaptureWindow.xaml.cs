@@ -253,7 +253,7 @@ public sealed partial class BrowserCaptureWindow : Window
             core, "Runtime.evaluate", new
             {
                 expression,
-                uniqueContextId = context,
+                contextId = context,
                 awaitPromise = true
             }));
         var root = response.RootElement;
