@@ -3,7 +3,7 @@ namespace ValteVik.Windows.Project;
 // Enums the project files name; synonyms used by other callers share one value.
 public enum AnnotationCanvasOperation { None, Move, MoveStart, MoveEnd, Resize, ResizeStart, ResizeEnd, ResizePointer, ResizeLeft, ResizeRight, ResizeTop, ResizeBottom, ResizeTopLeft, ResizeTopRight, ResizeBottomLeft, ResizeBottomRight }
 
-public enum BrowserPageActionKind { Click, Edit, TextEdit, Commit, Submit, InvalidSubmit, Scroll, TopologyChanged }
+public enum BrowserPageActionKind { Click, Edit, TextEdit = Edit, Commit, Submit, InvalidSubmit, Scroll, TopologyChanged }
 
 public enum CaptionGenerationStatus { Ready, Completed, NoAudio, EmptyAudio, AudioFailed, NoSpeech, LanguageUnavailable, RecognitionFailed, SaveFailed, SourceChanged, TimedOut, Unavailable }
 
