@@ -58,25 +58,17 @@ namespace SOLVARIO.Controls
 
         protected Geometry GetGeometry()
         {
-            var points = Points;
-            var geometry = new StreamGeometry();
-            using (var context = geometry.Open())
-            {
-                context.BeginFigure(points[0], false, false);
-                context.PolyLineTo(points.Skip(1).ToList(), true, true);
-            }
-            return geometry;
+            return LineEnds.Polyline(Points);
         }
 
         public override bool Contains(Point point)
         {
-            return GetGeometry().StrokeContains(new Pen(Brushes.Black, LineHitTestWidth), point);
+            return LineEnds.Contains(Points, point, LineHitTestWidth);
         }
 
         public override bool IntersectsWith(Rect rectangle)
         {
-            var widened = GetGeometry().GetWidenedPathGeometry(new Pen(Brushes.Black, LineHitTestWidth));
-            return !Geometry.Combine(new RectangleGeometry(rectangle), widened, GeometryCombineMode.Intersect, null).IsEmpty();
+            return LineEnds.IntersectsWith(Points, rectangle, LineHitTestWidth);
         }
 
         public override Point GetHandle(int handleNumber)
@@ -91,8 +83,7 @@ namespace SOLVARIO.Controls
 
         public override bool IsZeroSize()
         {
-            var points = Points;
-            return points.All(p => Math.Abs(p.X - points[0].X) < 2 && Math.Abs(p.Y - points[0].Y) < 2);
+            return LineEnds.IsZeroSize(Points);
         }
 
         public override int MakeHitTest(Point point)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
@@ -14,6 +15,34 @@ namespace SOLVARIO.Controls
         // 0 flat, 1 open arrow, 2 filled triangle, 3 round
         private static readonly int[] StartKind = { 0, 0, 1, 1, 0, 2, 2, 3, 3 };
         private static readonly int[] EndKind = { 0, 1, 0, 1, 2, 0, 2, 2, 3 };
+
+        /// <summary>Open polyline through the points, for drawing and hit tests.</summary>
+        public static Geometry Polyline(Point[] points)
+        {
+            var geometry = new StreamGeometry();
+            using (var context = geometry.Open())
+            {
+                context.BeginFigure(points[0], false, false);
+                context.PolyLineTo(points.Skip(1).ToList(), true, true);
+            }
+            return geometry;
+        }
+
+        public static bool Contains(Point[] points, Point point, double width)
+        {
+            return Polyline(points).StrokeContains(new Pen(Brushes.Black, width), point);
+        }
+
+        public static bool IntersectsWith(Point[] points, Rect rectangle, double width)
+        {
+            var widened = Polyline(points).GetWidenedPathGeometry(new Pen(Brushes.Black, width));
+            return !Geometry.Combine(new RectangleGeometry(rectangle), widened, GeometryCombineMode.Intersect, null).IsEmpty();
+        }
+
+        public static bool IsZeroSize(Point[] points)
+        {
+            return points.All(p => Math.Abs(p.X - points[0].X) < 2 && Math.Abs(p.Y - points[0].Y) < 2);
+        }
 
         public static void Draw(DrawingContext drawingContext, Pen pen, Point start, Point end, int style)
         {
