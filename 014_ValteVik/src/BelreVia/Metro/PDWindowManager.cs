@@ -237,6 +237,7 @@ namespace BelreVia.Metro
             ioc.Register<IMessenger>(Messenger.Default);
             ioc.Register<IUndoManager, DefaultUndoManager>();
             ioc.Register<ILicenseService, DefaultLicenseService>();
+            ioc.Register<SOLVARIO.Core.PDSettings.ISettingsManager, SOLVARIO.Core.PDSettings.SettingsManager>();
 
             ioc.Register<IJobManager, Job.QueuedJobManager>();
 

@@ -12,9 +12,6 @@ internal enum ScreenshotPreviewAction { Copy, CopyReply, Save, Share }
 /// <summary>One collapsible group of the screenshot editor's tool panel.</summary>
 internal sealed record ScreenshotToolSection(string Key, UIElement Content);
 
-/// <summary>A project step to share as a screenshot reply.</summary>
-internal sealed record ScreenshotReplyShareRequest(OpenedProject Project, CaptureStep Step);
-
 internal sealed partial class FloatingScreenshotPreviewWindow
 {
     /// <summary>Quick Look shows the rendered reply; the other actions stage its file and hand it to the shell.</summary>
