@@ -109,8 +109,8 @@ public sealed partial class MainWindow : Window
         {
             Text = LicenseText(
                 hide
-                    ? "ProjectStepMenu.HideFromOutput"
-                    : "ProjectStepMenu.IncludeStep"
+                    ? "ProjectStepMenuHideFromOutput"
+                    : "ProjectStepMenuIncludeStep"
             ),
             IsEnabled = editable,
         };
@@ -124,7 +124,7 @@ public sealed partial class MainWindow : Window
 
         var duplicateItem = new MenuFlyoutItem
         {
-            Text = LicenseText("ProjectStepMenu.DuplicateStep"),
+            Text = LicenseText("ProjectStepMenuDuplicateStep"),
             IsEnabled = editable,
         };
         duplicateItem.Click += async (_, _) =>
@@ -133,7 +133,7 @@ public sealed partial class MainWindow : Window
 
         var deleteItem = new MenuFlyoutItem
         {
-            Text = LicenseText("ProjectStepMenu.DeleteStep"),
+            Text = LicenseText("ProjectStepMenuDeleteStep"),
             IsEnabled = editable,
         };
         deleteItem.Click += async (_, _) =>
@@ -143,7 +143,7 @@ public sealed partial class MainWindow : Window
 
         var playItem = new MenuFlyoutItem
         {
-            Text = LicenseText("ProjectStepMenu.OpenInPlayer"),
+            Text = LicenseText("ProjectStepMenuOpenInPlayer"),
         };
         playItem.Click += async (_, _) =>
             await PlayProjectRecordingFromStepAsync(project, row.Id);
@@ -151,7 +151,7 @@ public sealed partial class MainWindow : Window
 
         var change = new MenuFlyoutItem
         {
-            Text = LicenseText("ProjectStepMenu.RotateScreenshot"),
+            Text = LicenseText("ProjectStepMenuRotateScreenshot"),
             IsEnabled = editable,
         };
         change.Click += async (_, _) =>
@@ -160,7 +160,7 @@ public sealed partial class MainWindow : Window
 
         var mergeItem = new MenuFlyoutItem
         {
-            Text = LicenseText("ProjectStepMenu.MergeWithNext"),
+            Text = LicenseText("ProjectStepMenuMergeWithNext"),
             IsEnabled = editable && next != Guid.Empty,
         };
         mergeItem.Click += async (_, _) =>
@@ -179,9 +179,9 @@ public sealed partial class MainWindow : Window
         };
         menu.Items.Add(mergeItem);
 
-        AddEditItem("ProjectStepMenu.ChangeImage", DocumentStepEdit.ChangeImage);
-        AddEditItem("ProjectStepMenu.AdjustPixelate", DocumentStepEdit.AdjustPixelate);
-        AddEditItem("ProjectStepMenu.AdjustRay", DocumentStepEdit.AdjustRay);
+        AddEditItem("ProjectStepMenuChangeImage", DocumentStepEdit.ChangeImage);
+        AddEditItem("ProjectStepMenuAdjustPixelate", DocumentStepEdit.AdjustPixelate);
+        AddEditItem("ProjectStepMenuAdjustRay", DocumentStepEdit.AdjustRay);
 
         return menu;
 
@@ -263,12 +263,12 @@ public sealed partial class MainWindow : Window
         // The first step gets a null target. The item is still shown but disabled, and no click
         // handler is attached.
         AddLocalizedItem(
-            "ProjectStepMenu.MoveBeforePrevious",
+            "ProjectStepMenuMoveBeforePrevious",
             index > 0 ? order[index - 1] : null,
             false
         );
         AddLocalizedItem(
-            "ProjectStepMenu.MoveAfterNext",
+            "ProjectStepMenuMoveAfterNext",
             index >= 0 && index + 1 < order.Length ? order[index + 1] : null,
             true
         );
@@ -303,14 +303,14 @@ public sealed partial class MainWindow : Window
             menu.Items.Add(item);
         }
 
-        AddBatchAction("ProjectStepMenu.RotateSelection", DocumentStepEdit.RotateScreenshot);
-        AddBatchAction("ProjectStepMenu.HideSelection", DocumentStepEdit.Skip);
-        AddBatchAction("ProjectStepMenu.IncludeSelection", DocumentStepEdit.Restore);
-        AddBatchAction("ProjectStepMenu.DeleteSelection", DocumentStepEdit.Delete);
-        AddBatchAction("ProjectStepMenu.PixelateSelection", DocumentStepEdit.AdjustPixelate);
-        AddBatchAction("ProjectStepMenu.RaysSelection", DocumentStepEdit.AdjustRay);
-        AddBatchAction("ProjectStepMenu.RemoveFacesSelection", DocumentStepEdit.RedactFaceRegions);
-        AddBatchAction("ProjectStepMenu.EnhanceSelection", DocumentStepEdit.EnhanceSelection);
+        AddBatchAction("ProjectStepMenuRotateSelection", DocumentStepEdit.RotateScreenshot);
+        AddBatchAction("ProjectStepMenuHideSelection", DocumentStepEdit.Skip);
+        AddBatchAction("ProjectStepMenuIncludeSelection", DocumentStepEdit.Restore);
+        AddBatchAction("ProjectStepMenuDeleteSelection", DocumentStepEdit.Delete);
+        AddBatchAction("ProjectStepMenuPixelateSelection", DocumentStepEdit.AdjustPixelate);
+        AddBatchAction("ProjectStepMenuRaysSelection", DocumentStepEdit.AdjustRay);
+        AddBatchAction("ProjectStepMenuRemoveFacesSelection", DocumentStepEdit.RedactFaceRegions);
+        AddBatchAction("ProjectStepMenuEnhanceSelection", DocumentStepEdit.EnhanceSelection);
         return menu;
     }
 
