@@ -175,7 +175,8 @@ public sealed class ProjectImporter
                 version,
                 cancellationToken).ConfigureAwait(false);
         }
-        catch(Exception ex) when (ex is not ProjectPackageUnreadableException)
+        catch(Exception ex) when (ex is not (ProjectPackageUnreadableException or ProjectPackageChecksumException
+            or ProjectPackageSourceChangedException or LegacyProjectUpgradeException or OperationCanceledException))
         {
             throw new ProjectPackageUnreadableException(ex);
         }

@@ -135,12 +135,20 @@ public sealed partial class ProjectLibrary
     public Task SetTagAsync(ProjectLibraryItem item, string tag, bool included, CancellationToken token = default) =>
         EditItemAsync(item, manifest => manifest with { Tags = WithTag(manifest.Tags, tag, included) }, token);
 
-    /// <summary>Finishes an interrupted draft; false when the project changed since it was listed.</summary>
+    /// <summary>
+    /// Finishes an interrupted draft; false when the project changed since it was listed. Throws
+    /// <see cref="InterruptedCaptureUnavailableException"/> when the draft has no steps and no usable recording.
+    /// </summary>
     public async Task<bool> MarkInterruptedDraftFinishedAsync(ProjectLibraryItem item, CancellationToken token = default)
     {
+        var directory = Path.GetDirectoryName(item.ManifestPath)!;
         try
         {
-            return await EditItemAsync(item, manifest => manifest.IsFinished ? null : manifest with { IsFinished = true }, token)
+            return await EditItemAsync(item, manifest => manifest.IsFinished ? null
+                : manifest.Steps.Count == 0 && (manifest.RecordingFile is null ||
+                    new FileInfo(Path.Combine(directory, manifest.RecordingFile)) is not { Exists: true, Length: > 0 })
+                    ? throw new InterruptedCaptureUnavailableException()
+                    : manifest with { IsFinished = true }, token)
                 .ConfigureAwait(false) is not null;
         }
         catch (ProjectPackageSourceChangedException) { return false; }

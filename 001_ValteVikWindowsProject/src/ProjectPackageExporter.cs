@@ -17,12 +17,20 @@ public sealed partial class ProjectPackageExporter
     /// </summary>
     internal const long MaximumExpandedBytes = 4L * 1024 * 1024 * 1024;
 
+    /// <summary>
+    /// The annotation kinds of the shared .valtevik project format: the editor's tools, each of which
+    /// the export renderer draws (its RenderedAnnotationKind holds the same names).
+    /// </summary>
+    public static readonly IReadOnlySet<AnnotationKind> SharedAnnotationKinds = new HashSet<AnnotationKind>
+    {
+        AnnotationKind.Arrow, AnnotationKind.Badge, AnnotationKind.Ellipse, AnnotationKind.Highlight,
+        AnnotationKind.Line, AnnotationKind.MousePointer, AnnotationKind.Rectangle, AnnotationKind.Redaction,
+        AnnotationKind.Spotlight, AnnotationKind.Text, AnnotationKind.TextHighlight
+    };
+
     /// <summary>Returns true when every annotation is representable by the shared .valtevik project format.</summary>
     public static bool SupportsAnnotations(SessionManifest manifest) =>
-        manifest.Steps.All(step => step.Annotations.All(mark => mark.Kind is
-            AnnotationKind.Spotlight or AnnotationKind.Blur or AnnotationKind.Draw or
-            AnnotationKind.Arrow or AnnotationKind.Rectangle or AnnotationKind.Underline or
-            AnnotationKind.Highlighter));
+        manifest.Steps.All(step => step.Annotations.All(mark => SharedAnnotationKinds.Contains(mark.Kind)));
 
     /// <summary>True when the guide can be packaged without its unavailable media.</summary>
     public static bool CanRecoverGuide(OpenedProject project) => ReviewRecovery(project) is not null;

@@ -21,7 +21,7 @@ public static class ProjectStepMerge
         return start < 0 ? null : steps[start].Id;
     }
 
-    internal static SessionManifest Apply(SessionManifest current, Guid survivorId, IReadOnlySet<Guid> ids)
+    public static SessionManifest Apply(SessionManifest current, Guid survivorId, IReadOnlySet<Guid> ids)
     {
         var start = FindRun(current.Steps, ids);
         // The manifest is returned unchanged if the run no longer exists or now starts at another

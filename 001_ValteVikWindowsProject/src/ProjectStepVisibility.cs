@@ -113,7 +113,7 @@ public static class ProjectStepVisibility
     public static bool SelectionWouldSkip(IEnumerable<CaptureStep> steps, IReadOnlySet<Guid> ids)
         => steps.Any(step => !step.IsSkipped && ids.Contains(step.Id));
 
-    internal static SessionManifest SetSkipped(
+    public static SessionManifest SetSkipped(
         SessionManifest current, IReadOnlySet<Guid> ids, bool skipped, string authorReason)
     {
         // The same manifest is returned when no listed step would change state.

@@ -13,7 +13,7 @@ public enum ScreenshotReplyFormat { Png, Jpeg, Tiff, Pdf }
 
 public enum NotionTutorialBlockKind { Heading, Paragraph, NumberedStep, Image, Callout, Note, Error }
 
-/// <summary>The annotation kinds the renderer draws; AnnotationKind values map by name.</summary>
+/// <summary>The annotation kinds the renderer draws; AnnotationKind values map by name. The same names as ProjectPackageExporter.SharedAnnotationKinds.</summary>
 internal enum RenderedAnnotationKind { Arrow, Badge, Ellipse, Highlight, Line, MousePointer, Rectangle, Redaction, Spotlight, Text, TextHighlight }
 
 /// <summary>A prepared file the Windows share sheet can hand to another app.</summary>

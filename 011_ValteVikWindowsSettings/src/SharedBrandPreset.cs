@@ -179,7 +179,8 @@ public sealed record SharedBrandPreset
 
     internal static byte[]? DecodeLogo(string? encoded)
     {
-        if (encoded is null)
+        // Preferences store "no logo" as an empty string.
+        if (string.IsNullOrEmpty(encoded))
         {
             return null;
         }

@@ -4,7 +4,7 @@ using ValteVik.Windows.Settings;
 
 namespace ValteVik.Tests.App;
 
-// The settings page's brand preset export (SharedBrandPreset.WriteAsync) and import (BrandPresetImport).
+// The settings page's brand preset export (SharedBrandPreset.WriteAsync) and import (SharedBrandPreset.ReadAsync, ApplyTo).
 public sealed class BrandPresetTests : IDisposable
 {
     readonly string _root = Directory.CreateTempSubdirectory("valtevik-brand-").FullName;
@@ -20,17 +20,17 @@ public sealed class BrandPresetTests : IDisposable
         await SharedBrandPreset.FromPreferences(new AppPreferences
             { BrandName = "Acme", AccentHex = "abc", FooterNote = "Internal", BrandLogoBase64 = logo }).WriteAsync(path);
 
-        var imported = BrandPresetImport.Import(new AppPreferences { FramesByDefault = false }, path);
+        var imported = (await SharedBrandPreset.ReadAsync(path)).ApplyTo(new AppPreferences { FramesByDefault = false });
         Assert.Equal(("Acme", "#AABBCC", "Internal", logo), (imported.BrandName, imported.AccentHex, imported.FooterNote, imported.BrandLogoBase64));
         Assert.False(imported.FramesByDefault);
     }
 
     [Fact]
-    public void DamagedOrMissingPresetIsRefused()
+    public async Task DamagedOrMissingPresetIsRefused()
     {
         var path = Path.Combine(_root, "bad" + SharedBrandPreset.FileExtension);
         File.WriteAllText(path, "{\"schemaVersion\":1,\"name\":\"x\",\"accentHex\":\"#zz\",\"footerNote\":\"\"}");
-        Assert.Throws<InvalidDataException>(() => BrandPresetImport.Import(new AppPreferences(), path));
-        Assert.Throws<FileNotFoundException>(() => BrandPresetImport.Import(new AppPreferences(), Path.Combine(_root, "none.acbrand")));
+        await Assert.ThrowsAsync<InvalidDataException>(() => SharedBrandPreset.ReadAsync(path));
+        await Assert.ThrowsAsync<FileNotFoundException>(() => SharedBrandPreset.ReadAsync(Path.Combine(_root, "none.acbrand")));
     }
 }

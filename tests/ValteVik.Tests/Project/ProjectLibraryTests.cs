@@ -97,8 +97,8 @@ public sealed class ProjectLibraryTests : IDisposable
         var offset = bytes.AsSpan().LastIndexOf("IEND"u8) - 20;
         bytes[offset] ^= 0xFF;
         await File.WriteAllBytesAsync(damaged, bytes);
-        var error = await Assert.ThrowsAsync<ProjectPackageUnreadableException>(() => importer.OpenAsync(damaged));
-        Assert.IsType<ProjectPackageChecksumException>(error.InnerException);
+        // A checksum failure reaches the caller as itself, so the app can name the damaged file.
+        await Assert.ThrowsAsync<ProjectPackageChecksumException>(() => importer.OpenAsync(damaged));
 
         var unsafePackage = Path.Combine(_root, "unsafe.valtevik");
         using (var zip = ZipFile.Open(unsafePackage, ZipArchiveMode.Create))
@@ -106,7 +106,7 @@ public sealed class ProjectLibraryTests : IDisposable
             zip.CreateEntry("session.json");
             zip.CreateEntry("images/../../escape.png");
         }
-        error = await Assert.ThrowsAsync<ProjectPackageUnreadableException>(() => importer.OpenAsync(unsafePackage));
+        var error = await Assert.ThrowsAsync<ProjectPackageUnreadableException>(() => importer.OpenAsync(unsafePackage));
         Assert.IsType<InvalidDataException>(error.InnerException);
         Assert.False(Directory.Exists(Path.Combine(_root, "Imported")) &&
             Directory.EnumerateFileSystemEntries(Path.Combine(_root, "Imported")).Any());

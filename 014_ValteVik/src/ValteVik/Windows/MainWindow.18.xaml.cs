@@ -389,15 +389,24 @@ public sealed partial class MainWindow
         ProjectStepMove move = null, IReadOnlySet<Guid> selection = null)
     {
         // The edit needs a step id that exists in the snapshot taken here. Later checks compare
-        // against this same baseline.
-        if (stepId == null || !CanEditProjectSteps() || _openedProject is not { } baseline
-            || !baseline.Manifest.Steps.Any(item => item.Id == stepId.Value)) return;
+        // against this same baseline. A batch edit or a drop names no step: its first selected or
+        // dragged step in document order stands for it.
+        if (!CanEditProjectSteps() || _openedProject is not { } baseline) return;
+        stepId ??= selection is null ? null
+            : ProjectStepVisibility.PrimarySelection(baseline.Manifest.Steps, selection, true);
+        if (stepId == null || !baseline.Manifest.Steps.Any(item => item.Id == stepId.Value)) return;
         var cancellation = _lifetimeCancellation.Token;
         _savingDocumentStep = true;
         try
         {
             DocumentStepSaveResult result;
-            if (edit == DocumentStepEdit.Move)
+            if (edit is DocumentStepEdit.SkipSelection or DocumentStepEdit.RestoreSelection
+                or DocumentStepEdit.MergeSelection or DocumentStepEdit.DeleteSelection)
+            {
+                result = await DocumentStepEditor.SaveSelectionAsync(baseline, stepId.Value, edit,
+                    selection ?? throw new InvalidOperationException(), cancellation);
+            }
+            else if (edit == DocumentStepEdit.Move)
             {
                 result = await DocumentStepEditor.MoveStepsAsync(baseline,
                     move ?? throw new InvalidOperationException(),
@@ -463,6 +472,14 @@ public sealed partial class MainWindow
             if (_windowClosed || !ReferenceEquals(Interlocked.CompareExchange(
                     ref _openedProject, result.Project, baseline), baseline))
                 return;
+            // A move is undone by restoring the visible order; every other step edit by the
+            // manifest it replaced.
+            if (!ReferenceEquals(result.Project.Manifest, baseline.Manifest))
+                RecordProjectEdit(edit == DocumentStepEdit.Move
+                    ? new ProjectHistoryEntry(Order: new(
+                        ProjectStepVisibility.VisibleOrder(result.Project.Manifest),
+                        ProjectStepVisibility.VisibleOrder(baseline.Manifest)))
+                    : new ProjectHistoryEntry(baseline.Manifest));
             RecordingIntelligenceState?.ReplaceManifest(result.Project.Manifest);
             CancelAnnotationCanvasDrag();
             // `ReplaceProjectStepItems` can preselect and invalidate the first row.

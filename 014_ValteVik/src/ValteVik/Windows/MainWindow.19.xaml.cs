@@ -127,7 +127,7 @@ public sealed partial class MainWindow
 		_projectStepDrag = null;
 		args.AcceptedOperation = DataPackageOperation.Move;
 		args.Handled = true;
-		await EditProjectStepAsync(null, DocumentStepEdit.Move, move);
+		await EditProjectStepAsync(null, DocumentStepEdit.Move, move, move.StepIds);
 	}
 
 	private ProjectStepMove? GetProjectStepDrop(

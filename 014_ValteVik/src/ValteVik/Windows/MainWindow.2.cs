@@ -664,9 +664,32 @@ public partial class MainWindow
             _licenseDialogOpen = false;
         }
 
-        // Deletion runs after the dialog flag is cleared, and no cancellation token is passed to
-        // it.
-        await ShowLibraryDeletionResultAsync(await _projectLibrary.DeleteAsync(targets.Select(target => target.Project), moveToTrash: true));
+        // Deletion runs after the dialog flag is cleared and skips busy projects. A move to Trash
+        // gets no cancellation token; a permanent delete (recovery review) runs under the window's
+        // lifetime token.
+        ProjectLibraryDeletionResult result;
+        _deletingLibraryProjects = true;
+        try
+        {
+            result = permanentReview
+                ? await new ProjectDeletion
+                {
+                    owner = this,
+                    projects = targets.Select(target => target.Project).ToArray(),
+                    busy = BusyLibraryProjectIds()
+                }.DeleteAsync()
+                : await _projectLibrary.DeleteAsync(targets.Select(target => target.Project),
+                    BusyLibraryProjectIds(), moveToTrash: true);
+        }
+        catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested)
+        {
+            return;
+        }
+        finally
+        {
+            _deletingLibraryProjects = false;
+        }
+        await ShowLibraryDeletionResultAsync(result);
     }
 
     private async Task ShowLibraryDeletionResultAsync(ProjectLibraryDeletionResult result)

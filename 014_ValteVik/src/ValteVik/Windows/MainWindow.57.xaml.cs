@@ -25,10 +25,9 @@ public sealed partial class MainWindow
         if (file is null || _windowClosed)
             return;
         string source = file.Path;
-        // Import runs off the UI thread and resumes on it for ApplyBrandPreferences.
-        AppPreferences preferences = await Task.Run(() => BrandPresetImport.Import(
-            _preferences,
-            source), cancellationToken).ConfigureAwait(true);
+        // The import is verified, applied and saved by the settings coordinator, and resumes on the
+        // UI thread for ApplyBrandPreferences.
+        AppPreferences preferences = await ImportBrandPresetAsync(source, cancellationToken);
         _preferences = preferences;
         if (_windowClosed)
             return;

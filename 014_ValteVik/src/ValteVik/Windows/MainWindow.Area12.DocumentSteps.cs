@@ -3,7 +3,7 @@ using ValteVik.Windows.Project;
 
 namespace ValteVik.Windows;
 
-// Document step edits (skip, restore, duplicate, delete, insert, move, merge) saved through ProjectManifestStore.
+// Document step edits (skip, restore, duplicate, delete, insert, move, merge; one step or a selection) saved through ProjectManifestStore.
 public sealed partial class MainWindow
 {
     /// <summary>Holds the manifest the recording's intelligence state works on; no code of this version creates one.</summary>
@@ -33,6 +33,20 @@ public sealed partial class MainWindow
             Func<bool> canEdit, CancellationToken token)
             => WriteAsync(project, move.StepIds.First(), manifest => ProjectStepVisibility.MoveVisible(
                 manifest, move.StepIds, move.TargetId, move.AfterTarget, move.Order), token);
+
+        /// <summary>Skips, restores, merges or removes every selected step in one save.</summary>
+        public static Task<DocumentStepSaveResult> SaveSelectionAsync(OpenedProject project, Guid stepId,
+            DocumentStepEdit edit, IReadOnlySet<Guid> selection, CancellationToken token)
+            => WriteAsync(project, stepId, manifest => edit switch
+            {
+                DocumentStepEdit.SkipSelection or DocumentStepEdit.RestoreSelection => ProjectStepVisibility.SetSkipped(
+                    manifest, selection, edit == DocumentStepEdit.SkipSelection, DocumentStepSaveResult.AuthorReason),
+                DocumentStepEdit.MergeSelection => ProjectStepMerge.SurvivorId(manifest.Steps, selection) is { } survivor
+                    ? ProjectStepMerge.Apply(manifest, survivor, selection) : manifest,
+                DocumentStepEdit.DeleteSelection
+                    => manifest with { Steps = manifest.Steps.Where(item => !selection.Contains(item.Id)).ToList() },
+                _ => throw new InvalidOperationException()
+            }, token);
 
         public static async Task<DocumentStepSaveResult> MergeRecordingStepAsync(OpenedProject project, Guid stepId,
             Guid next, Func<bool> canEdit, CancellationToken token)

@@ -219,7 +219,7 @@ public sealed partial class MainWindow
                 LogoPng = !choice.Format.Equals(ProjectExportFormat.Notion)
                     && (previewAppearance
                         || ExportEntitlementPolicy.AllowsBranding(entitlement))
-                    && _preferences.BrandLogoBase64 is { } logo
+                    && _preferences.BrandLogoBase64 is { Length: > 0 } logo
                     ? Convert.FromBase64String(logo)
                     : null,
                 FooterNote = _preferences.FooterNote,
