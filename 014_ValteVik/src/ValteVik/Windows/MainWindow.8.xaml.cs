@@ -37,6 +37,10 @@ public sealed partial class MainWindow : Window
         ProjectCanvasTextDone.Content = LicenseText("LibraryEditDone");
         ProjectCanvasTextEditor.PlaceholderText = LicenseText("ProjectAnnotationTextPlaceholder");
         AutomationProperties.SetName(ProjectCanvasTextEditor, LicenseText("ScreenshotToolText"));
+        // Ctrl+Enter, scoped to the text box, commits the text as Done does.
+        var done = new KeyboardAccelerator { Key = VirtualKey.Enter, Modifiers = VirtualKeyModifiers.Control, ScopeOwner = ProjectCanvasTextEditor };
+        ConnectCanvasTextDoneAccelerator(done);
+        ProjectCanvasTextEditor.KeyboardAccelerators.Add(done);
         ProjectCanvasStyleColorLabel.Text = LicenseText("ScreenshotInspectorColor");
         SetAccessibleLabel(ProjectCanvasCustomColor, "ScreenshotInspectorColor");
         ProjectCanvasColorFlyout.Opening += (_, _) =>
