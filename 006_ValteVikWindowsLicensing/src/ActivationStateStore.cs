@@ -39,5 +39,8 @@ public sealed class ActivationStateStore
         }
     }
 
-    public void Remove() => File.Delete(_path);
+    public void Remove()
+    {
+        if (File.Exists(_path)) File.Delete(_path);
+    }
 }

@@ -64,7 +64,7 @@ public partial class App : Application
         LaunchDiagnostics.Mark("Configure interface language");
         // The language override must be applied before InitializeComponent so that App.xaml
         // resources load in the chosen language.
-        LaunchInterfaceLanguage = new AppPreferencesStore().ReadInterfaceLanguageForLaunch();
+        LaunchInterfaceLanguage = new AppPreferencesStore().ReadInterfaceLanguageForLaunch() ?? ApplicationLanguage.System;
         var resourceLanguage = ApplicationLanguage.ResourceLanguage(LaunchInterfaceLanguage);
         if (ApplicationLanguages.PrimaryLanguageOverride != resourceLanguage)
         {

@@ -2,7 +2,6 @@ using System.Globalization;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.Windows.AppLifecycle;
-using Microsoft.Windows.Storage.Pickers;
 using ValteVik.Windows.Licensing;
 using ValteVik.Windows.Project;
 using ValteVik.Windows.Settings;
@@ -64,11 +63,17 @@ public sealed partial class MainWindow
             var arguments = _activatedProjectFiles.Count == 0
                 ? string.Empty
                 : await _activatedProjectFiles.CaptureRestartArgumentsAsync();
-            if (arguments is not null) AppInstance.Restart(arguments);
+            if (arguments is not null)
+            {
+                // The launch marker is removed so the restart is not reported as a crash.
+                _incidentTracker?.PrepareForRestart();
+                AppInstance.Restart(arguments);
+            }
             ShowLanguageRestartFailure();
         }
         finally
         {
+            _incidentTracker?.ResumeAfterFailedRestart();
             _restartingForLanguage = false;
         }
     }
@@ -253,28 +258,6 @@ public sealed partial class MainWindow
         finally
         {
             _applicationExitCompletion?.TrySetResult(true);
-        }
-    }
-
-    /// <summary>The project file picker; null when cancelled or the window has closed.</summary>
-    private async Task<string?> ChooseProjectFileAsync()
-    {
-        if (_windowClosed) return null;
-        var picker = new FileOpenPicker(AppWindow.Id)
-        {
-            SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
-            CommitButtonText = LicenseText("OpenProject")
-        };
-        picker.FileTypeFilter.Add(".valtevik");
-        picker.FileTypeFilter.Add(ProjectImporter.ProjectPackageFileType);
-        _projectPackagePickerOpen = true;
-        try
-        {
-            return (await picker.PickSingleFileAsync())?.Path;
-        }
-        finally
-        {
-            _projectPackagePickerOpen = false;
         }
     }
 

@@ -60,7 +60,7 @@ public sealed partial class MainWindow
                 Exception? failure = null;
                 try
                 {
-                    result = await OpenSelectedProjectAsync(ChooseProjectFileAsync, next);
+                    result = await OpenSelectedProjectAsync(() => Task.FromResult(next?.Path), next);
                 }
                 catch (Exception exception)
                 {

@@ -46,7 +46,8 @@ public static class LicensePresentation
         public bool CanUpgrade => false;
         public UpgradeQuote UpgradeQuote => UpgradeQuote.None;
         public DateOnly? TrialEnd => (status.ActiveLicense ?? status.ExpiredTrial)?.ExpiresAt;
-        public bool LocalCommerceAvailable => false;
+        /// <summary>This build is sold by key through the activation service, so the key form is offered.</summary>
+        public bool LocalCommerceAvailable => true;
         public bool AccountManagementAvailable => false;
         public bool CanRelease => status.ActiveLicense is not null || status.CanFinishDeviceRelease;
     }

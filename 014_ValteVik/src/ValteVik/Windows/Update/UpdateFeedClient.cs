@@ -1,4 +1,5 @@
 using System.Net.Http.Headers;
+using System.Reflection;
 using System.Text.Json;
 using System.Xml.Linq;
 
@@ -13,7 +14,11 @@ namespace ValteVik.Windows.Update;
 public sealed class UpdateFeedClient
 {
     public static Uri SetupDownloadUri { get; } = new("https://product.example/download/");
-    public static Uri DefaultFeedUri { get; } = new("https://product.example/updates/windows/feed.json");
+    /// <summary>Injected as assembly metadata ("ValteVikUpdateFeed") like the activation service address.</summary>
+    public static Uri DefaultFeedUri { get; } = new(
+        typeof(UpdateFeedClient).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+            .FirstOrDefault(static attribute => attribute.Key == "ValteVikUpdateFeed")?.Value
+        ?? "https://product.example/updates/windows/feed.json");
     private const int MaximumDocumentBytes = 1024 * 1024;
     private static readonly HttpClient SharedHttp = new() { Timeout = TimeSpan.FromSeconds(30) };
     private readonly HttpClient _http;
