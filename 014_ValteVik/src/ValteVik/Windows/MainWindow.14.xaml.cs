@@ -207,7 +207,9 @@ public sealed partial class MainWindow : Window
             void Render(LicenseStatus status)
             {
                 LicenseVisualState = status;
-                ApplyLicensePresentation();
+                // ApplyLicensePresentation redraws this dialog through _refreshLicenseDialog, so it
+                // runs only for a status the window does not show yet (no render loop).
+                if (status != _presentedLicenseStatus) ApplyLicensePresentation();
                 LicenseStoreLinkButton.Content = StorePurchaseToken.HasToken
                     ? LicenseText("LicenseCompletePurchase") : _licenseManager.BuyLabel;
                 LicenseStoreLinkButton.Visibility = status.IsAllowed || !_licenseManager.StoreAvailable

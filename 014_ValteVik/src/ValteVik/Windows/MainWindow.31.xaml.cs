@@ -286,8 +286,9 @@ public sealed partial class MainWindow
                 return;
             }
             // Every close request is cancelled unless _allowApplicationExit is already set. The
-            // real shutdown goes through RequestMainWindowCloseAsync, which is expected to set
-            // that flag and close again.
+            // close goes through CloseToNotificationAreaAsync, which hides the window in the
+            // notification area or else requests the application exit (FinishApplicationExitAsync
+            // sets that flag and closes again).
             args.Cancel = true;
             // While an exit or a language restart is running, further close requests are dropped
             // so no second shutdown starts.
@@ -308,7 +309,7 @@ public sealed partial class MainWindow
             }
             // Cancel has to be set before this synchronous handler returns, so the async close
             // flow is queued to run after it.
-            DispatcherQueue.TryEnqueue(() => RequestMainWindowCloseAsync());
+            DispatcherQueue.TryEnqueue(() => CloseToNotificationAreaAsync());
         };
         Closed += (_, _) =>
         {
