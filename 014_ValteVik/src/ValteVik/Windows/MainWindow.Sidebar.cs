@@ -220,13 +220,14 @@ public sealed partial class MainWindow {
         // If settings input is not available after opening, the section switch and update check
         // are skipped.
         if (!SettingsInputAvailable) return;
-        ShowSettingsSection(SettingsSection.Updates);
+        // The update controls sit on the General page (no page is built for Updates).
+        ShowSettingsSection(SettingsSection.General);
         FilterSettingsNavigation();
         (SettingsNavigationList.SelectedItem as Control)?.Focus(FocusState.Programmatic);
         // Scrolling waits for the queued callback. It is skipped if settings input was lost or
         // another section was chosen in between.
         DispatcherQueue.TryEnqueue(() => {
-            if (SettingsInputAvailable && _settingsSection == SettingsSection.Updates)
+            if (SettingsInputAvailable && _settingsSection == SettingsSection.General)
                 SettingsUpdatesHeading.StartBringIntoView();
         });
         await CheckForUpdatesAsync(true);
