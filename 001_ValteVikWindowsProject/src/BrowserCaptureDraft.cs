@@ -316,7 +316,7 @@ public sealed class BrowserCaptureDraft
         : new()
         {
             SchemaVersion = 2,
-            OriginPlatform = CapturePlatform.MacOS,
+            OriginPlatform = CapturePlatform.Browser,
             Id = _id,
             Name = _name,
             CreatedAt = _createdAt,

@@ -167,7 +167,7 @@ public sealed partial class WindowsVideoRecorder
                 .ConfigureAwait(false);
             await AppendAppLogAsync($"Recording stopped after {elapsed.TotalSeconds:0.0} s; audio {audio}.")
                 .ConfigureAwait(false);
-            return new RecordingStopResult(video is null ? string.Empty : videoPath, duration, keystrokeTrackFailed,
+            return new RecordingStopResult(videoPath, duration, keystrokeTrackFailed,
                 audio, cameraTrackMissing, cameraRecoveryPath, cursorTrackFailed, options.CaptionLanguageFor(audio))
             {
                 FinalizedManifest = manifest,

@@ -26,5 +26,5 @@ public enum DesktopCaptureMenuCommand
     Finish,
     OpenWindow,
     Quit,
-    ScreenshotWithReply
+    ScreenshotWithReply = ScrollingScreenshot
 }

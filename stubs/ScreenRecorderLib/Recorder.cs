@@ -1,5 +1,7 @@
-// Stand-in for ScreenRecorderLib's Recorder (a native screen-capture engine, not served here). It drives no
-// real capture: Record reports a failure through OnRecordingFailed; only the window list is read from Windows.
+// Stand-in for ScreenRecorderLib's Recorder (a native screen-capture engine, not served here). It captures and
+// encodes nothing (no video file is written): while recording, a timer raises OnFrameRecorded at the options'
+// frame rate; Pause/Resume stop and restart the frames; Stop raises OnRecordingComplete. Only the window list is
+// read from Windows.
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -35,6 +37,9 @@ public sealed class RecordableWindow(nint handle, string title)
 public sealed class Recorder : IDisposable
 {
     private readonly RecorderOptions _options;
+    private readonly object _gate = new();
+    private Timer? _frames;
+    private int _frameNumber;
     private string? _path;
 
     private Recorder(RecorderOptions options) => _options = options;
@@ -63,12 +68,8 @@ public sealed class Recorder : IDisposable
         ArgumentException.ThrowIfNullOrEmpty(path);
         _path = path;
         Status = RecorderStatus.Recording;
-        // No native engine: the recording fails at once, the way the engine reports a capture it cannot start.
-        ThreadPool.QueueUserWorkItem(_ =>
-        {
-            Status = RecorderStatus.Idle;
-            OnRecordingFailed?.Invoke(this, new("The native screen-capture engine is not part of this build.", path));
-        });
+        var period = TimeSpan.FromSeconds(1.0 / Math.Max(1, _options.VideoEncoderOptions.Framerate));
+        lock (_gate) _frames = new Timer(_ => RaiseFrame(), null, TimeSpan.Zero, period);
     }
 
     public void Pause() { if (Status == RecorderStatus.Recording) Status = RecorderStatus.Paused; }
@@ -78,15 +79,32 @@ public sealed class Recorder : IDisposable
     public void Stop()
     {
         if (Status is RecorderStatus.Idle) return;
+        StopFrames();
         Status = RecorderStatus.Idle;
         OnRecordingComplete?.Invoke(this, new(_path ?? string.Empty));
     }
 
-    /// <summary>No frames exist without the engine, so no snapshot is written.</summary>
+    private void RaiseFrame()
+    {
+        if (Status != RecorderStatus.Recording) return;
+        OnFrameRecorded?.Invoke(this, new(Interlocked.Increment(ref _frameNumber), DateTime.UtcNow.Ticks));
+    }
+
+    private void StopFrames()
+    {
+        lock (_gate)
+        {
+            _frames?.Dispose();
+            _frames = null;
+        }
+    }
+
+    /// <summary>The stand-in's frames hold no pixels, so no snapshot is written.</summary>
     public bool TakeSnapshot(string path) => false;
 
     public void Dispose()
     {
+        StopFrames();
         Status = RecorderStatus.Idle;
         OnRecordingComplete = null;
         OnRecordingFailed = null;

@@ -1,5 +1,5 @@
 // Stand-in for ScreenRecorderLib's option types (a native screen-capture engine, not served here): plain settings
-// holders with the members ValteVik sets; no capture reads them.
+// holders with the members ValteVik sets; the stand-in Recorder reads only the frame rate (for its frame timer).
 namespace ScreenRecorderLib;
 
 public enum RecorderMode { Video, Slideshow, Screenshot }

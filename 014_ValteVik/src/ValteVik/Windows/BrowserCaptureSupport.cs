@@ -11,7 +11,7 @@ using Windows.Storage;
 namespace ValteVik.Windows;
 
 /// <summary>What a browser capture is saved as.</summary>
-public enum BrowserCaptureOutput { Guide, GuideRecording, GuideWithoutRecording, OriginalRecording, VideoTutorial }
+public enum BrowserCaptureOutput { Guide, GuideRecording = Guide, GuideWithoutRecording, OriginalRecording, VideoTutorial }
 
 /// <summary>Browser window client size in logical pixels and its place as a share of the free space.</summary>
 public sealed record BrowserWindowPreference(double Width, double Height,

@@ -217,6 +217,102 @@ public sealed partial class BrowserCaptureWindow
         RecordingStatus(null);
     }
 
+    async void RepairSteps_Click(object sender, RoutedEventArgs args)
+    {
+        if (_closed || _browserBusy || _reviewingRepairs || _confirmingDiscard || _editingViewport ||
+            _savedCapture is not null || _draft.Count == 0 || !PauseBrowserRecording()) return;
+        _reviewingRepairs = true;
+        try
+        {
+            // The review pauses the draft, so its revision stays fixed until the chosen repairs apply.
+            var review = _draft.ReviewRepairs(_language, DateTimeOffset.UtcNow);
+            RefreshBrowserRecordingControls();
+            if (review.Candidates.Count == 0)
+            {
+                RecordingStatus("BrowserRepairNone");
+                return;
+            }
+            var choices = review.Candidates.Select(step => new CheckBox { Content = step.Title, IsChecked = true, Tag = step.Id }).ToArray();
+            var list = new StackPanel { Spacing = 4 };
+            foreach (var choice in choices) list.Children.Add(choice);
+            var dialog = new ContentDialog
+            {
+                XamlRoot = BrowserRoot.XamlRoot,
+                Title = Text("BrowserRepair"),
+                PrimaryButtonText = Text("BrowserRepair"),
+                CloseButtonText = Text("LibraryCancel"),
+                DefaultButton = ContentDialogButton.Primary,
+                Content = new StackPanel
+                {
+                    Spacing = 12,
+                    Children =
+                    {
+                        new TextBlock { Text = Text("BrowserRepairDetail"), TextWrapping = TextWrapping.Wrap },
+                        new ScrollViewer { Content = list, MaxHeight = 360 }
+                    }
+                }
+            };
+            if (await dialog.ShowAsync() != ContentDialogResult.Primary || _closed ||
+                !_draft.ApplyRepairs(review, choices.Where(choice => choice.IsChecked == true)
+                    .Select(choice => (Guid)choice.Tag).ToHashSet())) return;
+            // Repairs change the steps, so a prepared tutorial no longer matches.
+            ReleasePreparedTutorial();
+            _tutorialHasNoTimedSteps = false;
+            RefreshRepairedSteps();
+            RecordingStatus(null);
+        }
+        catch (InvalidOperationException) when (_closed)
+        {
+        }
+        finally
+        {
+            _reviewingRepairs = false;
+            if (!_closed) RefreshBrowserRecordingControls();
+        }
+    }
+
+    async void DiscardCapture_Click(object sender, RoutedEventArgs args)
+    {
+        if (_closed || _browserBusy || _reviewingRepairs || _confirmingDiscard || _editingViewport ||
+            _savedCapture is not null || !HasBrowserContent) return;
+        _confirmingDiscard = true;
+        try
+        {
+            PauseBrowserRecording();
+            RefreshBrowserRecordingControls();
+            var dialog = new ContentDialog
+            {
+                XamlRoot = BrowserRoot.XamlRoot,
+                Title = Text("BrowserDiscardCapture"),
+                Content = new TextBlock { Text = Text("BrowserDiscardCaptureDetail"), TextWrapping = TextWrapping.Wrap },
+                PrimaryButtonText = Text("BrowserDiscardCapture"),
+                CloseButtonText = Text("LibraryCancel"),
+                DefaultButton = ContentDialogButton.Close
+            };
+            if (await dialog.ShowAsync() != ContentDialogResult.Primary || _closed || _browserBusy) return;
+            // The video workspace is deleted with the recorder; the steps go with the draft.
+            if (_browserRecorder is { } recorder)
+                try { await recorder.DiscardAsync(); }
+                catch (Exception error) when (IsBrowserVideoError(error))
+                { System.Diagnostics.Trace.TraceWarning("Could not discard the browser capture video: {0}", error.Message); }
+            if (_closed) return;
+            ReleaseBrowserVideo();
+            ClearPageSnapshots();
+            _draft = new BrowserCaptureDraft();
+            _browserStepTitles.Clear();
+            BrowserStepsRows.Children.Clear();
+            RecordingStatus(null);
+        }
+        catch (InvalidOperationException) when (_closed)
+        {
+        }
+        finally
+        {
+            _confirmingDiscard = false;
+            if (!_closed) RefreshBrowserRecordingControls();
+        }
+    }
+
     void ReleasePreparedTutorial()
     {
         _preparedTutorial?.Dispose();

@@ -67,7 +67,9 @@ public sealed partial class BrowserCaptureWindow
         BrowserGenerateVideoTutorialItem.Click += GenerateBrowserVideoTutorial_Click;
         BrowserGuideWithoutRecordingItem.Click += SaveBrowserGuideWithoutRecording_Click;
         BrowserSaveOriginalItem.Click += SaveBrowserOriginal_Click;
+        BrowserRepairItem.Click += RepairSteps_Click;
         BrowserUndoRepairItem.Click += UndoRepairs_Click;
+        BrowserDiscardItem.Click += DiscardCapture_Click;
         BrowserRoot.SizeChanged += BrowserRoot_SizeChanged;
         BrowserPageHost.SizeChanged += BrowserPageHost_SizeChanged;
         BrowserTabs.SelectionChanged += Tab_SelectionChanged;

@@ -145,7 +145,7 @@ public sealed partial class MainWindow : Window
 	private IReadOnlyList<NotificationMenuItem> ReadNotificationMenu() {
 		DesktopCaptureMenuPhase phase = NotificationPhase;
 		return DesktopCaptureMenu.Build(phase,
-			CanOpenCaptureSetup(), CanTakeScreenshot() && !_captureSetupOpen,
+			CanOpenCaptureSetup(fromNotificationArea: true), CanTakeScreenshot() && !_captureSetupOpen,
 			_preferences.UsesGlobalScreenshotShortcut, _currentRecordingSteps?.CanUndo == true,
 			_captureStepEditBusy || _changingRecordingPause, !_applicationExitInProgress)
 			.Select(entry => entry.Command == DesktopCaptureMenuCommand.Separator
@@ -164,7 +164,7 @@ public sealed partial class MainWindow : Window
 			DesktopCaptureMenuCommand.QuickScreenshot =>
 				NotificationWithHotkey("CaptureHotkeyQuickScreenshot",
 					CaptureHotkeyAction.QuickScreenshot),
-			DesktopCaptureMenuCommand.ScreenshotWithReply =>
+			DesktopCaptureMenuCommand.ScrollingScreenshot =>
 				CanCaptureScrollingScreenshot()
 					? LicenseText("ScreenshotScrollTitle")
 					: LicenseText("ScreenshotProFeature",
@@ -205,12 +205,12 @@ public sealed partial class MainWindow : Window
 		{
 			case DesktopCaptureMenuCommand.NewCapture:
 				ShowMainWindow();
-				await ShowCaptureSetupAsync();
+				await ShowCaptureSetupAsync(fromNotificationArea: true);
 				break;
 			case DesktopCaptureMenuCommand.QuickScreenshot:
-			case DesktopCaptureMenuCommand.ScreenshotWithReply:
+			case DesktopCaptureMenuCommand.ScrollingScreenshot:
 				await CaptureScreenshotReplyAsync(
-					command == DesktopCaptureMenuCommand.ScreenshotWithReply);
+					command == DesktopCaptureMenuCommand.ScrollingScreenshot);
 				break;
 			case DesktopCaptureMenuCommand.StartNow:
 				await StartCaptureFromHotkeyAsync(foreground);

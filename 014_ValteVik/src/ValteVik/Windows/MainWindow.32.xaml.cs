@@ -385,8 +385,8 @@ public sealed partial class MainWindow : Window
         finally
         {
             _activeSessionID = null;
-            // Only a Saved phase is completed; a failed stop keeps its failed phase.
-            if (_recordingState.Phase == RecordingSessionPhase.Saved)
+            // Only a Stopping phase is completed; a failed stop keeps its failed phase.
+            if (_recordingState.Phase == RecordingSessionPhase.Stopping)
                 _recordingState.Complete();
             if (!_windowClosed)
             {

@@ -324,7 +324,7 @@ public sealed partial class MainWindow
                 // changes update only the live preview; export resolves the
                 // selected device again.
                 Activated += RefreshMediaPermissionState;
-                cameraWatcher = DeviceListWatcher.TryStart(global::Windows.Media.Devices.MediaDevice.GetVideoCaptureSelector, camera.Refresh);
+                cameraWatcher = DeviceListWatcher.TryStart(global::Windows.Media.Devices.MediaDevice.GetVideoCaptureSelector, () => dispatcher.TryEnqueue(camera.Refresh));
                 // The no-preference default alias is part of the preview identity
                 // and changes devices without raising the concrete watcher.
                 try
@@ -342,7 +342,7 @@ public sealed partial class MainWindow
                 // Refresh once before the watcher starts, so the current default device shows
                 // without waiting for a change.
                 microphone.RefreshIfDefaultDevice();
-                microphoneWatcher = DeviceListWatcher.TryStart(global::Windows.Media.Devices.MediaDevice.GetAudioCaptureSelector, microphone.RefreshIfDefaultDevice);
+                microphoneWatcher = DeviceListWatcher.TryStart(global::Windows.Media.Devices.MediaDevice.GetAudioCaptureSelector, () => dispatcher.TryEnqueue(microphone.RefreshIfDefaultDevice));
             };
             dialog.PrimaryButtonClick += (_, args) =>
             {
@@ -377,7 +377,7 @@ public sealed partial class MainWindow
                 }
                 // The list selection wins. Otherwise the remembered window from the retry or the
                 // last capture is used.
-                var choice = windowPicker.SelectedItem as WindowChoice ?? (WindowChoice?)selectedWindow;
+                var choice = (windowPicker.SelectedItem as ListViewItem)?.Tag as WindowChoice ?? (WindowChoice?)selectedWindow;
                 if (choice is null)
                 {
                     preview.PreviewWindow(null);
@@ -452,7 +452,7 @@ public sealed partial class MainWindow
             void RefreshWindowSelection(object sender, SelectionChangedEventArgs args)
             {
                 if (refreshingWindows) return;
-                if (windowPicker.SelectedItem is RecordableWindowInfo chosen) selectedWindow = chosen;
+                if ((windowPicker.SelectedItem as ListViewItem)?.Tag is RecordableWindowInfo chosen) selectedWindow = chosen;
                 PreviewWindow();
             }
             void RefreshWindows()
@@ -461,10 +461,12 @@ public sealed partial class MainWindow
                 refreshingWindows = true;
                 try
                 {
-                    var recordable = WindowsVideoRecorder.GetRecordableWindows(_windowHandle);
+                    var recordable = WindowsVideoRecorder.GetRecordableWindows(_windowHandle)
+                        .Select(item => CreateCaptureWindowItem(item, CaptureWindowApplicationName(item.Identity.ProcessID)))
+                        .ToArray();
                     windowPicker.ItemsSource = recordable;
-                    windowPicker.SelectedItem = recordable.FirstOrDefault(item =>
-                        item.Handle == selectedWindow?.Handle && item.Identity == selectedWindow.Identity);
+                    windowPicker.SelectedItem = recordable.FirstOrDefault(item => item.Tag is WindowChoice listed &&
+                        listed.Handle == selectedWindow?.Handle && listed.Identity == selectedWindow.Identity);
                 }
                 finally
                 {
