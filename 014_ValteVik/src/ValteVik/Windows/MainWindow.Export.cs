@@ -444,15 +444,17 @@ public sealed partial class MainWindow
         bool compareAfterBrowserCloses = false,
         bool allowDifferentProject = false)
     {
-        // Must be assigned before setup opens, because the result is read back from _rerecord
-        // afterwards.
+        // Must be assigned before the comparison opens, because the result is read back from
+        // _rerecord afterwards.
         _rerecord = new RerecordSession(
             original,
             pending,
             compareAfterBrowserCloses,
             allowDifferentProject);
-        await ShowCaptureSetupAsync(original, false);
-        // True when capture setup already cleared the session, or left it Preparing with no
+        // The new recording is offered to the original's update review, as a deferred one is.
+        _pendingTutorialRevisions[TutorialRerecordKey(original)] = pending;
+        await ReviewTutorialUpdateAsync();
+        // True when the review already cleared the session, or left it Preparing with no
         // project open.
         bool opened = _rerecord is null
             || (_rerecord.State == RerecordState.Preparing && _openedProject is null);
