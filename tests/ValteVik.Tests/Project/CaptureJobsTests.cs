@@ -1,10 +1,38 @@
+using System.Text.Json;
 using ValteVik.Contracts;
+using ValteVik.Tests.Intelligence;
 using ValteVik.Windows.Project;
 
 namespace ValteVik.Tests.Project;
 
-public class CaptureJobsTests
+public sealed class CaptureJobsTests : IDisposable
 {
+    private readonly string _root = Directory.CreateTempSubdirectory("valtevik-capture-").FullName;
+
+    public void Dispose() => Directory.Delete(_root, true);
+
+    [Fact]
+    public async Task RecordingSavedWithoutPlayableVideoOpensWithItsSteps()
+    {
+        // What a stop writes when the recorder left no playable video: the finished manifest
+        // still names recording.mp4, and the receipt has no fingerprint.
+        var manifest = Sessions.Manifest(Sessions.Step(ActionKind.Click, "Click Save", 1, "Save")) with
+        {
+            RecordingFile = "recording.mp4", IsFinished = true
+        };
+        var directory = Directory.CreateDirectory(Path.Combine(_root, "Sessions", manifest.Id.ToString().ToUpperInvariant()));
+        var path = Path.Combine(directory.FullName, "session.json");
+        await File.WriteAllTextAsync(path, JsonSerializer.Serialize(manifest, ManifestJson.Options));
+
+        var opened = await new ProjectLibrary(null, Path.Combine(_root, "Sessions"), null)
+            .OpenSavedCaptureAsync(new SavedCaptureProject(path, manifest, null!));
+
+        Assert.Null(opened.RecordingPath);
+        Assert.Single(opened.Manifest.Steps);
+        var workspace = ProjectWorkspacePreference.AfterCapture(manifest, hasPlayableVideo: false);
+        Assert.NotNull(ProjectWorkspacePreference.PrepareSavedCapture(opened, workspace!.Value));
+    }
+
     static (BrowserCaptureDraft Draft, CaptureStep Edit, CaptureStep Submit) RecordedForm()
     {
         var draft = new BrowserCaptureDraft();
