@@ -453,7 +453,7 @@ public sealed partial class MainWindow
             allowDifferentProject);
         // The new recording is offered to the original's update review, as a deferred one is.
         _pendingTutorialRevisions[TutorialRerecordKey(original)] = pending;
-        await ReviewTutorialUpdateAsync();
+        if (TryGetCurrentProject(original, out _)) await ReviewTutorialUpdateAsync();
         // True when the review already cleared the session, or left it Preparing with no
         // project open.
         bool opened = _rerecord is null
