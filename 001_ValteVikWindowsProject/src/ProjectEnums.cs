@@ -5,7 +5,7 @@ public enum AnnotationCanvasOperation { None, Move, MoveStart, MoveEnd, Resize, 
 
 public enum BrowserPageActionKind { Click, Edit, TextEdit = Edit, Commit, Submit, InvalidSubmit, Scroll, TopologyChanged }
 
-public enum CaptionGenerationStatus { Ready, Completed, NoAudio, EmptyAudio, AudioFailed, NoSpeech, LanguageUnavailable, RecognitionFailed, SaveFailed, SourceChanged, TimedOut, Unavailable }
+public enum CaptionGenerationStatus { Ready, NoAudio, AudioFailed, NoSpeech, LanguageUnavailable, RecognitionFailed, SaveFailed, SourceChanged, TimedOut, Completed = Ready, EmptyAudio = NoAudio, Unavailable = AudioFailed }
 
 public enum ProjectEditorWorkspace { Document, Video, Recording = Video, Steps = Document }
 

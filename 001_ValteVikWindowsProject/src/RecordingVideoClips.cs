@@ -50,18 +50,18 @@ public sealed class RecordingVideoClips
         return merged;
     }
 
-    /// <summary>Cuts the selected clip (or the first lane-0 clip under the position) in two.</summary>
-    public RecordingVideoClips Split(double position, double duration, Guid? selected, out Guid created)
+    /// <summary>Cuts the selected clip (or the first lane-0 clip under the position) in two; null when none can be cut there.</summary>
+    public RecordingVideoClips? Split(double position, double duration, Guid? selected, out Guid created)
     {
         created = Guid.Empty;
-        if (!double.IsFinite(position) || !double.IsFinite(duration) || Items.Count >= MaximumClips) return this;
+        if (!double.IsFinite(position) || !double.IsFinite(duration) || Items.Count >= MaximumClips) return null;
         var time = Math.Round(Math.Clamp(position, 0, duration) * 600.0, MidpointRounding.AwayFromZero) / 600.0;
         var list = Items.ToList();
         bool Fits(RecordingVideoClip clip) =>
             time >= clip.Start + MinimumClipDuration && time <= clip.End - MinimumClipDuration;
         var index = selected is { } id ? list.FindIndex(clip => clip.Id == id && Fits(clip)) : -1;
         if (index < 0) index = list.FindIndex(clip => clip.Lane == 0 && Fits(clip));
-        if (index < 0) return this;
+        if (index < 0) return null;
         var clip = list[index];
         created = Guid.NewGuid();
         list[index] = clip with { End = time };

@@ -332,7 +332,8 @@ public sealed partial class MainWindow : Window
         if (await SaveVideoEditAsync(
             project,
             target,
-            failureKey: "VideoEditSaveFailed"))
+            failureKey: "VideoEditSaveFailed",
+            recordHistory: false))
         {
             // The history step is recorded only after a successful save. The timeline and buttons
             // refresh either way, as long as the same project is still open.

@@ -95,7 +95,7 @@ public sealed partial class MainWindow
         // timeline.
         double duration = OriginalVideoDuration();
         double position = SourcePositionForPlayback(session.Position).TotalSeconds;
-        RecordingVideoClips split = clips.Split(position, duration, _selectedVideoClipId, out Guid createdClipID);
+        RecordingVideoClips? split = clips.Split(position, duration, _selectedVideoClipId, out Guid createdClipID);
         if (split == null)
         {
             StatusText.Text = LicenseText("VideoClipSplitInvalid");
