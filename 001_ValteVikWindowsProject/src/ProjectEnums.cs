@@ -9,7 +9,7 @@ public enum CaptionGenerationStatus { Ready, NoAudio, AudioFailed, NoSpeech, Lan
 
 public enum ProjectEditorWorkspace { Document, Video, Recording = Video, Steps = Document }
 
-public enum RecordingAspect { Original, Wide16x9, Square1x1, Vertical9x16, Vertical4x5, AutomaticRecording, Source = Original, Wide = Wide16x9, R16x9 = Wide16x9, Square = Square1x1, Vertical = Vertical9x16 }
+public enum RecordingAspect { Original, Wide16x9, Square1x1, Vertical9x16, Vertical4x5, AutomaticRecording = Original, Source = Original, Wide = Wide16x9, R16x9 = Wide16x9, Square = Square1x1, Vertical = Vertical9x16 }
 
 public enum RecordingAudioFade { Automatic, None, FadeIn, FadeOut, FadeInOut }
 

@@ -23,8 +23,8 @@ public sealed partial class MainWindow
             VideoCanvasScaleButton,
             LicenseText("VideoCanvasVideoScaleHelp"));
         var aspectMenu = new MenuFlyout();
-        // One entry per aspect in enum order, followed by a separator and the custom size entry.
-        foreach (RecordingAspect aspect in Enum.GetValues<RecordingAspect>())
+        // One entry per stored aspect, followed by a separator and the custom size entry.
+        foreach (RecordingAspect aspect in CanvasAspects)
         {
             AddCanvasOption(aspectMenu, CanvasAspectKey(aspect), () =>
                 this.UpdateTutorialVideoCanvas(aspect));
@@ -39,9 +39,9 @@ public sealed partial class MainWindow
         foreach (RecordingCanvasBackground background in new[]
         {
             RecordingCanvasBackground.Black,
-            RecordingCanvasBackground.White,
-            RecordingCanvasBackground.Transparent,
-            RecordingCanvasBackground.Blur,
+            RecordingCanvasBackground.Graphite,
+            RecordingCanvasBackground.Indigo,
+            RecordingCanvasBackground.Sand,
         })
         {
             AddCanvasOption(backgroundMenu, CanvasBackgroundKey(background), () =>

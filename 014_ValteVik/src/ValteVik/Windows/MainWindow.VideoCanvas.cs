@@ -402,6 +402,10 @@ public sealed partial class MainWindow
         _ => "VideoCanvasBlack",
     };
 
+    /// <summary>The aspects the edit sidecar stores, in menu order.</summary>
+    private static readonly RecordingAspect[] CanvasAspects =
+        [RecordingAspect.Original, RecordingAspect.Wide16x9, RecordingAspect.Square1x1, RecordingAspect.Vertical9x16];
+
     /// <summary>
     /// Unrecognised aspects fall back to the original label.
     /// </summary>

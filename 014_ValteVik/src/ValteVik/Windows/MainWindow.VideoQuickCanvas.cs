@@ -30,7 +30,7 @@ public sealed partial class MainWindow
         SetAccessibleLabel(VideoQuickScaleButton, "VideoCanvasVideoScale");
         ToolTipService.SetToolTip(VideoQuickScaleButton, LicenseText("VideoCanvasVideoScaleHelp"));
         var aspect = new MenuFlyout();
-        foreach (var ratio in Enum.GetValues<RecordingAspect>())
+        foreach (var ratio in CanvasAspects)
         {
             var value = ratio;
             var key = QuickVideoAspectKey(value);
@@ -95,7 +95,7 @@ public sealed partial class MainWindow
     {
         RecordingAspect.Wide16x9 => "VideoQuickAspectWide",
         RecordingAspect.Square => "VideoQuickAspectSquare",
-        RecordingAspect.Vertical4x5 => "VideoQuickAspectVertical",
+        RecordingAspect.Vertical9x16 => "VideoQuickAspectVertical",
         _ => "VideoQuickAspectSource",
     };
 
