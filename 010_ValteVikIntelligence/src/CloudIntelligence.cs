@@ -307,15 +307,16 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
             if (!Transition(job, LiveCloudPlanningState.Planning))
                 return;
             var result = await _planner.RefineAsync(baseline, configuration, preferences, job.Token).ConfigureAwait(false);
-            // Only an Applied result reaches the callback. Any other disposition goes straight
-            // back to Local.
+            // Only an Applied result reaches the callback; the job ends Completed when the callback
+            // took it, and Fallback for any other disposition.
+            var applied = false;
             if (result.Disposition == CloudPlanningDisposition.Applied)
             {
                 if (!Transition(job, LiveCloudPlanningState.Refreshing))
                     return;
-                await _apply(baseline, result, job.Token).ConfigureAwait(false);
+                applied = await _apply(baseline, result, job.Token).ConfigureAwait(false);
             }
-            if (Transition(job, LiveCloudPlanningState.Local))
+            if (Transition(job, applied ? LiveCloudPlanningState.Completed : LiveCloudPlanningState.Fallback))
             {
                 // Ownership is cleared only if no newer job replaced this one meanwhile.
                 lock (_gate)
@@ -333,7 +334,7 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
             Trace.TraceWarning(
                 "Live document refinement could not be applied ({0}).",
                 error.GetType().Name);
-            Transition(job, LiveCloudPlanningState.Local);
+            Transition(job, LiveCloudPlanningState.Fallback);
         }
         finally
         {
@@ -389,8 +390,8 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
             _active.Cancel();
             _active = null;
             // A just-cancelled provider attempt has no currently valid result;
-            // the app may show its fully populated local document as Fallback.
-            stateChanged = SetState(LiveCloudPlanningState.Local);
+            // the app shows its fully populated local document as Fallback.
+            stateChanged = SetState(LiveCloudPlanningState.Fallback);
         }
         if (stateChanged)
             NotifyStateChanged();

@@ -14,4 +14,4 @@ public enum CloudRequestOutcome { Succeeded, Rejected, EmptyResponse, InvalidRes
 public delegate Task<CloudVisualSample> CloudVisualSampleLoader(SessionManifest source, CaptureStep step, CancellationToken cancellationToken);
 
 /// <summary>The current stable state of an explicit live cloud-planning request.</summary>
-public enum LiveCloudPlanningState { Local, Waiting, Planning, Completed, Fallback, Refreshing, Preparing, Incomplete, Unavailable }
+public enum LiveCloudPlanningState { Local, Waiting, Planning, Completed, Fallback, Incomplete, Unavailable, Refreshing = Planning, Preparing = Waiting }
