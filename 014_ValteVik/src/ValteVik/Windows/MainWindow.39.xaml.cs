@@ -154,6 +154,8 @@ public sealed partial class MainWindow : Window
         badge.Margin = new Thickness(
             0, 0, 0,
             canvasHeight - bounds.Y - bounds.Height + layout.Bottom);
+        badge.HorizontalAlignment = HorizontalAlignment.Center;
+        badge.VerticalAlignment = VerticalAlignment.Bottom;
         badge.Visibility = Visibility.Visible;
     }
     private void HandleProjectAnnotationSelectionChanged(

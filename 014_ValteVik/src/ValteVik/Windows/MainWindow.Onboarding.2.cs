@@ -515,49 +515,11 @@ public sealed partial class MainWindow
                 width, height,
                 session.NaturalVideoWidth, session.NaturalVideoHeight);
 
-        Badge(PlaybackCaptionBadge, PlaybackCaptionText, PlaybackCaptionOffset,
-            spoken, spoken: false);
-        Badge(PlaybackKeyBadge, PlaybackKeyText, PlaybackKeyOffset, key, spoken: true);
-        return;
-
-        void Badge(Border badge, TextBlock text, TranslateTransform offset, string? value, bool spoken)
-        {
-            // In the camera view the badge is removed and added again so it becomes the last child
-            // and draws above the other canvas content. It is clipped to the canvas, and its width
-            // leaves the offset on both sides: a 300-pixel canvas with an offset of 12 gives 276.
-            // Math.Max keeps the width at 1 or more on very narrow canvases.
-            if (!canvas.IsOriginal)
-            {
-                ProjectVideoCanvas.Children.Remove(badge);
-                ProjectVideoCanvas.Children.Add(badge);
-                badge.Clip = new Microsoft.UI.Xaml.Media.RectangleGeometry
-                {
-                    Rect = new global::Windows.Foundation.Rect(0, 0, width, height)
-                };
-                badge.MaxWidth = Math.Max(1, width - (PlaybackBadgeOffset * 2));
-            }
-            else
-            {
-                badge.Clip = null;
-                badge.MaxWidth = double.PositiveInfinity;
-            }
-            text.Text = value ?? "";
-            // On the original canvas the offset is the badge offset plus the top of the fitted
-            // video, so the badge starts inside the video and not in the letterbox band above it.
-            offset.Y = PlaybackBadgeOffset + (canvas.IsOriginal
-                ? bounds?.Y ?? 0
-                : canvas.SceneBounds(width, height).Y);
-            // A spoken value of true aligns left and adds the content's left edge to the margin,
-            // so the key badge sits left and the caption badge sits right.
-            badge.HorizontalAlignment = spoken ? HorizontalAlignment.Left : HorizontalAlignment.Right;
-            badge.Margin = new Thickness(
-                PlaybackBadgeOffset + (spoken && !canvas.IsOriginal
-                    ? canvas.SceneBounds(width, height).X : 0),
-                0,
-                PlaybackBadgeOffset,
-                0);
-            badge.Visibility = Visibility.Visible;
-        }
+        // Both badges take the caption renderer's layout, so the preview matches the export.
+        UpdateVideoOverlay(PlaybackCaptionBadge, PlaybackCaptionText, PlaybackCaptionOffset,
+            spoken, false, bounds, canvas, width, height);
+        UpdateVideoOverlay(PlaybackKeyBadge, PlaybackKeyText, PlaybackKeyOffset,
+            key, true, bounds, canvas, width, height);
     }
 
     /// <summary>
