@@ -391,7 +391,7 @@ namespace ValteVik.Windows
             if (_shownPlacementFields.HasValue && _shownPlacementFields.Value.Item1 == selected
                 && _shownPlacementFields.Value.Item2 == canvas) return;
             _shownPlacementFields = (selected, canvas);
-            // While set, this flag makes ApplyVideoPlacementValueAsync ignore the ValueChanged
+            // While set, this flag makes ApplyVideoPlacementFieldAsync ignore the ValueChanged
             // events raised by these assignments. The finally block clears it even if a setter
             // throws.
             _showingPlacementValues = true;
