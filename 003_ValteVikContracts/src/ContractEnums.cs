@@ -3,12 +3,12 @@ namespace ValteVik.Contracts;
 // Stored as camelCase strings through ManifestJson.Options; members are the ones the code names.
 public enum ActionKind
 {
-    Click, RightClick, DoubleClick, LeftClick, Drag, Scroll, Type, Typing, TextEntry, TextInput, Text, Hotkey, KeyboardShortcut,
+    Click, RightClick, DoubleClick, Drag, Scroll, Type, Typing, TextEntry, TextInput, Text, Hotkey, KeyboardShortcut,
     Screenshot, ManualCapture, Note, Chapter, Section, SectionHeading, SectionTitle, Heading, DocumentNote, DocumentSection,
     ProjectNote, Annotation, Navigation, EnterFrame, Dwell, ElementValueChanged, VisualChange, InputActivity, MouseDown, MouseUp,
     DirectAction, ScrollReadingAid, TipContinueCapture, RefLeaveCueWithCapture, RegionExtraction, RecordingStart, RecordingStop,
     WindowDimensionsChanged, CursorPath, CursorHighlight, AutomaticEvent, Done, Fail, Other, StepDuplicate, StepMoveUp, StepMoveDown,
-    StepRemove, StepStatus
+    StepRemove, StepStatus, LeftClick = Click
 }
 
 public enum ScrollDirection { Up, Down, Left, Right }

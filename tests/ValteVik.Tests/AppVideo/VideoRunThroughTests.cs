@@ -56,4 +56,57 @@ public sealed class VideoRunThroughTests : IDisposable
         await planner.ScheduleAsync(draft, configuration, new IntelligencePreferences());
         Assert.Equal(LiveCloudPlanningState.Fallback, planner.State);
     }
+
+    [Fact]
+    public async Task StepMergesWithTheNextOne()
+    {
+        var project = await new ProjectLibrary(null, Path.Combine(_root, "Sessions"), null).InstallExampleAsync(
+            new("en-US", "Guide", "Tag", [new("A", "One", "1"), new("B", "Two", "2"), new("C", "Three", "3")]));
+        var (first, second) = (project.Manifest.Steps[0].Id, project.Manifest.Steps[1].Id);
+        var merged = await ProjectManifestStore.MergeRecordingStepWithNextAsync(project, first);
+        Assert.Equal(second, merged!.RemovedStepId);
+        Assert.Equal(2, merged.Saved.Steps.Count);
+        // The last step has no next one to merge with.
+        Assert.Null(await ProjectManifestStore.MergeRecordingStepWithNextAsync(project with { Manifest = merged.Saved },
+            merged.Saved.Steps[^1].Id));
+    }
+
+    [Fact]
+    public async Task CatalogMusicDownloadsAndRefusesAnotherHost()
+    {
+        var track = RecordingMusicCatalog.Tracks[1];
+        var hop = 0;
+        using var server = new LocalServer(_ => hop++ == 0
+            ? new(302, Location: track.Download.AbsoluteUri + "?mirror")
+            : new(200, new { audio = "mp3" }));
+        using var client = server.Client();
+        using var file = new MemoryStream();
+        await RecordingMusicDownload.CopyAsync(track.Id, file, client, default);
+        Assert.Equal("{\"audio\":\"mp3\"}", System.Text.Encoding.UTF8.GetString(file.ToArray()));
+        using var elsewhere = new LocalServer(_ => new(302, Location: "https://example.com/other.mp3"));
+        using var other = elsewhere.Client();
+        await Assert.ThrowsAsync<HttpRequestException>(() => RecordingMusicDownload.CopyAsync(track.Id, new MemoryStream(), other, default));
+    }
+
+    [Fact]
+    public async Task ConnectionTestAsksForTheModel()
+    {
+        using var server = new LocalServer(request => new(request.Path == "/v1/models/test-model" ? 200 : 401));
+        var planner = new CloudDocumentPlanner(null, null, new CloudDiagnostics(Path.Combine(_root, "cloud.json")));
+        Task<CloudDiagnosticEntry> TestAsync(string model) => planner.TestConnectionAsync(new CloudIntelligenceConfiguration
+        {
+            Endpoint = new($"http://127.0.0.1:{server.Port}/v1"), ApiKey = "test-key", Model = model
+        });
+        Assert.Equal(CloudRequestOutcome.Succeeded, (await TestAsync("test-model")).Outcome);
+        var refused = await TestAsync("other");
+        Assert.Equal((CloudRequestOutcome.Rejected, (int?)401), (refused.Outcome, refused.HttpStatus));
+    }
+
+    [Fact]
+    public void RecordedClickIsTheLeftClickRulesName()
+    {
+        // The recorder writes a left click as Click; rules that name LeftClick must see it.
+        var box = new DesktopControlReading(1, 2, [3], "checkbox", "Notepad", "Options", true, false, null, false);
+        Assert.True(DesktopControlEvidence.NeedsSelectionConfirmation(ActionKind.Click, box, box));
+    }
 }
