@@ -145,16 +145,15 @@ public sealed partial class MainWindow
         UpdateVideoCaptionInspector();
     }
 
-    private bool _videoCanvasEditingInFlyout;
     private TutorialVideoCanvasSizing? _tutorialVideoCanvasSuggestion;
     private RecordingCanvasScaleDecision? _tutorialVideoCanvasScaleOverride;
 
     /// <summary>The quick scale slider edits only while its flyout is open and style commands may run.</summary>
-    private bool VideoCanvasEditingInFlyout => _videoCanvasEditingInFlyout && CanStartVideoStyleCommand && CanEditVideo();
+    private bool VideoCanvasEditingInFlyout => _videoQuickScaleOpen && CanStartVideoStyleCommand && CanEditVideo();
 
     private void CloseVideoCanvasFlyout()
     {
-        _videoCanvasEditingInFlyout = false;
+        _videoQuickScaleOpen = false;
         if (_videoStyleSliderDraft is { } draft && draft.Slider == _videoQuickScaleSlider) CancelVideoStyleSliderDraft();
         if (!_windowClosed) UpdateVideoCanvasControls();
     }

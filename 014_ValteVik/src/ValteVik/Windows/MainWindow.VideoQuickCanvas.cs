@@ -77,7 +77,7 @@ public sealed partial class MainWindow
         };
         VideoQuickScaleButton.Flyout = scale;
         _videoQuickScaleReset = reset;
-        scale.Opening += (_, _) => _videoCanvasEditingInFlyout = true;
+        scale.Opening += (_, _) => _videoQuickScaleOpen = true;
         scale.Closed += (_, _) => CloseVideoCanvasFlyout();
         // Reset ignores the current value and applies RecordingCanvas.DefaultVideoScale.
         reset.Click += async (_, _) => await ChangeVideoCanvasAsync(canvas =>
