@@ -154,6 +154,7 @@ public sealed partial class MainWindow
         VideoCanvasScaleButton.Content = $"{LicenseText("VideoCanvasVideoScale")} · {scale}";
         AutomationProperties.SetItemStatus(VideoCanvasScaleButton, scale);
         VideoCanvasScaleButton.Visibility = available ? Visibility.Visible : Visibility.Collapsed;
+        UpdateVideoQuickCanvas(canvas);
         UpdateVideoStyleInspector();
         UpdateVideoCanvasLayout();
     }

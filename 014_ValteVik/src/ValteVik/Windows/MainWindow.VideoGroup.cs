@@ -149,7 +149,7 @@ public sealed partial class MainWindow
     private RecordingCanvasScaleDecision? _tutorialVideoCanvasScaleOverride;
 
     /// <summary>The quick scale slider edits only while its flyout is open and style commands may run.</summary>
-    private bool VideoCanvasEditingInFlyout => _videoQuickScaleOpen && CanStartVideoStyleCommand && CanEditVideo();
+    private bool VideoCanvasEditingInFlyout => !_bindingVideoQuickScale && _videoQuickScaleOpen && CanStartVideoStyleCommand && CanEditVideo();
 
     private void CloseVideoCanvasFlyout()
     {

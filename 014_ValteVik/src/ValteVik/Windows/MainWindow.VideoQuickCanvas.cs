@@ -89,6 +89,31 @@ public sealed partial class MainWindow
     }
 
     /// <summary>
+    /// Shows the stored canvas on the quick bar: its aspect toggled on (the custom entry when a size
+    /// is set) and its scale on the slider, with the controls enabled only while editing is allowed.
+    /// </summary>
+    private void UpdateVideoQuickCanvas(RecordingCanvas canvas)
+    {
+        var editable = CanEditVideoQuickCanvas;
+        foreach (var toggle in VideoQuickAspectButtons.Children.OfType<ToggleButton>())
+        {
+            if (toggle.Tag is not RecordingAspect aspect) continue;
+            toggle.IsChecked = canvas.CustomSize is null && aspect == canvas.Aspect;
+            toggle.IsEnabled = editable;
+        }
+        if (_videoQuickCustomAspect is { } custom)
+            custom.Visibility = canvas.CustomSize is null ? Visibility.Collapsed : Visibility.Visible;
+        VideoQuickAspectMenu.IsEnabled = VideoQuickScaleButton.IsEnabled = editable;
+        VideoQuickFramingMenu.IsEnabled = editable && (canvas.CustomSize is not null || canvas.Aspect != RecordingAspect.Original);
+        if (_videoQuickScaleReset is { } reset) reset.IsEnabled = editable && canvas.VideoScale is not null;
+        // A drag on the quick slider keeps its value; otherwise it shows the stored scale.
+        if (_videoQuickScaleSlider is not { } slider || _videoStyleSliderDraft?.Slider == slider) return;
+        _bindingVideoQuickScale = true;
+        try { slider.Value = canvas.ResolvedScale * 100; }
+        finally { _bindingVideoQuickScale = false; }
+    }
+
+    /// <summary>
     /// Every value not listed, including any new enum member, gets the source label.
     /// </summary>
     private static string QuickVideoAspectKey(RecordingAspect ratio) => ratio switch
