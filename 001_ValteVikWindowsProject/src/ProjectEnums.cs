@@ -5,11 +5,11 @@ public enum AnnotationCanvasOperation { None, Move, MoveStart, MoveEnd, Resize, 
 
 public enum BrowserPageActionKind { Click, Edit, TextEdit = Edit, Commit, Submit, InvalidSubmit, Scroll, TopologyChanged }
 
-public enum CaptionGenerationStatus { Ready, Completed, NoAudio, EmptyAudio, AudioFailed, NoSpeech, LanguageUnavailable, RecognitionFailed, SaveFailed, SourceChanged, TimedOut, Unavailable }
+public enum CaptionGenerationStatus { Ready, NoAudio, AudioFailed, NoSpeech, LanguageUnavailable, RecognitionFailed, SaveFailed, SourceChanged, TimedOut, Completed = Ready, EmptyAudio = NoAudio, Unavailable = AudioFailed }
 
 public enum ProjectEditorWorkspace { Document, Video, Recording = Video, Steps = Document }
 
-public enum RecordingAspect { Original, Wide16x9, Square1x1, Vertical9x16, Vertical4x5, AutomaticRecording, Source = Original, Wide = Wide16x9, R16x9 = Wide16x9, Square = Square1x1, Vertical = Vertical9x16 }
+public enum RecordingAspect { Original, Wide16x9, Square1x1, Vertical9x16, Vertical4x5, AutomaticRecording = Original, Source = Original, Wide = Wide16x9, R16x9 = Wide16x9, Square = Square1x1, Vertical = Vertical9x16 }
 
 public enum RecordingAudioFade { Automatic, None, FadeIn, FadeOut, FadeInOut }
 
