@@ -191,6 +191,8 @@ public sealed class NotionTutorialArtifact : IDisposable
                 {
                     ActionKind.Fail => NotionTutorialBlockKind.Callout,
                     ActionKind.Done => NotionTutorialBlockKind.Heading,
+                    ActionKind.Section => NotionTutorialBlockKind.Heading,
+                    ActionKind.Note => NotionTutorialBlockKind.Note,
                     _ => NotionTutorialBlockKind.NumberedStep,
                 };
                 artifact.AddText(kind, block.Step.Title);

@@ -1,11 +1,13 @@
 namespace ValteVik.Contracts;
 
 // Stored as camelCase strings through ManifestJson.Options; members are the ones the code names.
+// Each alias stands right after the kind it names: every name reads, the kind's first name is written.
 public enum ActionKind
 {
-    Click, RightClick, DoubleClick, LeftClick, Drag, Scroll, Type, Typing, TextEntry, TextInput, Text, Hotkey, KeyboardShortcut,
-    Screenshot, ManualCapture, Note, Chapter, Section, SectionHeading, SectionTitle, Heading, DocumentNote, DocumentSection,
-    ProjectNote, Annotation, Navigation, EnterFrame, Dwell, ElementValueChanged, VisualChange, InputActivity, MouseDown, MouseUp,
+    Click, LeftClick = Click, RightClick, DoubleClick, Drag, Scroll, Type, Typing = Type, TextEntry = Type, TextInput = Type, Text,
+    Hotkey, KeyboardShortcut = Hotkey, Screenshot, ManualCapture, Note, DocumentNote = Note, ProjectNote = Note, Annotation = Note,
+    Section, Chapter = Section, SectionHeading = Section, SectionTitle = Section, Heading = Section, DocumentSection = Section,
+    Navigation, EnterFrame, Dwell, ElementValueChanged, VisualChange, InputActivity, MouseDown, MouseUp,
     DirectAction, ScrollReadingAid, TipContinueCapture, RefLeaveCueWithCapture, RegionExtraction, RecordingStart, RecordingStop,
     WindowDimensionsChanged, CursorPath, CursorHighlight, AutomaticEvent, Done, Fail, Other, StepDuplicate, StepMoveUp, StepMoveDown,
     StepRemove, StepStatus

@@ -135,22 +135,17 @@ public sealed partial class MainWindow
     {
         OpenedProject? project = _openedProject;
         // A row whose id is not in the manifest gets no step. The switch arms are tried in order,
-        // so Heading and Text win before the empty check, and browser mode wins before the note
-        // arm.
+        // so sections and notes win before the empty check and browser mode.
         CaptureStep? step = row is null || project is null
             ? null
             : project.Manifest.Steps.FirstOrDefault(step => step.Id == row.Id);
         (string titleKey, string detailKey, string glyph) = step?.Kind switch
         {
             ActionKind.Heading => ("ProjectCanvasSectionTitle", "ProjectCanvasTextDetail", "\uE8FD"),
-            ActionKind.Text => ("ProjectCanvasNoteTitle", "ProjectCanvasTextDetail", "\uE70B"),
+            ActionKind.Note => ("ProjectCanvasNoteTitle", "ProjectCanvasTextDetail", "\uE70B"),
             _ when row is null => ("ProjectCanvasEmptyTitle", "ProjectCanvasEmptyDetail", "\uE739"),
             _ when project?.Manifest.Mode == CaptureMode.Browser && step is not null && step.ScreenshotFile is null
                 => ("BrowserTextStep", "BrowserTextStepDetail", "\uE8A5"),
-            ActionKind.Note when step is not null
-                    && step.ScreenshotFile is null
-                    && project?.Manifest.OriginPlatform == CapturePlatform.Browser
-                => ("BrowserTextStep", "CaptureManualTextOnly", "\uE8A5"),
             _ => loading
                 ? ("ProjectCanvasLoadingTitle", "ProjectCanvasLoadingDetail", string.Empty)
                 : ("ProjectCanvasMissingTitle", "ProjectCanvasMissingDetail", "\uE91B")
