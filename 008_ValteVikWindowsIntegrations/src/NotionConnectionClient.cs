@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Versioning;
 using System.Security.Cryptography;
@@ -530,8 +531,13 @@ public sealed partial class NotionConnectionClient
         };
     }
 
-    private const string Relay = "https://relay.example/api/integrations/notion/";
-    private const string Callback = "https://relay.example/api/integrations/notion/callback";
+    // The relay address is injected as assembly metadata ("ValteVikNotionRelay"), as the licence
+    // activation service's is.
+    private static readonly string Relay =
+        typeof(NotionConnectionClient).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+            .FirstOrDefault(static attribute => attribute.Key == "ValteVikNotionRelay")?.Value
+        ?? "https://relay.example/api/integrations/notion/";
+    private static readonly string Callback = Relay + "callback";
     private const string AuthorizePrefix = "https://api.notion.com/v1/oauth/authorize?";
     private const int MaximumRelayResponseBytes = 64 * 1024;
     /// <summary>

@@ -427,7 +427,7 @@ public sealed partial class MainWindow
             presets.Add(preset, button);
             button.Click += delegate { layout = layout.Applying(preset); Render(); };
         }
-        var orderedOptions = new[] { ProjectExportFormat.Pdf, ProjectExportFormat.Word, ProjectExportFormat.Notion, ProjectExportFormat.Html };
+        var orderedOptions = new[] { ProjectExportFormat.Pdf, ProjectExportFormat.Markdown, ProjectExportFormat.Notion, ProjectExportFormat.Html };
         foreach (var option in orderedOptions)
         {
             var detail = new TextBlock
