@@ -79,9 +79,16 @@ public sealed partial class MainWindow : Window
     {
         // From the open project the save is bound to its navigation; from a library row it is not.
         long? navigation = revealInExplorer ? _projectNavigationRevision : null;
-        var prepared = await new ProjectPackageExporter().PrepareAsync(project, _lifetimeCancellation.Token);
+        var token = _lifetimeCancellation.Token;
+        // Unavailable media is left out only after the user confirms the recovered guide.
+        var review = await Task.Run(() => ProjectPackageExporter.ReviewRecovery(project), token);
+        if (review is not null && (!await ConfirmRecoveredGuideAsync(project, true)
+            || !IsProjectNavigationCurrent(project, navigation))) return;
+        var prepared = await (review is null
+            ? new ProjectPackageExporter().PrepareAsync(project, token)
+            : new ProjectPackageExporter().PrepareRecoveredGuideAsync(project, review, token));
         if (!IsProjectNavigationCurrent(project, navigation)) return;
-        await SaveProjectPackageAsync(project, prepared, false, navigation);
+        await SaveProjectPackageAsync(project, prepared, review is not null, navigation);
     }
 
     private Task WriteBrandPresetAsync(SharedBrandPreset preset, string destination, CancellationToken token) =>

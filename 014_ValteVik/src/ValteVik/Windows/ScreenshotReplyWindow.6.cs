@@ -59,6 +59,18 @@ internal sealed partial class ScreenshotReplyWindow : Window
 		var menu = new MenuFlyout();
 		menu.Opening += (_, _) => {
 			menu.Items.Clear();
+			// Rebuilt on each opening so the paid items show the current access and Notion link.
+			var save = new MenuFlyoutItem { Text = Text("ScreenshotSavePng") };
+			save.Click += async (_, _) => await ShareFromEditorAsync(ScreenshotShareAction.Export);
+			var notion = new MenuFlyoutItem();
+			PresentNotionReplyAction(notion);
+			notion.Click += async (_, _) => await ShowNotionPublishAsync();
+			var document = new MenuFlyoutItem();
+			PresentPaidPublishAction(document, Text("DriveDocumentMenu"));
+			document.Click += async (_, _) => await ShowGoogleDocumentAsync();
+			menu.Items.Add(save);
+			menu.Items.Add(notion);
+			menu.Items.Add(document);
 		};
 		_export.Flyout = menu;
 		Activated += (_, args) => { if (args.WindowActivationState != WindowActivationState.Deactivated) menu.Hide(); };
