@@ -1,3 +1,7 @@
+using System.Text.Json;
+using SkiaSharp;
+using ValteVik.Contracts;
+using ValteVik.Tests.Intelligence;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Project;
 
@@ -51,5 +55,25 @@ public sealed class GuideExportStartTests : IDisposable
         var pages = await preview.RenderAsync(pdf, watermark: false);
         Assert.Equal(4, pages.Count);
         Assert.Contains("Click Open", pages[3]);
+    }
+
+    [Fact]
+    public async Task ScreenshotReplyGoogleDocAndNotionNeedProAndHoldTheShot()
+    {
+        var directory = Directory.CreateDirectory(Path.Combine(_root, "Replies", "reply", "images")).Parent!.FullName;
+        var manifest = Sessions.Manifest(Sessions.Step(ActionKind.Screenshot, "Settings", 0) with { ScreenshotFile = "step-1.png" })
+            with { Mode = CaptureMode.Screenshot };
+        using (var bitmap = new SKBitmap(64, 48))
+            File.WriteAllBytes(Path.Combine(directory, "images", "step-1.png"), bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        File.WriteAllText(Path.Combine(directory, "session.json"), JsonSerializer.Serialize(manifest, ManifestJson.Options));
+        var library = new ProjectLibrary(null, Path.Combine(_root, "Replies"), null);
+        var reply = await library.OpenScreenshotReplyAsync(Assert.Single((await library.ListAsync()).Projects));
+
+        await Assert.ThrowsAsync<ExportEntitlementChangedException>(() => ScreenshotReplyExporter.PrepareNotionAsync(reply, () => ExportEntitlement.Free));
+        await Assert.ThrowsAsync<ExportEntitlementChangedException>(() => ScreenshotReplyDocumentExporter.PrepareAsync(reply, () => ExportEntitlement.Free, "Step {0}"));
+        Assert.NotNull(await ScreenshotReplyExporter.PrepareNotionAsync(reply, () => ExportEntitlement.Pro));
+        using var document = await ScreenshotReplyDocumentExporter.PrepareAsync(reply, () => ExportEntitlement.Pro, "Step {0}");
+        Assert.EndsWith(".docx", document.FileName);
+        Assert.True(document.Length > 0);
     }
 }
