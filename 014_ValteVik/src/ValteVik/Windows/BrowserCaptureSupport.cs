@@ -49,9 +49,6 @@ public sealed class BrowserRecordingSourceChangedException(string message) : IOE
 public sealed class BrowserTutorialVoiceUnavailableException(string message, Exception? inner = null)
     : InvalidOperationException(message, inner);
 
-/// <summary>Timing of a navigation step relative to the page it leaves.</summary>
-internal enum BrowserStepTiming { FinalBeforeNavigation, AfterNavigation }
-
 internal static class BrowserTabIdentityPolicy
 {
     /// <summary>

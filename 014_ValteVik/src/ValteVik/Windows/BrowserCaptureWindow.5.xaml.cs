@@ -247,35 +247,19 @@ public sealed partial class BrowserCaptureWindow
             };
             core.NavigationStarting += (sender, args) =>
             {
-                // The pending capture is used once. Any navigation that starts clears it, so only
-                // the first start after queueing can record a step.
-                var pending = tab.QueuedNavigation;
-                tab.QueuedNavigation = null;
-                // A stopped first load is no longer ready. A later browser-owned
-                // reload may run while the previously committed page remains.
-                tab.NavigationImage = null;
-                if (!tab.HasPage || tab.ReloadAfterFailure)
+                // The handler checks the navigation, records a queued capture and tracks its id.
+                Native_NavigationStarting(sender, args);
+                // An accepted absolute URI also updates the security state and, unless the user is
+                // editing, the address.
+                if (args.Cancel || !Uri.TryCreate(args.Uri, UriKind.Absolute, out var address))
                 {
-                    tab.Loading = true;
+                    return;
                 }
-                tab.PendingDemoLoad = false;
-                tab.Secure = false;
-                tab.Status = null;
-                // A matched navigation is recorded as a step. Any other absolute URI only updates
-                // the security state and, unless the user is editing, the address.
-                if (pending != null && MatchesNavigation(pending, args.NavigationKind, args.Uri))
+                tab.HasActiveNavigations = true;
+                tab.Secure = address.Scheme == Uri.UriSchemeHttps;
+                if (!tab.EditedAddress)
                 {
-                    tab.HasActiveNavigations = true;
-                    _ = RecordNavigationAsync(tab, args.NavigationKind, pending, BrowserStepTiming.FinalBeforeNavigation);
-                }
-                else if (Uri.TryCreate(args.Uri, UriKind.Absolute, out var address))
-                {
-                    tab.HasActiveNavigations = true;
-                    tab.Secure = address.Scheme == Uri.UriSchemeHttps;
-                    if (!tab.EditedAddress)
-                    {
-                        tab.Address = address.AbsoluteUri;
-                    }
+                    tab.Address = address.AbsoluteUri;
                 }
                 RefreshActiveTab();
             };

@@ -116,15 +116,6 @@ public sealed partial class BrowserCaptureWindow
             await global::Windows.System.Launcher.LaunchUriAsync(page);
     }
 
-    private Task RecordNavigationAsync(BrowserTab tab, CoreWebView2NavigationKind kind,
-        NavigationCapture pending, BrowserStepTiming timing)
-    {
-        if (!_closed && ActiveTab == tab && timing == BrowserStepTiming.FinalBeforeNavigation &&
-            RecordNavigation(pending.Key, pending.Label, pending.Revision) is { } step && tab.Navigation is { } navigation)
-            tab.NavigationImage = new NavigationImage(navigation, step, pending.Revision);
-        return Task.CompletedTask;
-    }
-
     /// <summary>Marks the tab's view for replacement; with a page mode, reloads it in that mode.</summary>
     private void RecreateBrowserTab(BrowserTab tab, string? openerIdentity = null, bool? demo = null)
     {

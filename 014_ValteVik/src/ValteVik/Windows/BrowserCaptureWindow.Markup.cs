@@ -56,6 +56,7 @@ public sealed partial class BrowserCaptureWindow
         var root = (FrameworkElement)XamlMarkup.Load(this, "BrowserCaptureWindow.xaml");
         Content = root;
         XamlMarkup.FillNamedFields(this, root);
+        BrowserAddressBox.TextChanged += Address_TextChanged;
         BrowserAddressBox.KeyDown += Address_KeyDown;
         BrowserBack.Click += Back_Click;
         BrowserForward.Click += Forward_Click;

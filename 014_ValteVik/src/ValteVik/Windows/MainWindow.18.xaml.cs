@@ -239,29 +239,6 @@ public sealed partial class MainWindow
         ProjectStepList.ItemsSource = _projectStepGroups.View;
         return _visibleProjectStepItems;
     }
-    private async void ProjectSkippedStepsGroup_Click(object sender, RoutedEventArgs e)
-    {
-        _showSkippedProjectSteps = !_showSkippedProjectSteps;
-        ReplaceProjectStepItems(_openedProject);
-        var priorSelection = ReadProjectStepSelection();
-        ApplyProjectStepSelection(priorSelection);
-        // Only a selection of several rows is kept for re-applying. A single row is left to the
-        // selection below.
-        if (priorSelection?.Count == 1) priorSelection = null;
-        var target = _visibleProjectStepItems.FirstOrDefault(item => ProjectStepList.SelectedItems.Contains(item));
-        if (_releasedProjectStepHold != null)
-        {
-            ApplyProjectStepSelection(priorSelection);
-            RefreshReleasedProjectStepHold(target);
-            return;
-        }
-        if (target == null) { ApplyProjectStepSelection(priorSelection); return; }
-        var version = ++_stepPreviewVersion;
-        var saved = await SelectProjectStepFromLibraryAsync(target.Id);
-        // The selection is re-applied only if the save succeeded and no newer preview request
-        // started meanwhile.
-        if (saved && _stepPreviewVersion == version) ApplyProjectStepSelection(priorSelection);
-    }
     private void ProjectStepRow_ContextRequested(UIElement sender, Microsoft.UI.Xaml.Input.ContextRequestedEventArgs e)
     {
         // While a press or hold is in progress, pointer context requests are swallowed. Keyboard

@@ -247,6 +247,8 @@ public sealed partial class MainWindow
         SetCaptureEntryEnabled(false);
         SettingsButton.IsEnabled = false;
         ExportProjectPackageItem.Text = LicenseText("LibraryExportPackage");
+        ExportProjectGuideItem.Text = LicenseText("ExportTutorialTitle");
+        SetAccessibleLabel(BackToLibraryButton, "LibraryAllProjects");
         ApplyLicensePresentation();
         CheckPermissionsButton.Content = LicenseText("OnboardingCheckPermissions");
         ResumeProjectOpenButton.Content = LicenseText("ProjectPackageOpenResume");

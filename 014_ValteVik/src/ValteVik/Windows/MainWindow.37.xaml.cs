@@ -571,6 +571,8 @@ public sealed partial class MainWindow
         IncludesWatermarkToggle.IsOn = _preferences.IncludesWatermark;
         WatermarkTextEditor.Text = _preferences.WatermarkText;
         DefaultExportFormatPicker.Header = LicenseText("ExportDefaultFormatTitle");
+        foreach (var item in DefaultExportFormatPicker.Items.OfType<ComboBoxItem>())
+            item.Content = ExportFormatSummary(Enum.Parse<ProjectExportFormat>((string)item.Tag, ignoreCase: true));
         // "pdf" and unknown values select PDF only when its item is enabled. Otherwise nothing is
         // selected, and ReadSettingsDraft then falls back to the saved default.
         DefaultExportFormatPicker.SelectedIndex = _preferences.DefaultExportFormat switch

@@ -243,6 +243,7 @@ public sealed partial class MainWindow
     private Grid LibraryPanel;
     private Grid ProjectPanel;
     private Grid ProjectEditorHeader;
+    private Button BackToLibraryButton;
     private Grid ProjectDocumentWorkspace;
     private Grid ProjectVideoWorkspace;
     private Grid EditorFeedbackHost;
@@ -507,6 +508,7 @@ public sealed partial class MainWindow
     private ScrollViewer ProjectDocumentInspectorScroll;
     private Grid ProjectInspectorExportHost;
     private Button ExportProjectButton;
+    private MenuFlyoutItem ExportProjectGuideItem;
     private MenuFlyoutItem ExportEditedVideoItem;
     private MenuFlyoutItem ExportOriginalVideoItem;
     private MenuFlyoutItem ExportEditedCaptionsItem;
@@ -994,6 +996,10 @@ public sealed partial class MainWindow
         // ContextRequested is routed, so attaching it to the list covers every row, including rows
         // created after this call.
         ProjectStepList.ContextRequested += ProjectStepRow_ContextRequested;
+        ConnectListRows();
+        ConnectBackToLibraryButton(BackToLibraryButton);
+        ConnectExportProjectMenuItem(ExportProjectGuideItem);
+        ConnectCanvasTextDoneAccelerator(ProjectCanvasTextEditor.KeyboardAccelerators[0]);
         AddVideoFrameStepButton.Click += AddVideoFrameStepButton_Click;
         ReplaceVideoFrameStepButton.Click += ReplaceVideoFrameStepButton_Click;
         SplitVideoFrameStepButton.Click += SplitVideoFrameStepButton_Click;
@@ -1148,5 +1154,44 @@ public sealed partial class MainWindow
     private void ConnectProjectPinButton(Button button)
     {
         button.Click += ProjectPinButton_Click;
+    }
+
+    /// <summary>
+    /// The library, screenshot and step rows come from the lists' item templates, so each row's
+    /// elements are connected once, when the list builds the row. The step list's groups take
+    /// their header from ProjectStepGroupHeaderTemplate; each header container is made here, and
+    /// its button, the skipped-steps toggle, is connected once its template is applied.
+    /// </summary>
+    private void ConnectListRows()
+    {
+        foreach (var library in new ListViewBase[] { ProjectLibraryList, ProjectLibraryCards })
+        {
+            // A library row's one button, on its root panel, is the row's pin.
+            XamlMarkup.ForEachNewRow(library, row =>
+            {
+                ConnectProjectLibraryRow(row);
+                ConnectProjectPinButton(((Panel)row).Children.OfType<Button>().Single());
+            });
+        }
+        XamlMarkup.ForEachNewRow(ScreenshotCards, card => ConnectScreenshotThumbnail((Image)card.FindName("ScreenshotThumbnail")));
+        XamlMarkup.ForEachNewRow(ProjectStepList, row => ConnectProjectStepRow((Grid)row));
+        ProjectStepList.GroupStyle.Add(new GroupStyle
+        {
+            HeaderTemplate = (DataTemplate)RootLayout.Resources["ProjectStepGroupHeaderTemplate"]
+        });
+        ProjectStepList.ChoosingGroupHeaderContainer += (_, args) =>
+        {
+            if (args.GroupHeaderContainer is not null) return;
+            var header = new ListViewHeaderItem();
+            RoutedEventHandler? loaded = null;
+            loaded = (_, _) =>
+            {
+                if (header.ContentTemplateRoot is not Button toggle) return;
+                header.Loaded -= loaded;
+                ConnectSkippedStepsGroupButton(toggle);
+            };
+            header.Loaded += loaded;
+            args.GroupHeaderContainer = header;
+        };
     }
 }

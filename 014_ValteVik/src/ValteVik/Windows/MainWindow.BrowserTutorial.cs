@@ -20,7 +20,7 @@ public sealed partial class MainWindow
     /// <summary>
     /// Saves pending step text when a visible skipped step has changes, then toggles whether skipped steps are shown.
     /// </summary>
-    private async void SavePendingStepTextBeforeWebTutorialAsync()
+    private async void ProjectSkippedStepsGroup_Click(object sender, RoutedEventArgs e)
     {
         // Re-entry is refused while a step save is running or a recording step is being edited, so
         // the toggle never races a save.

@@ -18,43 +18,6 @@ public sealed partial class MainWindow
         set => _updatingProjectStepSelection = value > 0;
     }
 
-    private void ApplyProjectStepSelection(IReadOnlySet<Guid>? selection)
-    {
-        if (selection is null) return;
-        _updatingProjectStepSelection = true;
-        try
-        {
-            if (ProjectStepList.SelectionMode == ListViewSelectionMode.Single)
-                SetProjectStepRowSelection(_visibleProjectStepItems.FirstOrDefault(item => selection.Contains(item.Id)));
-            else
-            {
-                ProjectStepList.SelectedItems.Clear();
-                foreach (var item in _visibleProjectStepItems.Where(item => selection.Contains(item.Id)))
-                    ProjectStepList.SelectedItems.Add(item);
-            }
-        }
-        finally { _updatingProjectStepSelection = false; }
-        RefreshProjectStepSelection();
-    }
-
-    private void RefreshReleasedProjectStepHold(ProjectStepItem? target)
-    {
-        // A queued hold whose row left the rebuilt list can no longer start editing.
-        if (_releasedProjectStepHold is { } hold && (target?.Id != hold.StepId
-            && !_visibleProjectStepItems.Any(item => item.Id == hold.StepId)))
-            _releasedProjectStepHold = null;
-    }
-
-    private async Task<bool> SelectProjectStepFromLibraryAsync(Guid stepId)
-    {
-        if (_openedProject is not { } project) return false;
-        if (ReadPendingStepText(project) is { HasChanges: true } && !await SaveSelectedStepAsync())
-            return false;
-        if (_windowClosed || !TryGetCurrentProject(project, out _)) return false;
-        SelectProjectStep(_visibleProjectStepItems.FirstOrDefault(item => item.Id == stepId));
-        return true;
-    }
-
     private ProjectStepItem? SelectOnlyProjectStep(Guid stepId)
     {
         var row = _visibleProjectStepItems.FirstOrDefault(item => item.Id == stepId);

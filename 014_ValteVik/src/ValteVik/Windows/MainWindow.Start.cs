@@ -1,6 +1,5 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using Microsoft.UI.Xaml.Controls.Primitives;
 using ValteVik.Windows.Project;
 
 namespace ValteVik.Windows;
@@ -8,7 +7,6 @@ namespace ValteVik.Windows;
 // The window's start pieces: title and title bar, and the handlers ConnectLayoutEvents wires.
 public sealed partial class MainWindow
 {
-    private ToggleButton VideoJumpButton;
     private HyperlinkButton LicenseStoreLinkButton;
 
     internal nint GetWindowHandle() => _windowHandle;

@@ -149,7 +149,7 @@ internal sealed partial class ScreenshotReplyWindow : Window
         toolbar.KeyboardAccelerators.Add(escape);
         KeyboardAccelerator remove = new() { Key = VirtualKey.Delete };
         // The selected mark is removed. Nothing happens when no mark is selected.
-        remove.Invoked += (_, _) => _ = RemoveReplyMarkAsync();
+        remove.Invoked += OnRemoveMarkInvoked;
         toolbar.KeyboardAccelerators.Add(remove);
         AddReplyCanvasText();
     }

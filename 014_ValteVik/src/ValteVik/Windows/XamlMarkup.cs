@@ -57,17 +57,29 @@ internal static class XamlMarkup
                     foreach (var e in group) Attach(owner, tree.FindName(e.Element), e.Event, e.Handler);
                     continue;
                 }
-                var wired = new ConditionalWeakTable<object, object>();
-                ((ListViewBase)tree.FindName(group.Key)).ContainerContentChanging += (list, args) =>
+                ForEachNewRow((ListViewBase)tree.FindName(group.Key), item =>
                 {
-                    if (args.InRecycleQueue || args.ItemContainer.ContentTemplateRoot is not FrameworkElement item
-                        || wired.TryGetValue(item, out _)) return;
-                    wired.Add(item, item);
                     foreach (var e in group) Attach(owner, item.FindName(e.Element), e.Event, e.Handler);
-                };
+                });
             }
         }
         return loaded;
+    }
+
+    /// <summary>
+    /// Runs connect once for the root of each row the list builds; a recycled row keeps what it
+    /// was given, so nothing is subscribed twice.
+    /// </summary>
+    internal static void ForEachNewRow(ListViewBase list, Action<FrameworkElement> connect)
+    {
+        var wired = new ConditionalWeakTable<object, object>();
+        list.ContainerContentChanging += (sender, args) =>
+        {
+            if (args.InRecycleQueue || args.ItemContainer.ContentTemplateRoot is not FrameworkElement item
+                || wired.TryGetValue(item, out _)) return;
+            wired.Add(item, item);
+            connect(item);
+        };
     }
 
     /// <summary>Copies each named element into the owner's field of the same name and type.</summary>
