@@ -505,10 +505,11 @@ public sealed partial class MainWindow : Window
     {
         var items = AnnotationKindPicker.Items.OfType<ComboBoxItem>().ToArray();
         // FindIndex gives -1 when no item's tag matches the kind, which leaves the picker empty.
-        // SelectedAnnotationKind then reads it as Arrow.
+        // SelectedAnnotationKind then reads it as Arrow. Tags are parsed as SelectedAnnotationKind
+        // parses them, so a kind with two names matches either.
         AnnotationKindPicker.SelectedIndex = Array.FindIndex(
             items,
-            item => string.Equals(item.Tag?.ToString(), annotation.Kind.ToString(), StringComparison.Ordinal));
+            item => Enum.TryParse<AnnotationKind>(item.Tag?.ToString(), out var kind) && kind == annotation.Kind);
         AnnotationTextEditor.Text = annotation.Text;
         // Reverses the 0xRRGGBB packing; each byte cast keeps only the low 8 bits. Alpha is always
         // opaque.

@@ -1,0 +1,59 @@
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using ValteVik.Contracts;
+using ValteVik.Windows.Export;
+using ValteVik.Windows.Project;
+
+namespace ValteVik.Tests.App;
+
+// The handlers read the choice from an item's Tag; these check the markup's tags against what
+// the handlers parse, and the live document's row template against the row's properties.
+public class WindowMarkupJoinTests
+{
+    static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
+    static readonly string Dir = Path.Combine(Root(), "014_ValteVik", "src", "ValteVik", "Windows");
+
+    static string Root()
+    {
+        var dir = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(dir, "014_ValteVik"))) dir = Path.GetDirectoryName(dir)!;
+        return dir;
+    }
+
+    static string[] Tags(string owner) => XDocument.Load(Path.Combine(Dir, "MainWindow.xaml")).Descendants()
+        .Single(e => (string?)e.Attribute(X + "Name") == owner).Elements()
+        .Select(e => (string)e.Attribute("Tag")!).ToArray();
+
+    // GenerateCaptions_Click and SelectedAnnotationKind parse the tag; one that fails to parse
+    // starts no captions or turns the mark into an arrow.
+    [Theory]
+    [InlineData("GenerateCaptionsMenu", typeof(RecordingSpeechLanguage))]
+    [InlineData("AnnotationKindPicker", typeof(AnnotationKind))]
+    public void EveryItemTagParsesToItsOwnValue(string owner, Type kind)
+    {
+        var values = Tags(owner).Select(tag => Enum.TryParse(kind, tag, out var value) ? value : null).ToArray();
+        Assert.NotEmpty(values);
+        Assert.DoesNotContain(null, values);
+        Assert.Equal(values.Length, values.Distinct().Count());
+    }
+
+    // MainWindow.37 selects items 0-3 for "pdf"/"html"/"markdown"/"notion" and labels each item
+    // through ExportFormatSummary, which knows these four formats only.
+    [Fact]
+    public void DefaultExportFormatItemsStandInTheOrderTheSettingsSelect()
+    {
+        var tags = Tags("DefaultExportFormatPicker");
+        Assert.Equal(["pdf", "html", "markdown", "notion"], tags);
+        Assert.Equal([ProjectExportFormat.Pdf, ProjectExportFormat.Html, ProjectExportFormat.Markdown, ProjectExportFormat.Notion],
+            tags.Select(tag => Enum.Parse<ProjectExportFormat>(tag, ignoreCase: true)));
+    }
+
+    [Fact]
+    public void LiveDocumentRowTemplateBindsEveryVisibilityOfTheRow()
+    {
+        var properties = Regex.Matches(File.ReadAllText(Path.Combine(Dir, "LiveDocumentRow.cs")), @"public Visibility (\w+) =>");
+        var template = File.ReadAllText(Path.Combine(Dir, "LiveDocumentWindow.xaml"));
+        Assert.NotEmpty(properties);
+        Assert.All(properties, p => Assert.Contains($"{{Binding {p.Groups[1].Value}}}", template));
+    }
+}
