@@ -7,8 +7,8 @@ namespace ValteVik.Tests.App;
 // only on Windows; these read the sources and check them here.
 public class AppMarkupTests
 {
-    static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
-    static readonly string Dir = Path.Combine(Root(), "014_ValteVik", "src", "ValteVik", "Windows");
+    internal static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
+    internal static readonly string Dir = Path.Combine(Root(), "014_ValteVik", "src", "ValteVik", "Windows");
 
     static string Root()
     {

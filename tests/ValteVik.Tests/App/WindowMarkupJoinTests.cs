@@ -10,15 +10,8 @@ namespace ValteVik.Tests.App;
 // the handlers parse, and the live document's row template against the row's properties.
 public class WindowMarkupJoinTests
 {
-    static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
-    static readonly string Dir = Path.Combine(Root(), "014_ValteVik", "src", "ValteVik", "Windows");
-
-    static string Root()
-    {
-        var dir = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "014_ValteVik"))) dir = Path.GetDirectoryName(dir)!;
-        return dir;
-    }
+    static readonly XNamespace X = AppMarkupTests.X;
+    static readonly string Dir = AppMarkupTests.Dir;
 
     static string[] Tags(string owner) => XDocument.Load(Path.Combine(Dir, "MainWindow.xaml")).Descendants()
         .Single(e => (string?)e.Attribute(X + "Name") == owner).Elements()
