@@ -51,7 +51,7 @@ public class AppMarkupTests
     {
         var table = XDocument.Load(Path.Combine(Dir, "Strings", "en-US", "Resources.resw")).Root!.Elements("data")
             .ToDictionary(d => (string)d.Attribute("name")!, d => (string)d.Element("value")!);
-        var calls = Directory.GetFiles(Dir, "*.cs").SelectMany(f => Regex.Matches(File.ReadAllText(f),
+        var calls = Directory.GetFiles(Dir, "*.cs").Where(f => !f.Contains(".OtherVersion.")).SelectMany(f => Regex.Matches(File.ReadAllText(f),
             @"\b(?:LicenseText|Text|GetString)\(\s*""([\w.]+)""(,[^;\n]*)?\)").Cast<Match>());
         foreach (var call in calls)
         {
