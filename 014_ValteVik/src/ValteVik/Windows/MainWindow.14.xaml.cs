@@ -882,9 +882,9 @@ public sealed partial class MainWindow : Window
 
         // Purchase and manage open external pages and never show the license center.
         SettingsLicensePurchaseButton.Click += async (_, _) =>
-            await OpenExternalUriAsync(LicensePurchasePage);
+            await LaunchActivationLinkAsync(LicensePurchasePage);
         SettingsLicenseManageButton.Click += async (_, _) =>
-            await OpenExternalUriAsync(LicenseManagementPage);
+            await LaunchActivationLinkAsync(LicenseManagementPage);
         SettingsLicenseActivateButton.Click += async (_, _) =>
         {
             try

@@ -660,18 +660,14 @@ public sealed partial class MainWindow : Window
             try
             {
                 await _licenseManager.InitializeAsync(token);
-                if (_windowClosed || request != _projectBackgroundRequestVersion ||
-                    !ReferenceEquals(_openedProject, requestedProject) ||
-                    PrimaryProjectStepRow()?.Id != requestedStepId)
+                if (!ProjectBackgroundRequestRemainsCurrent(request, requestedProject, requestedStepId))
                 {
                     return;
                 }
                 // Unchecks the toggle and may show the license center; the result then sets the
                 // toggle.
                 bool allowed = await RequireProjectBackgroundAccessAsync();
-                if (_windowClosed || request != _projectBackgroundRequestVersion ||
-                    !ReferenceEquals(_openedProject, requestedProject) ||
-                    PrimaryProjectStepRow()?.Id != requestedStepId)
+                if (!ProjectBackgroundRequestRemainsCurrent(request, requestedProject, requestedStepId))
                 {
                     return;
                 }

@@ -498,7 +498,7 @@ public sealed partial class MainWindow : Window
                     : await previousCapture.OpenVerifiedAsync(
                         path, cancellation);
             // The user may have navigated during verification; a stale request launches nothing.
-            if (_windowClosed || navigation != _projectNavigationRevision) return;
+            if (!ProjectRefreshRemainsCurrent(path, previousCapture, navigation)) return;
             Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }
         catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested)
@@ -507,13 +507,13 @@ public sealed partial class MainWindow : Window
         }
         catch (ValteVik.Windows.Project.ProjectFileContentChangedException)
         {
-            if (_windowClosed || navigation != _projectNavigationRevision)
+            if (!ProjectRefreshRemainsCurrent(path, previousCapture, navigation))
                 return;
             StatusText.Text = LicenseText("VideoMediaSourceChanged");
         }
         catch (Exception error)
         {
-            if (_windowClosed || navigation != _projectNavigationRevision)
+            if (!ProjectRefreshRemainsCurrent(path, previousCapture, navigation))
                 return;
             StatusText.Text = LicenseText("CaptureRecordingOpenFailed", error.Message);
         }
