@@ -56,14 +56,10 @@ internal sealed partial class ScreenshotReplyWindow : Window
             ToggleButton button = new() { Width = 34, MinHeight = 34, Padding = new Thickness(0), Content = useText ? new TextBlock { Text = glyph, FontSize = 15 } : new FontIcon { Glyph = glyph, FontSize = 14 } };
             AutomationProperties.SetName(button, label);
             ToolTipService.SetToolTip(button, (key is { } hotkey ? $"{label}  {hotkey}" : label) + "\n" + Text($"ProjectTool{tool}Help"));
-            button.Click += (_, _) => SelectArtworkTool(tool);
-            if (key is { } handledKey)
-            {
-                KeyboardAccelerator handled = new() { Key = handledKey };
-                // Marking the shortcut handled keeps the key from going on to other handlers.
-                handled.Invoked += (_, args) => { SelectArtworkTool(tool); args.Handled = true; };
-                button.KeyboardAccelerators.Add(handled);
-            }
+            // A tool without a shortcut gets an accelerator that is never added, so only its click acts.
+            KeyboardAccelerator handled = new() { Key = key ?? VirtualKey.None };
+            if (key is not null) button.KeyboardAccelerators.Add(handled);
+            AddArtworkToolButton(button, tool, handled);
             toolbar.Children.Add(button);
             _tools.Add(tool, button);
         }

@@ -133,8 +133,10 @@ internal sealed partial class ScreenshotReplyWindow : Window
         InitializeArtworkCanvasZoom();
         MenuFlyoutItem reset = new() { Text = Text("ScreenshotResetCrop") };
         // A null crop removes the custom crop while keeping every mark.
-        reset.Click += (_, _) => _ = SaveArtworkAsync(Selected, null, Selected.Annotations);
+        reset.Click += (_, _) => FinishCropEdit();
         _cropMenu.Items.Add(reset);
+        AddTools(toolbar);
+        _tools[ScreenshotTool.Crop].ContextFlyout = _cropMenu;
         _removeMark = ReplyIconButton("ScreenshotRemoveMark", "\uE74D", RemoveReplyMarkAsync);
         history.Children.Add(_removeMark);
         KeyboardAccelerator escape = new() { Key = VirtualKey.Escape };
