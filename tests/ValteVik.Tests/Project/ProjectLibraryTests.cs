@@ -171,7 +171,7 @@ public sealed class ProjectLibraryTests : IDisposable
             replies.RemoveScreenshotReplyStepAsync(item, removed.Manifest.Steps[0].Id));
     }
 
-    private static byte[] Png(int width, int height)
+    internal static byte[] Png(int width, int height)
     {
         static byte[] Chunk(string type, byte[] data)
         {
