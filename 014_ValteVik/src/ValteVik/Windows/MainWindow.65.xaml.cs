@@ -131,7 +131,11 @@ public sealed partial class MainWindow : Window
                     await delivery.PublishClipboardAsync(
                         () => CanContinueProjectExport(baseline, navigation),
                         CurrentExportEntitlement,
-                        () => AttributionPolicy.ApplyToDataPackage(package, CurrentExportEntitlement()),
+                        () =>
+                        {
+                            AttributionPolicy.ApplyToDataPackage(package, CurrentExportEntitlement());
+                            StatusText.Text = LicenseText("ScreenshotCopyDone");
+                        },
                         token);
                 }
                 else if (await ScreenshotDeliveryFileDialog.ShowAsync(
