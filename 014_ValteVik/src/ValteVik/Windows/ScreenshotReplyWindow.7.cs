@@ -56,9 +56,11 @@ internal sealed partial class ScreenshotReplyWindow : Window
             ToggleButton button = new() { Width = 34, MinHeight = 34, Padding = new Thickness(0), Content = useText ? new TextBlock { Text = glyph, FontSize = 15 } : new FontIcon { Glyph = glyph, FontSize = 14 } };
             AutomationProperties.SetName(button, label);
             ToolTipService.SetToolTip(button, (key is { } hotkey ? $"{label}  {hotkey}" : label) + "\n" + Text($"ProjectTool{tool}Help"));
-            // A tool without a shortcut gets an accelerator that is never added, so only its click acts.
+            // The shortcut sits on the strip, not the button: a skipped shortcut (left unhandled) must
+            // not fall back to clicking the button. A tool without a shortcut gets an accelerator
+            // that is never added, so only its click acts.
             KeyboardAccelerator handled = new() { Key = key ?? VirtualKey.None };
-            if (key is not null) button.KeyboardAccelerators.Add(handled);
+            if (key is not null) toolbar.KeyboardAccelerators.Add(handled);
             AddArtworkToolButton(button, tool, handled);
             toolbar.Children.Add(button);
             _tools.Add(tool, button);
