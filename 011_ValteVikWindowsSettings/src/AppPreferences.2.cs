@@ -9,23 +9,23 @@ namespace ValteVik.Windows.Settings;
 public enum SettingsSection
 {
     Capture,
+    Autostep = Capture,
+    Conversion = Capture,
+    Shortcut = Capture,
     Intelligence,
+    Ai = Intelligence,
+    Cloud = Intelligence,
     Privacy,
     Storage,
     License,
     Branding,
+    Output = Branding,
     Integration,
     General,
-    Conversion,
-    About,
-    Advanced,
-    Ai,
-    App,
-    Autostep,
-    Cloud,
-    Output,
-    Shortcut,
-    Updates
+    About = General,
+    Advanced = General,
+    App = General,
+    Updates = General
 }
 
 public enum LibraryViewMode

@@ -60,7 +60,7 @@ public static class SettingsNavigation
 
     public static bool CanReset(SettingsSection section) => section is
         SettingsSection.General or SettingsSection.Storage or
-        SettingsSection.Conversion or SettingsSection.Branding;
+        SettingsSection.Capture or SettingsSection.Intelligence;
 
     /// <summary>
     /// License and Integration show save actions only while a draft exists; every other section

@@ -713,7 +713,7 @@ public sealed partial class MainWindow : Window
 	        // Resource keys come from enum names. For example, Capture reads
 	        // SettingsSectionCapture, SettingsSectionCaptureSubtitle and
 	        // SettingsSectionCaptureKeywords.
-	        _settingsSections = Enum.GetValues<SettingsSection>().Select(section =>
+	        _settingsSections = Enum.GetValues<SettingsSection>().Distinct().Select(section =>
 	        {
 	            var subtitle = LicenseText("SettingsSection" + section + "Subtitle");
 	            // Keywords are pipe-separated, with blanks dropped and entries trimmed, so "crop |

@@ -217,7 +217,7 @@ public sealed partial class MainWindow : Window
             if (!_windowClosed)
             {
                 ShowSettingsSaveError(
-                    SettingsSection.App,
+                    SettingsSection.Storage,
                     "CaptureProjectFolderUnavailable");
             }
         }
