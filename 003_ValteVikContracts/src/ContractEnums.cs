@@ -5,7 +5,7 @@ namespace ValteVik.Contracts;
 public enum ActionKind
 {
     Click, LeftClick = Click, RightClick, DoubleClick, Drag, Scroll, Type, Typing = Type, TextEntry = Type, TextInput = Type, Text,
-    Hotkey, KeyboardShortcut = Hotkey, Screenshot, ManualCapture, Note, DocumentNote = Note, ProjectNote = Note, Annotation = Note,
+    Hotkey, KeyboardShortcut = Hotkey, Screenshot, ManualCapture = Screenshot, Note, DocumentNote = Note, ProjectNote = Note, Annotation = Note,
     Section, Chapter = Section, SectionHeading = Section, SectionTitle = Section, Heading = Section, DocumentSection = Section,
     Navigation, EnterFrame, Dwell, ElementValueChanged, VisualChange, InputActivity, MouseDown, MouseUp,
     DirectAction, ScrollReadingAid, TipContinueCapture, RefLeaveCueWithCapture, RegionExtraction, RecordingStart, RecordingStop,

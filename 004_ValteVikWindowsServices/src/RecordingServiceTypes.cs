@@ -4,7 +4,7 @@ using ValteVik.Contracts;
 
 namespace ValteVik.Windows.Services;
 
-public enum RecordingSessionPhase { Idle, Preparing, CheckingEnvironment = Preparing, Starting, Recording, Active, Paused, Stopping, Finishing = Stopping, Saved, Failed }
+public enum RecordingSessionPhase { Idle, Preparing, CheckingEnvironment = Preparing, Starting, Recording, Active = Recording, Paused, Stopping, Finishing = Stopping, Saved, Failed }
 
 public enum RecordingSourceKind { PrimaryDisplay, Display, Window, Region, GraphicsCapturePicker }
 
