@@ -253,9 +253,7 @@ public sealed partial class MainWindow
         {
             foreach (var entry in formatButtons)
             {
-                var allowed = lockedFormat is null
-                    ? canBrand
-                    : ExportEntitlementPolicy.Allows(entitlement, lockedFormat.Value);
+                var allowed = ExportEntitlementPolicy.Allows(entitlement, entry.Key);
                 var parts = entry.Value;
                 var buttonWasChecked = parts.Button.IsChecked is true;
                 // Focus is read before IsChecked is reassigned, because the reassignment below can
@@ -481,7 +479,11 @@ public sealed partial class MainWindow
             // flipped.
             optionButton.Click += delegate
             {
-                if (lockedFormat is null)
+                if (lockedFormat is null && !ExportEntitlementPolicy.Allows(entitlement, option))
+                {
+                    lockedFormat = option;
+                }
+                else if (lockedFormat is null)
                 {
                     format = option;
                 }
