@@ -241,6 +241,8 @@ public sealed partial class MainWindow
         }
         void ChoiceChanged(object sender, RoutedEventArgs e)
         {
+            UpdateOnboardingChoiceCard(actionCard, ReferenceEquals(sender, actionChoice));
+            UpdateOnboardingChoiceCard(recordingCard, ReferenceEquals(sender, recordingChoice));
             if (!synchronizing)
             {
                 // Not awaited. The target mode comes from which radio raised the event, and the
@@ -248,6 +250,11 @@ public sealed partial class MainWindow
                 _ = ApplySelectedModeAsync(ReferenceEquals(sender, recordingChoice));
             }
         }
+        // The saved mode is shown before the handlers attach, so showing it saves nothing.
+        actionChoice.IsChecked = _settings?.ActionRecordingEnabled == true;
+        recordingChoice.IsChecked = _settings?.RecordingOnlyMode == true;
+        UpdateOnboardingChoiceCard(actionCard, actionChoice.IsChecked == true);
+        UpdateOnboardingChoiceCard(recordingCard, recordingChoice.IsChecked == true);
         actionChoice.Checked += ChoiceChanged;
         recordingChoice.Checked += ChoiceChanged;
     }
