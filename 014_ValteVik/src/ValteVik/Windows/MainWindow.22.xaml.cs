@@ -474,12 +474,13 @@ public sealed partial class MainWindow
             Grid.SetColumn(optionButton, formatButtons.Count % 2);
             optionGrid.Children.Add(optionButton);
             formatButtons.Add(option, (optionButton, detail, padlock));
-            // While a format is locked, only that locked option's button acts, and it clears the
+            // A format the entitlement refuses is locked instead of chosen. While a format is
+            // locked, only that locked option's button acts, once allowed, and it clears the
             // lock. Other clicks just re-render, which resets the IsChecked state the toggle
             // flipped.
             optionButton.Click += delegate
             {
-                if (lockedFormat is null && !ExportEntitlementPolicy.Allows(entitlement, option))
+                if (!ExportEntitlementPolicy.Allows(entitlement, option))
                 {
                     lockedFormat = option;
                 }
