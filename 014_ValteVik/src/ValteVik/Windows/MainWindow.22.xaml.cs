@@ -253,9 +253,7 @@ public sealed partial class MainWindow
         {
             foreach (var entry in formatButtons)
             {
-                var allowed = lockedFormat is null
-                    ? canBrand
-                    : ExportEntitlementPolicy.Allows(entitlement, lockedFormat.Value);
+                var allowed = ExportEntitlementPolicy.Allows(entitlement, entry.Key);
                 var parts = entry.Value;
                 var buttonWasChecked = parts.Button.IsChecked is true;
                 // Focus is read before IsChecked is reassigned, because the reassignment below can
@@ -476,12 +474,17 @@ public sealed partial class MainWindow
             Grid.SetColumn(optionButton, formatButtons.Count % 2);
             optionGrid.Children.Add(optionButton);
             formatButtons.Add(option, (optionButton, detail, padlock));
-            // While a format is locked, only that locked option's button acts, and it clears the
+            // A format the entitlement refuses is locked instead of chosen. While a format is
+            // locked, only that locked option's button acts, once allowed, and it clears the
             // lock. Other clicks just re-render, which resets the IsChecked state the toggle
             // flipped.
             optionButton.Click += delegate
             {
-                if (lockedFormat is null)
+                if (!ExportEntitlementPolicy.Allows(entitlement, option))
+                {
+                    lockedFormat = option;
+                }
+                else if (lockedFormat is null)
                 {
                     format = option;
                 }
