@@ -728,6 +728,8 @@ public partial class MainWindow
                 {
                     _licenseDialogOpen = false;
                 }
+                // Projects that were busy, failed or left cleanup behind are reported after it.
+                await ShowLibraryDeleteReport(result);
             }
         }
         catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested)

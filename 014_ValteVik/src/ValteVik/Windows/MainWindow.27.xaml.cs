@@ -286,7 +286,7 @@ public sealed partial class MainWindow : Window
                 PlaybackMediaOverlay.Children.Add(preview.Frame);
                 // Loading is not awaited. A later check against the stored preview keeps a stale
                 // load from applying.
-                _ = LoadVideoPlacementPreviewAsync(project, item.Id, preview);
+                _ = ShowPlacementPreviewAsync(project, item.Id, preview);
             }
             // Fit returns a rectangle in 0–1 units of the canvas, so it is scaled by the canvas
             // size.

@@ -202,7 +202,7 @@ public sealed partial class MainWindow : Window
             Math.Max(0, Array.IndexOf(formats, initial.Format)));
         format.IsEnabled = formats.Length > 1;
         var resolution = ExportChoice("VideoExportResolution",
-            resolutions.Select(value => ExportResolutionChoiceLabel(value, size)),
+            resolutions.Select(value => ResolutionLabel(value, size)),
             Math.Max(0, Array.IndexOf(resolutions, initial.Resolution)));
         var rate = ExportChoice("VideoExportFrameRate",
             rates.Select(fps => $"{fps} fps"),

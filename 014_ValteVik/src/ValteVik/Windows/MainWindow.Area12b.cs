@@ -34,11 +34,8 @@ public sealed partial class MainWindow : Window
             var target = await ChooseRecordingExportTargetAsync(source, project, ".srt", true);
             if (target == null) return;
             var exported = await RunRecordingExportWithProgressAsync(project, source, target, true,
-                "ExportCaptions", "ExportCaptionsBusy", async (attempt, token) =>
-                {
-                    if (!await OriginalCaptionExporter.SaveAsync(recordingPath, attempt.Path, inputs.Duration, token, attempt))
-                        throw new InvalidDataException("The recording has no speech captions to export.");
-                });
+                "ExportCaptions", "ExportCaptionsBusy",
+                new OriginalCaptionExport { source = recordingPath, duration = inputs.Duration }.ExportAsync);
             if (exported != null && !_windowClosed)
                 StatusText.Text = LicenseText("ExportCaptionsSaved") + " · " + exported.Path;
         }

@@ -197,16 +197,8 @@ public sealed partial class MainWindow
         VideoFrameStepEmptyText.Visibility = selected is null ? Visibility.Visible : Visibility.Collapsed;
     }
 
-    private async Task<bool> SaveVideoFocusAsync(OpenedProject project, RecordingTrimState state,
-        RecordingFocusClips focus, RecordingMediaFile? input = null)
-    {
-        // Clips worked out from captured media are kept only while that media is still the file.
-        if (input is { IsCurrent: false })
-        {
-            ShowVideoFocusMessage("VideoMediaSourceChanged");
-            return false;
-        }
-        return await SaveVideoEditAsync(project, state with { Focus = focus }, "VideoFocusSaveFailed",
-            reportFailure: message => { if (message is not null) ShowVideoFocusMessage("VideoFocusSaveFailed", message); });
-    }
+    /// <summary>Saves changed focus clips through the access and currency checks of <see cref="EnsureProjectVideoEditingAccessAsync"/>.</summary>
+    private Task<bool> SaveVideoFocusAsync(OpenedProject project, RecordingTrimState state,
+        RecordingFocusClips focus, RecordingMediaFile? input = null) =>
+        EnsureProjectVideoEditingAccessAsync(state, project, focus, input);
 }

@@ -373,20 +373,6 @@ public sealed partial class MainWindow
         return canvas.Resolve(video.Width, video.Height);
     }
 
-    /// <summary>Names a resolution choice with the frame size it gives for this canvas.</summary>
-    private string ExportResolutionChoiceLabel(RecordingVideoExportResolution resolution, RecordingCanvasSize canvas)
-    {
-        var size = new RecordingVideoExportSettings(Resolution: resolution).Resolve(canvas);
-        var name = resolution switch
-        {
-            RecordingVideoExportResolution.P1080 => "1080p",
-            RecordingVideoExportResolution.P1440 => "1440p",
-            RecordingVideoExportResolution.P2160 => "2160p",
-            _ => LicenseText("VideoCanvasAspect")
-        };
-        return $"{name} ({size.Width} × {size.Height})";
-    }
-
     private (bool Pdf, bool Branding) _pendingOutputChange;
 
     /// <summary>

@@ -32,17 +32,7 @@ public sealed partial class MainWindow
     private void RemoveSelectedVideoMusic() => _ = RemoveSelectedVideoMusicClipAsync();
 
     /// <summary>Sets the trim start or end at the playback position, in recording time.</summary>
-    private async Task SetVideoTrimBoundaryAsync(bool start)
-    {
-        if (_videoTrimState is not { } state || _playbackSession is not { } session) return;
-        var position = SourcePositionForPlayback(session.Position).TotalSeconds;
-        if (!state.Trim.TrySetBoundary(OriginalVideoDuration(), position, start, out var next))
-        {
-            StatusText.Text = LicenseText("VideoTrimInvalid");
-            return;
-        }
-        await SaveVideoTrimAsync(next);
-    }
+    private Task SetVideoTrimBoundaryAsync(bool start) => NudgePlaybackWithInterlockAsync(start);
 
     /// <summary>
     /// Sizes the preview canvas to the viewport at the canvas aspect, places the video card in it
@@ -259,38 +249,6 @@ public sealed partial class MainWindow
     /// Loads a placed image or video into its canvas preview. A preview replaced or removed while
     /// loading is left alone, and a player made for it is disposed.
     /// </summary>
-    private async Task LoadVideoPlacementPreviewAsync(OpenedProject project, Guid id, PlacementPreview preview)
-    {
-        try
-        {
-            preview.File.RequireCurrent();
-            if (preview.Video is { } video)
-            {
-                var file = await global::Windows.Storage.StorageFile.GetFileFromPathAsync(preview.File.Path);
-                if (!IsCurrentPlacementPreview(project, id, preview)) return;
-                var source = global::Windows.Media.Core.MediaSource.CreateFromStorageFile(file);
-                // Placed audio is mixed into the main composition, so the preview player stays muted.
-                var player = new global::Windows.Media.Playback.MediaPlayer { IsMuted = true, AutoPlay = false, Source = source };
-                preview.Source = source;
-                preview.Player = player;
-                video.SetMediaPlayer(player);
-            }
-            else if (preview.Image is { } image)
-            {
-                var bytes = await System.IO.File.ReadAllBytesAsync(preview.File.Path, _lifetimeCancellation.Token);
-                preview.File.RequireCurrent();
-                if (!IsCurrentPlacementPreview(project, id, preview)) return;
-                image.Source = await CreateCanvasBitmapAsync(bytes, _lifetimeCancellation.Token);
-            }
-            if (IsCurrentPlacementPreview(project, id, preview)) preview.Ready = true;
-        }
-        catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested) { }
-        catch (Exception error) when (IsVideoEditError(error))
-        {
-            if (IsCurrentPlacementPreview(project, id, preview)) StatusText.Text = LicenseText("VideoMediaPreviewFailed");
-        }
-    }
-
     /// <summary>Shows a dialog on this window's root; a closed window shows nothing.</summary>
     private async Task<ContentDialogResult> ShowContentDialogAsync(ContentDialog dialog)
     {
