@@ -35,8 +35,9 @@ public sealed partial class MainWindow
     private Task SetVideoTrimBoundaryAsync(bool start) => NudgePlaybackWithInterlockAsync(start);
 
     /// <summary>
-    /// Sizes the preview canvas to the viewport at the canvas aspect, places the video card in it
-    /// and refreshes the clip, backdrop, reel guide and focus preview that follow that layout.
+    /// Sizes the preview canvas through the preview viewport (zoom, full screen and pan) at the
+    /// canvas aspect, places the video card in it and refreshes the clip, backdrop, reel guide and
+    /// focus preview that follow that layout.
     /// </summary>
     private void UpdateVideoCanvasLayout()
     {
@@ -46,17 +47,21 @@ public sealed partial class MainWindow
         uint sourceWidth = session?.NaturalVideoWidth ?? 0, sourceHeight = session?.NaturalVideoHeight ?? 0;
         RecordingCanvasLayout? layout = null;
         LogicalRect? bounds = null;
-        if (ShowingProjectVideo && sourceWidth > 0 && sourceHeight > 0 &&
-            canvas.Resolve(sourceWidth, sourceHeight) is var size &&
-            RecordingVideoViewport.Fit(VideoPreviewScroll.ViewportWidth, VideoPreviewScroll.ViewportHeight,
-                size.Width, size.Height) is { } fitted)
+        var knowsAspect = ShowingProjectVideo && sourceWidth > 0 && sourceHeight > 0;
+        var fitted = UpdateVideoPreviewViewport(VideoPreviewScroll.ViewportWidth, VideoPreviewScroll.ViewportHeight,
+            knowsAspect ? canvas.Resolve(sourceWidth, sourceHeight) : default, knowsAspect);
+        if (fitted is { } rect)
         {
-            bounds = new LogicalRect(0, 0, fitted.Width, fitted.Height);
-            layout = canvas.Place(fitted.Width, fitted.Height, sourceWidth, sourceHeight);
+            bounds = new LogicalRect(0, 0, rect.Width, rect.Height);
+            layout = canvas.Place(rect.Width, rect.Height, sourceWidth, sourceHeight);
         }
         _videoCanvasLayout = layout;
         ProjectVideoCanvas.Width = bounds?.Width ?? double.NaN;
         ProjectVideoCanvas.Height = bounds?.Height ?? double.NaN;
+        // The canvas sits where the viewport centred it on the scroll surface.
+        ProjectVideoCanvas.HorizontalAlignment = fitted is null ? HorizontalAlignment.Stretch : HorizontalAlignment.Left;
+        ProjectVideoCanvas.VerticalAlignment = fitted is null ? VerticalAlignment.Stretch : VerticalAlignment.Top;
+        ProjectVideoCanvas.Margin = fitted is { } at ? new Thickness(at.X, at.Y, 0, 0) : default;
         if (layout is { } placed)
         {
             ProjectVideoCard.HorizontalAlignment = HorizontalAlignment.Left;
