@@ -81,12 +81,22 @@ public sealed partial class MainWindow : Window
         long? navigation = revealInExplorer ? _projectNavigationRevision : null;
         var token = _lifetimeCancellation.Token;
         // Unavailable media is left out only after the user confirms the recovered guide.
-        var review = await Task.Run(() => ProjectPackageExporter.ReviewRecovery(project), token);
+        var context = new ProjectExportContext { project = project, token = token };
+        var review = await Task.Run(context.ReviewRecovery, token);
         if (review is not null && (!await ConfirmRecoveredGuideAsync(project, true)
             || !IsProjectNavigationCurrent(project, navigation))) return;
-        var prepared = await (review is null
-            ? new ProjectPackageExporter().PrepareAsync(project, token)
-            : new ProjectPackageExporter().PrepareRecoveredGuideAsync(project, review, token));
+        var exporter = new ProjectPackageExporter();
+        // From the open editor, the cut edits and narration it accepted must still be what is packaged.
+        var prepared = revealInExplorer && _editorRecording?.Original is { } recording && _videoTrimState is { } edits
+            && IsCurrentRecordingExportProject(project)
+            ? await new ProjectPackagePreparation
+            {
+                exporter = exporter, review = review, recording = recording, edits = edits, context = context,
+                narration = await ReadEditorNarrationAsync(project, token, review is not null)
+            }.PrepareAsync()
+            : await (review is null
+                ? exporter.PrepareAsync(project, token)
+                : exporter.PrepareRecoveredGuideAsync(project, review, token));
         if (!IsProjectNavigationCurrent(project, navigation)) return;
         await SaveProjectPackageAsync(project, prepared, review is not null, navigation);
     }
