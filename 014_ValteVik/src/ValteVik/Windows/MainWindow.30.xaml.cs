@@ -524,7 +524,7 @@ public sealed partial class MainWindow
     {
         if (_videoCaptionDrag?.PointerId == e.Pointer.PointerId)
         {
-            await FinishVideoCaptionDragAsync(e);
+            await CompleteVideoCaptionDragAsync(e);
             return;
         }
         if (_videoScrubPointer != e.Pointer.PointerId)
