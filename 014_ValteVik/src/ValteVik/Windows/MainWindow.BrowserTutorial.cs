@@ -266,7 +266,7 @@ public sealed partial class MainWindow
                 var media = new MediaPlayerElement { AreTransportControlsEnabled = true, Width = 420, Height = 270 };
                 media.SetMediaPlayer(player);
                 dialog.Content = media;
-                await ShowVisiblePlaybackDialogAsync(dialog);
+                await new VideoMediaPreview { owner = this, project = project, asset = asset }.ShowAsync(dialog);
                 // The player is stopped and detached before the using scope disposes it and its
                 // source.
                 player.Pause();
@@ -279,7 +279,7 @@ public sealed partial class MainWindow
                 await source.SetBitmapAsync(image);
                 preview.RequireCurrent();
                 dialog.Content = new Image { Source = source, MaxWidth = 420, MaxHeight = 360, Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform };
-                await ShowVisiblePlaybackDialogAsync(dialog);
+                await new VideoMediaPreview { owner = this, project = project, asset = asset }.ShowAsync(dialog);
             }
         }
         catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested)
