@@ -346,22 +346,26 @@ public sealed partial class MainWindow
     private static (Guid Id, DateTimeOffset CreatedAt, string Path) ReadContextSelectionKey(ProjectLibraryItem item) =>
         (item.Id, item.CreatedAt, item.ManifestPath.ToUpperInvariant());
 
-    /// <summary>A placed video finished opening: it counts as ready and the overlay is drawn again.</summary>
-    private void RefreshPlacementPreview(Guid id)
+    /// <summary>
+    /// A placed video finished opening: it counts as ready and the overlay is drawn again. The
+    /// player raises this off the UI thread, so the work is queued to the window's dispatcher.
+    /// </summary>
+    private void RefreshPlacementPreview(Guid id) => DispatcherQueue.TryEnqueue(() =>
     {
-        if (!_videoPlacementPreviews.TryGetValue(id, out var preview)) return;
+        if (_windowClosed || !_videoPlacementPreviews.TryGetValue(id, out var preview)) return;
         preview.Ready = true;
         if (_playbackSession is { } session) DrawVideoPlacementPreview(session);
-    }
+    });
 
-    /// <summary>A placed item could not be shown: the preview is marked for a retry and the reason shown.</summary>
-    private void SetPlacementPreviewError(Guid id, string message)
+    /// <summary>A placed item could not be shown: the preview is marked for a retry and the reason shown (on the UI thread).</summary>
+    private void SetPlacementPreviewError(Guid id, string message) => DispatcherQueue.TryEnqueue(() =>
     {
+        if (_windowClosed) return;
         if (_videoPlacementPreviews.TryGetValue(id, out var preview)) preview.Ready = false;
         _videoPlacementPreviewNeedsRetry = true;
         StatusText.Text = message;
         UpdateVideoMediaInspector();
-    }
+    });
 
     /// <summary>The export canvas: the edited canvas resolved against the recording's own frame size.</summary>
     private async Task<RecordingCanvasSize> ReadRecordingCanvasSizeAsync(string recording, CancellationToken token)
