@@ -59,6 +59,8 @@ public sealed partial class MainWindow {
             return;
         }
         if (ExitBlockedByOperation) {
+            // A copy or share of the exported video is cancelled; the exit is asked again when it ends.
+            if (TryCancelVideoHandoffForExit(requestedBeforeProjectOpen ?? _activatedProjectFiles.RequestRevision)) return;
             ShowQuitFeedback("QuitBusyMessage");
             return;
         }
