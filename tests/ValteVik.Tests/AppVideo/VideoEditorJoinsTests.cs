@@ -1,8 +1,9 @@
+using ValteVik.Windows.Export;
 using ValteVik.Windows.Project;
 
 namespace ValteVik.Tests.AppVideo;
 
-/// <summary>Library calls the video editor's joined handlers make: package from the editor, preview zoom.</summary>
+/// <summary>Library calls the video editor's joined handlers make: package from the editor, preview zoom, original captions.</summary>
 public sealed class VideoEditorJoinsTests : IDisposable
 {
     private readonly string _root = Directory.CreateTempSubdirectory("valtevik-editor-joins-").FullName;
@@ -44,5 +45,18 @@ public sealed class VideoEditorJoinsTests : IDisposable
         Assert.Equal(fitted.Canvas.Width * 2, zoomed.Canvas.Width, 3);
         Assert.True(zoomed.ContentWidth > zoomed.Width);
         Assert.Equal(1000, RecordingPreviewViewport.Create(1000, 600, 1920, 1080, 2, fullScreen: true)!.Value.ContentWidth, 3);
+    }
+
+    [Fact]
+    public async Task OriginalCaptionsThatVanishedWriteNothing()
+    {
+        // ExportOriginalCaptionsAsync checked the cues before; a false answer here becomes
+        // RecordingExportSourceChangedException in OriginalCaptionExport.ExportAsync.
+        var recording = Path.Combine(_root, "take.mp4");
+        File.WriteAllBytes(recording, new byte[64]);
+        File.WriteAllText(RecordingCaptions.FilePath(recording), "[]");
+        var output = Path.Combine(_root, "take.srt");
+        Assert.False(await OriginalCaptionExporter.SaveAsync(recording, output, null));
+        Assert.False(File.Exists(output));
     }
 }
