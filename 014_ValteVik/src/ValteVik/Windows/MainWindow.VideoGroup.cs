@@ -32,21 +32,12 @@ public sealed partial class MainWindow
     private void RemoveSelectedVideoMusic() => _ = RemoveSelectedVideoMusicClipAsync();
 
     /// <summary>Sets the trim start or end at the playback position, in recording time.</summary>
-    private async Task SetVideoTrimBoundaryAsync(bool start)
-    {
-        if (_videoTrimState is not { } state || _playbackSession is not { } session) return;
-        var position = SourcePositionForPlayback(session.Position).TotalSeconds;
-        if (!state.Trim.TrySetBoundary(OriginalVideoDuration(), position, start, out var next))
-        {
-            StatusText.Text = LicenseText("VideoTrimInvalid");
-            return;
-        }
-        await SaveVideoTrimAsync(next);
-    }
+    private Task SetVideoTrimBoundaryAsync(bool start) => NudgePlaybackWithInterlockAsync(start);
 
     /// <summary>
-    /// Sizes the preview canvas to the viewport at the canvas aspect, places the video card in it
-    /// and refreshes the clip, backdrop, reel guide and focus preview that follow that layout.
+    /// Sizes the preview canvas through the preview viewport (zoom, full screen and pan) at the
+    /// canvas aspect, places the video card in it and refreshes the clip, backdrop, reel guide and
+    /// focus preview that follow that layout.
     /// </summary>
     private void UpdateVideoCanvasLayout()
     {
@@ -56,17 +47,21 @@ public sealed partial class MainWindow
         uint sourceWidth = session?.NaturalVideoWidth ?? 0, sourceHeight = session?.NaturalVideoHeight ?? 0;
         RecordingCanvasLayout? layout = null;
         LogicalRect? bounds = null;
-        if (ShowingProjectVideo && sourceWidth > 0 && sourceHeight > 0 &&
-            canvas.Resolve(sourceWidth, sourceHeight) is var size &&
-            RecordingVideoViewport.Fit(VideoPreviewScroll.ViewportWidth, VideoPreviewScroll.ViewportHeight,
-                size.Width, size.Height) is { } fitted)
+        var knowsAspect = ShowingProjectVideo && sourceWidth > 0 && sourceHeight > 0;
+        var fitted = UpdateVideoPreviewViewport(VideoPreviewScroll.ViewportWidth, VideoPreviewScroll.ViewportHeight,
+            knowsAspect ? canvas.Resolve(sourceWidth, sourceHeight) : default, knowsAspect);
+        if (fitted is { } rect)
         {
-            bounds = new LogicalRect(0, 0, fitted.Width, fitted.Height);
-            layout = canvas.Place(fitted.Width, fitted.Height, sourceWidth, sourceHeight);
+            bounds = new LogicalRect(0, 0, rect.Width, rect.Height);
+            layout = canvas.Place(rect.Width, rect.Height, sourceWidth, sourceHeight);
         }
         _videoCanvasLayout = layout;
         ProjectVideoCanvas.Width = bounds?.Width ?? double.NaN;
         ProjectVideoCanvas.Height = bounds?.Height ?? double.NaN;
+        // The canvas sits where the viewport centred it on the scroll surface.
+        ProjectVideoCanvas.HorizontalAlignment = fitted is null ? HorizontalAlignment.Stretch : HorizontalAlignment.Left;
+        ProjectVideoCanvas.VerticalAlignment = fitted is null ? VerticalAlignment.Stretch : VerticalAlignment.Top;
+        ProjectVideoCanvas.Margin = fitted is { } at ? new Thickness(at.X, at.Y, 0, 0) : default;
         if (layout is { } placed)
         {
             ProjectVideoCard.HorizontalAlignment = HorizontalAlignment.Left;
@@ -259,38 +254,6 @@ public sealed partial class MainWindow
     /// Loads a placed image or video into its canvas preview. A preview replaced or removed while
     /// loading is left alone, and a player made for it is disposed.
     /// </summary>
-    private async Task LoadVideoPlacementPreviewAsync(OpenedProject project, Guid id, PlacementPreview preview)
-    {
-        try
-        {
-            preview.File.RequireCurrent();
-            if (preview.Video is { } video)
-            {
-                var file = await global::Windows.Storage.StorageFile.GetFileFromPathAsync(preview.File.Path);
-                if (!IsCurrentPlacementPreview(project, id, preview)) return;
-                var source = global::Windows.Media.Core.MediaSource.CreateFromStorageFile(file);
-                // Placed audio is mixed into the main composition, so the preview player stays muted.
-                var player = new global::Windows.Media.Playback.MediaPlayer { IsMuted = true, AutoPlay = false, Source = source };
-                preview.Source = source;
-                preview.Player = player;
-                video.SetMediaPlayer(player);
-            }
-            else if (preview.Image is { } image)
-            {
-                var bytes = await System.IO.File.ReadAllBytesAsync(preview.File.Path, _lifetimeCancellation.Token);
-                preview.File.RequireCurrent();
-                if (!IsCurrentPlacementPreview(project, id, preview)) return;
-                image.Source = await CreateCanvasBitmapAsync(bytes, _lifetimeCancellation.Token);
-            }
-            if (IsCurrentPlacementPreview(project, id, preview)) preview.Ready = true;
-        }
-        catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested) { }
-        catch (Exception error) when (IsVideoEditError(error))
-        {
-            if (IsCurrentPlacementPreview(project, id, preview)) StatusText.Text = LicenseText("VideoMediaPreviewFailed");
-        }
-    }
-
     /// <summary>Shows a dialog on this window's root; a closed window shows nothing.</summary>
     private async Task<ContentDialogResult> ShowContentDialogAsync(ContentDialog dialog)
     {
