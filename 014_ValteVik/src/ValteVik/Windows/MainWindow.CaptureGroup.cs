@@ -161,14 +161,6 @@ public sealed partial class MainWindow
             && CurrentExportEntitlement().AllowsScreenshotProFeatures();
     }
 
-    private async Task ShowVisiblePlaybackDialogAsync(ContentDialog dialog)
-    {
-        if (_applicationMenuDialogOpen || _licenseDialogOpen || _windowClosed) return;
-        _applicationMenuDialogOpen = true;
-        try { await dialog.ShowAsync(); }
-        finally { _applicationMenuDialogOpen = false; }
-    }
-
     private static bool IsKeyPressed(VirtualKey key) =>
         (Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(key)
             & global::Windows.UI.Core.CoreVirtualKeyStates.Down) != 0;
