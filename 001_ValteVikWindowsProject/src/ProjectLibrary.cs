@@ -74,7 +74,7 @@ public sealed partial class ProjectLibrary
             manifest.Steps.Count(RecordingFrameSteps.IsCaptured), manifest.OriginPlatform, manifest.Mode, manifest.Target,
             manifest.Tags, manifest.Steps.Select(step => step.Title).ToArray(), manifest.IsPinned, manifest.IsFinished,
             manifestPath, manifest.RecordingFile is not null,
-            thumbnail is null ? string.Empty : Path.Combine(directory, "images", thumbnail.ScreenshotFile!))
+            thumbnail is null ? null : Path.Combine(directory, "images", thumbnail.ScreenshotFile!))
         {
             StepCaptions = manifest.Steps.Select(step => step.Caption).ToArray(),
             ThumbnailStep = thumbnail,

@@ -36,7 +36,7 @@ public sealed record ProjectLibraryItem(
     bool IsFinished,
     string ManifestPath,
     bool HasRecording,
-    string ThumbnailPath)
+    string? ThumbnailPath)
 {
     /// <summary>
     /// Defaults to an empty list rather than null when not initialized.

@@ -68,6 +68,19 @@ public sealed class ProjectLibraryTests : IDisposable
     }
 
     [Fact]
+    public async Task GuideWithoutScreenshotListsWithNoThumbnailAndIsNoScreenshot()
+    {
+        var project = await _library.InstallExampleAsync(Example);
+        await ProjectManifestStore.WriteAsync(Path.Combine(project.ProjectDirectory, "session.json"), project.Manifest with
+        {
+            Steps = project.Manifest.Steps.Select(step => step with { ScreenshotFile = null }).ToList()
+        }, default);
+        var snapshot = await _library.ListAsync();
+        Assert.Null(Assert.Single(snapshot.Projects).ThumbnailPath);
+        Assert.Empty(ScreenshotLibraryQuery.Replies(snapshot.Projects));
+    }
+
+    [Fact]
     public async Task ExportedPackageImportsWithTheSameSteps()
     {
         var project = await _library.InstallExampleAsync(Example);
