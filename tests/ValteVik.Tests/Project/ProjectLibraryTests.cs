@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using ValteVik.Contracts;
+using ValteVik.Windows.Export;
 using ValteVik.Windows.Project;
 
 namespace ValteVik.Tests.Project;
@@ -78,6 +79,27 @@ public sealed class ProjectLibraryTests : IDisposable
         var snapshot = await _library.ListAsync();
         Assert.Null(Assert.Single(snapshot.Projects).ThumbnailPath);
         Assert.Empty(ScreenshotLibraryQuery.Replies(snapshot.Projects));
+    }
+
+    [Fact]
+    public async Task RerecordedGuideWithoutVideoIsAppliedUnderTheOriginalName()
+    {
+        var original = await _library.InstallExampleAsync(Example);
+        var listed = Assert.Single((await _library.ListAsync()).Projects);
+        var recorded = await _library.DuplicateAsync(listed, await _library.ReadItemAsync(listed), _ => "Recording");
+        await ProjectManifestStore.WriteAsync(Path.Combine(recorded.ProjectDirectory, "session.json"),
+            recorded.Manifest with { RecordingFile = "recording.mp4", IsFinished = true }, default);
+        var candidate = Assert.Single((await _library.ListAsync()).Projects, item => item.Id != original.Manifest.Id);
+
+        // The calls TutorialUpdateDialog makes when OK is chosen.
+        var revision = await _library.ReadItemAsync(candidate);
+        var (_, media) = await TutorialComparisonRenderer.ReviewAsync(original, revision);
+        await media.RequireCurrentAsync(default);
+        var recovery = await Task.Run(() => ProjectPackageExporter.ReviewRecovery(revision));
+        var copy = await _library.DuplicateAsync(candidate, revision, _ => original.Manifest.Name, recovery);
+
+        Assert.True(File.Exists(Path.Combine(copy.ProjectDirectory, "session.json")));
+        Assert.Equal((original.Manifest.Name, null, 3), (copy.Manifest.Name, copy.Manifest.RecordingFile, copy.Manifest.Steps.Count));
     }
 
     [Fact]

@@ -78,7 +78,8 @@ internal sealed class TutorialUpdateDialog
         if (result != ContentDialogResult.Primary || _review is not { } review || _current() != _original) return null;
         // The compared screenshots must still be the ones shown before the copy is written.
         await review.Media.RequireCurrentAsync(_token);
-        var copy = await _library.DuplicateAsync(review.Item, review.Revision, _ => _original.Manifest.Name, null, _token);
+        var recovery = await Task.Run(() => ProjectPackageExporter.ReviewRecovery(review.Revision), _token);
+        var copy = await _library.DuplicateAsync(review.Item, review.Revision, _ => _original.Manifest.Name, recovery, _token);
         AppliedRevision = review.Item;
         return new TutorialUpdateCopy(copy.Manifest, Path.Combine(copy.ProjectDirectory, "session.json"));
     }
