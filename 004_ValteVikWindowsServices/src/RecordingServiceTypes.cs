@@ -10,7 +10,7 @@ public enum RecordingSourceKind { PrimaryDisplay, Display, Window, Region, Graph
 
 public enum RecordingEnvironmentSeverity { Blocker, Warning }
 
-public enum RecordingStorageDecisionKind { Available, Insufficient, InsufficientSpace, CapacityUnavailable, Unknown }
+public enum RecordingStorageDecisionKind { Available, InsufficientSpace, Insufficient = InsufficientSpace, Unknown, CapacityUnavailable = Unknown }
 
 /// <summary>The process behind a window, so a reused handle is not taken for the window that was chosen.</summary>
 public readonly record struct CaptureWindowIdentity(uint ProcessID, long ProcessStartTime)
