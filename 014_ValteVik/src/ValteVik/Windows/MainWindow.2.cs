@@ -717,9 +717,11 @@ public partial class MainWindow
                     {
                         XamlRoot = root,
                         Title = LicenseText("LibraryDeleted"),
-                        Content = disposition + Environment.NewLine +
-                            location + Environment.NewLine +
-                            LicenseText("LibraryRestoreNotice"),
+                        // A permanent delete has no place to find or restore the items.
+                        Content = result.Moved
+                            ? disposition + Environment.NewLine + location + Environment.NewLine +
+                                LicenseText("LibraryRestoreNotice")
+                            : disposition,
                         CloseButtonText = LicenseText("LicenseCancel"),
                         DefaultButton = Microsoft.UI.Xaml.Controls.ContentDialogButton.Close
                     }.ShowAsync();
