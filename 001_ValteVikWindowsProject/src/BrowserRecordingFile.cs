@@ -46,10 +46,8 @@ public sealed class BrowserRecordingFile
             ?? throw new InvalidDataException("The recording has no duration.");
     }
 
-    public static (string Path, double Duration) ReadProgressiveVideo(string path, string extension, CancellationToken token)
+    public static (string Path, double Duration) ReadProgressiveVideo(string path, CancellationToken token)
     {
-        if (!System.IO.Path.GetExtension(path).Equals(extension, StringComparison.OrdinalIgnoreCase))
-            throw new InvalidDataException("The video does not use the expected container.");
         using var input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 65536, FileOptions.RandomAccess);
         return (input.Name, ReadProgressiveVideo(input, token));
     }
