@@ -474,10 +474,9 @@ public sealed partial class MainWindow
             Grid.SetColumn(optionButton, formatButtons.Count % 2);
             optionGrid.Children.Add(optionButton);
             formatButtons.Add(option, (optionButton, detail, padlock));
-            // A format the entitlement refuses is locked instead of chosen. While a format is
-            // locked, only that locked option's button acts, once allowed, and it clears the
-            // lock. Other clicks just re-render, which resets the IsChecked state the toggle
-            // flipped.
+            // A format the entitlement refuses is locked instead of chosen. A format it allows is
+            // chosen and clears any lock. Every click re-renders, which resets the IsChecked state
+            // the toggle flipped.
             optionButton.Click += delegate
             {
                 if (!ExportEntitlementPolicy.Allows(entitlement, option))
@@ -488,7 +487,7 @@ public sealed partial class MainWindow
                 {
                     format = option;
                 }
-                else if (option == lockedFormat.Value)
+                else
                 {
                     lockedFormat = null;
                     upgradeRequested = false;
