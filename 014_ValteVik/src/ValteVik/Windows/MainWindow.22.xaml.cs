@@ -551,13 +551,7 @@ public sealed partial class MainWindow
             // the same request.
             var requested = lockedFormat;
             var initialAccess = entitlement;
-            var hasLatest = await ResolveLicenseAsync(
-                requested is null
-                    ? LicenseText("ExportProRequired", LicenseText("TutorialExportBrandLocked"))
-                    : LicenseText("ExportProRequired", ExportFormatName(requested.Value)),
-                access => requested is null ?
-                    ExportEntitlementPolicy.AllowsBranding(access) :
-                    ExportEntitlementPolicy.Allows(access, requested.Value));
+            var hasLatest = await ReconcileLicenseAsync();
             // Navigation may have changed during reconciliation.
             if (!CanContinueProjectExport(project, navigation))
                 return;

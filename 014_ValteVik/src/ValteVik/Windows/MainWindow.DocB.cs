@@ -137,6 +137,13 @@ public sealed partial class MainWindow
         return CurrentExportEntitlement();
     }
 
+    /// <summary>Reads the licence again without any dialog; true when the stored state was read and the window is open.</summary>
+    private async Task<bool> ReconcileLicenseAsync()
+    {
+        await LoadExportEntitlementAsync(forceRefresh: false);
+        return !_windowClosed && !_licenseManager.Current.StorageUnavailable;
+    }
+
     /// <summary>A passive open stays valid only while no navigation happened since it started.</summary>
     private bool EnsurePassiveProjectRevision(long revision) =>
         !_windowClosed && revision == _projectNavigationRevision;
