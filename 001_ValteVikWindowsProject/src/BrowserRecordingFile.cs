@@ -46,8 +46,9 @@ public sealed class BrowserRecordingFile
             ?? throw new InvalidDataException("The recording has no duration.");
     }
 
-    public static (string Path, double Duration) ReadProgressiveVideo(string path, CancellationToken token)
+    public static (string Path, double Duration) ReadProgressiveVideo(string path, string extension, CancellationToken token)
     {
+        // The extension is the final file's; the path may be a staging file, and the container is checked by its brand.
         using var input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 65536, FileOptions.RandomAccess);
         return (input.Name, ReadProgressiveVideo(input, token));
     }

@@ -85,7 +85,7 @@ public static class RecordingVideoOutput
         CancellationToken token = default, RecordingVideoCodec? codec = null)
     {
         settings.Validate();
-        var (_, duration) = BrowserRecordingFile.ReadProgressiveVideo(path, token);
+        var (_, duration) = BrowserRecordingFile.ReadProgressiveVideo(path, settings.Extension, token);
         using var input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
         var reader = new IsoMediaReader(input, token);
         // First throws if there is no ftyp box. The four characters at payload offset 0 are the

@@ -551,7 +551,13 @@ public sealed partial class MainWindow
             // the same request.
             var requested = lockedFormat;
             var initialAccess = entitlement;
-            var hasLatest = await ReconcileLicenseAsync();
+            var hasLatest = await ReconcileLicenseAsync(
+                requested is null
+                    ? LicenseText("ExportProRequired", LicenseText("TutorialExportBrandLocked"))
+                    : LicenseText("ExportProRequired", ExportFormatName(requested.Value)),
+                access => requested is null ?
+                    ExportEntitlementPolicy.AllowsBranding(access) :
+                    ExportEntitlementPolicy.Allows(access, requested.Value));
             // Navigation may have changed during reconciliation.
             if (!CanContinueProjectExport(project, navigation))
                 return;

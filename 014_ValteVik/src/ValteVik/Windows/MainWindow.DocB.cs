@@ -137,8 +137,12 @@ public sealed partial class MainWindow
         return CurrentExportEntitlement();
     }
 
-    /// <summary>Reads the licence again without any dialog; true when the stored state was read and the window is open.</summary>
-    private async Task<bool> ReconcileLicenseAsync()
+    /// <summary>
+    /// Reads the licence again without any dialog (the export dialog is open over the window);
+    /// true when the stored state was read and the window is open. The notice and the grant are
+    /// the licence centre's, which the export dialog's own upgrade prompt opens.
+    /// </summary>
+    private async Task<bool> ReconcileLicenseAsync(string? notice, Func<ExportEntitlement, bool> grants)
     {
         await LoadExportEntitlementAsync(forceRefresh: false);
         return !_windowClosed && !_licenseManager.Current.StorageUnavailable;
