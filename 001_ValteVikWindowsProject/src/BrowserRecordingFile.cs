@@ -48,8 +48,7 @@ public sealed class BrowserRecordingFile
 
     public static (string Path, double Duration) ReadProgressiveVideo(string path, string extension, CancellationToken token)
     {
-        if (!System.IO.Path.GetExtension(path).Equals(extension, StringComparison.OrdinalIgnoreCase))
-            throw new InvalidDataException("The video does not use the expected container.");
+        // The extension is the final file's; the path may be a staging file, and the container is checked by its brand.
         using var input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 65536, FileOptions.RandomAccess);
         return (input.Name, ReadProgressiveVideo(input, token));
     }

@@ -137,6 +137,17 @@ public sealed partial class MainWindow
         return CurrentExportEntitlement();
     }
 
+    /// <summary>
+    /// Reads the licence again without any dialog (the export dialog is open over the window);
+    /// true when the stored state was read and the window is open. The notice and the grant are
+    /// the licence centre's, which the export dialog's own upgrade prompt opens.
+    /// </summary>
+    private async Task<bool> ReconcileLicenseAsync(string? notice, Func<ExportEntitlement, bool> grants)
+    {
+        await LoadExportEntitlementAsync(forceRefresh: false);
+        return !_windowClosed && !_licenseManager.Current.StorageUnavailable;
+    }
+
     /// <summary>A passive open stays valid only while no navigation happened since it started.</summary>
     private bool EnsurePassiveProjectRevision(long revision) =>
         !_windowClosed && revision == _projectNavigationRevision;
