@@ -44,8 +44,5 @@ internal sealed class BrandLogoImage : IDisposable
     /// <summary>Straight-alpha BGRA8 rows, as BitmapEncoder.SetPixelData takes them.</summary>
     public byte[] DecodePixels() => _bitmap.Bytes;
 
-    public static async Task<string> ReadEncodedAsync(global::Windows.Storage.StorageFile source) =>
-        Convert.ToBase64String(await ReadPngAsync(source, CancellationToken.None).ConfigureAwait(false));
-
     public void Dispose() => _bitmap.Dispose();
 }

@@ -61,24 +61,3 @@ public static class TipHelper
 {
     public static void SetToolTip(DependencyObject element, string text) => ToolTipService.SetToolTip(element, text);
 }
-
-public static class ValteVikDialogs
-{
-    private static readonly Uri PurchasePage = new("https://vendor.example/pricing/");
-
-    /// <summary>Says the feature needs a licence and offers the purchase page; it grants nothing.</summary>
-    public static async Task ShowLicenseAsync(XamlRoot root)
-    {
-        var dialog = new ContentDialog
-        {
-            XamlRoot = root,
-            Title = LicenseCenterText.Text("LicenseTitle"),
-            Content = new TextBlock { Text = LicenseCenterText.Text("LicenseUnlicensedDetail"), TextWrapping = TextWrapping.Wrap },
-            PrimaryButtonText = LicenseCenterText.Text("LicenseBuy"),
-            CloseButtonText = LicenseCenterText.Text("LicenseClose"),
-            DefaultButton = ContentDialogButton.Close
-        };
-        if (await dialog.ShowAsync() == ContentDialogResult.Primary)
-            await global::Windows.System.Launcher.LaunchUriAsync(PurchasePage);
-    }
-}

@@ -146,12 +146,6 @@ public sealed partial class MainWindow
         return panel;
     }
 
-    /// <summary>A resource key for a device failure: permission, missing device, or the given key.</summary>
-    private static string DiagnosticText(string key, Exception error) =>
-        CaptureMediaPrivacy.IsPermissionDenied(error) ? "CaptureCameraPermission"
-        : error is FileNotFoundException or System.Runtime.InteropServices.COMException ? "CaptureCameraUnavailable"
-        : key;
-
     /// <summary>PNG is free; the other reply formats need screenshot Pro access.</summary>
     private async Task<bool> ConfirmPaidReplyFormatOverwriteAsync(ScreenshotReplyFormat format, int screenshotCount)
     {

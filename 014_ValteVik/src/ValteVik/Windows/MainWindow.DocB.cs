@@ -24,9 +24,6 @@ namespace ValteVik.Windows;
 // Document, library and settings members the window's parts call and no part declared.
 public sealed partial class MainWindow
 {
-    private bool _brandLogoEditInProgress;
-    private bool _settingsAreDirty;
-
     /// <summary>Fills the click highlight inspector from the stored step; a step without a screenshot disables it.</summary>
     private void PopulateClickHighlightEditor(Guid stepId)
     {
@@ -120,21 +117,6 @@ public sealed partial class MainWindow
             _resolvingDocumentTextExit = false;
             if (!_windowClosed && _documentTextDrafts.Count > 0) _documentTextTimer.Start();
         }
-    }
-
-    /// <summary>Reads the licence again (or checks in with the server when forced) and applies the result.</summary>
-    private async Task<ExportEntitlement> LoadExportEntitlementAsync(bool forceRefresh)
-    {
-        try
-        {
-            await _licenseManager.InitializeAsync(_lifetimeCancellation.Token);
-            if (forceRefresh && !_windowClosed) await _licenseManager.CheckInIfDueAsync(_lifetimeCancellation.Token);
-        }
-        catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested)
-        {
-        }
-        if (!_windowClosed) ApplyLicensePresentation();
-        return CurrentExportEntitlement();
     }
 
     /// <summary>A passive open stays valid only while no navigation happened since it started.</summary>

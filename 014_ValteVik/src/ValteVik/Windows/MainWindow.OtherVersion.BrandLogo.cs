@@ -13,7 +13,7 @@ public sealed partial class MainWindow
     {
         // Ignores clicks while an edit or a settings save is running, or while settings input is
         // unavailable.
-        if (_brandLogoEditInProgress || _savingSettings
+        if (_brandLogoEditInProgress || _settingsSaveInProgress
             || !SettingsInputAvailable || _windowClosed)
         {
             return;
@@ -90,10 +90,10 @@ public sealed partial class MainWindow
             // Restores the earlier enabled state, but only if settings input is still available
             // and no save has started.
             ChooseBrandLogoButton.IsEnabled = editingAvailable
-                && !_savingSettings
+                && !_settingsSaveInProgress
                 && previousChooseEnabled;
             RemoveBrandLogoButton.IsEnabled = editingAvailable
-                && !_savingSettings
+                && !_settingsSaveInProgress
                 && previousRemoveEnabled;
         }
     }

@@ -22,9 +22,9 @@ public sealed partial class MainWindow
         DrawCaptionDragOutline();
         var manual = drag.State.ManualCaptions;
         var corrections = drag.State.CaptionCorrections;
-        if (!await SaveVideoEditAsync(opened, drag.Caption.Index < 0 ? drag.State with { ManualCaptions = manual.WithRange(
-            drag.Caption.Index, range) } : drag.State with { CaptionCorrections = (corrections ?? RecordingCaptionCorrections.Empty)
-            .WithRange(drag.Caption.Index, drag.Speech![drag.Caption.Index], range) },
+        if (!await SaveVideoEditAsync(opened, drag.State with { ManualCaptions = manual.Moved(
+            drag.Caption.Index, range.Start, range.End, OriginalVideoDuration(),
+            corrections?.RemapUtteranceSequences(manual, drag.Speech)) },
             "VideoEditSaveFailed", true, true)
             || _windowClosed) return;
         RefreshVideoCaptions();

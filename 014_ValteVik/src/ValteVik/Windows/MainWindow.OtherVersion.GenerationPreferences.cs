@@ -58,11 +58,11 @@ public sealed partial class MainWindow
             LicenseText("DocumentAIGenerationScopeComplete")
         }, SelectedIndex = initial.ExportScope == ExportScope.CompleteGuide ? 1 : 0 };
         var panel = new StackPanel { Spacing = 12 };
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationDesign"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
+        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationDesign"), FontWeight = global::Windows.UI.Text.FontWeights.SemiBold });
         panel.Children.Add(design);
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationAudience"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
+        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationAudience"), FontWeight = global::Windows.UI.Text.FontWeights.SemiBold });
         panel.Children.Add(audience);
-        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationScope"), FontWeight = global::Microsoft.UI.Text.FontWeights.SemiBold });
+        panel.Children.Add(new TextBlock { Text = LicenseText("DocumentAIGenerationScope"), FontWeight = global::Windows.UI.Text.FontWeights.SemiBold });
         panel.Children.Add(scope);
         var dialog = new ContentDialog
         {
@@ -97,7 +97,7 @@ public sealed partial class MainWindow
         // Only the generation fields are merged into the stored preferences. The chosen set is
         // re-derived from the applied settings only when the save loaded and applied. Otherwise it
         // is returned unchanged.
-        var saved = await _preferencesStore.SaveIntelligenceAsync(
+        var saved = await _settingsStore.SaveIntelligenceAsync(
             _preferences with
             {
                 DesignRendition = chosen.DesignRendition, Audience = chosen.Audience,
@@ -105,7 +105,7 @@ public sealed partial class MainWindow
             });
         if (saved.LoadCompleted && saved.Applied is not null)
         {
-            ApplyIntelligenceSettingsDraft(saved.Applied);
+            ApplyIntelligenceSettings(saved.Applied);
             chosen = DocumentGenerationPreferences.ForGenerationOverride(
                 _preferences, chosen.DesignRendition, chosen.Audience,
                 chosen.CustomAudience, chosen.ExportScope);

@@ -248,7 +248,7 @@ public sealed partial class MainWindow
         catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested) { return null; }
         catch (Exception error) when (IsVideoEditError(error))
         {
-            WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoCanvasImageFailed"), VideoCanvasDialog.Title);
+            WinUiHelpers.ShowError(Root.XamlRoot, LicenseText("VideoCanvasImageFailed"), VideoCanvasDialog.Title);
             return null;
         }
     }
@@ -263,8 +263,8 @@ public sealed partial class MainWindow
         var control = new ContentDialog
         {
             Title = LicenseText("VideoScale"),
-            PrimaryButtonText = LicenseText("ProjectApply"),
-            CloseButtonText = LicenseText("Cancel"),
+            PrimaryButtonText = AppLicenseText("ProjectApply"),
+            CloseButtonText = AppLicenseText("Cancel"),
             DefaultButton = ContentDialogButton.Primary,
             Content = combo,
         };
@@ -307,8 +307,8 @@ public sealed partial class MainWindow
         var control = new ContentDialog
         {
             Title = LicenseText("VideoCustomCanvas"),
-            PrimaryButtonText = LicenseText("ProjectApply"),
-            CloseButtonText = LicenseText("Cancel"),
+            PrimaryButtonText = AppLicenseText("ProjectApply"),
+            CloseButtonText = AppLicenseText("Cancel"),
             DefaultButton = ContentDialogButton.Primary,
             Content = panel,
         };
@@ -353,7 +353,7 @@ public sealed partial class MainWindow
             if (paddingTop >= RecordingCanvasPadding.BoundOrigin.VerticalPosition * 2
                 || paddingSide >= RecordingCanvasPadding.BoundOrigin.HorizontalPosition * 2)
             {
-                WinUiHelpers.ShowError(RootLayout.XamlRoot, LicenseText("VideoInsetGuard"), VideoCanvasDialog.Title);
+                WinUiHelpers.ShowError(Root.XamlRoot, LicenseText("VideoInsetGuard"), VideoCanvasDialog.Title);
                 return null;
             }
             // A shadow slider at zero stores no shadow rather than a zero shadow.
@@ -370,7 +370,7 @@ public sealed partial class MainWindow
         {
             // An ArgumentException raised while building the new canvas values is shown, and
             // nothing is applied.
-            WinUiHelpers.ShowError(RootLayout.XamlRoot, error.Message, VideoCanvasDialog.Title);
+            WinUiHelpers.ShowError(Root.XamlRoot, error.Message, VideoCanvasDialog.Title);
             return null;
         }
         finally

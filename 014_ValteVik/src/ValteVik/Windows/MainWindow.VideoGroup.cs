@@ -132,14 +132,6 @@ public sealed partial class MainWindow
         finally { _savingStepFraming = false; }
     }
 
-    /// <summary>Redraws what shows captions after a caption edit: the timeline and the caption inspector.</summary>
-    private void RefreshVideoCaptions()
-    {
-        if (_windowClosed) return;
-        UpdateVideoTimeline();
-        UpdateVideoCaptionInspector();
-    }
-
     private TutorialVideoCanvasSizing? _tutorialVideoCanvasSuggestion;
     private RecordingCanvasScaleDecision? _tutorialVideoCanvasScaleOverride;
 
@@ -262,10 +254,4 @@ public sealed partial class MainWindow
         dialog.RequestedTheme = RootLayout.ActualTheme;
         return await dialog.ShowAsync();
     }
-
-    private void InitializeWindowPicker(object picker) => WinRT.Interop.InitializeWithWindow.Initialize(picker, _windowHandle);
-
-    /// <summary>A file's size in bytes, read from its basic properties.</summary>
-    private static async Task<ulong> ItemLengthAsync(global::Windows.Storage.StorageFile file) =>
-        (await file.GetBasicPropertiesAsync()).Size;
 }
