@@ -135,13 +135,18 @@ public sealed partial class MainWindow
     {
         OpenedProject? project = _openedProject;
         // A row whose id is not in the manifest gets no step. The switch arms are tried in order,
-        // so sections and notes win before the empty check and browser mode.
+        // so sections and notes (a browser-captured text-only note first) win before the empty
+        // check and browser mode.
         CaptureStep? step = row is null || project is null
             ? null
             : project.Manifest.Steps.FirstOrDefault(step => step.Id == row.Id);
         (string titleKey, string detailKey, string glyph) = step?.Kind switch
         {
             ActionKind.Heading => ("ProjectCanvasSectionTitle", "ProjectCanvasTextDetail", "\uE8FD"),
+            ActionKind.Note when step is not null
+                    && step.ScreenshotFile is null
+                    && project?.Manifest.OriginPlatform == CapturePlatform.Browser
+                => ("BrowserTextStep", "CaptureManualTextOnly", "\uE8A5"),
             ActionKind.Note => ("ProjectCanvasNoteTitle", "ProjectCanvasTextDetail", "\uE70B"),
             _ when row is null => ("ProjectCanvasEmptyTitle", "ProjectCanvasEmptyDetail", "\uE739"),
             _ when project?.Manifest.Mode == CaptureMode.Browser && step is not null && step.ScreenshotFile is null
