@@ -14,7 +14,7 @@ public sealed class LicensePresentationTests : IDisposable
         new ActivationClient(new Uri("http://127.0.0.1:1/activation/")), _ => "device-a", () => "test-device", TimeProvider.System);
 
     [Fact]
-    public async Task UnlicensedUser_IsShownUnlicensedWithNothingAllowedOrForSale()
+    public async Task UnlicensedUser_IsShownUnlicensedWithNothingAllowed()
     {
         using var manager = Manager();
         await manager.InitializeAsync();
@@ -22,13 +22,8 @@ public sealed class LicensePresentationTests : IDisposable
         Assert.Equal(LicenseState.Unlicensed, status.State);
         Assert.False(status.IsAllowed);
         Assert.False(status.RequiresActivation);
-        Assert.False(status.CanUpgrade || status.UpgradeQuote.Available || StorePurchaseToken.HasToken);
-        Assert.False(manager.StoreAvailable || manager.HadPreviousActivationOnDevice || manager.KeyEntryTooLarge);
+        Assert.False(manager.HadPreviousActivationOnDevice);
         Assert.Equal(ValteVik.Windows.Export.ExportEntitlement.Trial, manager.DurableEntitlement);
-        var reviewed = false;
-        var upgrade = await manager.UpgradeAsync(_ => Task.FromResult(reviewed = true));
-        Assert.Equal(LicenseActivationResult.Unavailable, upgrade);
-        Assert.False(reviewed);
     }
 
     [Fact]

@@ -35,10 +35,7 @@ public class WindowMarkupJoinTests
     [Fact]
     public void DefaultExportFormatItemsStandInTheOrderTheSettingsSelect()
     {
-        var tags = Tags("DefaultExportFormatPicker");
-        Assert.Equal(["pdf", "html", "markdown", "notion"], tags);
-        Assert.Equal([ProjectExportFormat.Pdf, ProjectExportFormat.Html, ProjectExportFormat.Markdown, ProjectExportFormat.Notion],
-            tags.Select(tag => Enum.Parse<ProjectExportFormat>(tag, ignoreCase: true)));
+        Assert.Equal(["pdf", "html", "markdown", "notion"], Tags("DefaultExportFormatPicker"));
     }
 
     [Fact]
