@@ -24,9 +24,6 @@ namespace ValteVik.Windows;
 // Document, library and settings members the window's parts call and no part declared.
 public sealed partial class MainWindow
 {
-    private bool _brandLogoEditInProgress;
-    private bool _settingsAreDirty;
-
     /// <summary>Fills the click highlight inspector from the stored step; a step without a screenshot disables it.</summary>
     private void PopulateClickHighlightEditor(Guid stepId)
     {
@@ -122,29 +119,21 @@ public sealed partial class MainWindow
         }
     }
 
-    /// <summary>Reads the licence again (or checks in with the server when forced) and applies the result.</summary>
-    private async Task<ExportEntitlement> LoadExportEntitlementAsync(bool forceRefresh)
+    /// <summary>
+    /// Reads the licence again without any dialog (the export dialog is open over the window) and
+    /// applies it; true when the stored state was read and the window is open. The notice and the
+    /// grant are the licence centre's, which the export dialog's own upgrade prompt opens.
+    /// </summary>
+    private async Task<bool> ReconcileLicenseAsync(string? notice, Func<ExportEntitlement, bool> grants)
     {
         try
         {
             await _licenseManager.InitializeAsync(_lifetimeCancellation.Token);
-            if (forceRefresh && !_windowClosed) await _licenseManager.CheckInIfDueAsync(_lifetimeCancellation.Token);
         }
         catch (OperationCanceledException) when (_lifetimeCancellation.IsCancellationRequested)
         {
         }
         if (!_windowClosed) ApplyLicensePresentation();
-        return CurrentExportEntitlement();
-    }
-
-    /// <summary>
-    /// Reads the licence again without any dialog (the export dialog is open over the window);
-    /// true when the stored state was read and the window is open. The notice and the grant are
-    /// the licence centre's, which the export dialog's own upgrade prompt opens.
-    /// </summary>
-    private async Task<bool> ReconcileLicenseAsync(string? notice, Func<ExportEntitlement, bool> grants)
-    {
-        await LoadExportEntitlementAsync(forceRefresh: false);
         return !_windowClosed && !_licenseManager.Current.StorageUnavailable;
     }
 
