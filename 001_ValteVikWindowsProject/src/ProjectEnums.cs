@@ -17,9 +17,9 @@ public enum RecordingAudioStatus { Present, Absent, Missing, Silent, Unverified,
 
 public enum RecordingCameraLayout
 {
-    ScreenOnly, FullscreenCamera, SplitScreen, CameraOverlay, CameraCutout, SideBySide, Stacked,
+    ScreenOnly, FullscreenCamera, SplitScreen, CameraOverlay, CameraCutout, SideBySide = SplitScreen, Stacked = SplitScreen,
     CameraOnly = FullscreenCamera, FullScreen = FullscreenCamera, Fullscreen = FullscreenCamera, Full = FullscreenCamera,
-    Screen = ScreenOnly, None = ScreenOnly, Off = ScreenOnly, Split = SplitScreen, Side = SideBySide,
+    Screen = ScreenOnly, None = ScreenOnly, Off = ScreenOnly, Split = SplitScreen, Side = SplitScreen,
     Overlay = CameraOverlay, PictureInPicture = CameraOverlay, Corner = CameraOverlay, Cutout = CameraCutout,
 }
 

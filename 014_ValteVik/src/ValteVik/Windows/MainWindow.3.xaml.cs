@@ -28,7 +28,7 @@ public sealed partial class MainWindow : Window
         host.ColumnSpacing = host.RowSpacing = 8;
         host.ColumnDefinitions.Add(new() { Width = new(1, GridUnitType.Star) });
         host.ColumnDefinitions.Add(new() { Width = new(1, GridUnitType.Star) });
-        var modes = Enum.GetValues<RecordingCameraLayout>();
+        var modes = Enum.GetValues<RecordingCameraLayout>().Distinct().ToArray();
         // Cards fill two columns, so 5 layouts need 3 rows and the last row holds one card.
         for (var row = 0; row < (modes.Length + 1) / 2; row++)
             host.RowDefinitions.Add(new() { Height = GridLength.Auto });
@@ -243,7 +243,7 @@ public sealed partial class MainWindow : Window
         split.Click += async (_, _) => await SetCameraLayoutAsync(scene.Id, null);
         menu.Items.Add(split);
         menu.Items.Add(new MenuFlyoutSeparator());
-        foreach (var mode in Enum.GetValues<RecordingCameraLayout>())
+        foreach (var mode in Enum.GetValues<RecordingCameraLayout>().Distinct())
         {
             var item = new ToggleMenuFlyoutItem { Text = CameraSceneTitle(mode), Tag = mode };
             item.Click += async (_, _) => await SetCameraLayoutAsync(scene.Id, mode);
