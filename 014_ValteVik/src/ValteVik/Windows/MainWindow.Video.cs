@@ -87,7 +87,7 @@ public sealed partial class MainWindow
                     "NumberBoxScreenshotStyle4KStyle"],
                 message: LicenseText("VideoCanvasVideoScaleMessage"),
                 autoLabel: LicenseText("VideoCanvasVideoScaleAuto"),
-                provenSizeFormat: LicenseText("VideoCanvasVideoScaleProven"),
+                provenSizeFormat: ReadLocalizedTemplate("VideoCanvasVideoScaleProven"),
                 cancelLabel: LicenseText("Cancel"),
                 doneLabel: LicenseText("Done"),
                 validationMessage: LicenseText("VideoCanvasInvalid"),
