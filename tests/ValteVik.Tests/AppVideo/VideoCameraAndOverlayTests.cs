@@ -5,7 +5,7 @@ using ValteVik.Windows.Project;
 
 namespace ValteVik.Tests.AppVideo;
 
-/// <summary>The camera layouts the inspector cards and scene menu offer, and the layout examples.</summary>
+/// <summary>The camera layouts the inspector cards and scene menu offer, the layout examples, and the overlay badges.</summary>
 public sealed class VideoCameraAndOverlayTests : IDisposable
 {
     private readonly string _root = Directory.CreateTempSubdirectory("valtevik-camera-").FullName;
@@ -44,5 +44,15 @@ public sealed class VideoCameraAndOverlayTests : IDisposable
         var background = bitmap.GetPixel(RecordingCameraExample.Width / 2, RecordingCameraExample.Height / 2);
         Assert.NotEqual(background, bitmap.GetPixel(RecordingCameraExample.Width / 4, RecordingCameraExample.Height / 2));
         Assert.NotEqual(background, bitmap.GetPixel(RecordingCameraExample.Width * 3 / 4, RecordingCameraExample.Height / 2));
+    }
+
+    [Fact]
+    public void KeystrokeBadgeIsPreviewedWhereItExports()
+    {
+        // UpdateVideoOverlay places the keystroke badge's left edge at the layout's anchor.
+        var exported = VideoCaptionRenderer.RenderKeystroke("Ctrl+S", 1920, 1080, null, false)!;
+        var preview = VideoCaptionRenderer.Layout(1920, 1080, true, false);
+        Assert.Equal(exported.X, preview.AnchorX, 3);
+        Assert.Equal(1080 - exported.Y - exported.Height, preview.Bottom, 3);
     }
 }

@@ -144,17 +144,17 @@ public sealed partial class MainWindow : Window
             layout.HorizontalPadding, layout.VerticalPadding);
         badge.CornerRadius = new CornerRadius(layout.CornerRadius);
         badge.MaxWidth = layout.MaximumWidth;
-        // The badge is laid out centred across the canvas, so the offset is the wanted centre
-        // minus the canvas centre. With bounds.X 100, CenterX 300 and a canvas width of 1000, the
-        // offset is 400 - 500 = -100.
-        offset.X = bounds.X + layout.CenterX - canvasWidth / 2;
+        // A caption is laid out centred across the canvas, so the offset is the wanted centre
+        // minus the canvas centre. With bounds.X 100, AnchorX 300 and a canvas width of 1000, the
+        // offset is 400 - 500 = -100. A keystroke badge is laid out from the canvas's left edge.
+        offset.X = bounds.X + layout.AnchorX - (keystroke ? 0 : canvasWidth / 2);
         // The bottom margin is the gap between the frame's lower edge and the canvas's lower edge,
         // plus layout.Bottom. With a canvas height of 800, bounds.Y 50 and a height of 600, that
         // gap is 150.
         badge.Margin = new Thickness(
             0, 0, 0,
             canvasHeight - bounds.Y - bounds.Height + layout.Bottom);
-        badge.HorizontalAlignment = HorizontalAlignment.Center;
+        badge.HorizontalAlignment = keystroke ? HorizontalAlignment.Left : HorizontalAlignment.Center;
         badge.VerticalAlignment = VerticalAlignment.Bottom;
         badge.Visibility = Visibility.Visible;
     }

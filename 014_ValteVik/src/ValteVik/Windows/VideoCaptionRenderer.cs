@@ -6,19 +6,22 @@ namespace ValteVik.Windows;
 internal sealed record VideoCaptionImage(byte[] Png, double X, double Y, double Width, double Height);
 
 /// <summary>Renders caption and keystroke overlays as PNG boxes for the video composition.</summary>
-/// <summary>Where the live preview puts an overlay badge on a frame, in the frame's units.</summary>
+/// <summary>
+/// Where the live preview puts an overlay badge on a frame, in the frame's units: a caption is
+/// centred on AnchorX, a keystroke badge starts at it.
+/// </summary>
 internal sealed record VideoCaptionLayout(double FontSize, double HorizontalPadding, double VerticalPadding,
-    double CornerRadius, double MaximumWidth, double CenterX, double Bottom);
+    double CornerRadius, double MaximumWidth, double AnchorX, double Bottom);
 
 internal static class VideoCaptionRenderer
 {
-    /// <summary>The preview twin of RenderBox's sizes; a keystroke badge is centred in the left half it may fill.</summary>
+    /// <summary>The preview twin of RenderBox's sizes and places; a keystroke badge starts where RenderBox draws it.</summary>
     public static VideoCaptionLayout Layout(double width, double height, bool keystroke, bool portrait)
     {
         var fontSize = Math.Max(12, Math.Min(width, height * 16d / 9) * (keystroke ? portrait ? 0.028 : 0.036 : portrait ? 0.034 : 0.045));
         var maximum = width * (keystroke ? 0.5 : 0.8);
         return new(fontSize, fontSize * 0.6, fontSize * 0.36, fontSize * 0.35, maximum,
-            keystroke ? width * 0.04 + maximum / 2 : width / 2, height * 0.06);
+            keystroke ? width * 0.04 : width / 2, height * 0.06);
     }
 
     /// <summary>A caption centred near the bottom, wrapped to 80% of the frame; null when there is nothing to show.</summary>
