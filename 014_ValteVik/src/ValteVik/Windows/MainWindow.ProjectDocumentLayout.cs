@@ -135,14 +135,15 @@ public sealed partial class MainWindow
     {
         OpenedProject? project = _openedProject;
         // A row whose id is not in the manifest gets no step. The switch arms are tried in order,
-        // so sections and notes (a browser-captured text-only note first) win before the empty
-        // check and browser mode.
+        // so Heading, Text and notes (a browser-captured text-only note first) win before the
+        // empty check and browser mode.
         CaptureStep? step = row is null || project is null
             ? null
             : project.Manifest.Steps.FirstOrDefault(step => step.Id == row.Id);
         (string titleKey, string detailKey, string glyph) = step?.Kind switch
         {
             ActionKind.Heading => ("ProjectCanvasSectionTitle", "ProjectCanvasTextDetail", "\uE8FD"),
+            ActionKind.Text => ("ProjectCanvasNoteTitle", "ProjectCanvasTextDetail", "\uE70B"),
             ActionKind.Note when step is not null
                     && step.ScreenshotFile is null
                     && project?.Manifest.OriginPlatform == CapturePlatform.Browser
