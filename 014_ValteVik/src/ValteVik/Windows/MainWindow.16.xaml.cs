@@ -479,7 +479,7 @@ public sealed partial class MainWindow : Window
 				ShowOnboardingReadiness();
 				// Not awaited: the page shows its current readiness first and the check fills in
 				// later.
-				RefreshRecordingReadinessAsync();
+				RecheckRecordingReadinessAsync();
 				break;
 			case OnboardingPage.Mode:
 				ShowOnboardingModes();

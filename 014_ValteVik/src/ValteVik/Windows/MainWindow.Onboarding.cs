@@ -349,12 +349,22 @@ public sealed partial class MainWindow
         // stale.
         var view = new OnboardingReadinessView(details, status, check, camera);
         _onboardingReadiness = view;
-        check.Click += async (_, _) => await RefreshRecordingReadinessAsync();
+        check.Click += async (_, _) => await RecheckRecordingReadinessAsync();
         camera.Click += async (_, _) => await RunOnboardingCameraCheckAsync(view);
         OnboardingDetails.Children.Add(details);
         OnboardingDetails.Children.Add(check);
         OnboardingDetails.Children.Add(OnboardingCard(LicenseText("OnboardingOptionalDevice", LicenseText("CaptureCamera")), LicenseText("OnboardingCameraOptionalDetail"), camera));
         OnboardingDetails.Children.Add(OnboardingCard(LicenseText("OnboardingOptionalDevice", LicenseText("CaptureMicrophone")), LicenseText("OnboardingMicrophoneOptionalDetail"), status, privacy));
+    }
+
+    /// <summary>
+    /// Fills the results panel first, then the status line and camera button, so the status line
+    /// ends with the camera and microphone together.
+    /// </summary>
+    async Task RecheckRecordingReadinessAsync()
+    {
+        await RefreshRecordingEnvironmentAsync();
+        await RefreshRecordingReadinessAsync();
     }
 
     async Task RefreshRecordingReadinessAsync()
