@@ -29,6 +29,20 @@ public sealed class AppPreferencesStoreTests : IDisposable
     }
 
     [Fact]
+    public async Task Capture_defaults_chosen_in_settings_load_back()
+    {
+        // The settings pickers offer Steps/Video and ActiveWindow/Display/Region.
+        var capture = new CapturePreferences
+        {
+            Mode = ValteVik.Contracts.CaptureMode.Video, Target = ValteVik.Contracts.CaptureTarget.ActiveWindow,
+            HighlightsActions = false, MergesTyping = false
+        };
+        await new AppPreferencesStore(_root).SaveAsync(new AppPreferences { Capture = capture });
+
+        Assert.Equal(capture, (await new AppPreferencesStore(_root).LoadAsync()).Capture);
+    }
+
+    [Fact]
     public async Task Damaged_file_reads_as_defaults_and_a_refused_publish_keeps_the_old_file()
     {
         var store = new AppPreferencesStore(_root);

@@ -277,11 +277,11 @@ namespace ValteVik.Windows
             CaptureDefaultsHeading.Text = LicenseText("CaptureDefaultsTitle");
             CaptureDefaultsHint.Text = LicenseText("CaptureDefaultsHint");
             CaptureDefaultModePicker.Header = LicenseText("CaptureDefaultMode");
-            CaptureDefaultModePicker.Items.Add(new ComboBoxItem { Content = LicenseText("LibraryActionDrivenTitle"), Tag = CaptureMode.Screenshot });
+            CaptureDefaultModePicker.Items.Add(new ComboBoxItem { Content = LicenseText("LibraryActionDrivenTitle"), Tag = CaptureMode.Steps });
             CaptureDefaultModePicker.Items.Add(new ComboBoxItem { Content = LicenseText("LibraryScreenRecordingTitle"), Tag = CaptureMode.Video });
             CaptureDefaultTargetPicker.Header = LicenseText("CaptureDefaultTarget");
-            CaptureDefaultTargetPicker.Items.Add(new ComboBoxItem { Content = LicenseText("LibraryTargetActiveWindow"), Tag = CaptureTarget.Window });
-            CaptureDefaultTargetPicker.Items.Add(new ComboBoxItem { Content = LicenseText("LibraryTargetFullScreen"), Tag = CaptureTarget.FullScreen });
+            CaptureDefaultTargetPicker.Items.Add(new ComboBoxItem { Content = LicenseText("LibraryTargetActiveWindow"), Tag = CaptureTarget.ActiveWindow });
+            CaptureDefaultTargetPicker.Items.Add(new ComboBoxItem { Content = LicenseText("LibraryTargetFullScreen"), Tag = CaptureTarget.Display });
             CaptureDefaultTargetPicker.Items.Add(new ComboBoxItem { Content = LicenseText("LibraryTargetRegion"), Tag = CaptureTarget.Region });
             CaptureDefaultRegionHeading.Text = LicenseText("CaptureDefaultRegion");
             ChooseDefaultRegionButton.Content = LicenseText("CaptureChooseDefaultRegion");
