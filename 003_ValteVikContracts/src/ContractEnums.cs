@@ -43,13 +43,15 @@ public enum PdfLayoutPreset { StandardGuide, QuickReference, StepDeck }
 
 public enum CapturePlatform { Windows, MacOS, Browser }
 
+// The recorder accepts the modes up to Fullscreen (RecordingRequest.WithMode); browser captures come after.
 public enum CaptureMode
 {
-    Steps, Video, Browser, BrowserTutorial, BrowserExtension, ScreenRecording, ExpandingScreenRecording, Recording, Screenshot,
-    RegionScreenshot, Fullscreen, Screen, Desktop, ActionDriven, MomentOfTruth
+    Steps, ActionDriven = Steps, RegionScreenshot = Steps, Desktop = Steps,
+    Video, ScreenRecording = Video, Screen = Video, ExpandingScreenRecording = Video, MomentOfTruth = Video,
+    Screenshot, Fullscreen, Browser, BrowserExtension = Browser, BrowserTutorial = Browser, Recording = Browser
 }
 
-public enum CaptureTarget { Display, Window, Region, ActiveWindow, Browser, Desktop, Screen, FullScreen }
+public enum CaptureTarget { Display, FullScreen = Display, Screen = Display, Desktop = Display, Window, ActiveWindow = Window, Region, Browser }
 
 public enum IntelligenceSource
 {

@@ -1,4 +1,6 @@
 using System.IO.Compression;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using ValteVik.Contracts;
 using ValteVik.Windows.Export;
 using ValteVik.Windows.Project;
@@ -100,6 +102,32 @@ public sealed class ProjectLibraryTests : IDisposable
 
         Assert.True(File.Exists(Path.Combine(copy.ProjectDirectory, "session.json")));
         Assert.Equal((original.Manifest.Name, null, 3), (copy.Manifest.Name, copy.Manifest.RecordingFile, copy.Manifest.Steps.Count));
+    }
+
+    [Fact]
+    public async Task CapturesListUnderTheSidebarScopesAndOldModeNamesReadAndWriteOneName()
+    {
+        var guide = await _library.InstallExampleAsync(Example);
+        var listed = Assert.Single((await _library.ListAsync()).Projects);
+        var video = await _library.DuplicateAsync(listed, await _library.ReadItemAsync(listed), _ => "Video");
+        var browser = await _library.DuplicateAsync(listed, await _library.ReadItemAsync(listed), _ => "Browser");
+        // The modes the recorder and the browser capture write; the video is saved under older names.
+        await ProjectManifestStore.WriteAsync(Path.Combine(guide.ProjectDirectory, "session.json"), guide.Manifest with { Mode = CaptureMode.Steps }, default);
+        await ProjectManifestStore.WriteAsync(Path.Combine(browser.ProjectDirectory, "session.json"),
+            browser.Manifest with { Mode = CaptureMode.Browser, Target = CaptureTarget.Browser }, default);
+        var old = JsonNode.Parse(JsonSerializer.Serialize(video.Manifest, ManifestJson.Options))!;
+        (old["mode"], old["target"]) = ("screenRecording", "activeWindow");
+        await File.WriteAllTextAsync(Path.Combine(video.ProjectDirectory, "session.json"), old.ToJsonString());
+
+        // The scopes MainWindow.Library offers for step guides, screen recordings and browser captures.
+        var projects = (await _library.ListAsync()).Projects;
+        Assert.Equal(guide.Manifest.Name, Assert.Single(ProjectLibraryQuery.Filter(projects, mode: CaptureMode.ActionDriven)).Name);
+        var recording = Assert.Single(ProjectLibraryQuery.Filter(projects, mode: CaptureMode.Screen));
+        Assert.Equal("Browser", Assert.Single(ProjectLibraryQuery.Filter(projects, mode: CaptureMode.BrowserExtension)).Name);
+
+        Assert.NotNull(await ProjectManifestStore.SaveProjectTagsAsync(await _library.ReadItemAsync(recording), ["Saved"]));
+        var saved = JsonNode.Parse(await File.ReadAllTextAsync(recording.ManifestPath))!;
+        Assert.Equal(("Video", "video", "window"), (recording.Name, (string?)saved["mode"], (string?)saved["target"]));
     }
 
     [Fact]

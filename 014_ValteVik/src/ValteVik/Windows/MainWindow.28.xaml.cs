@@ -27,7 +27,7 @@ public sealed partial class MainWindow
         var path = project.RecordingPath;
         if (path is null) return null;
         // Load errors are logged and treated as no trim, rather than failing the editor.
-        try { return RecordingTrimStore.Load(path, project.Manifest.Mode == CaptureMode.Video, _videoWorkspaceOpenedWithEditing.GetValueOrDefault()); }
+        try { return RecordingTrimStore.Load(path, project.Manifest.Mode == CaptureMode.Browser, _videoWorkspaceOpenedWithEditing.GetValueOrDefault()); }
         catch (Exception ex) when (IsVideoEditError(ex)) { Trace.TraceWarning("Could not read the recording trim: {0}", ex.Message); return null; }
     }
 
