@@ -5,7 +5,6 @@ namespace ValteVik.Windows;
 /// <summary>One rendered overlay: a PNG and where it sits on the video frame, in frame pixels.</summary>
 internal sealed record VideoCaptionImage(byte[] Png, double X, double Y, double Width, double Height);
 
-/// <summary>Renders caption and keystroke overlays as PNG boxes for the video composition.</summary>
 /// <summary>
 /// Where the live preview puts an overlay badge on a frame, in the frame's units: a caption is
 /// centred on AnchorX, a keystroke badge starts at it.
@@ -13,6 +12,7 @@ internal sealed record VideoCaptionImage(byte[] Png, double X, double Y, double 
 internal sealed record VideoCaptionLayout(double FontSize, double HorizontalPadding, double VerticalPadding,
     double CornerRadius, double MaximumWidth, double AnchorX, double Bottom);
 
+/// <summary>Renders caption and keystroke overlays as PNG boxes for the video composition.</summary>
 internal static class VideoCaptionRenderer
 {
     /// <summary>The preview twin of RenderBox's sizes and places; a keystroke badge starts where RenderBox draws it.</summary>
