@@ -125,9 +125,8 @@ public static class AnnotationCanvasEditing
         // check.
         ValidateBounds(sourceBounds, 1, 1);
         ValidateBounds(visibleBounds, 1, 1);
-        // The gesture must start inside the visible bounds. Redaction is never created from a
-        // drag.
-        if (kind == AnnotationKind.Redaction || !FinitePoint(start) || !FinitePoint(end) ||
+        // The gesture must start inside the visible bounds.
+        if (!FinitePoint(start) || !FinitePoint(end) ||
             start != Clamp(start, visibleBounds))
             return null;
         bool isPointPlacement = IsPointPlacement(kind);

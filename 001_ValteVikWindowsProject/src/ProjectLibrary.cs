@@ -25,6 +25,9 @@ public sealed partial class ProjectLibrary
 
     public string Root => _root;
 
+    /// <summary>Moves a project folder to the Recycle Bin; when set, MoveToTrashAsync goes through it.</summary>
+    public Func<string, Task>? RecycleBin { get; set; }
+
     /// <summary>The separate library that holds screenshot replies.</summary>
     public static ProjectLibrary CreateScreenshotReplyLibrary() =>
         new(null, Path.Combine(AppStoragePaths.Root, "Screenshots"), null);
@@ -258,11 +261,17 @@ public sealed partial class ProjectLibrary
         { ReclaimedBytes = bytes, Moved = moveToTrash, DeletedManifestIds = ids, DestinationName = moveToTrash ? ".Trash" : null };
     }
 
-    /// <summary>Moves one project into the library's .Trash folder; throws when it could not be moved.</summary>
+    /// <summary>
+    /// Moves one project through RecycleBin, or without one into the library's .Trash folder; throws
+    /// when it could not be moved.
+    /// </summary>
     public async Task MoveToTrashAsync(ProjectLibraryItem item, CancellationToken token = default)
     {
-        if ((await DeleteAsync([item], null, token, false, true).ConfigureAwait(false)).DeletedCount != 1)
+        var recycle = RecycleBin;
+        if (recycle is null ? (await DeleteAsync([item], null, token, false, true).ConfigureAwait(false)).DeletedCount != 1
+            : (await ReviewDeletionAsync([item], null, token).ConfigureAwait(false)).Projects.Count != 1)
             throw new IOException("The screenshot could not be moved to the trash.");
+        if (recycle is not null) await recycle(Path.GetDirectoryName(item.ManifestPath)!).ConfigureAwait(false);
     }
 
     public async Task<IReadOnlyList<ScreenshotReplyTrashResult>> MoveScreenshotRepliesToTrashAsync(

@@ -232,6 +232,13 @@ public sealed class ProjectLibraryTests : IDisposable
         Assert.Equal(saved.Id, removed.Manifest.Id);
         await Assert.ThrowsAsync<ProjectPackageSourceChangedException>(() =>
             replies.RemoveScreenshotReplyStepAsync(item, removed.Manifest.Steps[0].Id));
+
+        // Given a Recycle Bin mover, the trash hands it the reply's folder instead of moving it to .Trash.
+        string? recycled = null;
+        replies.RecycleBin = directory => Task.FromResult(recycled = directory);
+        await replies.MoveToTrashAsync(Assert.Single((await replies.ListAsync()).Projects));
+        Assert.Equal(Path.GetDirectoryName(item.ManifestPath), recycled);
+        Assert.False(Directory.Exists(Path.Combine(replies.Root, ".Trash")));
     }
 
     internal static byte[] Png(int width, int height)

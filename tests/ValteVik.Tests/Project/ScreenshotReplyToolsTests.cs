@@ -19,7 +19,11 @@ public sealed class ScreenshotReplyToolsTests : IDisposable
             "Reply", "en-US", DateTimeOffset.UtcNow);
         var (item, reply) = await replies.OpenSavedScreenshotReplyAsync(saved);
         var step = reply.Manifest.Steps[0];
-        var mark = StepAnnotation.CreateDefault(AnnotationKind.Rectangle, step.DisplayFrame, "");
+        // A Blur drag makes a mark; one too small makes none.
+        StepAnnotation? Blur(LogicalPoint end) => AnnotationCanvasEditing.CreateFromGesture(
+            AnnotationKind.Redaction, new(12, 22), end, step.DisplayFrame, step.DisplayFrame);
+        Assert.Null(Blur(new(15, 25)));
+        var mark = Blur(new(30, 40))!;
         step = Assert.Single((await replies.SaveScreenshotReplyArtworkWithHistoryAsync(item, step, step.CustomCrop, [mark])).WrittenSteps!);
 
         var crop = ProjectFraming.CropFromDrag(new(10, 20), new(40, 48), step.DisplayFrame);

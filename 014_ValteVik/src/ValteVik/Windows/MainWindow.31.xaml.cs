@@ -202,6 +202,7 @@ public sealed partial class MainWindow
         // The handle is needed by the title bar setup and the window placement below, so it is
         // obtained first.
         _windowHandle = WinRT.Interop.WindowNative.GetWindowHandle(this);
+        _screenshotLibrary.RecycleBin = MoveScreenshotToRecycleBinAsync;
         InitializeMainWindowTitleBar();
         // Uses the display the window is on, falling back to the primary one. The client area
         // becomes 1280 by 800 and is centered in that display's work area.
