@@ -338,10 +338,10 @@ public static class AnnotationCanvasEditing
                     FontSize = MousePointerAnnotation.Resize(
                         annotation, sourceOrigin, current, sourceWidth ?? visibleSourceBounds.Width)
                 },
-            AnnotationCanvasOperation.ResizeStart when annotation.Kind == AnnotationKind.Number =>
-                // Numbers are point-placed, so either handle moves the whole marker.
+            AnnotationCanvasOperation.ResizeStart when annotation.Kind is AnnotationKind.Number or AnnotationKind.Text =>
+                // Numbers and text are point-placed, so either handle moves the whole marker.
                 annotation with { Start = current, End = current },
-            AnnotationCanvasOperation.ResizeEnd when annotation.Kind == AnnotationKind.Number =>
+            AnnotationCanvasOperation.ResizeEnd when annotation.Kind is AnnotationKind.Number or AnnotationKind.Text =>
                 annotation with { Start = current, End = current },
             AnnotationCanvasOperation.ResizeStart => annotation with { Start = current },
             AnnotationCanvasOperation.ResizeEnd => annotation with { End = current },
