@@ -61,7 +61,7 @@ public sealed partial class ProjectPackageExporter
         cancellationToken.ThrowIfCancellationRequested();
         // The package is fully prepared before the destination is captured, so a failed check
         // leaves the destination untouched.
-        var prepared = await PrepareAsync(project, null, true, cancellationToken).ConfigureAwait(false);
+        var prepared = await PrepareSavedAsync(project, true, cancellationToken).ConfigureAwait(false);
         var destination = await ProjectPackageDestination.CaptureAsync(destinationPath, cancellationToken).ConfigureAwait(false);
         await prepared.WriteAsync(destination, cancellationToken).ConfigureAwait(false);
     }
