@@ -84,10 +84,10 @@ public sealed class RecordingTimeline
             if (isCapturedStep && !(duration is > 0 && storedSeconds > duration))
                 markers.Add(new(step.Id, step.Title, TimeSpan.FromSeconds(storedSeconds.Value),
                     capturedOrdinal, step.IsSkipped));
-            if (duration is not null && storedSeconds > duration + ContainerDurationTolerance)
+            if (duration is > 0 && storedSeconds > duration + ContainerDurationTolerance)
                 continue;
 
-            var effectiveSeconds = duration is null ? storedSeconds.Value : Math.Min(storedSeconds.Value, duration.Value);
+            var effectiveSeconds = duration is > 0 ? Math.Min(storedSeconds.Value, duration.Value) : storedSeconds.Value;
             var position = TimeSpan.FromSeconds(effectiveSeconds);
             seekPositions[step.Id] = position;
             // Still seekable, but excluded from StepAt navigation.

@@ -32,4 +32,17 @@ public sealed class RecordingStepHistoryTests : IDisposable
         await File.AppendAllTextAsync(screenshot, "x");
         Assert.Null(await ProjectManifestStore.RestoreRecordingStepHistoryAsync(current, saved, project.Manifest, shots));
     }
+
+    [Fact]
+    public async Task StepsKeepTheirSeekPositionsWhenTheRecordingDurationIsUnknown()
+    {
+        var library = new ProjectLibrary(null, Path.Combine(_root, "Sessions"), null);
+        var project = await library.InstallExampleAsync(new("en-US", "Guide", "Tag",
+            [new("A", "One", "1"), new("B", "Two", "2"), new("C", "Three", "3")]));
+        var step = project.Manifest.Steps[0] with { RecordingTime = 2 };
+        var manifest = project.Manifest with { RecordingDuration = 0, Steps = [step] };
+
+        var timeline = RecordingTimeline.Create(manifest, true);
+        Assert.Equal(TimeSpan.FromSeconds(2), timeline.SeekPosition(step.Id));
+    }
 }
