@@ -386,7 +386,8 @@ public static class RecordingTrimStore
             }
             if(captionsChanged&&updated.ManualCaptions is{} manualCaptions)
             {
-                if(manualCaptions.Items.Count==0)root.Remove("manualCaptions");
+                if(manualCaptions.Items.Count==0&&!updated.HasBrowserTutorial)
+                    root.Remove("manualCaptions");
                 else manualCaptions.Write(
                     root["manualCaptions"] as JsonObject??
                     (JsonObject)(root["manualCaptions"]=new JsonObject()));
