@@ -211,7 +211,7 @@ public static class ScreenshotPngExporter
                 token.ThrowIfCancellationRequested();
                 using var data = rotated.Encode(SKEncodedImageFormat.Png, 100)
                     ?? throw new IOException("The rotated PNG could not be encoded.");
-                return (data.ToArray(), original.Width, original.Height);
+                return (data.ToArray(), rotated.Width, rotated.Height);
             }
         }, token).ConfigureAwait(false);
     }
