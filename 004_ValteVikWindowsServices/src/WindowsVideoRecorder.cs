@@ -332,7 +332,15 @@ public sealed partial class WindowsVideoRecorder : IDisposable
                 var cameraToFinalize = _cameraRecording;
                 if (cameraToFinalize is not null)
                 {
-                    await cameraToFinalize.FinalizeAsync(CancellationToken.None);
+                    try
+                    {
+                        await cameraToFinalize.FinalizeAsync(CancellationToken.None);
+                    }
+                    catch (Exception cameraError)
+                    {
+                        Trace.TraceWarning("Could not finalize the failed camera recording: {0}",
+                            cameraError.Message);
+                    }
                 }
                 ReleaseRecorder();
                 _ = completion.Task.Exception;
