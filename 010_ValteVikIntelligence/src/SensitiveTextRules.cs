@@ -53,8 +53,8 @@ public static class SensitiveTextRules
             // Variable-length card/secret patterns have defensive timeouts. Keep detections already
             // made.
         }
-        // A range overlapping the last kept one is dropped, not merged. [0,10) and [5,20) keep
-        // only [0,10). On equal starts, the stable sort keeps the earlier pattern's range.
+        // A range overlapping the last kept one is merged into it. [0,10) and [5,20) become
+        // [0,20). On equal starts, the ranges are merged the same way.
         return ranges
             .OrderBy(range => range.Start)
             .Aggregate(new List<TextRange>(), (merged, range) =>
@@ -64,6 +64,7 @@ public static class SensitiveTextRules
                     merged.Add(range);
                     return merged;
                 }
+                merged[merged.Count - 1] = merged[^1] with { End = Math.Max(merged[^1].End, range.End) };
                 return merged;
             });
     }

@@ -25,4 +25,15 @@ public class LocalDocumentPlannerTests
         Assert.Equal("Notepad · Untitled", plan.Session.Name);
         Assert.Equal(IntelligenceSource.Deterministic, plan.Session.NameIntelligenceSource);
     }
+
+    [Fact]
+    public void LabelledCardNumberIsMaskedToItsLastDigits()
+    {
+        // The account label's value ends at the first space, but the card number goes on.
+        var words = new[] { "Account:", "4111", "1111", "1111", "1111" }
+            .Select((text, index) => new SensitiveOcrWord(text, new LogicalRect(10 + 50 * index, 10, 40, 20))).ToArray();
+        var regions = SensitiveContentDetector.FindRegions(
+            [new SensitiveOcrLine("Account: 4111 1111 1111 1111", words)], 400, 100);
+        Assert.Contains(regions, region => region.X <= 60 && region.X + region.Width >= 250);
+    }
 }
