@@ -35,8 +35,8 @@ namespace SOLVARIO.Outputs.Job
 
         /// <summary>
         /// JobStateChanged is raised on every call, even when the state does not change. Started is
-        /// raised only when a state ordered after Cancelled is entered while the job is not in
-        /// progress.
+        /// raised only when a state past NotStarted, other than Cancelled, Completed or Failed, is
+        /// entered while the job is not in progress.
         /// </summary>
         protected void ChangeJobState(OutputJobState jobState, string jobStateMsg = null)
         {
@@ -60,7 +60,7 @@ namespace SOLVARIO.Outputs.Job
                     RaiseJobStateChanged();
                     RaiseFailed();
                 }
-                else if (JobState > OutputJobState.Cancelled && !IsInProgress)
+                else if (JobState > OutputJobState.NotStarted && JobState != OutputJobState.Cancelled && !IsInProgress)
                 {
                     IsInProgress = true;
                     RaiseJobStateChanged();
