@@ -66,6 +66,9 @@ namespace SOLVARIO.Outputs.Local.Html {
             // The assets folder is placed next to the output file, so "Guide.html" gets
             // "Guide_Assets" beside it.
             DirectoryExtensions.Copy(exported.AssetsDir, assetsSubFolder, true);
+            var assetsFolderName = Path.GetFileName(assetsSubFolder);
+            additionalFiles.AddRange(Directory.GetFiles(assetsSubFolder, "*", SearchOption.AllDirectories)
+                .Select(f => Path.Combine(assetsFolderName, f.Substring(assetsSubFolder.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar))));
 
             // Overwrites any existing output file.
             File.Copy(templatePath, _properties.OutputFilePath, true);

@@ -136,8 +136,10 @@ namespace SOLVARIO.Outputs.Local.Xml
             // export folder that is copied next.
             File.Delete(tempFilePath);
 
-            // This list is never filled, so this result reports no additional files.
-            List<string> resultFiles = new List<string>();
+            // The result lists every exported item except the main file, which the result holds
+            // separately.
+            List<string> resultFiles = DirectoryExtensions.GetListOfFoldersAndFiles(_exportFolderPath).ToList();
+            resultFiles.Remove(outputFileName);
             // Copies the whole export folder, including the transformed file and assets, into the
             // output directory, overwriting existing files.
             DirectoryExtensions.Copy(_exportFolderPath, outputFileDir, true);
@@ -368,7 +370,8 @@ namespace SOLVARIO.Outputs.Local.Xml
 
             TryCancel();
 
-            var resultFiles = new List<string>();
+            var resultFiles = DirectoryExtensions.GetListOfFoldersAndFiles(_exportFolderPath).ToList();
+            resultFiles.Remove(outputFileName);
 
             DirectoryExtensions.Copy(_exportFolderPath, outputFileDir, true);
             return new XmlExportResult(output, outputFileDir, outputFileName, resultFiles.ToArray());
