@@ -274,7 +274,11 @@ namespace SOLVARIO.Outputs.Local.Pdf {
                 if (step.Media is ExportArticleMediaImage) {
                     ExportArticleMediaImage image = step.Media as ExportArticleMediaImage;
                     string name = Path.GetFileName(image.FileName);
-                    // File.Copy without overwrite throws if two step images share a file name.
+                    // A name already taken in the images folder gets a random prefix, so step
+                    // images that share a file name do not clash.
+                    if (File.Exists(Path.Combine(_exportFolderPath, "images", name))) {
+                        name = Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + "_" + name;
+                    }
                     imagePath = Path.Combine(_exportFolderPath, "images", name);
                     File.Copy(image.FileName, imagePath);
                     // The model holds the path relative to the export folder, so it resolves
@@ -367,9 +371,13 @@ namespace SOLVARIO.Outputs.Local.Pdf {
                     return;
                 }
                 foreach (var sourcePath in source) {
-                    // Each entry is handled as a folder; an entry that is not an existing folder
-                    // only creates an empty folder of that name.
-                    copy(sourcePath, Path.Combine(destination1, Path.GetFileName(sourcePath)));
+                    // A file entry is copied as a file; any other entry is handled as a folder,
+                    // and one that is not an existing folder only creates an empty folder of that name.
+                    if (File.Exists(sourcePath)) {
+                        File.Copy(sourcePath, Path.Combine(destination1, Path.GetFileName(sourcePath)), true);
+                    } else {
+                        copy(sourcePath, Path.Combine(destination1, Path.GetFileName(sourcePath)));
+                    }
                 }
             });
             if (Mode == DocumentExportMode.Article) {

@@ -401,7 +401,10 @@ namespace SOLVARIO.Outputs.Local.Xml
                 foreach (var fileName in source)
                 {
                     // Each asset keeps its own name under the destination folder.
-                    copy.Invoke(fileName, Path.Combine(destination1, Path.GetFileName(fileName)));
+                    if (File.Exists(fileName))
+                        File.Copy(fileName, Path.Combine(destination1, Path.GetFileName(fileName)), true);
+                    else
+                        copy.Invoke(fileName, Path.Combine(destination1, Path.GetFileName(fileName)));
                 }
             });
 
