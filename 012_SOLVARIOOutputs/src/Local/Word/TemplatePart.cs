@@ -173,12 +173,14 @@ namespace SOLVARIO.Outputs.Local.Word
 
         public void FeedContent(string placeholderName, OpenXmlElement[] elementsToInsert)
         {
-            foreach (var textPart in Parts)
+            foreach (var textPart in Parts.ToArray())
             {
                 // Every part is searched, but only the first match within each part is replaced.
                 var elementToFeed = CreateCorrectPlaceholder(textPart, placeholderName);
                 if (elementToFeed != null)
                 {
+                    // Each part receives its own copy, since an element can sit in only one tree.
+                    var toInsert = elementsToInsert.Select(e => e.CloneNode(true)).ToArray();
                     try
                     {
                         // The placeholder sits either directly in a paragraph or inside a run
@@ -187,22 +189,22 @@ namespace SOLVARIO.Outputs.Local.Word
 
                         //En caso del que el padre sea un paragraph, nos queremos asegurar que quede bien
                         // así que si sólo se inserta un párrafo, intentamos asignarle el formato.
-                        if (elementsToInsert.Length == 1 && elementsToInsert[0] is Paragraph)
+                        if (toInsert.Length == 1 && toInsert[0] is Paragraph)
                         {
                             if (elementToFeed.Parent is Run)
                             {
                                 elementToFeed = elementToFeed.Parent;
                             }
 
-                            var cpy = (elementsToInsert[0] as Paragraph).ChildElements
+                            var cpy = (toInsert[0] as Paragraph).ChildElements
                                 .Where(ce => !(ce is ParagraphProperties))
                                 .ToArray();
-                            elementsToInsert[0].RemoveAllChildren();
-                            elementsToInsert = cpy;
+                            toInsert[0].RemoveAllChildren();
+                            toInsert = cpy;
                         }
-                        else if (elementsToInsert.All(e => e is Paragraph) && par != null && par.ParagraphProperties != null)
+                        else if (toInsert.All(e => e is Paragraph) && par != null && par.ParagraphProperties != null)
                         {
-                            foreach (var item in elementsToInsert.OfType<Paragraph>())
+                            foreach (var item in toInsert.OfType<Paragraph>())
                             {
                                 item.ParagraphProperties = (ParagraphProperties)par.ParagraphProperties.CloneNode(true);
                             }
@@ -211,9 +213,21 @@ namespace SOLVARIO.Outputs.Local.Word
 
                         var toBeRemoved = elementToFeed;
 
+                        // Paragraphs cannot sit inside a run, so they follow the host paragraph;
+                        // a host paragraph that is itself a part gets them as the next parts.
+                        if (toInsert.All(e => e is Paragraph) && elementToFeed.Parent is Run && par != null)
+                        {
+                            if (par.Parent == null)
+                            {
+                                Parts.InsertRange(Parts.IndexOf(textPart) + 1, toInsert.Cast<OpenXmlCompositeElement>());
+                                toInsert = new OpenXmlElement[0];
+                            }
+                            elementToFeed = par;
+                        }
+
                         // Each element goes after the previous one to keep source order; the
                         // placeholder is removed only afterwards because it is the anchor.
-                        foreach (var element in elementsToInsert)
+                        foreach (var element in toInsert)
                         {
                             elementToFeed.InsertAfterSelf(element);
                             elementToFeed = element;
@@ -282,6 +296,7 @@ namespace SOLVARIO.Outputs.Local.Word
                 if (txtElement.InnerText.Contains("{"))
                 {
                     match = true;
+                    txtElements.Clear();
                     txtElements.Add(txtElement);
                 }
                 else if (match)
