@@ -80,7 +80,7 @@ namespace SOLVARIO.Outputs.Local.Word
 
             // The file is opened for reading and closed once its bytes are copied into the
             // package.
-            using (FileStream stream = new FileStream(fileName, FileMode.Open))
+            using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 imagePart.FeedData(stream);
             }
