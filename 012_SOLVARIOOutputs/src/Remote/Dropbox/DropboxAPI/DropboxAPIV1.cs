@@ -99,7 +99,7 @@ namespace SOLVARIO.Outputs.Remote.Dropbox.DropboxAPI
             // The upload path and file name are combined with the account root. An empty upload
             // path leaves just the root plus the file name.
             string serverFile = Path.Combine(request.UploadPath, request.FileName);
-            string remotePath = Path.Combine(_config.Account.RootUploadPath, serverFile);
+            string remotePath = Path.Combine(_config.Account.RootUploadPath, serverFile).Replace('\\', '/');
 
             return MakeRequest(api =>
             {
@@ -123,8 +123,8 @@ namespace SOLVARIO.Outputs.Remote.Dropbox.DropboxAPI
         {
             return MakeRequest(api =>
             {
-                // Lists the top level of the "dropbox" root.
-                return api.GetMetadataAsync("dropbox", new MetadataParameters()).ContinueWith(t =>
+                // Lists the top level of the root.
+                return api.GetMetadataAsync("", new MetadataParameters()).ContinueWith(t =>
                 {
                     return new GetContentResponse(Map(t.Result));
                 });
