@@ -132,7 +132,7 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
 
                     string content = 
                         string.Format("<resource>\r\n<name>{0}</name>\r\n<mime-type>{1}</mime-type>\r\n</resource>",
-                        newResource.Name,
+                        System.Security.SecurityElement.Escape(newResource.Name),
                         newResource.MimeType);
 
                     // The same rule applies here. The branch is replaced first, then the endpoint
@@ -260,7 +260,7 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
 
                 string content =
                     string.Format("<folder>\r\n<name>{0}</name>\r\n</folder>",
-                    newContainer.Name);
+                    System.Security.SecurityElement.Escape(newContainer.Name));
 
                 // The branch is substituted before formatting, as for resources. The parent must
                 // already exist on the server, because its Id goes into the URL.
