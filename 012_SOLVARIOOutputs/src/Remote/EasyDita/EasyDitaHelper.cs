@@ -6,15 +6,15 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
     public static class EasyDitaHelper
     {
         /// <summary>
-        /// The pattern matches runs of characters other than word characters and hyphens; because
-        /// of the "*" it also matches empty text.
+        /// The pattern matches runs of characters other than word characters and hyphens; it
+        /// needs at least one such character to match.
         /// </summary>
-        private static Regex _nameRegex = new Regex(@"[^\w-]*");
+        private static Regex _nameRegex = new Regex(@"[^\w-]+");
 
 
         public static bool IsNameValid(string name) {
-            // With the "*" pattern, IsMatch returns true for any input, including an empty one.
-            return _nameRegex.IsMatch(name);
+            // A name is valid when it contains no character other than word characters and hyphens.
+            return !_nameRegex.IsMatch(name);
         }
 
         public static string ToValidName(string name)
