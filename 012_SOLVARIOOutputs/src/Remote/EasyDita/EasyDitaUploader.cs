@@ -215,9 +215,10 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
                                                                     RepositoryResource resource1 = t.Result;
                                                                     provider.UploadAsync(resource1, File.ReadAllBytes(Path.Combine(imageRootDir, step.Image.RelativePath)), _cancellationToken.Token).Wait(_cancellationToken.Token);
 
-                                                                    // Unlike the V2 path, backslashes are left as they
-                                                                    // are here.
+                                                                    // As in the V2 path, backslashes are turned into
+                                                                    // forward slashes here.
                                                                     step.Image.RelativePath = resource1.GetPathRelativeTo(resource);
+                                                                    step.Image.RelativePath = step.Image.RelativePath.Replace("\\", "/");
 
                                                                     return resource1; 
                                                                 });
@@ -272,6 +273,11 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
                 assetsContainer = provider.CreateAsync(assetsContainer, _cancellationToken.Token).Result;
             }
 
+            if (!resource.Exists)
+            {
+                resource = provider.CreateAsync(resource, _cancellationToken.Token).Result;
+            }
+
             RepositoryContainer docAssetsContainer = BuildDirectoryTreeAsync(assetsContainer, doc.AssetsDir.GetDirectoryStructure(), true).Result;
             // The freshly rebuilt assets folder is deleted outright, so nothing from an earlier
             // publish is left under it.
@@ -309,7 +315,7 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
                     fn = GetUniqueName(fn, chapterDC, null, true);
 
                     chapterResource = new RepositoryResource(fn, "application/xml", chapterDC);
-                    provider.CreateAsync(chapterResource, _cancellationToken.Token).Wait(_cancellationToken.Token);
+                    chapterResource = provider.CreateAsync(chapterResource, _cancellationToken.Token).Result;
 
                     resources.Add(chapter.Id, chapterResource);
                 }
