@@ -9,7 +9,7 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
         /// The name is passed as both Id and Name, so a repository always counts as existing.
         /// </summary>
         public Repository(string name) :
-            this(null, name, null)
+            this(name, name, null)
         {
         }
 
