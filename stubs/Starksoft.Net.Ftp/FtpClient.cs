@@ -61,8 +61,13 @@ namespace Starksoft.Net.Ftp
 
         public FtpItemCollection GetDirList()
         {
+            return GetDirList(_directory);
+        }
+
+        public FtpItemCollection GetDirList(string path)
+        {
             var items = new FtpItemCollection();
-            using (var response = Send(WebRequestMethods.Ftp.ListDirectory, _directory))
+            using (var response = Send(WebRequestMethods.Ftp.ListDirectory, Resolve(path).TrimEnd('/') + "/"))
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 string line;

@@ -42,10 +42,11 @@ namespace SOLVARIO.Outputs.Remote.FTP
             var pathToFile = Path.GetDirectoryName(filePath);
             if (!string.IsNullOrEmpty(pathToFile))
             {
-                // Listing is taken from the current directory, which SetupApi set to
-                // BaseDirectory.
-                var dirs = _client.GetDirList();
-                if (!dirs.ContainsName(pathToFile))
+                // Listing is taken from the folder's parent, relative to the current directory,
+                // which SetupApi set to BaseDirectory.
+                var parentDir = Path.GetDirectoryName(pathToFile);
+                var dirs = string.IsNullOrEmpty(parentDir) ? _client.GetDirList() : _client.GetDirList(parentDir);
+                if (!dirs.ContainsName(Path.GetFileName(pathToFile)))
                 {
                     _client.MakeDirectory(pathToFile);
                 }
