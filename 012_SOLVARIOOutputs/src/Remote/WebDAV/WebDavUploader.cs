@@ -35,7 +35,8 @@ namespace SOLVARIO.Outputs.Remote.WebDAV
 
             _client.Upload(fullPath, filePath);
 
-            return string.Format("http://{0}/{1}", _account.Server, filePath);
+            var basePath = (_account.BasePath ?? string.Empty).Trim('/');
+            return string.Format("http://{0}/{1}", _account.Server, string.IsNullOrEmpty(basePath) ? filePath : basePath + "/" + filePath);
         }
 
         /// <summary>
