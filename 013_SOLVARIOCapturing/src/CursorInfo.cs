@@ -30,6 +30,9 @@ namespace SOLVARIO.Capturing
         }
 
         #region Static
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         public static Point GetCursorPosition(Rect relativeTo)
         {
             var position = System.Windows.Forms.Cursor.Position.ToWpf();
@@ -66,6 +69,8 @@ namespace SOLVARIO.Capturing
                     if (cursorInfo.flags != 1) return null;
 
                     var cursorHandle = NativeMethods.CopyIcon(cursorInfo.hCursor);
+                    try
+                    {
                     IconInfo iconInfo;
                     if (NativeMethods.GetIconInfo(cursorHandle, out iconInfo))
                     {
@@ -91,6 +96,12 @@ namespace SOLVARIO.Capturing
                                 }
                             }
                         }
+                    }
+                    }
+                    finally
+                    {
+                        // The copied icon handle is not owned by the Icon wrapper.
+                        DestroyIcon(cursorHandle);
                     }
                 }
             }
