@@ -76,7 +76,7 @@ namespace SOLVARIO.Capturing
                     Cleanup();
                     _captureType = captureType;
                     _config = config;
-                    if (!IsPaused)
+                    if (!IsPaused && !IsPausedManually)
                         SetupRecording();
                     return;
                 }
@@ -124,7 +124,7 @@ namespace SOLVARIO.Capturing
 
         public void Resume()
         {
-            if (Recording)
+            if (Recording && IsPaused)
             {
                 IsPaused = false;
                 InternalResume();
