@@ -1116,9 +1116,10 @@ namespace BelreVia.Metro
                     Templates = new ObservableCollection<TemplateViewModel>(
                         templates.Select(t => { return t.ToViewModel(); }));
                 }
-                // The template is restored by display name, so a name saved before the " - (Word)"
-                // style suffix was added will not match, and the first template is used instead.
-                var selectedTemplate = Templates.FirstOrDefault(q => q.Name == lastTemplateName)
+                // The template is restored by its saved plain name, matched to the listed entry by
+                // id so a " - (Word)" style suffix does not matter; otherwise the first is used.
+                var lastTemplate = templates.FirstOrDefault(t => t.Name == lastTemplateName);
+                var selectedTemplate = (lastTemplate == null ? null : Templates.FirstOrDefault(q => q.Id == lastTemplate.Id))
                                        ?? Templates.FirstOrDefault();
 
 
