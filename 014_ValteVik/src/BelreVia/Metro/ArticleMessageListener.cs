@@ -232,7 +232,7 @@ namespace BelreVia.Metro
 
                     // Drawings move by the negated region origin. A crop starting at (40,30) moves
                     // every drawing by (-40,-30) so it keeps its place in the image.
-                    DocArticleMessages.RePositionDrawingsMessage rm = new DocArticleMessages.RePositionDrawingsMessage(stepId, drawings, -e.CroppingRegion.X, -e.CroppingRegion.Y);
+                    DocArticleMessages.RePositionDrawingsMessage rm = new DocArticleMessages.RePositionDrawingsMessage(stepId, drawings, -region.X, -region.Y);
                     RePositionDrawings(rm);
                 }
                 finally
