@@ -506,7 +506,7 @@ namespace BelreVia.Metro
 			var isFirst = sections.IndexOf(groupItem) == 0;
 			var isLast = sections.IndexOf(groupItem) == (sections.Count - 1);
 			// A section counts as empty when no step in Article.Steps carries its Id.
-			var isEmpty = steps.Count(s => s.Section.Id.Equals(groupItem.Id)) == 0;
+			var isEmpty = steps.Count(s => s.Section != null && s.Section.Id.Equals(groupItem.Id)) == 0;
 			var isOnly = sections.Count == 1;
 
 			// Remove Section is disabled only for the first section when it has steps and is not
