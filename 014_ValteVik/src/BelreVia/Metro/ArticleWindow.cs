@@ -65,25 +65,28 @@ namespace BelreVia.Metro {
 			}
 			w.LocationChanged += (sender, args) => {
 				var articleWindow = CoreGlobal.AppData.Options.UI.ArticleWindow;
-				if (w.WindowState == WindowState.Normal) {
+				if (articleWindow != null && w.WindowState == WindowState.Normal) {
 					articleWindow.Location = UIMediaTransformer.ToMedia(new System.Windows.Point(w.Left, w.Top));
 				}
 			};
 			w.SizeChanged += (sender, args) => {
 				var articleWindow = CoreGlobal.AppData.Options.UI.ArticleWindow;
-				if (w.WindowState == WindowState.Normal) {
+				if (articleWindow != null && w.WindowState == WindowState.Normal) {
 					articleWindow.Size = UIMediaTransformer.ToMedia(args.NewSize);
 				}
 			};
 			w.StateChanged += (sender, args) => {
 				var articleWindow = CoreGlobal.AppData.Options.UI.ArticleWindow;
-				if (w.WindowState != WindowState.Minimized) {
+				if (articleWindow != null && w.WindowState != WindowState.Minimized) {
 					articleWindow.WindowState = w.WindowState;
 				}
 			};
 			// load location in loaded event (using top & left when not loaded, will overwrite actual location with defaults)
 			w.Loaded += (sender, args) => {
 				var articleWindow = CoreGlobal.AppData.Options.UI.ArticleWindow;
+				if (articleWindow == null) {
+					return;
+				}
 				if (articleWindow.Location != null) {
 					var p = new System.Windows.Point(articleWindow.Location.Value.X, articleWindow.Location.Value.Y);
 					if (PdScreen.AllScreens().Any(s => s.WorkingArea.Contains(p))) {
