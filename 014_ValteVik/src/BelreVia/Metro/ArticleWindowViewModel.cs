@@ -219,8 +219,12 @@ namespace BelreVia.Metro {
 			Task.Factory.StartNew(() => PdFile.Open(this._path) as DocumentArticle).ContinueWith(t => {
 				if (!t.IsFaulted) {
 					// If the opened file is not a DocumentArticle, the cast yields null and
-					// ToViewModel receives null.
+					// the open error is shown.
 					var article = t.Result;
+					if (article == null) {
+						PDMessageBox.Error("Error", "Cannot open article file. It might be corrupted.");
+						return;
+					}
 					this.Document = article.ToViewModel();
 					var files = Directory.GetFiles(Path.GetDirectoryName(this.Document.OriginalFilePath), string.Format("*{0}",PdFileConstants.Manual.CurrentExt));
 					// A manual path is set only when exactly one file with the manual extension
