@@ -14,7 +14,7 @@ namespace BelreVia.Metro.Behaviors
     public class FormatTextFontFamilyBehavior : Behavior<RichTextBox>
     {
         public static readonly DependencyProperty FontFamilyProperty =
-          DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(FormatTextFontSizeBehavior),
+          DependencyProperty.Register("FontFamily", typeof(FontFamily), typeof(FormatTextFontFamilyBehavior),
           new PropertyMetadata( /*DefaultValue*/null,
               delegate(DependencyObject d, DependencyPropertyChangedEventArgs e)
               {
@@ -84,7 +84,7 @@ namespace BelreVia.Metro.Behaviors
         {
             var selection = _target.Selection;
             // A bare caret is left untouched; the font is applied only to selected text.
-            if (selection.Text.Length != 0)
+            if (selection.Text.Length != 0 && fontFamily != null)
             {
                 selection.ApplyPropertyValue(TextElement.FontFamilyProperty, fontFamily);
             }
