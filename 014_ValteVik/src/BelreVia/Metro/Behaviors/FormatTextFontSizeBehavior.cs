@@ -61,7 +61,7 @@ namespace BelreVia.Metro.Behaviors
         private void OnFontSizeChanged(double fontSize)
         {
             var newValue = fontSize as double?;
-            if (newValue != null)
+            if (newValue != null && _target != null)
             {
                 ApplyFontSize(newValue.Value);
             }

@@ -40,6 +40,7 @@ namespace BelreVia.Metro.Behaviors
 
         private void OnScaleChanged(double oldValue, double newValue)
         {
+            if (Target == null) {return;}
             DoScale();
         }
 
