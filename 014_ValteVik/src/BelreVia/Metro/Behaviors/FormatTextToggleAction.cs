@@ -22,11 +22,12 @@ namespace BelreVia.Metro.Behaviors
 
         protected override void OnAttached()
         {
+            base.OnAttached();
             // Expects a ToggleButton here, because UpdateButton writes its IsChecked.
             _toggleButton = AssociatedObject as ToggleButton;
             // The target may not be resolved when this attaches; OnTargetChanged subscribes once
-            // it is.
-            if (TargetObject == null)
+            // it is, or has already done so during base.OnAttached.
+            if (TargetObject == null || _target != null)
             {
                 return;
             }
@@ -59,8 +60,11 @@ namespace BelreVia.Metro.Behaviors
 
         protected override void OnDetaching()
         {
-            _target.SelectionChanged -= OnSelectionChanged;
-            _target.TextChanged -= OnTextChanged;
+            if (_target != null)
+            {
+                _target.SelectionChanged -= OnSelectionChanged;
+                _target.TextChanged -= OnTextChanged;
+            }
             _target = null;
             _toggleButton = null;
         }
