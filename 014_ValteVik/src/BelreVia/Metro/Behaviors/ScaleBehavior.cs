@@ -31,6 +31,7 @@ namespace BelreVia.Metro.Behaviors
 
         private void OnSizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (e.NewSize.Width == Target.Width && e.NewSize.Height == Target.Height) {return;}
             DoScale();
         }
 
@@ -46,15 +47,15 @@ namespace BelreVia.Metro.Behaviors
 
         protected void DoScale()
         {
-            // The handler is removed while Width and Height are set, so the resize this causes
-            // does not call DoScale again.
+            // The handler is removed while Width and Height are set, and OnSizeChanged skips the
+            // resize this causes, so it does not call DoScale again.
             Target.SizeChanged -= OnSizeChanged;
 
             var width = Target.DesiredSize.Width;
             var height = Target.DesiredSize.Height;
 
             // A zero size (not yet measured) or a Scale of 0 skips scaling.
-            if ( width == 0 || height == 0 || Scale == 0 ) {return;}
+            if ( width == 0 || height == 0 || Scale == 0 ) { Target.SizeChanged += OnSizeChanged; return; }
 
             // Scale is a percentage: 150 with a desired size of 200x100 gives 300x150.
             var scale = Scale/100;
