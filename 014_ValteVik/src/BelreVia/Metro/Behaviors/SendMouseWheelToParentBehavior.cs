@@ -26,8 +26,8 @@ namespace BelreVia.Metro.Behaviors
         private static void OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
             var control = (Control)sender;
-            // A new MouseWheel event is raised on the parent; the original preview event is left
-            // unhandled.
+            // A new MouseWheel event is raised on the parent; the original preview event is marked
+            // handled when it is forwarded.
             var args = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta)
             {
                 RoutedEvent = UIElement.MouseWheelEvent,
@@ -39,6 +39,7 @@ namespace BelreVia.Metro.Behaviors
 
             if ( parent != null )
             {
+                e.Handled = true;
                 parent.RaiseEvent(args);                
             }
         }
