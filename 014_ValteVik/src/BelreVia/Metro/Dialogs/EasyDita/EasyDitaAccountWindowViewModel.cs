@@ -124,10 +124,15 @@ namespace BelreVia.Metro.Dialogs.EasyDita
             }
 
             var newAccount = false;
-            // An existing account is overwritten before the connection test, so a failed test
-            // leaves the edited values on the shared instance without announcing them.
+            string oldName = null, oldLogin = null, oldPassword = null, oldEndpoint = null;
+            // An existing account is overwritten before the connection test; its previous values
+            // are kept so that a failed test can put them back.
             if (_account != null)
             {
+                oldName = _account.Name;
+                oldLogin = _account.Login;
+                oldPassword = _account.Password;
+                oldEndpoint = _account.Endpoint;
                 _account.Name = options.Name;
                 _account.Login = options.Login;
                 _account.Password = options.Password;
@@ -151,6 +156,7 @@ namespace BelreVia.Metro.Dialogs.EasyDita
                     // Resetting the account keeps a retry in add mode instead of editing an
                     // account that was never published.
                     if (newAccount) _account = null;
+                    else { _account.Name = oldName; _account.Login = oldLogin; _account.Password = oldPassword; _account.Endpoint = oldEndpoint; }
                     return;
                 } 
             }
@@ -158,6 +164,7 @@ namespace BelreVia.Metro.Dialogs.EasyDita
             {
                 PDMessageBox.Error("ValteVik", "Unable to connect to EasyDITA. Please check credentials and host name.");
                 if (newAccount) _account = null;
+                else { _account.Name = oldName; _account.Login = oldLogin; _account.Password = oldPassword; _account.Endpoint = oldEndpoint; }
                 return;
             }
 
