@@ -124,6 +124,7 @@ namespace BelreVia.Metro.Dialogs.Confluence
                             // On failure the placeholder is removed too, leaving the node empty
                             // instead of stuck on loading.
                             Children.Clear();
+                            PDLog.Error(t.Exception);
                         }
                     }, TaskScheduler.FromCurrentSynchronizationContext());
             }

@@ -101,6 +101,7 @@ namespace BelreVia.Metro.Dialogs.EasyDita
                         // On failure the placeholder is removed too, leaving the node with no
                         // children.
                         Children.Clear();
+                        PDLog.Error(t.Exception);
                     }
                 }, TaskScheduler.FromCurrentSynchronizationContext());
             }
