@@ -162,7 +162,12 @@ namespace BelreVia.Metro.Dialogs.GenericBrowseDialogs
                 if (_selectionIndex == _selectionIdPathStack.Length - 1)
                     this.IsSelected = true;
                 else
+                {
+                    bool childrenLoaded = !HasDummyChild;
                     this.IsExpanded = true;
+                    if (childrenLoaded)
+                        this.OnChildrenLoaded();
+                }
 
                 return true;
             }
