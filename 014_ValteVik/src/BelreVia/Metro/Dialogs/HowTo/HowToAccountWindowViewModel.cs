@@ -118,10 +118,14 @@ namespace BelreVia.Metro.Dialogs.HowTo
 
 
 			bool isNew = false;
+			string oldName = null, oldLogin = null, oldPassword = null;
 			// An existing account is changed in place before the connection check, so a failed
-			// check leaves the new values on it.
+			// check restores its previous values.
 			if (_account != null)
 			{
+				oldName = _account.Name;
+				oldLogin = _account.Login;
+				oldPassword = _account.Password;
 				_account.Name = options.Name;
 				_account.Login = options.Login;
 				_account.Password = options.Password;
@@ -149,6 +153,8 @@ namespace BelreVia.Metro.Dialogs.HowTo
 					// fresh one with a new id.
 					if (isNew)
 						_account = null;
+					else
+						RestoreAccount(oldName, oldLogin, oldPassword);
 					return;
 				}
 			}
@@ -158,6 +164,8 @@ namespace BelreVia.Metro.Dialogs.HowTo
 					"Unable to connect to Professional-How-To. Please check credentials and server url.");
 				if (isNew)
 					_account = null;
+				else
+					RestoreAccount(oldName, oldLogin, oldPassword);
 				return;
 			}
 
@@ -169,6 +177,13 @@ namespace BelreVia.Metro.Dialogs.HowTo
 				_messenger.Publish(new UserActionMsg.WorkspaceAccountChangedMessage(_account.Id));
 
 			Window.Close();
+		}
+
+		private void RestoreAccount(string name, string login, string password)
+		{
+			_account.Name = name;
+			_account.Login = login;
+			_account.Password = password;
 		}
 
 
