@@ -113,11 +113,16 @@ namespace BelreVia.Metro.Dialogs.Confluence
             }
 
             bool isNew = false;
+            string oldName = null, oldLogin = null, oldPassword = null, oldEndpoint = null;
 
-            // An existing account is changed in place before the connection test, so a failed test
-            // still leaves the new values on that object.
+            // An existing account is changed in place before the connection test, and a failed test
+            // puts its previous values back.
             if (this._account != null)
             {
+                oldName = _account.Name;
+                oldLogin = _account.Login;
+                oldPassword = _account.Password;
+                oldEndpoint = _account.Endpoint;
                 _account.Name = options.Name;
                 _account.Login = options.Login;
                 _account.Password = options.Password;
@@ -139,6 +144,8 @@ namespace BelreVia.Metro.Dialogs.Confluence
                     // with a new Guid.
                     if (isNew)
                         this._account = null;
+                    else
+                        RestoreAccount(oldName, oldLogin, oldPassword, oldEndpoint);
 
                     return;
                 }
@@ -158,6 +165,8 @@ namespace BelreVia.Metro.Dialogs.Confluence
 
                 if (isNew)
                     this._account = null;
+                else
+                    RestoreAccount(oldName, oldLogin, oldPassword, oldEndpoint);
 
                 return;
             }
@@ -168,6 +177,8 @@ namespace BelreVia.Metro.Dialogs.Confluence
 
                 if (isNew)
                     this._account = null;
+                else
+                    RestoreAccount(oldName, oldLogin, oldPassword, oldEndpoint);
 
                 return;
             }
@@ -182,6 +193,14 @@ namespace BelreVia.Metro.Dialogs.Confluence
             }
 
             Window.Close();
+        }
+
+        private void RestoreAccount(string name, string login, string password, string endpoint)
+        {
+            _account.Name = name;
+            _account.Login = login;
+            _account.Password = password;
+            _account.Endpoint = endpoint;
         }
 
         protected override void InitializeDesignTime()

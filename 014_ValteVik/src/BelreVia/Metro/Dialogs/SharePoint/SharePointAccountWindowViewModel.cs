@@ -144,10 +144,15 @@ namespace BelreVia.Metro.Dialogs.SharePoint
             }
 
             var needToPublish = false;
-            // Edits are applied to the existing account before authentication, so they stay on it
-            // even if authentication then fails.
+            string oldName = null, oldLogin = null, oldPassword = null, oldEndpoint = null;
+            // Edits are applied to the existing account before authentication, and the previous
+            // values are put back if authentication then fails.
             if (_account != null)
             {
+                oldName = _account.Name;
+                oldLogin = _account.Login;
+                oldPassword = _account.Password;
+                oldEndpoint = _account.Endpoint;
                 _account.Name = options.Name;
                 _account.Login = options.Login;
                 _account.Password = options.Password;
@@ -177,6 +182,8 @@ namespace BelreVia.Metro.Dialogs.SharePoint
                     // Drop the unsaved new account so a retry creates one with a fresh id.
                     if (needToPublish)
                         _account = null;
+                    else
+                        RestoreAccount(oldName, oldLogin, oldPassword, oldEndpoint);
                     return;
                 }
             }
@@ -189,6 +196,8 @@ namespace BelreVia.Metro.Dialogs.SharePoint
                     "Unable to connect to SharePoint. Please check credentials and host name.");
                 if (needToPublish)
                     _account = null;
+                else
+                    RestoreAccount(oldName, oldLogin, oldPassword, oldEndpoint);
                 return;
             }
 
@@ -198,6 +207,14 @@ namespace BelreVia.Metro.Dialogs.SharePoint
                 _messenger.Publish(new UserActionMsg.WorkspaceAccountChangedMessage(_account.Id));
 
             Window.Close();
+        }
+
+        private void RestoreAccount(string name, string login, string password, string endpoint)
+        {
+            _account.Name = name;
+            _account.Login = login;
+            _account.Password = password;
+            _account.Endpoint = endpoint;
         }
 
         protected override void InitializeDesignTime()
