@@ -19,13 +19,17 @@ namespace BelreVia.Metro.Dialogs.SharePoint
 			while (clientObject != null)
 			{
 				list.Add(clientObject);
-				// An object that is neither a folder nor a list is added and then checked again
-				// unchanged, so this loop does not end for it.
+				// An object that is neither a folder nor a list is added and then
+				// ends the chain.
 				if (clientObject is Folder)
 				{
 					clientObject = ((Folder) clientObject).ParentFolder;
 				}
 				else if (clientObject is List)
+				{
+					clientObject = null;
+				}
+				else
 				{
 					clientObject = null;
 				}
@@ -49,6 +53,10 @@ namespace BelreVia.Metro.Dialogs.SharePoint
 				{
 					name = ((Folder) element).Name;
 					element = ((Folder) element).ParentFolder;
+				}
+				else
+				{
+					element = null;
 				}
 				// Each name is prepended, so a folder "B" under folder "A" under list "Docs"
 				// yields "Docs\A\B\" before the leading separator.
