@@ -139,9 +139,14 @@ namespace BelreVia.Metro.Dialogs.WordPress
             var needToPublish = false;
 
             // An edited account is changed in place before the connection test, so a failed test
-            // leaves the new values on it even though nothing is published.
+            // puts its previous values back and nothing is published.
+            string oldName = null, oldLogin = null, oldPassword = null, oldEndpoint = null;
             if (_account != null)
             {
+                oldName = _account.Name;
+                oldLogin = _account.Login;
+                oldPassword = _account.Password;
+                oldEndpoint = _account.Endpoint;
                 _account.Name = options.Name;
                 _account.Login = options.Login;
                 _account.Password = options.Password;
@@ -170,6 +175,8 @@ namespace BelreVia.Metro.Dialogs.WordPress
                     // fresh one with a new id.
                     if (needToPublish)
                         _account = null;
+                    else
+                        RestoreAccount(oldName, oldLogin, oldPassword, oldEndpoint);
                     return;
                 }
             }
@@ -179,6 +186,8 @@ namespace BelreVia.Metro.Dialogs.WordPress
                     "Unable to connect to WordPress. Please check credentials and server url.");
                 if (needToPublish)
                     _account = null;
+                else
+                    RestoreAccount(oldName, oldLogin, oldPassword, oldEndpoint);
                 return;
             }
 
@@ -190,6 +199,14 @@ namespace BelreVia.Metro.Dialogs.WordPress
                 _messenger.Publish(new UserActionMsg.WorkspaceAccountChangedMessage(_account.Id));
             
             Window.Close();
+        }
+
+        private void RestoreAccount(string name, string login, string password, string endpoint)
+        {
+            _account.Name = name;
+            _account.Login = login;
+            _account.Password = password;
+            _account.Endpoint = endpoint;
         }
 
         /// <summary>
