@@ -83,10 +83,10 @@ using SOLVARIO.Common.App;
             // keeps its restore bounds for the next start.
             this.Window.LocationChanged += (sender, args) =>
                 {
-                    // These handlers assume WorkspaceWindow is set, although the size restore
-                    // above allows for it being null.
+                    // These handlers do nothing while WorkspaceWindow is not set, as the size
+                    // restore above allows for it being null.
                     var wparams = CoreGlobal.AppData.Options.UI.WorkspaceWindow;
-                    if (this.Window.WindowState == WindowState.Normal)
+                    if (wparams != null && this.Window.WindowState == WindowState.Normal)
                     {
                         wparams.Location = new Point(this.Window.Left, this.Window.Top).ToMedia();
                     }
@@ -95,7 +95,7 @@ using SOLVARIO.Common.App;
             this.Window.SizeChanged += (sender, args) =>
                 {
                     var wparams = CoreGlobal.AppData.Options.UI.WorkspaceWindow;
-                    if (this.Window.WindowState == WindowState.Normal)
+                    if (wparams != null && this.Window.WindowState == WindowState.Normal)
                     {
                         wparams.Size = args.NewSize.ToMedia();
                     }
@@ -106,7 +106,7 @@ using SOLVARIO.Common.App;
                     var wparams = CoreGlobal.AppData.Options.UI.WorkspaceWindow;
                     // The Minimized state is never stored, so the window does not reopen
                     // minimized.
-                    if (this.Window.WindowState != WindowState.Minimized)
+                    if (wparams != null && this.Window.WindowState != WindowState.Minimized)
                     {
                         wparams.WindowState = this.Window.WindowState;
                     }
@@ -115,6 +115,10 @@ using SOLVARIO.Common.App;
             this.Window.Loaded += (sender, args) =>
                 {
                     var wparams = CoreGlobal.AppData.Options.UI.WorkspaceWindow;
+                    if (wparams == null)
+                    {
+                        return;
+                    }
                     var location = wparams.Location;
                     if (location.HasValue)
                     {
