@@ -62,7 +62,7 @@ namespace BelreVia.Metro
 			bool success = true;
 			// One failing article does not stop the rest; the failure is logged and reported once
 			// at the end.
-			foreach(var article in manual.Chapters.SelectMany(chapter => chapter.Articles))
+			foreach(var article in manual.Chapters.SelectMany(chapter => chapter.Articles ?? new DocumentArticleReference[0]))
 			{
 				try
 				{
@@ -129,7 +129,7 @@ namespace BelreVia.Metro
 			}
 			else
 			{
-				lst.Insert(newIndex, chapter);
+				lst.Insert(Math.Min(newIndex, lst.Count), chapter);
 			}
 			manual.Chapters = lst.ToArray();
 			PdFile.Flush(manual);
@@ -261,7 +261,7 @@ namespace BelreVia.Metro
 			var manual = CoreGlobal.CurrentManual;
 			foreach (var chapter in manual.Chapters)
 			{
-				foreach(var article in chapter.Articles)
+				foreach(var article in chapter.Articles ?? new DocumentArticleReference[0])
 				{
 					if(article.Path == articlePath)
 					{
