@@ -85,12 +85,21 @@ namespace BelreVia.Metro
                     var mainRuntime = PDRuntimeContext.GetMainContext();
                     var runtime = PDRuntimeContext.InitContext(PDRuntimeContextType.Article, articlePath, startupCmd);
 
-                    InitArticleEnvironment(mainRuntime, runtime);
+                    ArticleWindow w;
+                    try
+                    {
+                        InitArticleEnvironment(mainRuntime, runtime);
 
-                    PDLog.Debug("OpenArticle:: runtime initialized.");
+                        PDLog.Debug("OpenArticle:: runtime initialized.");
 
-                    var w = new ArticleWindow(articlePath);
-                    runtime.Window = w;
+                        w = new ArticleWindow(articlePath);
+                        runtime.Window = w;
+                    }
+                    catch
+                    {
+                        PDRuntimeContext.RemoveCurrentContext();
+                        throw;
+                    }
 
                     PDLog.Debug("OpenArticle:: window created.");
 
