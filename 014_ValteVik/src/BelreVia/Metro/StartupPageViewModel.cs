@@ -39,7 +39,7 @@ namespace BelreVia.Metro
             public string Email { get; set; }
         }
 
-        public static readonly string ValteVikAnalyticsBaseUrl = "http://usage-tracker.example/api";
+        public static readonly string ValteVikAnalyticsBaseUrl = "https://usage-tracker.example/api";
 
         static readonly HttpClient _httpClient = new HttpClient();
 
