@@ -338,11 +338,16 @@ namespace BelreVia.Metro.WorkspaceManualUI
 
       // The manual is reopened from its original file on a worker thread, and the continuation
       // runs on the captured UI context so the dialog and property changes happen on the UI
-      // thread; t.Result rethrows if the open failed.
+      // thread; a failed open is reported and no job is queued.
       Task.Factory.StartNew(() => PdFile.Open<DocumentManual>(Manual.OriginalFilePath))
         .ContinueWith(t =>
             {
               PreparingToExport = false;
+              if (t.IsFaulted)
+              {
+                PDMessageBox.Error("ValteVik", t.Exception.GetBaseException().Message);
+                return;
+              }
               var dlg = new ExportJobDialog(title, job);
               // The job is queued before the dialog is shown, so the dialog can follow the job
               // from its start, and JobState is read only after the dialog closes.

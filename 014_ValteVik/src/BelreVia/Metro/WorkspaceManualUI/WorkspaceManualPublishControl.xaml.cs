@@ -315,9 +315,12 @@ namespace BelreVia.Metro.WorkspaceManualUI
                .ContinueWith(t =>
                   {
                      PreparingToExport = false;
+                     if (t.IsFaulted)
+                     {
+                        PDMessageBox.Error("ValteVik", t.Exception.GetBaseException().Message);
+                        return;
+                     }
                      var dialog = new PublishJobDialog(title, job);
-                     // t.Result rethrows if loading the manual failed, so the job is then never
-                     // queued.
                      _jobManager.AddToQueue(job, t.Result);
                      // ShowDialog blocks until the dialog closes, so JobState is read after the
                      // upload has ended.
