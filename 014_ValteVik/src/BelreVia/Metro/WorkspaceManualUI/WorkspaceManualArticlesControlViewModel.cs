@@ -235,7 +235,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
             {
                 // The manual file name identifies the target, so messages for other manuals do
                 // nothing here.
-                if (Manual.OriginalFilePath != e.ManualFileName)
+                if (Manual == null || Manual.OriginalFilePath != e.ManualFileName)
                     return; //it's message for the not current manual. skip it;
 
                 var manual = CoreGlobal.Workspace.Manuals.First(m => m.Path == e.ManualFileName);

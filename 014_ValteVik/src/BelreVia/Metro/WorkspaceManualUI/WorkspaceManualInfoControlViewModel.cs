@@ -95,7 +95,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
 			{
 				// Change messages for other manuals are ignored; only a matching file path updates
 				// the title.
-				if (Manual.OriginalFilePath != e.ManualFileName)
+				if (Manual == null || Manual.OriginalFilePath != e.ManualFileName)
 				{
 					return;
 				}
