@@ -536,7 +536,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
 			ITemplate current = null;
 			var templateModel = ExportTemplate;
 			if (templateModel != null)
-				current = rawList.First(t => t.Id == templateModel.Id);
+				current = rawList.FirstOrDefault(t => t.Id == templateModel.Id);
 			return current ?? rawList.FirstOrDefault();
 		}
 
@@ -579,9 +579,10 @@ namespace BelreVia.Metro.WorkspaceManualUI
 				{
 					Templates = new ObservableCollection<TemplateViewModel>(available.Select(t => UITransformer.ToViewModel(t)));
 				}
-				// Names are compared after the suffix is added, so saved names must carry the same
-				// suffix to be matched.
-				TemplateViewModel lastTemplate = Templates.FirstOrDefault(q => q.Name == lastTemplateName) ?? Templates.FirstOrDefault();
+				// Saved names carry no suffix, so they are matched against the domain templates and
+				// then resolved by id.
+				var lastRaw = available.FirstOrDefault(t => t.Name == lastTemplateName);
+				TemplateViewModel lastTemplate = Templates.FirstOrDefault(q => lastRaw != null && q.Id == lastRaw.Id) ?? Templates.FirstOrDefault();
 				if (lastTemplate != null)
 					RememberTemplateSelection(lastTemplate.Name);
 				ExportTemplate = lastTemplate;
