@@ -505,12 +505,17 @@ namespace BelreVia.Metro {
                                    File.Delete(origPath);
                                    PDWindowManager.OpenArticle(newPath);
                                  } catch (Exception exception) {
-                                   // Moving the backup back fails if the original still exists,
-                                   // which is the case whenever the failure happened before the
-                                   // delete.
+                                   // The backup is moved back only if the original was already
+                                   // deleted. Otherwise the original is intact and the backup is
+                                   // removed.
                                    if (File.Exists(backFile)) {
-                                     File.Move(backFile, origPath);
+                                     if (File.Exists(origPath)) {
+                                       File.Delete(backFile);
+                                     } else {
+                                       File.Move(backFile, origPath);
+                                     }
                                    }
+                                   PDLog.Error(exception);
 
                                    PDMessageBox.Error("ValteVik", "Cannot convert guide file to newer version. File is corrupted.");
                                  }
@@ -937,6 +942,8 @@ namespace BelreVia.Metro {
           .ContinueWith(t => {
                           if (t.IsFaulted) {
                             SetInWorkspaceVM(vm => vm.PopBusy());
+                            PDLog.Error(t.Exception);
+                            PDMessageBox.Error("ValteVik", "Cannot open workspace. File could be damaged.");
                           } else {
                             // The current manual is cleared before the new workspace is set, so no
                             // manual from the previous workspace stays current.
