@@ -264,7 +264,7 @@ public sealed partial class MainWindow : Window
 
     internal static bool IsCapsLockToggled(VirtualKey key) =>
         (InputKeyboardSource.GetKeyStateForCurrentThread(key) &
-            global::Windows.UI.Core.CoreVirtualKeyStates.Down) != 0;
+            global::Windows.UI.Core.CoreVirtualKeyStates.Locked) != 0;
 
     internal static bool IsProjectEditingKey(VirtualKey key) =>
         (InputKeyboardSource.GetKeyStateForCurrentThread(key) &
