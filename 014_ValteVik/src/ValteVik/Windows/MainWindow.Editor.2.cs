@@ -167,6 +167,7 @@ public sealed partial class MainWindow
         session.Cancellation.Dispose();
         if (session.CameraReader is { } reader)
             _ = Task.Run(reader.Dispose);
+        session.Reader = null;
     }
 
     /// <summary>
