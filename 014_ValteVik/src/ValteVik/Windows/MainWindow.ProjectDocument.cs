@@ -297,18 +297,19 @@ public sealed partial class MainWindow
         // with whatever both fields say by then. Fields matching their saved
         // value are not drafted.
         var draft = _documentTextDrafts.GetValueOrDefault(stepId) ?? new(null, null);
-        // While a text write is in flight, its snapshot of the drafts serves
-        // as the baseline.
+        // While a text write is in flight, the fields its snapshot of the
+        // drafts carries stay drafted.
         var baselineDraft = _writingDocumentText?.GetValueOrDefault(stepId);
         // One normalization for both sides of the compare.
         var value = NormalizeStepText(editor.Text);
-        // The baseline is the saved text, or failing that the in-flight snapshot. A field typed
-        // back to that baseline gets a null draft, and a step with no changed fields leaves the
+        // The baseline is the saved text. A field typed back to it gets a null draft, unless the
+        // in-flight snapshot carries that field: that draft stays until the write's result clears
+        // what it saved, and a failed write keeps it. A step with no changed fields leaves the
         // dictionary.
         if (editor == SelectedStepTitleEditor)
-            draft = draft with { Title = value != NormalizeStepText(step.Title ?? baselineDraft?.Title ?? "") ? value : null };
+            draft = draft with { Title = baselineDraft?.Title is not null || value != NormalizeStepText(step.Title ?? "") ? value : null };
         else
-            draft = draft with { Caption = value != NormalizeStepText(step.Caption ?? baselineDraft?.Caption ?? "") ? value : null };
+            draft = draft with { Caption = baselineDraft?.Caption is not null || value != NormalizeStepText(step.Caption ?? "") ? value : null };
         if (draft.HasChanges)
             _documentTextDrafts[stepId] = draft;
         else
@@ -380,8 +381,8 @@ public sealed partial class MainWindow
         var cancellationToken = _lifetimeCancellation.Token;
         // Captured before the write so a tags edit made during it can be detected.
         var tagsText = ProjectTagsEditor.Text;
-        // While set, the in-flight snapshot is the editing baseline. The flag makes text count as
-        // pending and blocks autosave and other writers.
+        // While set, the in-flight snapshot keeps its fields drafted during edits. The flag makes
+        // text count as pending and blocks autosave and other writers.
         _writingDocumentText = drafts;
         _savingProjectStepText = true;
         SaveStepButton.IsEnabled = false;
