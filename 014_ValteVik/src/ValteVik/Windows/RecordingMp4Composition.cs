@@ -256,7 +256,7 @@ internal sealed class RecordingMp4Composition : IDisposable
                 scene, motion, canvas, size, includesAudio, token, music).ConfigureAwait(false);
             else if (scene?.Camera is { } motionCamera) await ApplyCameraCanvasAsync(
                 scene.Original, motionCamera, scene.Timeline, canvas, size, includesAudio, token,
-                music).ConfigureAwait(false);
+                music, scene.SourceAudio).ConfigureAwait(false);
             else await ApplyCanvasAsync(canvas, size, includesAudio, token)
                 .ConfigureAwait(false);
         }
@@ -406,7 +406,8 @@ internal sealed class RecordingMp4Composition : IDisposable
     async Task ApplyCameraCanvasAsync(string original, RecordingCameraMp4Plan plan,
         RecordingVideoTimeMap timeline, RecordingCanvas canvas,
         RecordingCanvasSize size, bool includesAudio,
-        CancellationToken token, RecordingMusicMix? music)
+        CancellationToken token, RecordingMusicMix? music,
+        RecordingVideoTimeMap? sourceAudio = null)
     {
         MediaClip source = await OpenScreenClipAsync(original, includesAudio, token)
             .ConfigureAwait(false);
@@ -466,7 +467,7 @@ internal sealed class RecordingMp4Composition : IDisposable
         if (scenes.Overlays.Count > 0) Media.OverlayLayers.Add(scenes);
         // Corner backdrops are added after the screen layer and cover the whole frame.
         if (backgrounds.Overlays.Count > 0) Media.OverlayLayers.Add(backgrounds);
-        AddMicrophoneTrack(source, timeline, includesAudio, token, music);
+        AddMicrophoneTrack(source, timeline, includesAudio, token, music, sourceAudio);
     }
 
     void AddMicrophoneTrack(MediaClip video, RecordingVideoTimeMap timeline,
