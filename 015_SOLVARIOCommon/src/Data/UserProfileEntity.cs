@@ -14,8 +14,10 @@ namespace SOLVARIO.Common.Data
             Id = new Guid("{622EA3C6-C10E-4C98-B0D3-8B208674806F}");
         }
 
+        [DataMember]
         public Guid Id { get; set; }
 
+        [DataMember]
         public string UserName { get; set; }
     }
 }
