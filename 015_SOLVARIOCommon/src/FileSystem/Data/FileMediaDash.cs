@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
 
@@ -22,7 +23,7 @@ namespace SOLVARIO.Common.FileSystem.Data
 
         /// <summary>
         /// Stored as numbers joined with ";", e.g. {4, 2} becomes "4;2". Empty items are dropped
-        /// when reading, and parsing uses the current culture.
+        /// when reading, and numbers use the invariant culture (the current culture is accepted when reading).
         /// </summary>
         [XmlAttribute("dashes")]
         public string DashesString
@@ -31,13 +32,19 @@ namespace SOLVARIO.Common.FileSystem.Data
             {
                 // Throws if Dashes is null, which is the state after the parameterless
                 // constructor.
-                return string.Join(";", Dashes);
+                return string.Join(";", Dashes.Select(d => d.ToString("R", CultureInfo.InvariantCulture)));
             }
             set
             {
                 var stringDashes = value.Split(new[]{";"}, StringSplitOptions.RemoveEmptyEntries);
-                Dashes = stringDashes.Select(double.Parse).ToArray();
+                Dashes = stringDashes.Select(ParseDash).ToArray();
             }
+        }
+
+        private static double ParseDash(string s)
+        {
+            double result;
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : double.Parse(s);
         }
 
         [XmlAttribute("offset")]
