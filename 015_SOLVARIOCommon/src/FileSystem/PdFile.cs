@@ -158,6 +158,11 @@ namespace SOLVARIO.Common.FileSystem
 				destFilePath = destFilePath.NextAvailableFileName();
 			}
 
+			if (string.Equals(Path.GetFullPath(sourceFileName), Path.GetFullPath(destFilePath), StringComparison.OrdinalIgnoreCase))
+			{
+				return destFilePath;
+			}
+
 			// File.Move cannot replace an existing file on this framework, so the target is
 			// removed first when overwriting.
 			if (File.Exists(destFilePath))
