@@ -32,7 +32,7 @@ namespace SOLVARIO.Common.FileSystem
                 {
                     var metadata = GetMetadata(fileName);
 
-                    if (metadata.Version == PdFileConstants.Article.V1.Version)
+                    if (metadata != null && metadata.Version == PdFileConstants.Article.V1.Version)
                     {
                         var reader = new DocumentFile1RW();
                         var rawMetadata = new DocumentFileMetadata(metadata.Title, metadata.Version);
