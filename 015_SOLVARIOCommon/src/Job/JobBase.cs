@@ -20,6 +20,8 @@ namespace SOLVARIO.Common.Job
 
         protected CancellationTokenSource _cancellationToken;
 
+        protected Task<JobPackage> _runningTask;
+
         #endregion
 
         #region Constructors
@@ -80,8 +82,10 @@ namespace SOLVARIO.Common.Job
 
         public virtual Task<JobPackage> StartAsync(object data)
         {
-            // A cancelled job may be started again; a completed or failed one throws here.
-            if (JobState != JobState.NotStarted && JobState != JobState.Cancelled)
+            // A cancelled job may be started again once its run has ended; a completed or failed one
+            // throws here.
+            if ((JobState != JobState.NotStarted && JobState != JobState.Cancelled)
+                || (_runningTask != null && !_runningTask.IsCompleted))
             {
                 throw new InvalidOperationException("Job can be used only once.");
             }
@@ -89,7 +93,7 @@ namespace SOLVARIO.Common.Job
             // A fresh source on every start, so a restart after Cancel is not cancelled at once.
             _cancellationToken = new CancellationTokenSource();
 
-            return Task.Factory.StartNew(
+            _runningTask = Task.Factory.StartNew(
                 () =>
                 {
                     try
@@ -119,6 +123,8 @@ namespace SOLVARIO.Common.Job
                 _cancellationToken.Token,
                 TaskCreationOptions.LongRunning,
                 TaskScheduler.Default);
+
+            return _runningTask;
         }
 
         /// <summary>

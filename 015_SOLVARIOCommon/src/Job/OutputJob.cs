@@ -50,14 +50,15 @@ namespace SOLVARIO.Common.Job
         /// </summary>
         public override Task<JobPackage> StartAsync(object data)
         {
-            if (JobState != JobState.NotStarted && JobState != JobState.Cancelled)
+            if ((JobState != JobState.NotStarted && JobState != JobState.Cancelled)
+                || (_runningTask != null && !_runningTask.IsCompleted))
             {
                 throw new InvalidOperationException("Job can be used only once.");
             }
 
             _cancellationToken = new CancellationTokenSource();
 
-            return Task.Factory.StartNew(
+            _runningTask = Task.Factory.StartNew(
                 () =>
                 {
                     try
@@ -109,6 +110,8 @@ namespace SOLVARIO.Common.Job
                 _cancellationToken.Token,
                 TaskCreationOptions.LongRunning,
                 TaskScheduler.Default);
+
+            return _runningTask;
         }
 
         #endregion
