@@ -127,9 +127,8 @@ namespace SOLVARIO.Core.BaseImageOperations
         // Measure and Arrange give the control a layout so it has a size to render.
         control.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
         control.Arrange(new Rect(control.DesiredSize));       
-        // Uses the DIP Width and Height, not pixel size, so images with DPI other than 96 get a
-        // different bitmap size.
-        bitmap = new RenderTargetBitmap((int)imageSource.Width, (int)imageSource.Height, 96, 96, PixelFormats.Default);              
+        // Uses the pixel size and DPI of the source, so the bitmap matches the source in pixels.
+        bitmap = new RenderTargetBitmap(imageSource.PixelWidth, imageSource.PixelHeight, imageSource.DpiX, imageSource.DpiY, PixelFormats.Default);              
         // Pumps the dispatcher at idle priority so pending layout and rendering work runs before
         // Render.
         control.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.SystemIdle, new Action(delegate { }));       
