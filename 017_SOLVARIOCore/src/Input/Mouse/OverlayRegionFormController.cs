@@ -172,16 +172,19 @@ namespace SOLVARIO.Core.Input.Mouse
             getWindowRect(hWnd, ref windowRect);
 
             int cfgSz = 0;
-            // A maximized window extends past the screen by its border width. That overhang, taken
-            // from the negative left or top coordinate, is trimmed from every side.
+            // A maximized window extends past the screen by its border width. That overhang, measured
+            // past the left or top edge of its monitor, is trimmed from every side.
             if (isZoomed(hWnd))
-                cfgSz = Math.Abs(windowRect.left < 0 ? windowRect.left : windowRect.top);
+            {
+                var monitorRect = Screen.FromHandle(hWnd).Bounds;
+                cfgSz = Math.Abs(windowRect.left < monitorRect.Left ? windowRect.left - monitorRect.Left : windowRect.top - monitorRect.Top);
+            }
 
             //Adjust rectangle relative to border size
-            int rp = windowRect.left <= 0 ? 0 : windowRect.left + cfgSz;
-            int tp = windowRect.top <= 0 ? 0 : windowRect.top + cfgSz;
-            int rw = (windowRect.right > screenRect.Width ? screenRect.Width : windowRect.right) - rp - cfgSz;
-            int rh = (windowRect.bottom > screenRect.Height ? screenRect.Height : windowRect.bottom) - tp - cfgSz;
+            int rp = windowRect.left <= screenRect.Left ? screenRect.Left : windowRect.left + cfgSz;
+            int tp = windowRect.top <= screenRect.Top ? screenRect.Top : windowRect.top + cfgSz;
+            int rw = (windowRect.right > screenRect.Right ? screenRect.Right : windowRect.right) - rp - cfgSz;
+            int rh = (windowRect.bottom > screenRect.Bottom ? screenRect.Bottom : windowRect.bottom) - tp - cfgSz;
 
             var selectedRegion = new Rectangle(rp, tp, rw, rh);
             return selectedRegion;
