@@ -148,9 +148,8 @@ namespace SOLVARIO.Controls.ColorPicker
     }
 
     /// <summary>
-    /// Pushes only Weight, Dash and Arrow into the model once the template is applied, because
-    /// changes made before then are dropped by the _isInitialized guards. IsArrowsEnabled and
-    /// IsDashesEnabled are not pushed here.
+    /// Pushes Weight, Dash, Arrow, IsArrowsEnabled and IsDashesEnabled into the model once the
+    /// template is applied, because changes made before then are dropped by the _isInitialized guards.
     /// </summary>
     public override void OnApplyTemplate()
     {
@@ -161,6 +160,8 @@ namespace SOLVARIO.Controls.ColorPicker
       Model.Weight = Weight;
       Model.Dash = Dash;
       Model.Arrow = Arrow;
+      Model.IsArrowsEnabled = IsArrowsEnabled;
+      Model.IsDashesEnabled = IsDashesEnabled;
     }
 
     private void OnWeightChanged(double oldValue, double newValue)
