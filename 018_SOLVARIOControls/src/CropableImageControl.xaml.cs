@@ -45,9 +45,9 @@ namespace SOLVARIO.Controls
                 return;
             }
             
-            // The cast throws InvalidCastException when Source is not a BitmapImage, so after one
-            // crop Source is a CroppedBitmap and a later rectangle change throws here.
-            var bitmapImage = (BitmapImage) Source;
+            // The cast accepts any BitmapSource, so a CroppedBitmap left by an earlier crop
+            // can be cropped again.
+            var bitmapImage = (BitmapSource) Source;
 
             if (newValue.X < 0)
             {
@@ -58,10 +58,10 @@ namespace SOLVARIO.Controls
                 newValue.Y = 0;
             }
 
-            // Width and Height are in device-independent units, not pixels. Example: a 200-wide
+            // PixelWidth and PixelHeight are in pixels, matching Int32Rect. Example: a 200-wide
             // image with X = 50 leaves at most 150 for Width.
-            var newWidth = bitmapImage.Width - newValue.X;
-            var newHeight = bitmapImage.Height - newValue.Y;
+            var newWidth = bitmapImage.PixelWidth - newValue.X;
+            var newHeight = bitmapImage.PixelHeight - newValue.Y;
 
             if (newValue.Width > newWidth)
             {
