@@ -264,7 +264,7 @@ namespace SOLVARIO.Controls
         /// </summary>
         private void DrawingCanvas_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (_tools[DrawingTool] == null)
+            if (!_tools.ContainsKey(DrawingTool) || _tools[DrawingTool] == null)
                 return;
 
             // otherwise the key input wont get to us, because when starting editing in OnMouseDoenUp we would be focused
@@ -292,7 +292,7 @@ namespace SOLVARIO.Controls
 
         private void DrawingCanvas_MouseMove(object sender, MouseEventArgs e)
         {
-            if (_tools[DrawingTool] == null)
+            if (!_tools.ContainsKey(DrawingTool) || _tools[DrawingTool] == null)
                 return;
             // While the middle or right button is held, the tool gets no move events and only the
             // cursor is reset.
@@ -308,7 +308,7 @@ namespace SOLVARIO.Controls
 
         private void DrawingCanvas_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (_tools[DrawingTool] == null)
+            if (!_tools.ContainsKey(DrawingTool) || _tools[DrawingTool] == null)
                 return;
             if (e.ChangedButton == MouseButton.Left)
             {
@@ -850,7 +850,7 @@ namespace SOLVARIO.Controls
 
         /// <summary>
         /// Only "Up", "Down", "Left" and "Right" produce a step of one unit. Any other string still
-        /// publishes a zero offset.
+        /// moves the selection by a zero offset.
         /// </summary>
         public void MoveSelection(string moveDirection)
         {
@@ -872,7 +872,10 @@ namespace SOLVARIO.Controls
                 default:
                     break;
             }
-            _messenger.Publish("msg.drawings.dorepositiondrawings", new DoRepositionDrawingsMessage(offset));
+            foreach (GraphicsBase drawing in Selection.ToArray())
+            {
+                drawing.Move(offset.X, offset.Y);
+            }
         }
     }
 }
