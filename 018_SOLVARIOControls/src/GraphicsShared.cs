@@ -3,6 +3,7 @@ namespace SOLVARIO.Controls
     #region References
 
     using System;
+    using System.Runtime.Serialization;
     using System.Xml.Serialization;
 
     using System.Windows;
@@ -91,7 +92,7 @@ namespace SOLVARIO.Controls
             }
         }
 
-        [NonSerialized]
+        [OptionalField]
         private string _style;
         /// <summary>
         /// FontOptions FontStyleToString from FontStyle
@@ -104,7 +105,7 @@ namespace SOLVARIO.Controls
             protected set { _style = FontConversions.ToString(value); }
         }
 
-        [NonSerialized]
+        [OptionalField]
         private string _weight;
         /// <summary>
         /// FontOptions WeightToString from Weight
@@ -115,7 +116,7 @@ namespace SOLVARIO.Controls
             protected set { _weight = FontConversions.ToString(value); }
         }
 
-        [NonSerialized]
+        [OptionalField]
         private string _stretch;
         /// <summary>
         /// FontOptions StretchToString from Stretch
@@ -126,7 +127,7 @@ namespace SOLVARIO.Controls
             protected set { _stretch = FontConversions.ToString(value); }
         }
 
-        [NonSerialized]
+        [OptionalField]
         private string _textDecorations;
         /// <summary>
         /// FontOptions TextDecorationToString from TextDecorations
