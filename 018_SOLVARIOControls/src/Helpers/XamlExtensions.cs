@@ -72,7 +72,7 @@ namespace SOLVARIO.Controls.Helpers
         
             foreach (TChild child in panel.Children.OfType<TChild>())
             {
-                Rect childRect = child.TransformToAncestor(panel).TransformBounds(new Rect());
+                Rect childRect = child.TransformToAncestor(panel).TransformBounds(new Rect(child.RenderSize));
             
                 if (!childRect.Contains(point))
                 {
