@@ -50,6 +50,7 @@ public sealed class MarkerImageRenderer : IMarkerImageRenderer
             {
                 // The full frame is drawn shifted by the crop origin, so only the cropped region
                 // lands inside the render target's bounds.
+                context.PushTransform(new ScaleTransform(96.0 / frame.DpiX, 96.0 / frame.DpiY));
                 context.DrawImage(frame, new Rect(-pixelX, -pixelY, frame.PixelWidth, frame.PixelHeight));
                 DrawMarker(context, frame, request, pixelX, pixelY, pixelWidth, pixelHeight);
             }
