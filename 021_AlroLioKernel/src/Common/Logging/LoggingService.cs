@@ -20,6 +20,7 @@ namespace AlroLio.Kernel.Common.Logging
     public static class LoggingService
     {
         private static Dictionary<string, ILog> loggers = new Dictionary<string, ILog>();
+        private static RollingFileAppender fileAppender;
         /// <summary>
         /// Thread, timestamp, level padded to five characters, message, newline.
         /// </summary>
@@ -85,23 +86,30 @@ namespace AlroLio.Kernel.Common.Logging
 
             ILog log = LogManager.GetLogger(logName);
 
-            RollingFileAppender appender = new RollingFileAppender();
-            appender.Layout = new log4net.Layout.PatternLayout(default_format);
+            RollingFileAppender appender = fileAppender;
+            if (appender == null)
+            {
+                appender = new RollingFileAppender();
+                appender.Layout = new log4net.Layout.PatternLayout(default_format);
 
-            appender.File = logFile;
-            // Rolls at about 1 MB and keeps 10 backups, so roughly 11 MB at most on disk.
-            appender.MaxFileSize = 1000000;
-            appender.MaxSizeRollBackups = 10;
-            appender.RollingStyle = RollingFileAppender.RollingMode.Size;
-            // The active file keeps the fixed name; older ones get numbered suffixes on roll.
-            appender.StaticLogFileName = true;
-            appender.AppendToFile = true;
-            appender.Threshold = SetTracingLevel((int)traceLevel);
+                appender.File = logFile;
+                // Rolls at about 1 MB and keeps 10 backups, so roughly 11 MB at most on disk.
+                appender.MaxFileSize = 1000000;
+                appender.MaxSizeRollBackups = 10;
+                appender.RollingStyle = RollingFileAppender.RollingMode.Size;
+                // The active file keeps the fixed name; older ones get numbered suffixes on roll.
+                appender.StaticLogFileName = true;
+                appender.AppendToFile = true;
 
-            appender.ActivateOptions();
-            // Every named logger adds its own appender on the same file, so each call with a new
-            // name adds another writer.
-            BasicConfigurator.Configure(log.Logger.Repository, appender);
+                appender.ActivateOptions();
+                fileAppender = appender;
+            }
+            // Every named logger forwards to the one shared file appender with its own threshold.
+            ForwardingAppender forwarder = new ForwardingAppender();
+            forwarder.Threshold = SetTracingLevel((int)traceLevel);
+            forwarder.AddAppender(appender);
+            forwarder.ActivateOptions();
+            ((log4net.Repository.Hierarchy.Logger)log.Logger).AddAppender(forwarder);
 
             loggers.Add(logName, log);
             return log;
