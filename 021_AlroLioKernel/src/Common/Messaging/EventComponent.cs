@@ -100,29 +100,32 @@ namespace AlroLio.Kernel.Common.Messaging {
             // The swapped-in list is dispatched under lock; events posted during callbacks go to
             // the other list and run on the next tick.
             lock (_eventQueueActive) {
-                lock (_listeners) {
-                    foreach (QueuedEvent queuedEvent in _eventQueueActive) {
-                        List<EventListenerEntry> listenerList;
-                        if (_listeners.TryGetValue(queuedEvent.ID, out listenerList)) {
-                            foreach (EventListenerEntry listener in listenerList) {
-                                // Callbacks run on the timer thread while the listener lock is
-                                // held; an exception stops dispatch and the queue is not cleared.
-                                listener.CallBack(queuedEvent.ID, queuedEvent.Sender, queuedEvent.Args);
+                try {
+                    lock (_listeners) {
+                        foreach (QueuedEvent queuedEvent in _eventQueueActive) {
+                            List<EventListenerEntry> listenerList;
+                            if (_listeners.TryGetValue(queuedEvent.ID, out listenerList)) {
+                                foreach (EventListenerEntry listener in listenerList) {
+                                    // Callbacks run on the timer thread while the listener lock is
+                                    // held; an exception stops dispatch and the rest of the queue is dropped.
+                                    listener.CallBack(queuedEvent.ID, queuedEvent.Sender, queuedEvent.Args);
+                                }
                             }
                         }
                     }
+                } finally {
+                    _eventQueueActive.Clear();
                 }
-                _eventQueueActive.Clear();
             }
         }
 
         #region IObserverComponent
 
         public void Update() {
-            // Pending subscribes are applied before removals, so a subscribe and unsubscribe
-            // queued in the same tick leave no entry.
-            AddNewListeners();
+            // Pending removals are applied before subscribes; Unsubscribe drops pending subscribes
+            // of the same owner and event, so a subscribe and unsubscribe queued in the same tick leave no entry.
             RemoveListeners();
+            AddNewListeners();
             ProcessEvent();
         }
 
@@ -144,6 +147,9 @@ namespace AlroLio.Kernel.Common.Messaging {
         public bool Unsubscribe(EventID eventID, object owner) {
             lock (_listenersToRemove) {
                 _listenersToRemove.Add(new EventSubscribeUnsubscribeItem(eventID, owner));
+            }
+            lock (_listenersToAdd) {
+                _listenersToAdd.RemoveAll(pending => Equals(pending.ID, eventID) && pending.Owner == owner);
             }
             // Always returns false, even though the removal is queued.
             return false;
@@ -307,10 +313,16 @@ namespace AlroLio.Kernel.Common.Messaging {
 
         public static void Init() {
             foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
-                // GetTypes throws if an assembly has types that cannot be loaded, so Init fails as
-                // a whole.
-                foreach (var type in assembly.GetTypes()) {
-                    if (IsEventClass(type)) {
+                // GetTypes throws if an assembly has types that cannot be loaded; the types that
+                // did load are still scanned.
+                System.Type[] types;
+                try {
+                    types = assembly.GetTypes();
+                } catch (System.Reflection.ReflectionTypeLoadException e) {
+                    types = e.Types;
+                }
+                foreach (var type in types) {
+                    if (type != null && IsEventClass(type)) {
                         foreach (System.Reflection.FieldInfo field in type.GetFields()) {
                             if (field.FieldType == typeof (EventID)) {
                                 // Ids are numbered from 1 in assembly and type enumeration order,
