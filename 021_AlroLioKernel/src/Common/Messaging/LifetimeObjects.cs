@@ -122,9 +122,8 @@ namespace AlroLio.Kernel.Common.Messaging {
             // Guards against overlapping timer callbacks: a tick arriving while an update is still
             // running is skipped.
             if (Interlocked.CompareExchange(ref _updating, 1, 0) != 1) {
-                // Locks the dictionary itself rather than _syncRoot, so this does not exclude
-                // concurrent AddComponent calls.
-                lock (_observableComponents) {
+                // Locks _syncRoot, so this excludes concurrent AddComponent calls.
+                lock (_syncRoot) {
                     foreach (IObserverComponent component in _observableComponents.Values) {
                         component.Update();
                     }
@@ -136,13 +135,15 @@ namespace AlroLio.Kernel.Common.Messaging {
         }
 
         public static void UnInitialize() {
-            foreach (KeyValuePair<System.Type, ILifetimeObject> pair in _lifetimeObjects) {
-                pair.Value.Dispose();
-            }
-            _lifetimeObjects.Clear();
-            // The timer is disposed after the objects, so a tick already running may still reach
-            // disposed components.
+            // The timer is disposed before the objects, and the lock waits for a running tick.
             _t.Dispose();
+            lock (_syncRoot) {
+                foreach (KeyValuePair<System.Type, ILifetimeObject> pair in _lifetimeObjects) {
+                    pair.Value.Dispose();
+                }
+                _lifetimeObjects.Clear();
+                _observableComponents.Clear();
+            }
         }
     }
 }
