@@ -30,6 +30,7 @@ namespace AlroLio.Kernel.LRSystem {
 
                 while (pos < length)
                     pos += src.Read(dest.GetBuffer(), pos, length - pos);
+                dest.Position = length;
             } else
                 src.CopyTo((Stream) dest);
         }
