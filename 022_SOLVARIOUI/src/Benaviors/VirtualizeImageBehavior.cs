@@ -45,10 +45,10 @@ namespace SOLVARIO.UI.Benaviors
             // viewer.
             if( !IsUserVisible( AssociatedObject, PDRuntimeContext.Current.Window ) )
             {
-                if( AssociatedObject.Source != null )
+                if( AssociatedObject.Source != null && _binding != null )
                     AssociatedObject.Source = null;
             }
-            else if( AssociatedObject.Source == null )
+            else if( AssociatedObject.Source == null && _binding != null )
             {
                 // Rebinding with the saved Binding reloads the image from its original source.
                 AssociatedObject.SetBinding( Image.SourceProperty, _binding.ParentBinding );
@@ -86,8 +86,8 @@ namespace SOLVARIO.UI.Benaviors
             Rect rect = element.TransformToAncestor( container ).TransformBounds( new Rect( 0.0, 0.0, element.ActualWidth, element.ActualHeight ) );
             Rect containerBounds = new Rect( 0.0, 0.0, container.ActualWidth, container.ActualHeight );
 
-            // Check if a corner of the element lies within the container's bounds
-            return containerBounds.Contains( rect.TopLeft ) || containerBounds.Contains( rect.BottomRight );
+            // Check if any part of the element lies within the container's bounds
+            return containerBounds.IntersectsWith( rect );
         }
     }
 }
