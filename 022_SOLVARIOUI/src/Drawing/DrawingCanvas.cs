@@ -363,9 +363,8 @@ namespace SOLVARIO.UI.Drawing
 
         private void DrawingCanvas_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // A missing key throws KeyNotFoundException instead of reaching this check, including
-            // for DrawingTool.None, the default.
-            if (_tools[DrawingTool] == null)
+            // DrawingTool.None, the default, has no entry in _tools, so the click is ignored.
+            if (!_tools.ContainsKey(DrawingTool) || _tools[DrawingTool] == null)
             {
                 return;
             }
@@ -401,7 +400,7 @@ namespace SOLVARIO.UI.Drawing
 
         private void DrawingCanvas_MouseMove(object sender, MouseEventArgs e)
         {
-            if (_tools[DrawingTool] == null)
+            if (!_tools.ContainsKey(DrawingTool) || _tools[DrawingTool] == null)
             {
                 return;
             }
@@ -418,7 +417,7 @@ namespace SOLVARIO.UI.Drawing
 
         private void DrawingCanvas_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (_tools[DrawingTool] == null)
+            if (!_tools.ContainsKey(DrawingTool) || _tools[DrawingTool] == null)
             {
                 return;
             }
