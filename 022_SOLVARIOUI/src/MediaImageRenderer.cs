@@ -118,8 +118,8 @@ namespace SOLVARIO.UI
                 }
             }
 
-            // Keeps the source DPI so that the output size matches the input's pixel size.
-            result = new RenderTargetBitmap(bitmap.PixelWidth, bitmap.PixelHeight, bitmap.DpiX, bitmap.DpiY, PixelFormats.Default);
+            // Renders at 96 DPI so that one drawing unit maps to one pixel and the output size matches the input's pixel size.
+            result = new RenderTargetBitmap(bitmap.PixelWidth, bitmap.PixelHeight, 96, 96, PixelFormats.Default);
             result.Render(drawVisual);
             throwCancel();
 
