@@ -191,11 +191,13 @@ namespace SOLVARIO.UI
 
         private void OnItemProportionalHeightChanged(double? oldValue, double? newValue)
         {
-            // Only items that are their own containers are updated here; generated containers pick
-            // the value up when they are created.
-            foreach (PDListBoxItem item in this.Items.OfType<PDListBoxItem>())
+            // Existing containers, generated or items that are their own containers, are updated
+            // here; containers not yet generated pick the value up when they are created.
+            foreach (object item in this.Items)
             {
-                item.HeightProportion = newValue;
+                PDListBoxItem container = ItemContainerGenerator.ContainerFromItem(item) as PDListBoxItem ?? item as PDListBoxItem;
+                if (container != null)
+                    container.HeightProportion = newValue;
             }
             // Forces a layout pass so the new heights show at once.
             this.UpdateLayout();
