@@ -157,7 +157,7 @@ namespace SOLVARIO.UI
             if (itemsControl != null && e.ClickCount == 1)
             {
                 // Auto-scrolling is paused during a possible drag so selection changes do not move
-                // the list under the pointer; it is turned back on in mouse up.
+                // the list under the pointer; it is turned back on in Cleanup.
                 itemsControl.ScrollToSelectedItem = false;
 
                 var point = e.GetPosition(itemsControl);
@@ -456,6 +456,7 @@ namespace SOLVARIO.UI
         {
             _isMouseDown = false;
             _isDragging = false;
+            AssociatedObject.ScrollToSelectedItem = true;
 
             if (dragDropContext != null)
             {
