@@ -118,9 +118,9 @@ namespace SOLVARIO.UI
             TChild minm = default(TChild);
             foreach (TChild item in parent.Children.OfType<TChild>())
             {
-                // The zero-sized rect gives only the child's top-left corner in parent
-                // coordinates, so Contains is true only at that exact point.
-                var bounds = item.TransformToAncestor(parent).TransformBounds(new Rect(0, 0, 0, 0));
+                // The child's render size is transformed into parent coordinates, so Contains
+                // tests the child's whole area.
+                var bounds = item.TransformToAncestor(parent).TransformBounds(new Rect(item.RenderSize));
                 if (bounds.Contains(point))
                 {
                     return item;
@@ -349,8 +349,8 @@ namespace SOLVARIO.UI
 
         public static bool IsInElement(this FrameworkElement child, FrameworkElement parent, Point point)
         {
-            // The rect is empty, so this tests the child's top-left corner only, not its area.
-            var bounds = child.TransformToAncestor(parent).TransformBounds(new Rect(0, 0, 0, 0));
+            // The rect covers the child's actual size, so this tests its whole area.
+            var bounds = child.TransformToAncestor(parent).TransformBounds(new Rect(0, 0, child.ActualWidth, child.ActualHeight));
             var value = bounds.Contains(point);
             return value;
         }
