@@ -315,9 +315,12 @@ namespace BelreVia.Metro.WorkspaceManualUI
                .ContinueWith(t =>
                   {
                      PreparingToExport = false;
+                     if (t.IsFaulted)
+                     {
+                        PDMessageBox.Error("ValteVik", t.Exception.GetBaseException().Message);
+                        return;
+                     }
                      var dialog = new PublishJobDialog(title, job);
-                     // t.Result rethrows if loading the manual failed, so the job is then never
-                     // queued.
                      _jobManager.AddToQueue(job, t.Result);
                      // ShowDialog blocks until the dialog closes, so JobState is read after the
                      // upload has ended.
@@ -533,7 +536,7 @@ namespace BelreVia.Metro.WorkspaceManualUI
 			ITemplate current = null;
 			var templateModel = ExportTemplate;
 			if (templateModel != null)
-				current = rawList.First(t => t.Id == templateModel.Id);
+				current = rawList.FirstOrDefault(t => t.Id == templateModel.Id);
 			return current ?? rawList.FirstOrDefault();
 		}
 
@@ -576,9 +579,10 @@ namespace BelreVia.Metro.WorkspaceManualUI
 				{
 					Templates = new ObservableCollection<TemplateViewModel>(available.Select(t => UITransformer.ToViewModel(t)));
 				}
-				// Names are compared after the suffix is added, so saved names must carry the same
-				// suffix to be matched.
-				TemplateViewModel lastTemplate = Templates.FirstOrDefault(q => q.Name == lastTemplateName) ?? Templates.FirstOrDefault();
+				// Saved names carry no suffix, so they are matched against the domain templates and
+				// then resolved by id.
+				var lastRaw = available.FirstOrDefault(t => t.Name == lastTemplateName);
+				TemplateViewModel lastTemplate = Templates.FirstOrDefault(q => lastRaw != null && q.Id == lastRaw.Id) ?? Templates.FirstOrDefault();
 				if (lastTemplate != null)
 					RememberTemplateSelection(lastTemplate.Name);
 				ExportTemplate = lastTemplate;
