@@ -63,7 +63,7 @@ namespace ValteVik.Windows;
 
 public sealed partial class MainWindow
 {
-    // moved from MainWindow.3.cs
+    // moved from MainWindow.RecordingPreviewPlayback.cs
     private Task LoadPlaybackOverlaysAsync(CancellationTokenSource load) => Task.Run(() =>
     {
         List<RecordingPointerPress> presses = [];
