@@ -30,8 +30,8 @@ public class WindowMarkupJoinTests
         Assert.Equal(values.Length, values.Distinct().Count());
     }
 
-    // MainWindow.37 selects items 0-3 for "pdf"/"html"/"markdown"/"notion" and labels each item
-    // through ExportFormatSummary, which knows these four formats only.
+    // MainWindow.TutorialExportAndSettings selects items 0-3 for "pdf"/"html"/"markdown"/"notion"
+    // and labels each item through ExportFormatSummary, which knows these four formats only.
     [Fact]
     public void DefaultExportFormatItemsStandInTheOrderTheSettingsSelect()
     {
