@@ -448,7 +448,7 @@ public sealed partial class MainWindow
             await CommitVideoPlacementAsync(draft, before: before);
         }
 
-    // moved from MainWindow.39.xaml.cs
+    // moved from MainWindow.EditorSupportHelpers.cs
     private Task ChooseVideoCanvasColor() =>
         EditVideoCanvasAsync(PickCustomCanvasAsync, null);
     private Task ChangeVideoCanvasBackground() =>
