@@ -294,9 +294,8 @@ public sealed class BrowserCaptureDraft
                     caption.Length > 0 && screenshotCaption is not null ? screenshotCaption(step.Title) : caption;
             // A recording time is kept only when a recording exists and the time falls within its
             // duration.
-            var published = step with { IsSkipped = IsRepaired(step.Id), Caption = caption,
+            return step with { IsSkipped = IsRepaired(step.Id), Caption = caption,
                 RecordingTime = recording is not null && step.RecordingTime is { } time && time <= recording.Duration ? time : null };
-            return published;
         }).ToList()
         };
     }

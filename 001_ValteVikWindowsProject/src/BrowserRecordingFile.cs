@@ -31,8 +31,7 @@ public sealed class BrowserRecordingFile
 
     public async Task<FileStream> OpenVerifiedAsync(CancellationToken token = default)
     {
-        var input = await Fingerprint.OpenVerifiedAsync(Path, token).ConfigureAwait(false);
-        return input;
+        return await Fingerprint.OpenVerifiedAsync(Path, token).ConfigureAwait(false);
     }
 
     /// <summary>The duration of a playable, non-fragmented MP4 or MOV with a movie index.</summary>

@@ -412,7 +412,6 @@ public sealed partial class ProjectLibrary
         if (stored.Id != item.Id || stored.CreatedAt != item.CreatedAt) throw new ProjectPackageSourceChangedException();
         var project = new OpenedProject(stored, directory, null, new Dictionary<Guid, string>(),
             new Dictionary<Guid, ResolvedVisualEvidence>(), false);
-        var saved = await ProjectManifestStore.EditAsync(project, edit, token).ConfigureAwait(false);
-        return saved;
+        return await ProjectManifestStore.EditAsync(project, edit, token).ConfigureAwait(false);
     }
 }
