@@ -243,8 +243,7 @@ namespace ValteVik.Windows
         private void StageDefaultCaptureFolder() {
             // Passing null selects the default location. Only the draft changes, and preferences
             // stay as they are until a save.
-            var location = new CaptureProjectLocation();
-            SetCaptureLocationDraft(location);
+            SetCaptureLocationDraft(new CaptureProjectLocation());
             SettingsDraftEdited();
         }
 

@@ -27,8 +27,7 @@ public sealed partial class MainWindow
         string source = file.Path;
         // The import is verified, applied and saved by the settings coordinator, and resumes on the
         // UI thread for ApplyBrandPreferences.
-        AppPreferences preferences = await ImportBrandPresetAsync(source, cancellationToken);
-        _preferences = preferences;
+        _preferences = await ImportBrandPresetAsync(source, cancellationToken);
         if (_windowClosed)
             return;
         ApplyBrandPreferences();

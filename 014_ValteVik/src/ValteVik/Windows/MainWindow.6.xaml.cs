@@ -178,14 +178,13 @@ public sealed partial class MainWindow : Window
     private RecordingCaptureOptions DefaultRecordingOptions(
         CapturePreferences preferences)
     {
-        var options = RecordingCaptureOptions.Default with {
+        return RecordingCaptureOptions.Default with {
         HighlightsActions = preferences.HighlightsActions,
         MergesTyping = preferences.MergesTyping,
         FramesByDefault = _preferences.FramesByDefault,
         FramingTightness = _preferences.FramingTightness,
         SpeechLanguage = RecordingSpeechLanguages.ForInterfaceLanguage(
             ReadLocalizedTemplate("CaptureStepLanguage")) };
-        return options;
     }
 
     private void MinimizeMainWindowForCapture()
