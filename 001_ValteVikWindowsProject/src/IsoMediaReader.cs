@@ -172,9 +172,9 @@ internal sealed class IsoMediaReader(
             }
 
             var entry = 8 + ((long)chunk - 1) * offsetWidth;
-            var start = (long)(offsetWidth == 8
+            var start = offsetWidth == 8
                ? checked((long)UInt64(offsets, entry))
-               : UInt32(offsets, entry));
+               : UInt32(offsets, entry);
             // Only the first sample with a nonzero size is checked. It begins at its chunk's
             // offset because any earlier samples in that chunk are empty. This returns true or
             // throws.

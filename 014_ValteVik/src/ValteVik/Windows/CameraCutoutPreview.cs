@@ -119,7 +119,7 @@ internal sealed class CameraCutoutPreview : IDisposable
     private byte[] SegmentFrame(int width, int height, double strength)
     {
         _device ??= new CanvasDevice();
-        if (_input is null || _result is null || (uint)_input.SizeInPixels.Width != width || (uint)_input.SizeInPixels.Height != height)
+        if (_input is null || _result is null || _input.SizeInPixels.Width != width || _input.SizeInPixels.Height != height)
         { _input?.Dispose(); _result?.Dispose(); _result = null; _input = new(_device, width, height, 96); _result = new(_device, width, height, 96); }
         _player.CopyFrameToVideoSurface((IDirect3DSurface)_input);
         _filter ??= new(_device);

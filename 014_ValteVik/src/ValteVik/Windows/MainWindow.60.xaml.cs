@@ -42,8 +42,8 @@ public sealed partial class MainWindow : Window
         MediaPlaybackSession playback = _playbackSession;
         // With no playback session both source dimensions are 0.
         RecordingCanvasSize size = current.Resolve(
-            checked((uint)(playback?.NaturalVideoWidth ?? 0)),
-            checked((uint)(playback?.NaturalVideoHeight ?? 0)));
+            playback?.NaturalVideoWidth ?? 0,
+            playback?.NaturalVideoHeight ?? 0);
         // A size that is not custom seeds the boxes from the 16:9 preset, so the user starts from
         // a usable pair.
         if (!size.IsCustomSize)
