@@ -17,7 +17,7 @@ public sealed partial class MainWindow
     /// The focus track sits below the caption row. It shifts down 28 only when captions are on the
     /// timeline.
     /// </summary>
-    private double VideoFocusTrackTop => CaptionTrackTop + (HasTimelineCaptions ? 28 : 0);
+    private double VideoFocusTrackTop => CaptionTrackTop + (HasTimelineCaptions ? CaptionTrackPitch : 0);
 
     /// <summary>
     /// `&amp;&amp;` binds before `||`. The track shows when focus clips exist, or when the Focus

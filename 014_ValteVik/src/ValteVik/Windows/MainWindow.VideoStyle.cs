@@ -352,7 +352,7 @@ public sealed partial class MainWindow
     }
 
     double VideoTimelineTrackTop =>
-        VideoFocusTrackTop + (HasVideoFocusTrack ? 28 : 0);
+        VideoFocusTrackTop + (HasVideoFocusTrack ? VideoFocusTrackPitch : 0);
 
     void UpdateVideoFilmstrip()
     {
