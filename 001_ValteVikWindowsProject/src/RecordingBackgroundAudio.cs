@@ -226,11 +226,11 @@ public sealed record RecordingBackgroundAudio(Guid Id, string Title, string File
                 : null;
             foreach (var clip in _segments)
             {
-                var value2 = existing?.GetValueOrDefault(clip.Id)?.DeepClone().AsObject() ?? new JsonObject();
-                value2["id"] = clip.Id.ToString("D").ToUpperInvariant();
-                value2["start"] = clip.Start;
-                value2["end"] = clip.End;
-                segments.Add(value2);
+                var segment = existing?.GetValueOrDefault(clip.Id)?.DeepClone().AsObject() ?? new JsonObject();
+                segment["id"] = clip.Id.ToString("D").ToUpperInvariant();
+                segment["start"] = clip.Start;
+                segment["end"] = clip.End;
+                segments.Add(segment);
                 AddFade(clip.Id, clip.Fade);
             }
             values["segments"] = segments;

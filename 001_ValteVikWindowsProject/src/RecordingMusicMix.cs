@@ -91,12 +91,12 @@ public sealed record RecordingMusicMix(
         var video = new RecordingVideoTimeMap(pictureAndCamera.Segments.Where(segment => segment.ShowsVideo)
             .Select(segment => segment.Source), allowed);
         var result = new List<RecordingMusicSpan>();
-        var cue2 = 0;
+        var nextCue = 0;
         foreach (var window in requested)
         {
-            while (cue2 < cues.Count && cues[cue2].End <= window.Start) cue2++;
+            while (nextCue < cues.Count && cues[nextCue].End <= window.Start) nextCue++;
             int after;
-            for (after = cue2; after < cues.Count && cues[after].Start < window.End; after++)
+            for (after = nextCue; after < cues.Count && cues[after].Start < window.End; after++)
             {
             }
             // The last cue that starts before the window ends decides whether the window needs its
@@ -107,9 +107,9 @@ public sealed record RecordingMusicMix(
             var boundary = end.Fade != RecordingAudioFade.None
                 ? null as RecordingTimeRange?
                 : new RecordingTimeRange(window.End - Edge(window), window.End);
-            for (; cue2 < after; cue2++)
+            for (; nextCue < after; nextCue++)
             {
-                var cue = cues[cue2];
+                var cue = cues[nextCue];
                 var source = new RecordingTimeRange(Math.Max(cue.Start, window.Start), Math.Min(cue.End, window.End));
                 var edge = Edge(cue.Range);
                 var begin = cue.Fade is RecordingAudioFade.FadeIn or RecordingAudioFade.FadeInOut
