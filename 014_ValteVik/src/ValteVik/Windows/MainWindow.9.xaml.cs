@@ -258,7 +258,7 @@ public sealed partial class MainWindow
         try
         {
             _savingDocumentStep = true;
-            var edit2 = await ProjectManifestStore.RestoreReviewedDocumentChangesAsync(
+            var restored = await ProjectManifestStore.RestoreReviewedDocumentChangesAsync(
                 project, edit.Restore, token,
                 redoing ? edit.VisualRedoGuard : null, redoing ? edit.VisualSourceChecks : null);
             // If the window closed or the project changed, both history lists stay untouched.
@@ -266,7 +266,7 @@ public sealed partial class MainWindow
             {
                 return false;
             }
-            if (edit2 is null)
+            if (restored is null)
             {
                 StatusText.Text = redoing
                     ? LicenseText("ProjectRedoFailed", LicenseText("DocumentAIReviewStale"))
@@ -278,12 +278,12 @@ public sealed partial class MainWindow
             source.RemoveAt(source.Count - 1);
             PushProjectHistory(destination, new ProjectHistoryEntry(null, null, edit with
             {
-                Restore = new DocumentChangeSet(edit2.Saved, edit2.Previous, true)
+                Restore = new DocumentChangeSet(restored.Saved, restored.Previous, true)
             }, null, null));
             // Whichever manifest has the later UpdatedAt wins, so a newer current manifest is not
             // replaced by the restored one.
-            var manifest = current.Manifest.UpdatedAt > edit2.Saved.UpdatedAt
-                ? current.Manifest : edit2.Saved;
+            var manifest = current.Manifest.UpdatedAt > restored.Saved.UpdatedAt
+                ? current.Manifest : restored.Saved;
             DisplayProject(current with { Manifest = manifest }, PrimaryProjectStepRow()?.Id, true);
             StatusText.Text = LicenseText(completedKey);
             return true;

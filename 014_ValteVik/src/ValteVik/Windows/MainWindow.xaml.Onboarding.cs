@@ -8,7 +8,7 @@ namespace ValteVik.Windows;
 
 public sealed partial class MainWindow
 {
-    private sealed partial class oo
+    private sealed partial class OnboardingReadinessState
     {
         public CaptureProjectLocation location;
         public MainWindow owner;
