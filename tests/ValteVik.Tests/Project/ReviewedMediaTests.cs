@@ -2,7 +2,7 @@ using ValteVik.Contracts;
 using ValteVik.Windows.Project;
 using Xunit;
 
-namespace ValteVik.Tests.App12;
+namespace ValteVik.Tests.Project;
 
 public sealed class ReviewedMediaTests
 {
