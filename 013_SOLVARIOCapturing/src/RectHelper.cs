@@ -18,10 +18,10 @@ namespace SOLVARIO.Capturing
         /// </summary>
         public static bool IsAround(this Point point, Point value, double dx, double dy)
         {
-            var num = System.Math.Abs(point.X - value.X);
-            var num2 = System.Math.Abs(point.Y - value.Y);
+            var distanceX = System.Math.Abs(point.X - value.X);
+            var distanceY = System.Math.Abs(point.Y - value.Y);
 
-            return num < dx && num2 < dy;
+            return distanceX < dx && distanceY < dy;
         }
     }
 }

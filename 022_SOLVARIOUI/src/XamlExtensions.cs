@@ -115,7 +115,7 @@ namespace SOLVARIO.UI
         {
             double minDistance = 0;
             double minLengthY = 0;
-            TChild minm = default(TChild);
+            TChild closest = default(TChild);
             foreach (TChild item in parent.Children.OfType<TChild>())
             {
                 // The child's render size is transformed into parent coordinates, so Contains
@@ -138,16 +138,16 @@ namespace SOLVARIO.UI
 
                     // Either axis being closer replaces the pick, so the result depends on child
                     // order rather than true distance. Stays null with no children.
-                    if (minm == null || horizontalDistance < minDistance || verticalDistance < minLengthY)
+                    if (closest == null || horizontalDistance < minDistance || verticalDistance < minLengthY)
                     {
-                        minm = item;
+                        closest = item;
                         minDistance = horizontalDistance;
                         minLengthY = verticalDistance;
                     }
                 }
             }
 
-            return minm;
+            return closest;
         }
 
         /// <summary>
