@@ -69,9 +69,9 @@ namespace SOLVARIO.UI.Data
             foreach (var chapterVM in chaptersVM)
             {
                 // A per-iteration copy for the lambda below.
-                var docChapters1 = chapterVM;
+                var currentChapter = chapterVM;
                 var docsArticles =
-                    articlesVM.Where(a => a.Chapter.Id == docChapters1.Id).Select(a => a.ToModel()).ToArray();
+                    articlesVM.Where(a => a.Chapter.Id == currentChapter.Id).Select(a => a.ToModel()).ToArray();
                 var docChapter = chapterVM.ToModel(docsArticles);  
 
                 docChapters.Add(docChapter);

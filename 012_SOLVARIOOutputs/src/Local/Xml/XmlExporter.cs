@@ -410,8 +410,8 @@ namespace SOLVARIO.Outputs.Local.Xml
 
             if (Mode == DocumentExportMode.Article)
             {
-                var template1 = (XmlArticleTemplate)template;
-                copyAssets.Invoke(template1.Assets, assetsDestination);
+                var articleConfig = (XmlArticleTemplate)template;
+                copyAssets.Invoke(articleConfig.Assets, assetsDestination);
             }
             else if (Mode == DocumentExportMode.Manual)
             {

@@ -119,15 +119,15 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
                 Task<RepositoryResource> imgPusher = provider.CreateAsync(new RepositoryResource(localImageDirStructure.Last(), "image/jpeg", docImageContainer), _cancellationToken.Token)
                                                                 .ContinueWith(t =>
                                                                 {
-                                                                    RepositoryResource resource1 = t.Result;
-                                                                    provider.UploadAsync(resource1, File.ReadAllBytes(Path.Combine(imageRootDir, step.Image.ImagePath)), _cancellationToken.Token).Wait(_cancellationToken.Token);
+                                                                    RepositoryResource imageResource = t.Result;
+                                                                    provider.UploadAsync(imageResource, File.ReadAllBytes(Path.Combine(imageRootDir, step.Image.ImagePath)), _cancellationToken.Token).Wait(_cancellationToken.Token);
 
-                                                                    step.Image.ImagePath = resource1.GetPathRelativeTo(resource);
+                                                                    step.Image.ImagePath = imageResource.GetPathRelativeTo(resource);
                                                                     // Repository paths are built with the platform
                                                                     // separator, so on Windows they hold backslashes.
                                                                     // The exported document needs forward slashes.
                                                                     step.Image.ImagePath = step.Image.ImagePath.Replace("\\", "/");
-                                                                    return resource1; 
+                                                                    return imageResource; 
                                                                 });
 
                 // Keyed by step Id, so two steps with the same Id make Add throw.
@@ -212,15 +212,15 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
                 Task<RepositoryResource> imgPusher = provider.CreateAsync(new RepositoryResource(localImageDirStructure.Last(), "image/jpeg", docImageContainer), _cancellationToken.Token)
                                                                 .ContinueWith(t =>
                                                                 {
-                                                                    RepositoryResource resource1 = t.Result;
-                                                                    provider.UploadAsync(resource1, File.ReadAllBytes(Path.Combine(imageRootDir, step.Image.RelativePath)), _cancellationToken.Token).Wait(_cancellationToken.Token);
+                                                                    RepositoryResource imageResource = t.Result;
+                                                                    provider.UploadAsync(imageResource, File.ReadAllBytes(Path.Combine(imageRootDir, step.Image.RelativePath)), _cancellationToken.Token).Wait(_cancellationToken.Token);
 
                                                                     // As in the V2 path, backslashes are turned into
                                                                     // forward slashes here.
-                                                                    step.Image.RelativePath = resource1.GetPathRelativeTo(resource);
+                                                                    step.Image.RelativePath = imageResource.GetPathRelativeTo(resource);
                                                                     step.Image.RelativePath = step.Image.RelativePath.Replace("\\", "/");
 
-                                                                    return resource1; 
+                                                                    return imageResource; 
                                                                 });
 
                 imagePusherTasks.Add(step1.Id, imgPusher);
@@ -386,7 +386,7 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
             {
                 foreach (OutputV3Article article in chapter.Articles)
                 {
-                    RepositoryResource articleResource1 = resources[article.Id];
+                    RepositoryResource articleResource = resources[article.Id];
                     // The article's own path is cleared so that it is not exported with a
                     // manual-relative value.
                     article.RelativePath = null;
@@ -396,12 +396,12 @@ namespace SOLVARIO.Outputs.Remote.EasyDita
                         RepositoryResource prevResource = resources[prev.Id];
                         if (article.PrevArticle != null)
                         {
-                            article.PrevArticle.RelativePath = prevResource.GetPathRelativeTo(articleResource1);
+                            article.PrevArticle.RelativePath = prevResource.GetPathRelativeTo(articleResource);
                         }
 
                         // The chain runs across chapter boundaries. The last article of one
                         // chapter links to the first article of the next.
-                        prev.NextArticle.RelativePath = articleResource1.GetPathRelativeTo(prevResource);
+                        prev.NextArticle.RelativePath = articleResource.GetPathRelativeTo(prevResource);
                     }
 
                     prev = article;
