@@ -195,13 +195,13 @@ namespace BelreVia.Metro
 			try
 			{
 				// save selection
-				var oldero = Control.listbox.SelectedItems.OfType<object>().ToArray();
+				var savedSelection = Control.listbox.SelectedItems.OfType<object>().ToArray();
 
 				// refresh view
 				Control.listbox.GetCollectionView().Refresh();
 
 				// restore selection
-				Control.listbox.SetSelectedItems(oldero, false);
+				Control.listbox.SetSelectedItems(savedSelection, false);
 
 				// numerate steps
 				RefreshNumbers();

@@ -109,8 +109,8 @@ namespace BelreVia.Metro.WorkspaceManualUI
 			{
 				// GetRoot is assumed to yield a Repository; any other root type makes the Id
 				// comparison throw.
-				Repository r1 = assetsFolder.GetRoot() as Repository, r2 = selectedFile.GetRoot() as Repository;
-				if (r1.Id != r2.Id)
+				Repository assetsRepository = assetsFolder.GetRoot() as Repository, fileRepository = selectedFile.GetRoot() as Repository;
+				if (assetsRepository.Id != fileRepository.Id)
 				{
 					PDMessageBox.Error("ValteVik", "File folder and Assets folder should be in the same repository.");
 					return false;
