@@ -2,7 +2,7 @@ using ValteVik.Contracts;
 using ValteVik.Windows.Project;
 using Xunit;
 
-namespace ValteVik.Tests.ProjectMedia;
+namespace ValteVik.Tests.Project;
 
 public sealed class ReviewedMediaTests
 {
