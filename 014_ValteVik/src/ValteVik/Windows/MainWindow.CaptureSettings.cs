@@ -241,7 +241,7 @@ namespace ValteVik.Windows
         }
 
         private void StageDefaultCaptureFolder() {
-            // Passing null selects the default location. Only the draft changes, and preferences
+            // A location with no custom folder selects the default. Only the draft changes, and preferences
             // stay as they are until a save.
             SetCaptureLocationDraft(new CaptureProjectLocation());
             SettingsDraftEdited();

@@ -269,7 +269,7 @@ namespace ValteVik.Windows
                     var preview = playback;
                     // The preview takes over the original stream here. Nulling the local stops the
                     // finally block from disposing a stream the active preview now holds, and
-                    // clearing playback at 257 does the same for the playback.
+                    // clearing playback below does the same for the playback.
                     preview.RetainOriginal(original);
                     original = null;
                     _activeRecordingPreview = preview;

@@ -183,7 +183,7 @@ public sealed partial class MainWindow : Window
             return null;
         RequireRecordingExportAccess(original);
         source.RequireCurrent();
-        // An original export only offers MP4, so the format list is disabled at 184.
+        // An original export only offers MP4, so the format list below is disabled.
         RecordingVideoExportFormat[] formats = original
             ? [RecordingVideoExportFormat.Mp4]
             : Enum.GetValues<RecordingVideoExportFormat>();
