@@ -241,7 +241,7 @@ public sealed class ProjectImporter
                 !_otherLibraryRoots.Any(root => EntryExists(Path.Combine(root, name))))
             {
                 // The published session.json is always the serialized manifest, not the packaged
-                // text. Its digest at 239 therefore matches what is on disk.
+                // text. Its digest, taken below, therefore matches what is on disk.
                 manifestText ??= System.Text.Json.JsonSerializer.Serialize(
                     manifest,
                     ManifestJson.Options);
