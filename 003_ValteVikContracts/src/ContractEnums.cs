@@ -30,7 +30,9 @@ public enum StepFlowRelationKind
 
 public enum OutcomeEvidenceKind
 {
-    Navigated, ControlChanged, ElementChanged, VisualChange, VisibleChange, NoVisibleChange, NoDirectEvidence, ConfirmedUnchanged, TranscriptText
+    Navigated, ControlChanged, VisualChange, NoVisibleChange, NoDirectEvidence, TranscriptText,
+    // The classifier's names for the same outcomes the planner and summary read.
+    ElementChanged = ControlChanged, VisibleChange = VisualChange, ConfirmedUnchanged = NoVisibleChange
 }
 
 public enum OutcomeEvidenceSource { Accessibility, VisualDifferencing, Screenshot }

@@ -27,6 +27,17 @@ public class LocalDocumentPlannerTests
     }
 
     [Fact]
+    public void ClassifiedVisibleChangeBecomesTheCaption()
+    {
+        var click = Step(ActionKind.Click, "Click File", 1, "File", "menuitem");
+        click = click with { OutcomeEvidence = OutcomeEvidenceClassifier.Classify(click, new VisualChangeObservation(new LogicalRect(0, 0, 40, 20), 0.1)) };
+
+        var plan = new LocalDocumentPlanner().Plan(Manifest(click));
+
+        Assert.Equal("A visible interface change followed the action.", plan.Session.Steps[0].Caption);
+    }
+
+    [Fact]
     public void LabelledCardNumberIsMaskedToItsLastDigits()
     {
         // The account label's value ends at the first space, but the card number goes on.
