@@ -16,11 +16,11 @@ namespace SOLVARIO.Outputs.Job
         }
 
         /// <summary>
-        /// Each instance runs once; any state other than Waiting means the job has already started.
+        /// Each instance runs once; any state other than None means the job has already started.
         /// </summary>
         public Task<SOLVARIO.Outputs.Local.LocalFilesPackage> StartAsync()
         {
-            if (JobState != OutputJobState.Waiting)
+            if (JobState != OutputJobState.None)
             {
                 throw new InvalidOperationException("Job can be used only once.");
             }
