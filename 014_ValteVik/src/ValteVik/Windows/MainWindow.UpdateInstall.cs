@@ -720,6 +720,7 @@ public sealed partial class MainWindow : Window
             {
                 return;
             }
+            stream.Seek(0);
             var bitmap = new BitmapImage();
             await bitmap.SetSourceAsync(stream);
             if (_preferences.BrandLogoBase64 != encoded || _windowClosed)
