@@ -347,8 +347,9 @@ public sealed partial class MainWindow : Window
                 }
             }
             if (_windowClosed) return true;
-            // The last video is remembered only while the library panel is visible.
-            if (LibraryPanel.Visibility == Visibility.Visible)
+            // The last video is remembered only while no project is open, even when settings hide
+            // the library; an open project keeps its own recording here.
+            if (_openedProject is null)
             {
                 _lastVideoPath = result.HasPlayableVideo ? result.VideoPath : null;
                 _lastVideoFingerprint = result.RecordingFingerprint;
