@@ -185,7 +185,7 @@ public sealed partial class MainWindow
                 : "VideoAddCaption"),
             CloseButtonText = LicenseText("LibraryCancel"),
             Content = panel,
-            IsPrimaryButtonEnabled = false
+            IsPrimaryButtonEnabled = true
         };
         AutomationProperties.SetAutomationId(
             dialog,
