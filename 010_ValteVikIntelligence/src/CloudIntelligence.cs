@@ -326,7 +326,7 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
         }
         catch (OperationCanceledException) when (job.Token.IsCancellationRequested)
         {
-            // Ownership may already reference a newer job; never clear it here.
+            // Ownership may already reference a newer job; it is released below only if it does not.
         }
         catch (Exception error)
         {
@@ -338,6 +338,17 @@ public sealed class LiveCloudDocumentPlanner : IDisposable
         }
         finally
         {
+            // A job that still owns here failed or was cancelled through its own tokens; it gives
+            // up ownership before its source is disposed, and the state falls back.
+            bool stateChanged = false;
+            lock (_gate)
+                if (ReferenceEquals(_active, job))
+                {
+                    _active = null;
+                    stateChanged = SetState(LiveCloudPlanningState.Fallback);
+                }
+            if (stateChanged)
+                NotifyStateChanged();
             // This runs on every path, so a pending cancellation finishes before the source is
             // disposed.
             await job.DisposeAsync().ConfigureAwait(false);

@@ -111,6 +111,22 @@ public sealed class CloudDocumentPlannerTests : IDisposable
         Assert.Equal(2, diagnostics.Planning.Failed);
     }
 
+    [Fact]
+    public async Task Live_planner_falls_back_when_its_caller_cancels()
+    {
+        var manifest = Manifest(Step(ActionKind.Click, "Click File", 0, "File", "menuitem")) with { IsFinished = false };
+        var configuration = new CloudIntelligenceConfiguration { Endpoint = _endpoint, ApiKey = "test-key", Model = "test-model" };
+        using var planner = new LiveCloudDocumentPlanner(manifest.Id, (_, _, _) => Task.FromResult(true),
+            debounce: TimeSpan.FromMinutes(1));
+        using var cancellation = new CancellationTokenSource();
+
+        var pending = planner.ScheduleAsync(manifest, configuration, new IntelligencePreferences(), cancellation.Token);
+        cancellation.Cancel();
+        await pending;
+
+        Assert.Equal(LiveCloudPlanningState.Fallback, planner.State);
+    }
+
     public void Dispose()
     {
         _listener.Close();
