@@ -265,7 +265,8 @@ namespace SOLVARIO.Outputs.Local.Word
         /// <summary>
         /// Finds the deepest element holding the placeholder (case-insensitive). When it is split
         /// across sibling runs between braces, the runs are merged into the first run's Text and
-        /// the rest removed, so the caller can replace one element.
+        /// the rest removed, so the caller can replace one element. Words sharing that Text are
+        /// kept out of it by SplitOffPlaceholder.
         /// </summary>
         private OpenXmlElement CreateCorrectPlaceholder(OpenXmlElement element, string placeholderName)
         {
@@ -336,7 +337,7 @@ namespace SOLVARIO.Outputs.Local.Word
                 {
                     // The placeholder lies entirely within a childless element, so that element
                     // itself is the one to replace.
-                    return element;
+                    return SplitOffPlaceholder(element, placeholderName);
                 }
                 else
                 {
@@ -350,10 +351,60 @@ namespace SOLVARIO.Outputs.Local.Word
                             element.RemoveChild(item);
                         }
                     }
-                    return result;
+                    return SplitOffPlaceholder(result, placeholderName);
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// When the placeholder's Text holds other words, or its run other children, they move to
+        /// copies of the run before and after it, so replacing or removing the placeholder (or its
+        /// whole run) keeps them. The placeholder's run is left with only the placeholder.
+        /// </summary>
+        private static OpenXmlElement SplitOffPlaceholder(OpenXmlElement element, string placeholderName)
+        {
+            var text = element as Text;
+            var run = element.Parent as Run;
+            var children = run == null ? null : run.ChildElements.ToList();
+            if (text == null || run == null || (text.Text.Length == placeholderName.Length && children.Count(c => !(c is RunProperties)) == 1))
+            {
+                return element;
+            }
+
+            int index = children.IndexOf(text);
+            int at = text.Text.IndexOf(placeholderName, StringComparison.InvariantCultureIgnoreCase);
+            var before = (Run)run.CloneNode(true);
+            var after = (Run)run.CloneNode(true);
+            // Going backwards keeps the lower indexes valid in the run and both copies.
+            for (int i = children.Count - 1; i >= 0; i--)
+            {
+                if (i == index)
+                {
+                    var head = (Text)before.ChildElements[i];
+                    var tail = (Text)after.ChildElements[i];
+                    head.Text = text.Text.Substring(0, at);
+                    tail.Text = text.Text.Substring(at + placeholderName.Length);
+                    head.Space = SpaceProcessingModeValues.Preserve;
+                    tail.Space = SpaceProcessingModeValues.Preserve;
+                }
+                else if (!(children[i] is RunProperties))
+                {
+                    (i > index ? before : after).ChildElements[i].Remove();
+                    children[i].Remove();
+                }
+            }
+            text.Text = text.Text.Substring(at, placeholderName.Length);
+            // A side left with no words and no other child is not added.
+            if (before.InnerText.Length > 0 || before.ChildElements.Count(c => !(c is RunProperties)) > 1)
+            {
+                run.InsertBeforeSelf(before);
+            }
+            if (after.InnerText.Length > 0 || after.ChildElements.Count(c => !(c is RunProperties)) > 1)
+            {
+                run.InsertAfterSelf(after);
+            }
+            return text;
         }
 
         /// <summary>
