@@ -164,16 +164,19 @@ namespace SOLVARIO.UI.Data
         /// <returns>A new instance of the <see cref="ArticleStepViewModel" /> class</returns>
         public ArticleStepViewModel Clone()
         {
-            // The copy keeps the original's subscriptions and field references until replaced
-            // below. Image must not be null, or Image.Clone throws.
+            // The copy keeps the original's field references until replaced below. Its copied
+            // PropertyChanged listeners (the original's among them) are dropped and, as in the
+            // constructor, it listens to itself. Image must not be null, or Image.Clone throws.
             var step = (ArticleStepViewModel)MemberwiseClone();
+            step.PropertyChanged -= PropertyChangedHandler;
+            step.PropertyChanged += step.OnPropertyChanged;
             step.Image = Image.Clone(); 
             // The section is cloned as well, so the copy points to a separate section object with
             // the same Id.
             step.Section = Section != null ? Section.Clone() : null; 
-            // Drawings is replaced, but the new collection gets no CollectionChanged handler, so
-            // drawing changes on the clone do not refresh its thumbnail.
+            // Drawings is replaced, and the new collection refreshes the copy's own thumbnail.
             step.Drawings = new ObservableCollection<UIMediaDrawing>(Drawings.Select(d => d.Clone()));
+            step.Drawings.CollectionChanged += step.OnDrawingsChanged;
             return step; 
         }
 
